@@ -1,0 +1,16 @@
+using System;
+namespace Ralvivel.MediaEndpoint
+{
+    /// <summary>
+    /// Bit flags; values may be combined.
+    /// </summary>
+    [Flags]
+    public enum ERalvivelEndpointOptions
+    {
+        None = 0,
+        /// <summary>
+        /// Implicitly 1, the first bit.
+        /// </summary>
+        DisableContainerPins
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using CyreTro.Os.App;
+
+namespace Kazoo.Core.Adapters
+{
+    internal partial class NullSnapshot<T> : IWatchableSnapshot<T>
+    {
+        /// <summary>
+        /// Reports an empty collection: no items and no Alpha index.
+        /// </summary>
+        public uint Total {
+            get {
+                return 0;
+            }
+        }
+
+        public IEnumerable<uint> Alpha {
+            get {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Kazoo.Core.Models.Newsfeed
+{
+    public interface IModelNewsItem
+    {
+        string Uri { get; }
+        string LocalisedMessage { get; }
+        uint CampaignId { get; }
+        bool IsAcknowledged { get; }
+    }
+}

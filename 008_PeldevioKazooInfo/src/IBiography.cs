@@ -1,0 +1,10 @@
+namespace Peldevio.Kazoo.Info
+{
+    /// <summary>
+    /// Biography text shown to the user.
+    /// </summary>
+    public interface IBiography
+    {
+        string Text { get; }
+    }
+}

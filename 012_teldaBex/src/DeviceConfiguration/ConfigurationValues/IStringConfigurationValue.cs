@@ -1,0 +1,9 @@
+using CyreTro.Os.App;
+
+namespace teldaBex.DeviceConfiguration.ConfigurationValues
+{
+    public interface IStringConfigurationValue : IConfigurationValue<string>
+    {
+        IWatchable<IStringBounds> LengthBounds { get; }
+    }
+}

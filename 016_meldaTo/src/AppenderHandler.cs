@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+
+namespace meldaTo
+{
+    /// <summary>
+    /// Fans each write out to every registered appender; this is the root prepender that a Log and
+    /// its With chains end at.
+    /// </summary>
+    public class AppenderHandler : ILogPrepender
+    {
+        private readonly object iLock;
+
+        readonly List<ILogAppender> iAppenderList;
+
+        public AppenderHandler()
+        {
+            iLock = new object();
+            iAppenderList = new List<ILogAppender>();
+        }
+
+        private const string iLogErrorMessageFormat = "Log Error: {0}";
+
+        public void Write(string aMessage, IEnumerable<ILogProperty> aProperties)
+        {
+            lock (iLock)
+            {
+                // The loop casts each entry to LogAppender, so an ILogAppender that is not a
+                // LogAppender raises InvalidCastException here, outside the per-appender try.
+                foreach (LogAppender ap in iAppenderList)
+                {
+                    // A failure in one appender is swallowed so the remaining appenders still
+                    // receive the message.
+                    try
+                    {
+                        // The lock is re-entrant on the same thread, so taking iLock again here
+                        // does not block; the outer lock also keeps Add and Remove from changing
+                        // the list mid-iteration.
+                        lock (iLock)
+                        {
+                            ap.Write(aMessage, aProperties);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        public void Write(string aMessage, IEnumerable<ILogProperty> aProperties, params object[] aArgs)
+        {
+            lock (iLock)
+            {
+                foreach (LogAppender ap in iAppenderList)
+                {
+                    try
+                    {
+                        lock (iLock)
+                        {
+                            ap.Write(aMessage, aProperties, aArgs);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        public void Write(string aMessage, IDictionary<string, object> aParams, IEnumerable<ILogProperty> aProperties)
+        {
+            lock (iLock)
+            {
+                foreach (LogAppender ap in iAppenderList)
+                {
+                    try
+                    {
+                        lock (iLock)
+                        {
+                            ap.Write(aMessage, aParams, aProperties);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        public void Write(string aMessage, Exception aException, IEnumerable<ILogProperty> aProperties)
+        {
+            lock (iLock)
+            {
+                foreach (LogAppender ap in iAppenderList)
+                {
+                    try
+                    {
+                        lock (iLock)
+                        {
+                            ap.Write(aMessage, aException, aProperties);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Duplicates are allowed; an appender added twice receives each message twice, and Remove
+        /// takes out one entry at a time.
+        /// </summary>
+        public void Add(ILogAppender aAppender)
+        {
+            lock (iLock)
+            {
+                iAppenderList.Add(aAppender);
+            }
+        }
+
+        public void Remove(ILogAppender aAppender)
+        {
+            lock (iLock)
+            {
+                iAppenderList.Remove(aAppender);
+            }
+        }
+    }
+}
