@@ -222,11 +222,11 @@ namespace evtaFen
             {
                 foreach (var pathSegment in aFolderName.Split(iFileSystem.DirectorySeparator))
                 {
-                    currentFolder = await currentFolder.CreateFolderAsync(pathSegment, EFileSystemCollisionOption.OpenOrCreate);
+                    currentFolder = await currentFolder.CreateFolderAsync(pathSegment, EFileSystemCollisionOption.OpenIfExists);
                 }
             }
 
-            return await currentFolder.CreateFileAsync(aFilename, EFileSystemCollisionOption.OpenOrCreate);
+            return await currentFolder.CreateFileAsync(aFilename, EFileSystemCollisionOption.OpenIfExists);
         }
 
         public void Dispose()

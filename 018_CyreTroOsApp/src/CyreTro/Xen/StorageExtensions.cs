@@ -23,7 +23,7 @@ namespace CyreTro.Xen
         public static Task WriteAllTextAsync(this IFile aFile, string aContents)
         {
             return Task.Factory.StartNew(() => {
-                using (Stream stream = aFile.OpenAsync(EFileAccessMode.ReadAndWrite).Result)
+                using (Stream stream = aFile.OpenAsync(EFileAccessMode.ReadWrite).Result)
                 {
                     // Truncates first, because the stream is opened for read and write and a
                     // shorter text would otherwise leave old bytes at the end.

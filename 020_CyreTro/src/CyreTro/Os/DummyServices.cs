@@ -127,7 +127,7 @@ namespace CyreTro.Os
             }
             catch(System.Exception e)
             {
-                log.With("ServicePrivacy", Tag: nameof(ParsePolicyDetails)).Write("Failed to deserialize policy information from DS.", e);
+                log.With("ServicePrivacy", function: nameof(ParsePolicyDetails)).Write("Failed to deserialize policy information from DS.", e);
             }
 
             return null;

@@ -1,0 +1,11 @@
+namespace CyreTro.Xen
+{
+    /// <summary>
+    /// How IFile.OpenAsync opens a file.
+    /// </summary>
+    public enum EFileAccessMode
+    {
+        Read,
+        ReadWrite
+    }
+}
