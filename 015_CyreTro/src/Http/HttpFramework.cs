@@ -148,9 +148,8 @@ namespace CyreTro.Http {
 						iServer = null;
 						return;
 					}
-					// The host entry is left empty whatever iAddress holds; only the port is
-					// passed on.
-					address.Add("host", "");
+					// An empty host listens on every address.
+					address.Add("host", iAddress == IPAddress.Any ? "" : iAddress.ToString());
 					address.Add("scheme", "http");
 					address.Add("port", iPort.ToString());
 					address.Add("path", "");

@@ -123,9 +123,15 @@ namespace CyreTro.Tcp
 
                         if (!iSending)
                         {
+                            // Set before the send: one that completes at once re-enters
+                            // SendComplete, which clears it when nothing is left to send.
+                            iSending = true;
                             try
                             {
-                                iSending = iSend();
+                                if (!iSend())
+                                {
+                                    iSending = false;
+                                }
                             }
                             catch (SocketException se)
                             {
@@ -163,7 +169,10 @@ namespace CyreTro.Tcp
                 {
                     try
                     {
-                        iSending = iSend();
+                        if (!iSend())
+                        {
+                            iSending = false;
+                        }
                     }
                     catch (SocketException se)
                     {

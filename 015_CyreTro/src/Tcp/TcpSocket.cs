@@ -30,14 +30,28 @@ namespace CyreTro.Tcp
             iReceiveEventArgs.Completed += ReceiveComplete;
 
             iSemaphore = new Semaphore(0, 2);
-            iOutstandingAsyncRequests = 1;
+            iOutstandingAsyncRequests = 0;
             iClosed = false;
 
             ReceiveAsync();
         }
 
+        /// <summary>
+        /// Counts the receive as outstanding before it starts, as SendAsync does; once closed,
+        /// nothing more is received.
+        /// </summary>
         private void ReceiveAsync()
         {
+            lock (iSocket)
+            {
+                if (iClosed)
+                {
+                    return;
+                }
+
+                iOutstandingAsyncRequests++;
+            }
+
             try
             {
                 if (!iSocket.ReceiveAsync(iReceiveEventArgs))
@@ -87,6 +101,10 @@ namespace CyreTro.Tcp
 
                         Array.Copy(iReceiveEventArgs.Buffer, iReceiveEventArgs.Offset, buffer, 0, iReceiveEventArgs.BytesTransferred);
 
+                        // This receive is over before the callback runs, so a callback that
+                        // disposes the socket does not wait for it.
+                        iOutstandingAsyncRequests--;
+
                         Monitor.Exit(iSocket);
 
                         bool close = false;
@@ -105,14 +123,8 @@ namespace CyreTro.Tcp
 
                         if (close)
                         {
-                            if (iClosed)
+                            if (!iClosed)
                             {
-                                iSemaphore.Release();
-                            }
-                            else
-                            {
-                                iOutstandingAsyncRequests--;
-
                                 DoCloseLocked();
                             }
                         }
