@@ -32,7 +32,7 @@ namespace CyreTro.Os.App
             }
         }
 
-        public bool TryRemove(T key, bool cancel)
+        public bool TryRemove(T key, bool callCancel = false)
         {
             CancellationTokenSource trackedTokenSource = null;
             lock (trackedTokens)
@@ -49,7 +49,7 @@ namespace CyreTro.Os.App
             // this tracker.
             if (trackedTokenSource != null)
             {
-                if (cancel)
+                if (callCancel)
                 {
                     trackedTokenSource.Cancel();
                 }
