@@ -177,7 +177,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 trackDatum.AddFavouritedAtTag(track.FavouritedAt.Value);
             }
 
-            var pinType = EPinType.pintypeTrack;
+            var pinType = EPinType.Track;
             var pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, track.Id);
 
             // A track pin points straight at the track id rather than at a request path. The empty
@@ -267,7 +267,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 albumDatum.AddResTag("Hi-Res");
             }
 
-            var tracksType = EPinType.pintypeAlbum;
+            var tracksType = EPinType.Album;
 
             // An album pin replays the album-tracks request. Its response is marked as matching a
             // track browse, so the pinned result lists tracks.
@@ -277,7 +277,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var tracksWithMetadataQuery = new Dictionary<string, string>
             {
                 { "path", tracksWithMetadatapath },
-                { "response", EPinResponseType.pinrsptypeDuplicateOfTrackBrowse.ToResponseTypeString() }
+                { "response", EPinResponseType.Tracks.ToResponseTypeString() }
             };
 
             var tracksWithMetadataPinUri = PinHelpers.BuildPinUri(kPinMode, tracksType, tracksWithMetadataQuery);
@@ -323,7 +323,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 artistDatum.AddFavouritedAtTag(artist.FavouritedAt.Value);
             }
 
-            var artistsType = EPinType.pintypeArtist;
+            var artistsType = EPinType.Artist;
 
             // Artist ids must be numeric text here, because uint.Parse throws on anything else.
             var artistsWithAlbumMetadataRequest = requestFactory.GetArtistAlbums(uint.Parse(artist.Id));
@@ -333,7 +333,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var artistsWithAlbumMetadataQuery = new Dictionary<string, string>
             {
                 { "path", artistsWithAlbumMetadataPath },
-                { "response", EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse.ToResponseTypeString() }
+                { "response", EPinResponseType.Albums.ToResponseTypeString() }
             };
 
             var artistsWithAlbumMetadataPinUri = PinHelpers.BuildPinUri(kPinMode, artistsType, artistsWithAlbumMetadataQuery);
@@ -394,7 +394,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 playlistDatum.AddContainerArtworkTag(new MediaValue(playlistImages));
             }
 
-            var playlistType = EPinType.pintypePlaylist;
+            var playlistType = EPinType.Playlist;
 
             // A playlist pin replays the playlist-tracks request as a track browse.
             var playlistRequest = requestFactory.GetPlaylistTracks(playlist.Id.ToString());
@@ -403,7 +403,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var playlistQuery = new Dictionary<string, string>
             {
                 { "path", playlistpath },
-                { "response", EPinResponseType.pinrsptypeDuplicateOfTrackBrowse.ToResponseTypeString() }
+                { "response", EPinResponseType.Tracks.ToResponseTypeString() }
             };
 
             var playlistPinUri = PinHelpers.BuildPinUri(kPinMode, playlistType, playlistQuery);
@@ -444,7 +444,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
         {
             var pinQuery = new Dictionary<string, string>();
 
-            var pinType = EPinType.pintypeFolder;
+            var pinType = EPinType.Folder;
 
             // Top-level containers have no root context, so they are never pinned.
             if (parentDatum == null)
@@ -516,7 +516,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 case "press-awards":
                     {
                         var pinRequest = requestFactory.GetFeaturedAlbums(pathValue);
-                        AddPinQueryParameters(pinQuery, pinRequest, EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse);
+                        AddPinQueryParameters(pinQuery, pinRequest, EPinResponseType.Albums);
                         break;
                     }
                 case "editor-picks":
@@ -530,9 +530,9 @@ namespace CyreTro.Qobuz.MediaEndpoint
                         var pinRequest = requestFactory.GetFeaturedAlbums(pathValue);
 
                         var pinResponseType = type.Contains(tagManager.Audio.Album) ?
-                                                    EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse
+                                                    EPinResponseType.Albums
                                                     :
-                                                    EPinResponseType.pinrsptypeDuplicateOfTrackBrowse;
+                                                    EPinResponseType.Tracks;
 
                         AddPinQueryParameters(pinQuery, pinRequest, pinResponseType);
                         break;
@@ -552,7 +552,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             }
 
             IRestRequest pinRequest = null;
-            var pinResponseType = EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse;
+            var pinResponseType = EPinResponseType.Albums;
 
             // Each branch picks the request that regenerates the folder's contents for this genre.
             // The responses read as album browses unless a branch says otherwise.
@@ -575,7 +575,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             else if (type.Contains(tagManager.Browse.Artists) || pathValue == EDatumType.Artist.ToString())
             {
                 pinRequest = requestFactory.GetFeaturedArtistsByGenre(genre);
-                pinResponseType = EPinResponseType.pinrsptypeDuplicateOfArtistBrowse;
+                pinResponseType = EPinResponseType.Artists;
             }
             else if (pathValue == "top-albums")
             {
@@ -629,7 +629,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 case "Album":
                     {
                         var pinRequest = requestFactory.GetFavouriteAlbums();
-                        var pinResponseType = EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse;
+                        var pinResponseType = EPinResponseType.Albums;
                         AddPinQueryParameters(pinQuery, pinRequest, pinResponseType);
                         break;
                     }
@@ -641,7 +641,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 case "Track":
                     {
                         var pinRequest = requestFactory.GetFavouriteTracks();
-                        var pinResponseType = EPinResponseType.pinrsptypeDuplicateOfTrackBrowse;
+                        var pinResponseType = EPinResponseType.Tracks;
                         AddPinQueryParameters(pinQuery, pinRequest, pinResponseType);
                         break;
                     }
@@ -655,7 +655,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var isAlbum = pathValue == "Album";
 
             var pinRequest = requestFactory.GetUserPurchases();
-            var pinResponseType = isAlbum ? EPinResponseType.pinrsptypeDuplicateOfAlbumBrowse : EPinResponseType.pinrsptypeDuplicateOfTrackBrowse;
+            var pinResponseType = isAlbum ? EPinResponseType.Albums : EPinResponseType.Tracks;
 
             AddPinQueryParameters(pinQuery, pinRequest, pinResponseType);
         }

@@ -125,7 +125,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 datum.AddFavouritedAtTag(track.FavouritedAt.Value);
             }
-            var type = EPinType.eTidalTrack;
+            var type = EPinType.Track;
             // A track pin addresses the track id directly. Album, artist, playlist and container
             // pins instead carry an encoded API path and a response type.
             var uri = PinHelpers.BuildPinUriV2(kPinMode, type, track.Id.ToString(), tokenId);
@@ -192,14 +192,14 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 datum.AddFavouritedAtTag(album.FavouritedAt.Value);
             }
-            var type = EPinType.eTidalAlbum;
+            var type = EPinType.Album;
             var requestParams = new Dictionary<string, string>();
             // The album pin replays by requesting the album's track list. The response type must
             // be tracks to match that request.
             var pinApiRequest = requestFactory.GetAlbumTracks(album.Id);
             var encodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(pinApiRequest));
             requestParams.Add("path", encodedPath);
-            requestParams.Add("response", EPinResponseType.eTracks.ToResponseTypeString());
+            requestParams.Add("response", EPinResponseType.Tracks.ToResponseTypeString());
             var uri = PinHelpers.BuildPinUriV2(kPinMode, type, tokenId, requestParams);
             datum.Add(tagManager.Pins.Uri, uri);
             datum.Add(tagManager.Pins.Mode, kPinMode);
@@ -222,14 +222,14 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 datum.AddFavouritedAtTag(artist.FavouritedAt.Value);
             }
-            var type = EPinType.eTidalArtist;
+            var type = EPinType.Artist;
             var requestParams = new Dictionary<string, string>();
             // The artist pin requests the artist's albums filtered to plain albums, so the
             // response type is albums.
             var pinApiRequest = requestFactory.GetArtistAlbums(artist.Id, EAlbumTypeFilter.eAlbum);
             var encodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(pinApiRequest));
             requestParams.Add("path", encodedPath);
-            requestParams.Add("response", EPinResponseType.eAlbums.ToResponseTypeString());
+            requestParams.Add("response", EPinResponseType.Albums.ToResponseTypeString());
             var uri = PinHelpers.BuildPinUriV2(kPinMode, type, tokenId, requestParams);
             datum.Add(tagManager.Pins.Uri, uri);
             datum.Add(tagManager.Pins.Mode, kPinMode);
@@ -252,7 +252,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             datum.Add(tagManager.Playlist.Title, playlist.Title);
             datum.Add(tagManager.Audio.Description, playlist.Description);
             // Any type other than "USER", including null, is tagged as editorial.
-            datum.AddPlaylistTypeTag(playlist.Type == "USER" ? PlaylistType.eUser : PlaylistType.eEditorial);
+            datum.AddPlaylistTypeTag(playlist.Type == "USER" ? PlaylistType.UserPlaylist : PlaylistType.StaffPicks);
             if (playlist.HasArtwork)
             {
                 // Playlist artwork lists only medium and small sizes, unlike tracks, albums and
@@ -272,12 +272,12 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 datum.AddPlaylistModifiedAtTag(playlist.LastUpdated.Value);
             }
-            var type = EPinType.eTidalPlaylist;
+            var type = EPinType.Playlist;
             var requestParams = new Dictionary<string, string>();
             var pinApiRequest = requestFactory.GetPlaylistTracks(playlist.Uuid);
             var encodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(pinApiRequest));
             requestParams.Add("path", encodedPath);
-            requestParams.Add("response", EPinResponseType.eTracks.ToResponseTypeString());
+            requestParams.Add("response", EPinResponseType.Tracks.ToResponseTypeString());
             var uri = PinHelpers.BuildPinUriV2(kPinMode, type, tokenId, requestParams);
             datum.Add(tagManager.Pins.Uri, uri);
             datum.Add(tagManager.Pins.Mode, kPinMode);
@@ -305,7 +305,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             }
 
             //handle pins
-            var mode = EPinType.eTidalRoot;
+            var mode = EPinType.Folder;
 
             var requestParams = new Dictionary<string, string>();
             // "root" and "level1" are read from the parent's path. level1 is null for containers
@@ -319,7 +319,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 case ETidalBrowseRoot.moods:
                     break;
                 case ETidalBrowseRoot.genres:
-                    mode = EPinType.eTidalGenre;
+                    mode = EPinType.Genre;
                     // A first-level genre pins the genre container itself, using pathValue as the
                     // genre key, not as a datum type.
                     if (level1 == null)
@@ -336,11 +336,11 @@ namespace CyreTro.Tidal.MediaEndpoint
                         // albums.
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
-                        var responseKey = EPinResponseType.eTracks;
+                        var responseKey = EPinResponseType.Tracks;
                         if (type == EDatumType.eContainer)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
-                            responseKey = EPinResponseType.eAlbums;
+                            responseKey = EPinResponseType.Albums;
                         }
                         else if (type == EDatumType.eAlbum)
                         {
@@ -356,16 +356,16 @@ namespace CyreTro.Tidal.MediaEndpoint
                 // Featured containers only get pins below level1. The featured root's direct
                 // children get none.
                 case ETidalBrowseRoot.featured:
-                    mode = EPinType.eTidalRoot;
+                    mode = EPinType.Folder;
                     if (level1 != null)
                     {
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
-                        var responseKey = EPinResponseType.eTracks;
+                        var responseKey = EPinResponseType.Tracks;
                         if (type == EDatumType.eContainer)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
-                            responseKey = EPinResponseType.eAlbums;
+                            responseKey = EPinResponseType.Albums;
                         }
                         else if (type == EDatumType.eAlbum)
                         {
@@ -374,7 +374,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                         else if (type == EDatumType.eArtist)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootArtists(root, level1);
-                            responseKey = EPinResponseType.eAlbums;
+                            responseKey = EPinResponseType.Albums;
                         }
                         var encodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(pinApiRequest));
                         requestParams.Add("path", encodedPath);
@@ -384,16 +384,16 @@ namespace CyreTro.Tidal.MediaEndpoint
                 // Rising has the same tracks, albums and no-pin-for-album mapping as genres below
                 // level1, with no artist branch.
                 case ETidalBrowseRoot.rising:
-                    mode = EPinType.eTidalRoot;
+                    mode = EPinType.Folder;
                     if (level1 != null)
                     {
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
-                        var responseKey = EPinResponseType.eTracks;
+                        var responseKey = EPinResponseType.Tracks;
                         if (type == EDatumType.eContainer)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
-                            responseKey = EPinResponseType.eAlbums;
+                            responseKey = EPinResponseType.Albums;
                         }
                         else if (type == EDatumType.eAlbum)
                         {
@@ -407,14 +407,14 @@ namespace CyreTro.Tidal.MediaEndpoint
                 // Favourites does not check level1, so pathValue must always parse as an
                 // EDatumType here. The user id is fetched from userIdFunc for each request built.
                 case ETidalBrowseRoot.favourites:
-                    mode = EPinType.eTidalRoot;
+                    mode = EPinType.Folder;
                     var favouritesType = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                     var favouritesPinApiRequest = requestFactory.GetFavouriteTracks(userIdFunc());
-                    var favouritesResponseKey = EPinResponseType.eTracks;
+                    var favouritesResponseKey = EPinResponseType.Tracks;
                     if (favouritesType == EDatumType.eContainer)
                     {
                         favouritesPinApiRequest = requestFactory.GetFavouriteAlbums(userIdFunc());
-                        favouritesResponseKey = EPinResponseType.eAlbums;
+                        favouritesResponseKey = EPinResponseType.Albums;
                     }
                     else if (favouritesType == EDatumType.eAlbum)
                     {
@@ -423,7 +423,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                     else if (favouritesType == EDatumType.eArtist)
                     {
                         favouritesPinApiRequest = requestFactory.GetFavouriteArtists(userIdFunc());
-                        favouritesResponseKey = EPinResponseType.eAlbums;
+                        favouritesResponseKey = EPinResponseType.Albums;
                     }
                     var favEncodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(favouritesPinApiRequest));
                     requestParams.Add("path", favEncodedPath);

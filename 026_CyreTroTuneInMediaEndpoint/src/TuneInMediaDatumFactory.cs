@@ -210,7 +210,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 datum.Add(tagManager.Audio.Artwork, body.Image);
             }
 
-            EPinType pinType = EPinType.kTuneInStationRadio;
+            EPinType pinType = EPinType.Radio;
             string pinUri = null;
 
             // pinUri stays null when there is no stream link, so no pin tags are written.
@@ -218,7 +218,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
             {
                 if (body.IsStation())
                 {
-                    pinType = EPinType.kTuneInStationRadio;
+                    pinType = EPinType.Radio;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>()
                 {
                     { "path", encodedPath },
@@ -226,7 +226,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 }
                 else if (body.IsShow())
                 {
-                    pinType = EPinType.kTuneInShow;
+                    pinType = EPinType.Show;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>()
                 {
                     { "path", encodedPath },
@@ -291,14 +291,14 @@ namespace CyreTro.TuneIn.MediaEndpoint
             datum.Add(tagManager.Audio.Favourited, child.isPreset.ToString());
             datum.Add(tagManager.System.Realm, "Radio Info");
 
-            EPinType pinType = EPinType.kTuneInStationRadio;
+            EPinType pinType = EPinType.Radio;
             string pinUri =  null;
           
             if (encodedPath != null)
             {
                 if (child.IsStation())
                 {
-                    pinType = EPinType.kTuneInStationRadio;
+                    pinType = EPinType.Radio;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>()
                 {
                     { "path", encodedPath },
@@ -306,7 +306,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 }
                 else if (child.IsShow())
                 {
-                    pinType = EPinType.kTuneInShow;
+                    pinType = EPinType.Show;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>()
                 {
                     { "path", encodedPath },
@@ -314,7 +314,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 }
                 else
                 {
-                    pinType = EPinType.kTuneInStationRadio;
+                    pinType = EPinType.Radio;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>()
                 {
                     { "path", encodedPath },
@@ -415,7 +415,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
             // Mark as internet radio via PIN data.
             if (hasPin && encodedPath != null)
             {
-                EPinType pinType = EPinType.kTuneInStationRadio;
+                EPinType pinType = EPinType.Radio;
                 var attrs = new Dictionary<string, string>();
                 attrs.Add("path", encodedPath);
                 string pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, attrs);

@@ -271,7 +271,7 @@ namespace Kazoo.Core.Pins
             var uri = metadata[this.tagManager.Pins.Uri]?.Value ?? string.Empty;
 
             // Ordinal prefix match on the device source mode string.
-            return uri.StartsWith(EPinMode.DeviceSource.ToModeString(), StringComparison.Ordinal);
+            return uri.StartsWith(EPinMode.CyreTroSource.ToModeString(), StringComparison.Ordinal);
         }
 
         /// <inheritdoc />

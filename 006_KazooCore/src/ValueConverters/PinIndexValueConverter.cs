@@ -18,7 +18,7 @@ namespace Kazoo.Core.ValueConverters
 
             // preset must not be null; with a base of 1 the zero-based indexes become 1, 2 and so
             // on.
-            int index = preset.Index - baseIndex;
+            int index = (int)preset.Index - baseIndex;
             return index.ToString();
         }
     }

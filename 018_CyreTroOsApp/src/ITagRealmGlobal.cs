@@ -1,0 +1,10 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// Tags shared by the media realms.
+    /// </summary>
+    public interface ITagRealmGlobal : ITagRealm
+    {
+        ITag Hash { get; }
+    }
+}

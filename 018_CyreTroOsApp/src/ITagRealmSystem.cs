@@ -1,0 +1,11 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// System tags.
+    /// </summary>
+    public interface ITagRealmSystem : ITagRealm
+    {
+        ITag Realm { get; }
+        ITag Folder { get; }
+    }
+}
