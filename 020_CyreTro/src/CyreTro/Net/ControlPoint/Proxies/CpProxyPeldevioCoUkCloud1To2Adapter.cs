@@ -1,6 +1,5 @@
 using System;
 
-using CyreTro.Av.Product;
 using CyreTro.Net.ControlPoint;
 using CyreTro.Net.ControlPoint.Proxies;
 
