@@ -36,7 +36,7 @@ namespace CyreTro.MediaEndpoint.Support
                     var credentials = iCredentialsSubscription.Credentials.Value;
                     // Only password credentials are accepted; the cast below relies on this
                     // assertion.
-                    Do.Assert(credentials.Type == ECredentialsType.ePassword, "Invalid credentials type given.");
+                    Do.Assert(credentials.Type == ECredentialsType.eUsernamePassword, "Invalid credentials type given.");
 
                     var upCredentials = credentials as IPasswordCredentials;
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 using CyreTro.Os.App;
 using Newtonsoft.Json;
+using meldaTo;
 
 namespace CyreTro.Os
 {

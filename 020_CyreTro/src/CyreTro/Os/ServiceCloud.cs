@@ -1,4 +1,5 @@
 using CyreTro.Os.App;
+using meldaTo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -375,18 +376,18 @@ namespace CyreTro.Os
 
         public override Task SetAssociated(string aToken, bool aAssociated)
         {
-            // Associating moves straight to eAssociated, while disassociating reports eAssociating
-            // rather than eNotAssociated.
+            // Associating moves straight to Associated, while disassociating reports Associating
+            // rather than NotAssociated.
             return (Start(() =>
             {
-                var status = EAssociationState.eNotAssociated.ToString();
+                var status = EAssociationState.NotAssociated.ToString();
                 if (aAssociated)
                 {
-                    status = EAssociationState.eAssociated.ToString();
+                    status = EAssociationState.Associated.ToString();
                 }
                 else
                 {
-                    status = EAssociationState.eAssociating.ToString();
+                    status = EAssociationState.Associating.ToString();
                 }
                 watchableAssociationStatus.Update(status);
             }

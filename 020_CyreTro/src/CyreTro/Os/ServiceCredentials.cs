@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
+using meldaTo;
 
 namespace CyreTro.Os
 {
@@ -270,7 +271,7 @@ namespace CyreTro.Os
 
         public ECredentialsType Type
         {
-            get { return ECredentialsType.Password; }
+            get { return ECredentialsType.eUsernamePassword; }
         }
 
         public bool Active
@@ -349,7 +350,7 @@ namespace CyreTro.Os
 
         public ECredentialsType Type
         {
-            get { return ECredentialsType.Password; }
+            get { return ECredentialsType.eUsernamePassword; }
         }
 
         public IWatchable<ICredentials> Credentials
@@ -405,7 +406,7 @@ namespace CyreTro.Os
 
         public ECredentialsType Type
         {
-            get { return ECredentialsType.Password; }
+            get { return ECredentialsType.eUsernamePassword; }
         }
 
         public IWatchable<ICredentials> Credentials

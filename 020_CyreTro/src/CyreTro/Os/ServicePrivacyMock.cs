@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 
-using meldaTo = CyreTro.Os.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,7 @@ namespace CyreTro.Os.Exakt
         /// The watchable starts with an empty DeviceList whose Devices is null, until the first
         /// event arrives.
         /// </summary>
-        protected ServiceExakt(IInjectorDevice device, Log.ILog log, uint serviceVersion) : base(device, log)
+        protected ServiceExakt(IInjectorDevice device, meldaTo.ILog log, uint serviceVersion) : base(device, log)
         {
             this.serviceVersion = serviceVersion;
             this.watchableDeviceList = new Watchable<DeviceList>(device.Network, "DeviceList", new DeviceList());

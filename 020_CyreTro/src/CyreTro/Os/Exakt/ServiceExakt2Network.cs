@@ -15,7 +15,7 @@ namespace CyreTro.Os.Exakt
         private bool isSubscribed;
         private TaskCompletionSource<bool> subscribedTaskSource;
 
-        public ServiceExakt2Network(IInjectorDevice device, ICpProxyPeldevioCoUkExakt22 service, Log.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
+        public ServiceExakt2Network(IInjectorDevice device, ICpProxyPeldevioCoUkExakt22 service, meldaTo.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
         {
             this.service = service;
             service.SetPropertyInitialEvent(HandleInitialEvent);

@@ -11,7 +11,7 @@ namespace CyreTro.Os.Exakt
         private bool isSubscribed;
         private TaskCompletionSource<bool> subscribedTaskSource;
 
-        public ServiceExaktNetwork(IInjectorDevice device, ICpProxyAvCyretroOrgExakt4 service, Log.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
+        public ServiceExaktNetwork(IInjectorDevice device, ICpProxyAvCyretroOrgExakt4 service, meldaTo.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
         {
             this.service = service;
             // Handlers are set before any subscribe, so the initial event cannot be missed.

@@ -1,4 +1,4 @@
-namespace CyreTro.Os.App
+namespace CyreTro.Os
 {
     /// <summary>
     /// A device's privacy policy state: the policy's version, the version the user agreed to, and
