@@ -177,7 +177,7 @@ namespace CyreTro.Os
                     using (var jsonReader = new JsonTextReader(strReader))
                     {
                         JObject jobj = JObject.Load(jsonReader);
-                        status = ServiceStatus.FromJson(jobj);
+                        status = CyreTro.Os.ServiceStatus.FromJson(jobj);
                     }
                     tcs.SetResult(status);
                 }
