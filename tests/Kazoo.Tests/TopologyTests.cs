@@ -192,6 +192,25 @@ namespace Kazoo.Tests
             Assert.Equal(1, Read(() => service.Unsubscribes));
         }
 
+        [Fact]
+        public void SecretEncryptedForDeviceReadsBackWithItsKeys()
+        {
+            using (var rsa = System.Security.Cryptography.RSA.Create(2048))
+            {
+                byte[] sealedKey = EncryptionHelpers.RsaEncryptString(rsa.ExportSubjectPublicKeyInfoPem(), "0123456789abcdef");
+                Assert.Equal("0123456789abcdef", EncryptionHelpers.RsaDecryptBytes(rsa.ExportPkcs8PrivateKeyPem(), sealedKey));
+            }
+
+            byte[] token = EncryptionHelpers.AesEncryptString("0123456789abcdef", "fedcba9876543210", EncryptionHelpers.PrefixContentLength("tok\u00e9n"));
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            {
+                aes.Key = System.Text.Encoding.ASCII.GetBytes("0123456789abcdef");
+                string clear = System.Text.Encoding.UTF8.GetString(aes.DecryptCbc(token, System.Text.Encoding.ASCII.GetBytes("fedcba9876543210"), System.Security.Cryptography.PaddingMode.Zeros));
+                int length = Convert.ToInt32(clear.Substring(0, 8), 16);
+                Assert.Equal("tok\u00e9n", System.Text.Encoding.UTF8.GetString(System.Text.Encoding.UTF8.GetBytes(clear.Substring(8)), 0, length));
+            }
+        }
+
         private class RemoveWatcher : IUnorderedWatcher<IDevice>
         {
             private readonly List<string> iRemoved;
