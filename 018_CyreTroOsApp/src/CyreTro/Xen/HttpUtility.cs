@@ -1,0 +1,9 @@
+namespace CyreTro.Xen
+{
+    /// <summary>
+    /// IHttpUtility over .NET.
+    /// </summary>
+    public class HttpUtility : IHttpUtility
+    {
+    }
+}
