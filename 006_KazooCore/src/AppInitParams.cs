@@ -6,6 +6,7 @@ using CyreTro.Os.App.HttpClients;
 using CyreTro.Tcp;
 using CyreTro.Xen;
 using evtaFen;
+using ISettings = evtaFen.ISettings;
 
 namespace Kazoo.Core
 {

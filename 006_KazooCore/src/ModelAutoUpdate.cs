@@ -75,11 +75,11 @@ namespace Kazoo.Core
         }
         private EReleaseQuality GetDesiredQuality()
         {
-            if (iBetaSetting.Value || iCurrentReleaseQuality == EReleaseQuality.Alpha)
+            if (iBetaSetting.Value || iCurrentReleaseQuality == EReleaseQuality.eAlpha)
             {
-                return EReleaseQuality.Beta;
+                return EReleaseQuality.eBeta;
             }
-            return EReleaseQuality.Release;
+            return EReleaseQuality.ePublic;
         }
 
         public IWatchableSetting<bool> BetaUpdates

@@ -22,6 +22,7 @@ using MvvmCross.Platform;
 using MvvmCross.Platform.Logging;
 using MvvmCross.Plugins.Messenger;
 using evtaFen;
+using ISettings = evtaFen.ISettings;
 using meldaTo;
 using CyreTro.Http;
 using CyreTro.Os.App;
