@@ -27,14 +27,14 @@ namespace CyreTro.Os.App
         }
 
         /// <summary>
-        /// The UTF-8 bytes of the text, encrypted with RSA (PKCS#1 v1.5 padding) under the public
+        /// The UTF-8 bytes of the text, encrypted with RSA (OAEP with SHA-1) under the public
         /// key.
         /// </summary>
         public static byte[] RsaEncryptString(string aPublicKey, string aClearText)
         {
             using (RSA rsa = ImportKey(aPublicKey))
             {
-                return rsa.Encrypt(Encoding.UTF8.GetBytes(aClearText), RSAEncryptionPadding.Pkcs1);
+                return rsa.Encrypt(Encoding.UTF8.GetBytes(aClearText), RSAEncryptionPadding.OaepSHA1);
             }
         }
 
@@ -45,7 +45,7 @@ namespace CyreTro.Os.App
         {
             using (RSA rsa = ImportKey(aPrivateKey))
             {
-                return Encoding.UTF8.GetString(rsa.Decrypt(aEncrypted, RSAEncryptionPadding.Pkcs1));
+                return Encoding.UTF8.GetString(rsa.Decrypt(aEncrypted, RSAEncryptionPadding.OaepSHA1));
             }
         }
 
