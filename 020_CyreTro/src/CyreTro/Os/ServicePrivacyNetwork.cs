@@ -5,8 +5,6 @@ using CyreTro.Net.ControlPoint.Proxies;
 using System;
 using System.Threading.Tasks;
 
-using meldaTo = CyreTro.Os.Log;
-
 namespace CyreTro.Os
 {
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CyreTro.Net.ControlPoint.Proxies;
 using CyreTro.Os.App;
+using meldaTo;
 
 namespace CyreTro.Os.Exakt
 {

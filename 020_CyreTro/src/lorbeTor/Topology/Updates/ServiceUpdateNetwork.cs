@@ -1,4 +1,4 @@
-using CyreTro.Net.ControlPoint.CpProxy;
+using static CyreTro.Net.ControlPoint.CpProxy;
 using CyreTro.Net.ControlPoint.Proxies;
 using CyreTro.Os;
 using CyreTro.Os.App;
