@@ -172,6 +172,37 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void OAuthNetworkReadsItsSupportedServicesAndFetchesTheStatusOfEachNewUpdateId()
+        {
+            var cp = new CpProxyAvCyretroOrgOAuth1(null);
+            cp.ReportEvent("SupportedServices", "[\"tidal\",\"qobuz\"]");
+            cp.ActionHandler = (action, args) => new object[] { "{\"updateId\":4,\"services\":[{\"id\":\"tidal\",\"visible\":true}]}" };
+            IProxyOAuth proxy = Subscribe<IProxyOAuth>(d => new ServiceOAuthNetwork(d, cp, iLog));
+            WaitFor(() => proxy.SupportedServiceIds.Count() == 2);
+
+            cp.ReportEvent("UpdateId", 4u);
+
+            WaitFor(() => proxy.ServiceStatus.Value?.UpdateId == 4);
+            Assert.Equal("tidal", Read(() => proxy.ServiceStatus.Value.Services.Single().Id));
+        }
+
+        [Fact]
+        public void OAuthNetworkSendsTheTokenSoTheDevicesPrivateKeyRecoversIt()
+        {
+            using RSA rsa = RSA.Create(2048);
+            var cp = new CpProxyAvCyretroOrgOAuth1(null);
+            cp.ReportEvent("PublicKey", rsa.ExportRSAPublicKeyPem());
+            object[] sent = null;
+            cp.ActionHandler = (action, args) => { sent = args; return new object[0]; };
+            IProxyOAuth proxy = Subscribe<IProxyOAuth>(d => new ServiceOAuthNetwork(d, cp, iLog));
+
+            Assert.True(proxy.SetToken("tidal", "t1", "refresh-1", true).Wait(5000));
+
+            Assert.Equal(new object[] { "tidal", "t1" }, sent.Take(2));
+            Assert.Equal(EncryptionHelpers.PrefixContentLength("refresh-1"), Decrypt(rsa, sent, 2));
+        }
+
+        [Fact]
         public void CloudNetworkSendsTheTokenSoTheDevicesPrivateKeyRecoversIt()
         {
             using RSA rsa = RSA.Create(2048);
@@ -183,13 +214,21 @@ namespace Kazoo.Tests
 
             Assert.True(proxy.SetAssociated("token-1", true).Wait(5000));
 
-            string privateKey = rsa.ExportRSAPrivateKeyPem();
-            using Aes aes = Aes.Create();
-            aes.Key = Encoding.ASCII.GetBytes(EncryptionHelpers.RsaDecryptBytes(privateKey, (byte[])sent[0]));
-            byte[] iv = Encoding.ASCII.GetBytes(EncryptionHelpers.RsaDecryptBytes(privateKey, (byte[])sent[1]));
-            string token = Encoding.UTF8.GetString(aes.DecryptCbc((byte[])sent[2], iv, PaddingMode.Zeros)).TrimEnd('\0');
-            Assert.Equal(EncryptionHelpers.PrefixContentLength("token-1"), token);
+            Assert.Equal(EncryptionHelpers.PrefixContentLength("token-1"), Decrypt(rsa, sent, 0));
             Assert.True((bool)sent[3]);
+        }
+
+        /// <summary>
+        /// What the device does with the arguments from aIndex on: the AES key, the init vector
+        /// (both RSA-encrypted) and the AES-encrypted token.
+        /// </summary>
+        private static string Decrypt(RSA aRsa, object[] aArgs, int aIndex)
+        {
+            string privateKey = aRsa.ExportRSAPrivateKeyPem();
+            using Aes aes = Aes.Create();
+            aes.Key = Encoding.ASCII.GetBytes(EncryptionHelpers.RsaDecryptBytes(privateKey, (byte[])aArgs[aIndex]));
+            byte[] iv = Encoding.ASCII.GetBytes(EncryptionHelpers.RsaDecryptBytes(privateKey, (byte[])aArgs[aIndex + 1]));
+            return Encoding.UTF8.GetString(aes.DecryptCbc((byte[])aArgs[aIndex + 2], iv, PaddingMode.Zeros)).TrimEnd('\0');
         }
     }
 }
