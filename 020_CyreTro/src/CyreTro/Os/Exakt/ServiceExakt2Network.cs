@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CyreTro.Net.ControlPoint.Proxies;
 using CyreTro.Os.App;
+using meldaTo;
 
 namespace CyreTro.Os.Exakt
 {
@@ -15,7 +16,7 @@ namespace CyreTro.Os.Exakt
         private bool isSubscribed;
         private TaskCompletionSource<bool> subscribedTaskSource;
 
-        public ServiceExakt2Network(IInjectorDevice device, ICpProxyPeldevioCoUkExakt22 service, Log.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
+        public ServiceExakt2Network(IInjectorDevice device, ICpProxyPeldevioCoUkExakt22 service, meldaTo.ILog log, uint serviceVersion) : base(device, log, serviceVersion)
         {
             this.service = service;
             service.SetPropertyInitialEvent(HandleInitialEvent);
