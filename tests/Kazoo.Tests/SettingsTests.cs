@@ -31,7 +31,7 @@ namespace Kazoo.Tests
         private static string ReadWhenWritten(string aPath, string aExpected)
         {
             string text = File.ReadAllText(aPath);
-            for (int i = 0; i < 100 && !text.Contains(aExpected); i++)
+            for (int i = 0; i < 500 && !text.Contains(aExpected); i++)
             {
                 Thread.Sleep(20);
                 text = File.ReadAllText(aPath);

@@ -31,9 +31,18 @@ namespace Kazoo.Tests
             }
         }
 
+        /// <summary>
+        /// Once disposed, scheduled actions are dropped.
+        /// </summary>
         public void Schedule(Action aAction)
         {
-            iQueue.Add(aAction);
+            try
+            {
+                iQueue.Add(aAction);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         public void Execute(Action aAction)

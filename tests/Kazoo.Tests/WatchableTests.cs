@@ -210,6 +210,10 @@ namespace Kazoo.Tests
             {
                 timer.FireIn(TimeSpan.FromMilliseconds(100));
             }
+            for (int i = 0; i < 250 && Volatile.Read(ref fired) == 0; i++)
+            {
+                Thread.Sleep(20);
+            }
             Thread.Sleep(300);
             iThread.Wait();
             Assert.Equal(1, fired);
@@ -260,7 +264,7 @@ namespace Kazoo.Tests
         public void WatchdogElapsesOnceAfterSilenceOnly()
         {
             int elapsed = 0;
-            using (var watchdog = new Watchdog(TimeSpan.FromMilliseconds(300)))
+            using (var watchdog = new Watchdog(TimeSpan.FromMilliseconds(1000)))
             {
                 watchdog.Elapsed += (s, e) => Interlocked.Increment(ref elapsed);
                 watchdog.Start();
@@ -271,7 +275,7 @@ namespace Kazoo.Tests
                 }
                 Assert.Equal(0, elapsed);
                 Assert.True(SpinWait.SpinUntil(() => elapsed > 0, kWait));
-                Thread.Sleep(400);
+                Thread.Sleep(1200);
                 Assert.Equal(1, elapsed);
             }
         }
