@@ -13,7 +13,6 @@ namespace CyreTro.Os.App
         /// An EAssociationState name.
         /// </summary>
         IWatchable<string> AssociationStatus { get; }
-        Task GetChallengeResponse(string aChallenge);
         /// <summary>
         /// Associates the device with the account aToken stands for, or ends the association.
         /// </summary>
