@@ -1,0 +1,21 @@
+// Stand-in web services: the program. Usage: dotnet run --project stubs/WebServices [port]
+using System;
+using System.Threading;
+
+namespace WebServices
+{
+    public static class Program
+    {
+        public static void Main(string[] aArgs)
+        {
+            int port = aArgs.Length > 0 ? int.Parse(aArgs[0]) : 12080;
+            using (var host = WebServicesHost.Start(port))
+            {
+                Console.WriteLine("Stand-in web services on " + host.BaseUri + " (Ctrl+C to stop)");
+                var stop = new ManualResetEventSlim();
+                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+                stop.Wait();
+            }
+        }
+    }
+}
