@@ -5,6 +5,11 @@ namespace CyreTro.Net.ControlPoint.Proxies
 {
     public interface ICpProxyPeldevioCoUkVolkano1 : ICpProxy
     {
+        void SyncMacAddress(out string aMacAddress);
+        void SyncProductId(out string aProductId);
+        void SyncSoftwareVersion(out string aSoftwareVersion);
+        void SyncBootToFallback();
+        void SyncBootToMain();
     }
 
     public class CpProxyPeldevioCoUkVolkano1 : CpProxy, ICpProxyPeldevioCoUkVolkano1
@@ -13,5 +18,11 @@ namespace CyreTro.Net.ControlPoint.Proxies
             : base(aDevice)
         {
         }
+
+        public void SyncMacAddress(out string aMacAddress) => aMacAddress = (string)SyncAction("MacAddress")[0];
+        public void SyncProductId(out string aProductId) => aProductId = (string)SyncAction("ProductId")[0];
+        public void SyncSoftwareVersion(out string aSoftwareVersion) => aSoftwareVersion = (string)SyncAction("SoftwareVersion")[0];
+        public void SyncBootToFallback() => SyncAction("BootToFallback");
+        public void SyncBootToMain() => SyncAction("BootToMain");
     }
 }
