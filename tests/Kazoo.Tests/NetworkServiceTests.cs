@@ -45,27 +45,12 @@ namespace Kazoo.Tests
             var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
             iNetwork.Execute(() => device.Add<T>(aService(device)));
             iNetwork.Add(device);
-            var proxy = new TaskCompletionSource<T>();
-            iNetwork.Execute(() => iNetwork.Create<T>().Values.Single().Create<T>(p => proxy.SetResult(p), CancellationToken.None));
-            Assert.True(proxy.Task.Wait(5000));
-            return proxy.Task.Result;
+            return iNetwork.CreateProxy<T>();
         }
 
-        private TValue Read<TValue>(Func<TValue> aRead)
-        {
-            TValue value = default(TValue);
-            iNetwork.Execute(() => value = aRead());
-            return value;
-        }
+        private TValue Read<TValue>(Func<TValue> aRead) => iNetwork.Read(aRead);
 
-        private void WaitFor(Func<bool> aCondition)
-        {
-            for (int i = 0; i < 500 && !Read(aCondition); i++)
-            {
-                Thread.Sleep(10);
-            }
-            Assert.True(Read(aCondition));
-        }
+        private void WaitFor(Func<bool> aCondition) => iNetwork.WaitFor(aCondition);
 
         [Fact]
         public void ExaktNetworkParsesTheXmlDeviceListItsProxyReports()

@@ -50,20 +50,9 @@ namespace Kazoo.Tests
         /// <summary>
         /// The first device the network lists for T, and a proxy onto its service.
         /// </summary>
-        private T CreateProxy<T>() where T : IProxy
-        {
-            var proxy = new TaskCompletionSource<T>();
-            iNetwork.Execute(() => iNetwork.Create<T>().Values.Single().Create<T>(p => proxy.SetResult(p), CancellationToken.None));
-            Assert.True(proxy.Task.Wait(5000));
-            return proxy.Task.Result;
-        }
+        private T CreateProxy<T>() where T : IProxy => iNetwork.CreateProxy<T>();
 
-        private TValue Read<TValue>(Func<TValue> aRead)
-        {
-            TValue value = default(TValue);
-            iNetwork.Execute(() => value = aRead());
-            return value;
-        }
+        private TValue Read<TValue>(Func<TValue> aRead) => iNetwork.Read(aRead);
 
         [Fact]
         public void DeviceGivesProxyThatReportsItsServiceState()
