@@ -82,15 +82,20 @@ namespace CyreTro.MediaEndpoint.Support
         public Task<IRestResponse> Execute(IRestRequest request, CancellationToken cancellationToken, bool checkResponseStatus = true)
         {
             // The HTTP response is disposed right away; only the status code and reason are kept.
+            // A failed request faults with its own error (e.g. RestAuthenticationError).
             return ExecuteTaskAsync(request, cancellationToken, checkResponseStatus).ContinueWith(task =>
             {
+                if (task.IsFaulted)
+                {
+                    throw task.Exception.InnerException;
+                }
                 using (var response = task.Result)
                 {
                     return (IRestResponse)new RestResponse(response.StatusCode, response.ReasonPhrase);
                 }
             },
             cancellationToken,
-            TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnFaulted | TaskContinuationOptions.NotOnCanceled,
+            TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled,
             TaskScheduler.Default);
         }
 

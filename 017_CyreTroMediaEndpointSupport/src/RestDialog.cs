@@ -68,12 +68,9 @@ namespace CyreTro.MediaEndpoint.Support
     {
         public RestConcurrencyViolationError(IRestResponse<T> response):base(response)
         {
+            TypedResponse = response;
         }
 
-        /// <summary>
-        /// Never assigned in the constructor shown; the typed response is kept only in the base
-        /// Response.
-        /// </summary>
         public IRestResponse<T> TypedResponse { get; private set; }
 
         public override string Message

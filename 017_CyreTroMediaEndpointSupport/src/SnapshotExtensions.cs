@@ -59,13 +59,13 @@ namespace CyreTro.MediaEndpoint.Support
 
         private static Task<IEnumerable<T>> ReadChunk<T>(this ISnapshot<T> aSnapshot, uint aIndex, uint aCount, CancellationToken aCancellationToken)
         {
-            // When the range check fails, Read is still called, and a later Set call on the
-            // completed source throws.
+            // When the range check fails, the task faults and nothing is read.
             var tcs = new TaskCompletionSource<IEnumerable<T>>(aCancellationToken);
 
             if (aIndex + aCount > aSnapshot.Total)
             {
                 tcs.SetException(new ArgumentException("Attempt to read index " + aIndex + " and count " + aCount + " from snapshot with total " + aSnapshot.Total));
+                return tcs.Task;
             }
 
             aSnapshot.Read(

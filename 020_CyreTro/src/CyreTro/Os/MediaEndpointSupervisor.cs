@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 
 namespace CyreTro.Os
 {
@@ -113,7 +114,7 @@ namespace CyreTro.Os
                             // registered.
                             this.sessions.Add(id, new Marked<MediaEndpointSupervisorSession>(aMarker, session));
                             sw.Stop();
-                            this.log.Write("CreateSession({0}) {1}ms\n", id, sw.Milliseconds);
+                            this.log.Write("CreateSession({0}) {1}ms\n", id, sw.ElapsedMilliseconds);
                             aCallback(session);
                         }
                         else
@@ -154,7 +155,7 @@ namespace CyreTro.Os
                         result.AddRange(tabStr.Split(';'));
                     }
                     sw.Stop();
-                    this.log.Write("FetchTabs: {0}ms\n", sw.Milliseconds);
+                    this.log.Write("FetchTabs: {0}ms\n", sw.ElapsedMilliseconds);
                     aCallback(result);
                 }, aLocale);
             }
