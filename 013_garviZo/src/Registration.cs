@@ -262,8 +262,9 @@ namespace garviZo
                                 {
                                     // "r" is the RFC 1123 format, for example "Sun, 06 Nov 1994
                                     // 08:49:37 GMT". An unparsable value is ignored and the
-                                    // current schedule is kept.
-                                    SetNextContact(DateTime.ParseExact(jsonValue.Value, "r", CultureInfo.InvariantCulture));
+                                    // current schedule is kept. The parse gives the GMT time unmarked,
+                                    // so it is turned to local time, as DateTime.Now is.
+                                    SetNextContact(DateTime.ParseExact(jsonValue.Value, "r", CultureInfo.InvariantCulture).ToLocalTime());
                                 }
                                 catch { }
                             }
