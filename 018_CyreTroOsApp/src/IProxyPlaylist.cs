@@ -13,7 +13,7 @@ namespace CyreTro.Os.App
         IWatchable<uint> Id { get; }
         IWatchable<int> InfoCurrentIndex { get; }
         /// <summary>
-        /// The track after the one playing; null when there is none.
+        /// The track after the one playing; disabled when there is none.
         /// </summary>
         IWatchable<IInfoMetadata> InfoNext { get; }
         IWatchable<string> TransportState { get; }

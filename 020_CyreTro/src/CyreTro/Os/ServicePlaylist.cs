@@ -25,7 +25,7 @@ namespace CyreTro.Os
         {
             iId = new Watchable<uint>(aDevice.Network, "Id", 0);
             iInfoCurrentIndex = new Watchable<int>(aDevice.Network, "InfoCurrentIndex", -1);
-            iInfoNext = new Watchable<IInfoMetadata>(aDevice.Network, "InfoNext", null);
+            iInfoNext = new Watchable<IInfoMetadata>(aDevice.Network, "InfoNext", new InfoMetadata(null));
             iTransportState = new Watchable<string>(aDevice.Network, "TransportState", string.Empty);
             iRepeat = new Watchable<bool>(aDevice.Network, "Repeat", false);
             iShuffle = new Watchable<bool>(aDevice.Network, "Shuffle", false);

@@ -1,0 +1,10 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// How a sender presents itself to receivers.
+    /// </summary>
+    public interface ISenderMetadata
+    {
+        string Name { get; }
+    }
+}

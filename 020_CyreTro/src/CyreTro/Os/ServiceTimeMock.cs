@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CyreTro.Os
+{
+    /// <summary>
+    /// In-memory Time service. Words: duration &lt;s&gt; (a new track: seconds go back to 0),
+    /// seconds &lt;s&gt; (not past the duration of a track that has one).
+    /// </summary>
+    public class ServiceTimeMock : ServiceTime
+    {
+        public ServiceTimeMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
+            : base(aDevice, aLog)
+        {
+        }
+
+        public override void Execute(IEnumerable<string> aValue)
+        {
+            string[] words = aValue.ToArray();
+            switch (words[0].ToLowerInvariant())
+            {
+                case "duration":
+                    iDuration.Update(uint.Parse(words[1]));
+                    iSeconds.Update(0);
+                    break;
+                case "seconds":
+                    uint seconds = uint.Parse(words[1]);
+                    if (iDuration.Value != 0 && seconds > iDuration.Value)
+                    {
+                        throw new ArgumentOutOfRangeException(nameof(aValue), "past the end of the track");
+                    }
+                    iSeconds.Update(seconds);
+                    break;
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+    }
+}

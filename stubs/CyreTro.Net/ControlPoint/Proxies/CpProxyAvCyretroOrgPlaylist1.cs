@@ -1,0 +1,64 @@
+// Stand-in for the maker's UPnP control point library (CyreTro.Net.ControlPoint.Proxies): the
+// proxy of the av.cyretro.org Playlist version 1 service, own code written from its callers in 020. See the README's
+// "Stand-ins".
+using System;
+
+namespace CyreTro.Net.ControlPoint.Proxies
+{
+    public class CpProxyAvCyretroOrgPlaylist1 : CpProxy
+    {
+        public CpProxyAvCyretroOrgPlaylist1(ICpDevice aDevice) : base(aDevice) { }
+
+        public void SetPropertyTransportStateChanged(Action aChanged) => SetPropertyChanged("TransportState", aChanged);
+        public string PropertyTransportState() => Property<string>("TransportState");
+        public void SetPropertyRepeatChanged(Action aChanged) => SetPropertyChanged("Repeat", aChanged);
+        public bool PropertyRepeat() => Property<bool>("Repeat");
+        public void SetPropertyShuffleChanged(Action aChanged) => SetPropertyChanged("Shuffle", aChanged);
+        public bool PropertyShuffle() => Property<bool>("Shuffle");
+        public void SetPropertyIdChanged(Action aChanged) => SetPropertyChanged("Id", aChanged);
+        public uint PropertyId() => Property<uint>("Id");
+        /// <summary>
+        /// The ids of the tracks in order, separated by spaces.
+        /// </summary>
+        public void SetPropertyIdArrayChanged(Action aChanged) => SetPropertyChanged("IdArray", aChanged);
+        public string PropertyIdArray() => Property<string>("IdArray");
+        public uint PropertyTracksMax() => Property<uint>("TracksMax");
+        public string PropertyProtocolInfo() => Property<string>("ProtocolInfo");
+
+        public void BeginPlay(CallbackAsyncComplete aCallback) => BeginAction("Play", aCallback);
+        public void EndPlay(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginPause(CallbackAsyncComplete aCallback) => BeginAction("Pause", aCallback);
+        public void EndPause(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginStop(CallbackAsyncComplete aCallback) => BeginAction("Stop", aCallback);
+        public void EndStop(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginPrevious(CallbackAsyncComplete aCallback) => BeginAction("Previous", aCallback);
+        public void EndPrevious(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginNext(CallbackAsyncComplete aCallback) => BeginAction("Next", aCallback);
+        public void EndNext(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSeekId(uint aId, CallbackAsyncComplete aCallback) => BeginAction("SeekId", aCallback, aId);
+        public void EndSeekId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSeekSecondAbsolute(uint aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondAbsolute", aCallback, aValue);
+        public void EndSeekSecondAbsolute(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSeekSecondRelative(int aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondRelative", aCallback, aValue);
+        public void EndSeekSecondRelative(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSetRepeat(bool aValue, CallbackAsyncComplete aCallback) => BeginAction("SetRepeat", aCallback, aValue);
+        public void EndSetRepeat(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSetShuffle(bool aValue, CallbackAsyncComplete aCallback) => BeginAction("SetShuffle", aCallback, aValue);
+        public void EndSetShuffle(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        /// <summary>
+        /// Inserts after the track with the given id (0 for the start of the list) and answers
+        /// with the new track's id. The metadata is a serialized media datum.
+        /// </summary>
+        public void BeginInsert(uint aAfterId, string aUri, string aMetadata, CallbackAsyncComplete aCallback) => BeginAction("Insert", aCallback, aAfterId, aUri, aMetadata);
+        public uint EndInsert(IntPtr aAsyncHandle) => (uint)EndAction(aAsyncHandle)[0];
+        public void BeginDeleteId(uint aId, CallbackAsyncComplete aCallback) => BeginAction("DeleteId", aCallback, aId);
+        public void EndDeleteId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginDeleteAll(CallbackAsyncComplete aCallback) => BeginAction("DeleteAll", aCallback);
+        public void EndDeleteAll(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        /// <summary>
+        /// Answers with a JSON array of the tracks' Id, Uri and Metadata (a serialized media datum).
+        /// </summary>
+        public void BeginReadList(string aIds, CallbackAsyncComplete aCallback) => BeginAction("ReadList", aCallback, aIds);
+        public string EndReadList(IntPtr aAsyncHandle) => (string)EndAction(aAsyncHandle)[0];
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the maker's UPnP control point library (CyreTro.Net.ControlPoint.Proxies): the
+// proxy of the av.cyretro.org Radio version 1 service, own code written from its callers in 020. See the README's
+// "Stand-ins".
+using System;
+
+namespace CyreTro.Net.ControlPoint.Proxies
+{
+    public class CpProxyAvCyretroOrgRadio1 : CpProxy
+    {
+        public CpProxyAvCyretroOrgRadio1(ICpDevice aDevice) : base(aDevice) { }
+
+        public void SetPropertyTransportStateChanged(Action aChanged) => SetPropertyChanged("TransportState", aChanged);
+        public string PropertyTransportState() => Property<string>("TransportState");
+        public void SetPropertyIdChanged(Action aChanged) => SetPropertyChanged("Id", aChanged);
+        public uint PropertyId() => Property<uint>("Id");
+        /// <summary>
+        /// The ids of the presets, separated by spaces.
+        /// </summary>
+        public void SetPropertyIdArrayChanged(Action aChanged) => SetPropertyChanged("IdArray", aChanged);
+        public string PropertyIdArray() => Property<string>("IdArray");
+
+        public void BeginPlay(CallbackAsyncComplete aCallback) => BeginAction("Play", aCallback);
+        public void EndPlay(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginPause(CallbackAsyncComplete aCallback) => BeginAction("Pause", aCallback);
+        public void EndPause(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginStop(CallbackAsyncComplete aCallback) => BeginAction("Stop", aCallback);
+        public void EndStop(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSeekSecondAbsolute(uint aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondAbsolute", aCallback, aValue);
+        public void EndSeekSecondAbsolute(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSeekSecondRelative(int aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondRelative", aCallback, aValue);
+        public void EndSeekSecondRelative(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSetId(uint aId, string aUri, CallbackAsyncComplete aCallback) => BeginAction("SetId", aCallback, aId, aUri);
+        public void EndSetId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        /// <summary>
+        /// Answers with a JSON array of the presets' Id, Uri and Metadata (a serialized media datum).
+        /// </summary>
+        public void BeginReadList(string aIds, CallbackAsyncComplete aCallback) => BeginAction("ReadList", aCallback, aIds);
+        public string EndReadList(IntPtr aAsyncHandle) => (string)EndAction(aAsyncHandle)[0];
+    }
+}
