@@ -41,7 +41,7 @@ namespace Kazoo.Tests
 
                 Assert.True(done.Wait(10000));
                 Assert.True(result.Succeeded, result.Error?.ToString());
-                var posted = Assert.Single(host.Service<TicketService>().Tickets);
+                var posted = Assert.Single(host.Service<Ticketing>().Tickets);
                 Assert.Equal(posted.Id, result.TicketId);
                 Assert.Equal("No sound", (string)posted.Details["Comments"]);
                 Assert.Equal("app log text", posted.Attachments["app"]);

@@ -12,7 +12,7 @@ namespace WebServices
     /// POST ticket-requests takes a ticket as multipart form data (field "ticket": its details as JSON;
     /// each file: an attachment), stores it and answers <c>{"Id","Title"}</c>, the title being its product and type.
     /// </summary>
-    public sealed class TicketService : IWebService
+    public sealed class Ticketing : IWebService
     {
         public string Prefix => "tickets";
 

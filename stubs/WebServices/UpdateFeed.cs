@@ -13,9 +13,9 @@ namespace WebServices
     /// Serves each application's release list (seeded from Data/updates.json) at
     /// applications/{app}/updates.json, and each listed release's installer at applications/{app}/{version}.
     /// </summary>
-    public sealed class UpdateFeedService : IWebService
+    public sealed class UpdateFeed : IWebService
     {
-        public UpdateFeedService(WebServicesData aData)
+        public UpdateFeed(WebServicesData aData)
         {
             Feeds = JsonNode.Parse(aData.ReadText("updates.json")).AsObject();
         }
