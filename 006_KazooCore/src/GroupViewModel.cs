@@ -279,7 +279,7 @@ namespace Kazoo.Core
             });
             iStandbyWatcher = aNewRoomInstance.Standby.CreateWatcher(standby =>
             {
-                IsStandby = standby == EStandby.eOn;
+                IsStandby = standby == EStandby.eAllInStandby;
                 RaisePropertyChanged(() => IsStandby);
             });
         }

@@ -239,7 +239,7 @@ namespace Kazoo.Core
                                                     .Switch()
                                                     .Subscribe(standby =>
                                                     {
-                                                        iRoomStatus.IsStandby = standby == EStandby.EStandbyOn;
+                                                        iRoomStatus.IsStandby = standby == EStandby.eAllInStandby;
                                                         RaisePropertyChanged(() => RoomStatus);
                                                     }));
 

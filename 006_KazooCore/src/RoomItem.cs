@@ -35,7 +35,7 @@ namespace Kazoo.Core
             Room = aRoom;
             // IsSelected is true only while the model's current room is this same room object.
             iDisposable.Add(aModel.Room.CreateWatcher(room => IsSelected = (aRoom == room.Room)));
-            iDisposable.Add(aRoom.Standby.CreateWatcher(standby => IsStandby = (standby == EStandby.kStandbyOn)));
+            iDisposable.Add(aRoom.Standby.CreateWatcher(standby => IsStandby = (standby == EStandby.eAllInStandby)));
 
             var zoneSenderObservable = aRoom.ZoneSender.ToObservable();
             // Runs each time this room's listener list changes. The old listener view-models are
@@ -227,7 +227,7 @@ namespace Kazoo.Core
                     value => {
                         // IsStandby is assigned before the evaluation, because the evaluation
                         // reads it.
-                        IsStandby = value == EStandby.kStandbyOn;
+                        IsStandby = value == EStandby.eAllInStandby;
                         evaluateIsDisconnected();
                     }));
                 this.roomController = listener.CreateController();

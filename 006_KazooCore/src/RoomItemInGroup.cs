@@ -49,7 +49,7 @@ namespace Kazoo.Core
             {
                 // IsStandby is an auto-property with no notification of its own, so the change is
                 // raised here.
-                IsStandby = standby == EStandby.kStandbyOn;
+                IsStandby = standby == EStandby.eAllInStandby;
                 this.RaisePropertyChanged("IsStandby");
             });
             iInfo = aRoom.CreateInfoController();

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using CyreTro.Net.ControlPoint;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 namespace CyreTro.Os
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using meldaTo = CyreTro.Log;
 using CyreTro.Net.ControlPoint;
 using CyreTro.Net.ControlPoint.Proxies;
 using CyreTro.Os.App;
