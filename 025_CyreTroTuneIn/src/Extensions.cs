@@ -106,7 +106,7 @@ namespace CyreTro.TuneIn
         /// Copies each child into a new Body; Children and Key are not carried over, and Client is
         /// copied without calling Deserialize.
         /// </summary>
-        public static ISnapshot<IBody> ChildToBody(IEnumerable<IChild> children)
+        public static ISnapshot<IBody> ChildToBody(this IEnumerable<IChild> children)
         {
             List<IBody> retlist = new List<IBody>();
 

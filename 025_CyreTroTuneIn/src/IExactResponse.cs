@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace CyreTro.TuneIn
 {
-    using MediaEndpoint.Support;
+    using CyreTro.MediaEndpoint.Support;
 
     /// <summary>
     /// Response envelope whose body is typed to the element type T.

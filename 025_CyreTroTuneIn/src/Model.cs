@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace CyreTro.TuneIn
 {
-    using MediaEndpoint.Support;
+    using CyreTro.MediaEndpoint.Support;
 
     /// <summary>
     /// Response envelope whose body holds programme entries.

@@ -46,14 +46,14 @@ namespace CyreTro.TuneIn
 
 		public Task<ISnapshot<IBody>> BrowseIntoBody(string uri, CancellationToken cancellationToken) =>
 			this.GetSnapshot<Body, IBody>(
-				() => RestRequest.Get().WithUrl(uri.Remove(0, iOptions.BaseUri.Length)),
+				() => RestRequest.Get().WithUrl(RelativeUrl(uri)),
 				aItem => (IBody)aItem,
 				null,
 				cancellationToken);
 
 		public Task<ISnapshot<IChild>> BrowseIntoChild(string uri, CancellationToken cancellationToken) =>
 			this.GetSnapshot<Child, IChild>(
-				() => RestRequest.Get().WithUrl(uri.Remove(0, iOptions.BaseUri.Length)),
+				() => RestRequest.Get().WithUrl(RelativeUrl(uri)),
 				aItem => (IChild)aItem,
 				null,
 				cancellationToken);
@@ -373,7 +373,7 @@ namespace CyreTro.TuneIn
 						{
 							Text = "Trending on TuneIn",
 							Key = kHomePopular,
-							Link = "http://opml.radiotime.com/Browse.ashx?c=popular",
+							Link = iOptions.BaseUri.TrimEnd('/') + "/Browse.ashx?c=popular",
 							Type = "outline"
 						});
 						// Deserialize runs on every entry, including the appended one, so the
@@ -424,9 +424,7 @@ namespace CyreTro.TuneIn
 			string aLink,
 			string aKey)
 		{
-			// The link is expected to start with iOptions.BaseUri. Remove strips that many leading
-			// characters to get a relative URL, and a link shorter than BaseUri throws here.
-			var urlLink = aLink.Remove(0, iOptions.BaseUri.Length);
+			var urlLink = RelativeUrl(aLink);
 			var request = RestRequest.Get().WithUrl(urlLink);
 
 			return
@@ -453,6 +451,16 @@ namespace CyreTro.TuneIn
 					}, aCancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
 		}
 
+
+		/// <summary>
+		/// A link from the service, relative to BaseUri. The service's links may be http while
+		/// BaseUri is https, so only the path after BaseUri's path is kept.
+		/// </summary>
+		string RelativeUrl(string aLink)
+		{
+			var basePath = new Uri(iOptions.BaseUri).AbsolutePath.TrimEnd('/');
+			return new Uri(aLink).PathAndQuery.Substring(basePath.Length).TrimStart('/');
+		}
 
 		/// <summary>
 		/// The linked source ties each request to both this client's lifetime and the caller's

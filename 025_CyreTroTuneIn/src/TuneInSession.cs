@@ -105,7 +105,8 @@ namespace CyreTro.TuneIn
                     // A pair with no '=' gives a one-element array, so param[1] throws
                     // IndexOutOfRangeException.
                     var param = urlParam.Split(new char[] { '=' });
-                    request.AddQueryString(param[0], param[1]);
+                    // The link's values are already escaped, and the REST layer escapes them again.
+                    request.AddQueryString(param[0], Uri.UnescapeDataString(param[1]));
                 }
             }
 

@@ -17,7 +17,8 @@ namespace CyreTro.Os.App.HttpClients
 
         public HttpMessageHandler Create()
         {
-            var handler = new HttpClientHandler();
+            // Unpacks replies to clients that ask for gzip or deflate (e.g. the TuneIn session).
+            var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
             if (iProxy != null)
             {
                 handler.Proxy = iProxy;
