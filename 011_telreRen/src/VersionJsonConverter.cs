@@ -11,7 +11,9 @@ namespace telreRen
     {
         public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
         {
-            serializer.Serialize(writer, value);
+            // Written as its parts, the form ReadJson reads (the serializer alone writes "2.0").
+            var version = (Version)value;
+            serializer.Serialize(writer, new Dictionary<String, Int32> { { "Major", version.Major }, { "Minor", version.Minor }, { "Build", version.Build }, { "Revision", version.Revision } });
         }
         /// <summary>
         /// Major must be present; a missing key throws. Minor, Build and Revision default to 0 when

@@ -15,7 +15,7 @@ namespace CyreTro.Xen
         Task<IFile> CreateFileAsync(string aName, EFileSystemCollisionOption aOption, CancellationToken aCancellationToken = default(CancellationToken));
         Task<IFolder> GetFolderAsync(string aName, CancellationToken aCancellationToken = default(CancellationToken));
         Task<IFile> GetFileAsync(string aName, CancellationToken aCancellationToken = default(CancellationToken));
-        Task<IList<IFile>> GetFilesAsync(CancellationToken aCancellationToken = default(CancellationToken));
+        Task<IEnumerable<IFile>> GetFilesAsync(CancellationToken aCancellationToken = default(CancellationToken));
         Task<EFileSystemPresence> CheckExistsAsync(string aName, CancellationToken aCancellationToken = default(CancellationToken));
     }
 }

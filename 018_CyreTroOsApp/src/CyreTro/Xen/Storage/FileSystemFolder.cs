@@ -98,9 +98,9 @@ namespace CyreTro.Xen.Storage
             }, aCancellationToken);
         }
 
-        public Task<IList<IFile>> GetFilesAsync(CancellationToken aCancellationToken = default(CancellationToken))
+        public Task<IEnumerable<IFile>> GetFilesAsync(CancellationToken aCancellationToken = default(CancellationToken))
         {
-            return Task.Run<IList<IFile>>(() => Directory.GetFiles(iPath).Select(f => (IFile)new FileSystemFile(f)).ToList(), aCancellationToken);
+            return Task.Run<IEnumerable<IFile>>(() => Directory.GetFiles(iPath).Select(f => (IFile)new FileSystemFile(f)).ToList(), aCancellationToken);
         }
 
         public Task<EFileSystemPresence> CheckExistsAsync(string aName, CancellationToken aCancellationToken = default(CancellationToken))
