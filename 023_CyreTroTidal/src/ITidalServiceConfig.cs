@@ -81,7 +81,7 @@ namespace CyreTro.Tidal
         string ArtistName { get; }
 
         // Artwork
-        string ArtworkUri(EArtworkResolution aResolution);
+        string ArtworkUri(EArtworkResolution aResolution = EArtworkResolution.High);
         string ArtworkUri(uint aWidth, uint aHeight);
 
         // Favourites
@@ -116,7 +116,7 @@ namespace CyreTro.Tidal
         string PriceCode { get; }
 
         string Cover { get; }
-        string ArtworkUri(EArtworkResolution aArtworkResolution);
+        string ArtworkUri(EArtworkResolution aArtworkResolution = EArtworkResolution.High);
         string ArtworkUri(uint aWidth, uint aHeight);
         string ArtistName { get; }
         uint ArtistId { get; }
@@ -136,7 +136,7 @@ namespace CyreTro.Tidal
         /// Tells callers whether ArtworkUri can be expected to yield an image for this artist.
         /// </summary>
         bool HasArtwork { get; }
-        string ArtworkUri(EArtworkResolution aResolution);
+        string ArtworkUri(EArtworkResolution aResolution = EArtworkResolution.High);
         string ArtworkUri(uint aWidth, uint aHeight);
         IEnumerable<IArtwork> AdditionalArtwork { get; }
 

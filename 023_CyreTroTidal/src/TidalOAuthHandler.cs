@@ -265,7 +265,7 @@ namespace CyreTro.Tidal
         {
             Func<JObject, OAuthToken> jsonDeserialiser = json =>
             {
-                if (IsErrorResponse(json))
+                if (json.IsErrorResponse())
                 {
                     string error = json.Value<string>("error");
                     string description = json.Value<string>("error_description");
@@ -285,7 +285,7 @@ namespace CyreTro.Tidal
         {
             Func<JObject, ILimitedInputFlowResponse> jsonDeserialiser = json =>
             {
-                if (IsErrorResponse(json))
+                if (json.IsErrorResponse())
                 {
                     string error = json.Value<string>("error");
                     string description = json.Value<string>("error_description");
@@ -308,7 +308,7 @@ namespace CyreTro.Tidal
         {
             Func<JObject, (EPollingInstruction, OAuthToken)> jsonDeserialiser = json =>
             {
-                if (IsErrorResponse(json))
+                if (json.IsErrorResponse())
                 {
                     string error = json.Value<string>("error");
                     string description = json.Value<string>("error_description");
@@ -317,18 +317,18 @@ namespace CyreTro.Tidal
                     // yet; slow_down asks for a longer wait between polls. Any other error ends
                     // the flow.
                     if (error == "authorization_pending")
-                        return (EPollingInstruction.Continue, null);
+                        return (EPollingInstruction.PollAgain, null);
                     else if (error == "slow_down")
                         return (EPollingInstruction.SlowDown, null);
                     else
-                        return (EPollingInstruction.Fail, null);
+                        return (EPollingInstruction.Failed, null);
                 }
 
                 string accessToken = json.Value<string>("access_token");
                 string refreshToken = json.Value<string>("refresh_token");
                 uint expiresIn = json.Value<uint>("expires_in");
 
-                return (EPollingInstruction.Success, new OAuthToken(accessToken, expiresIn, refreshToken));
+                return (EPollingInstruction.Complete, new OAuthToken(accessToken, expiresIn, refreshToken));
             };
 
             return ParseResponse(response, jsonDeserialiser);
@@ -338,7 +338,7 @@ namespace CyreTro.Tidal
         {
             Func<JObject, string> jsonDeserialiser = json =>
             {
-                if (IsErrorResponse(json))
+                if (json.IsErrorResponse())
                 {
                     string error = json.Value<string>("error");
                     string description = json.Value<string>("error_description");
@@ -355,7 +355,7 @@ namespace CyreTro.Tidal
         {
             Func<JObject, string> jsonDeserialiser = json =>
             {
-                if (IsErrorResponse(json))
+                if (json.IsErrorResponse())
                 {
                     string error = json.Value<string>("error");
                     string description = json.Value<string>("error_description");

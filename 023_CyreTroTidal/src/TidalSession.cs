@@ -128,7 +128,7 @@ namespace CyreTro.Tidal
         {
             // Existing copies are removed first so repeated calls, including the retry, never send
             // duplicate session values.
-            var sessionParmsToReplace = new List<string> { "sessionId", "countryCode", "token" };
+            var sessionParmsToReplace = new List<string> { "sessionId", "countryCode", "token", "Authorization" };
 
             foreach (var parm in sessionParmsToReplace)
             {

@@ -61,7 +61,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
             // The first load is forced at construction. It can only fetch when the client is
             // already authenticated; otherwise every list stays empty.
-            RefreshFavourites(forced: true);
+            RefreshFavourites(forcedRefresh: true);
         }
 
         public override bool CanFavourite(IMediaDatum datum)

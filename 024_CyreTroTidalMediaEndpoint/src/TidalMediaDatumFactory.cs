@@ -76,7 +76,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 // this uri is only used as a playlist descriminator; must be unique
                 datum.Add(tagManager.Audio.Uri, CreateUri(track.Id, tokenId));
             }
-            datum.Add(tagManager.Audio.Artwork, new MediaValue(new[] { track.ArtworkUri(), track.ArtworkUri(EArtworkResolution.eMedium), track.ArtworkUri(EArtworkResolution.eSmall) }));
+            datum.Add(tagManager.Audio.Artwork, new MediaValue(new[] { track.ArtworkUri(), track.ArtworkUri(EArtworkResolution.Medium), track.ArtworkUri(EArtworkResolution.Low) }));
             datum.Add(tagManager.Audio.Duration, track.Duration.ToString());
             datum.Add(tagManager.Audio.Description, track.Description);
 
@@ -186,7 +186,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             datum.Add(tagManager.Audio.Type, albumType);
             datum.Add(tagManager.Audio.AlbumTitle, album.Title);
             datum.Add(tagManager.Audio.AlbumArtistName, album.ArtistName);
-            datum.Add(tagManager.Container.Artwork, new MediaValue(new[] { album.ArtworkUri(), album.ArtworkUri(EArtworkResolution.eMedium), album.ArtworkUri(EArtworkResolution.eSmall) }));
+            datum.Add(tagManager.Container.Artwork, new MediaValue(new[] { album.ArtworkUri(), album.ArtworkUri(EArtworkResolution.Medium), album.ArtworkUri(EArtworkResolution.Low) }));
             datum.Add(tagManager.Audio.Weight, HighestSoundQuality);
             if (album.FavouritedAt != null)
             {
@@ -215,7 +215,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             datum.Add(tagManager.Audio.Artist, artist.Name);
             if (artist.HasArtwork)
             {
-                var values = new MediaValue(new[] { artist.ArtworkUri(), artist.ArtworkUri(EArtworkResolution.eMedium), artist.ArtworkUri(EArtworkResolution.eSmall) });
+                var values = new MediaValue(new[] { artist.ArtworkUri(), artist.ArtworkUri(EArtworkResolution.Medium), artist.ArtworkUri(EArtworkResolution.Low) });
                 datum.Add(tagManager.Container.Artwork, values);
             }
             if (artist.FavouritedAt != null)
@@ -226,7 +226,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             var requestParams = new Dictionary<string, string>();
             // The artist pin requests the artist's albums filtered to plain albums, so the
             // response type is albums.
-            var pinApiRequest = requestFactory.GetArtistAlbums(artist.Id, EAlbumTypeFilter.eAlbum);
+            var pinApiRequest = requestFactory.GetArtistAlbums(artist.Id, EAlbumTypeFilter.ALBUMS);
             var encodedPath = PinHelpers.EncodeUrl(RestApi.BuildUrl(pinApiRequest));
             requestParams.Add("path", encodedPath);
             requestParams.Add("response", EPinResponseType.Albums.ToResponseTypeString());
@@ -257,7 +257,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 // Playlist artwork lists only medium and small sizes, unlike tracks, albums and
                 // artists, which also list the default size first.
-                datum.Add(tagManager.Container.Artwork, new MediaValue(new[] { playlist.ArtworkUri(EArtworkResolution.eMedium), playlist.ArtworkUri(EArtworkResolution.eSmall) }));
+                datum.Add(tagManager.Container.Artwork, new MediaValue(new[] { playlist.ArtworkUri(EArtworkResolution.Medium), playlist.ArtworkUri(EArtworkResolution.Low) }));
             }
             datum.Add(tagManager.Audio.Weight, HighestSoundQuality);
             if (playlist.FavouritedAt != null)
@@ -290,7 +290,7 @@ namespace CyreTro.Tidal.MediaEndpoint
         /// must parse as ETidalBrowseRoot, or Enum.Parse throws. Pin tags are added only when a
         /// branch below fills requestParams.
         /// </summary>
-        public IMediaDatum CreateContainer(IMediaDatum parentDatum, string pathKey, string pathValue, string title, string artwork, ITag[] tags)
+        public IMediaDatum CreateContainer(IMediaDatum parentDatum, string pathKey, string pathValue, string title, string artwork, params ITag[] tags)
         {
             var datum = browseTreeSupport.CreateContainer(parentDatum, pathKey, pathValue, tags);
             datum.Add(tagManager.Container.Title, title);
@@ -337,12 +337,12 @@ namespace CyreTro.Tidal.MediaEndpoint
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
                         var responseKey = EPinResponseType.Tracks;
-                        if (type == EDatumType.eContainer)
+                        if (type == EDatumType.Container)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
                             responseKey = EPinResponseType.Albums;
                         }
-                        else if (type == EDatumType.eAlbum)
+                        else if (type == EDatumType.Album)
                         {
                             // An album node breaks out of the switch before anything is added to
                             // requestParams, so it gets no pin.
@@ -362,16 +362,16 @@ namespace CyreTro.Tidal.MediaEndpoint
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
                         var responseKey = EPinResponseType.Tracks;
-                        if (type == EDatumType.eContainer)
+                        if (type == EDatumType.Container)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
                             responseKey = EPinResponseType.Albums;
                         }
-                        else if (type == EDatumType.eAlbum)
+                        else if (type == EDatumType.Album)
                         {
                             break;
                         }
-                        else if (type == EDatumType.eArtist)
+                        else if (type == EDatumType.Artist)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootArtists(root, level1);
                             responseKey = EPinResponseType.Albums;
@@ -390,12 +390,12 @@ namespace CyreTro.Tidal.MediaEndpoint
                         var type = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinApiRequest = requestFactory.GetBrowseRootTracks(root, level1);
                         var responseKey = EPinResponseType.Tracks;
-                        if (type == EDatumType.eContainer)
+                        if (type == EDatumType.Container)
                         {
                             pinApiRequest = requestFactory.GetBrowseRootAlbums(root, level1);
                             responseKey = EPinResponseType.Albums;
                         }
-                        else if (type == EDatumType.eAlbum)
+                        else if (type == EDatumType.Album)
                         {
                             break;
                         }
@@ -411,16 +411,16 @@ namespace CyreTro.Tidal.MediaEndpoint
                     var favouritesType = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                     var favouritesPinApiRequest = requestFactory.GetFavouriteTracks(userIdFunc());
                     var favouritesResponseKey = EPinResponseType.Tracks;
-                    if (favouritesType == EDatumType.eContainer)
+                    if (favouritesType == EDatumType.Container)
                     {
                         favouritesPinApiRequest = requestFactory.GetFavouriteAlbums(userIdFunc());
                         favouritesResponseKey = EPinResponseType.Albums;
                     }
-                    else if (favouritesType == EDatumType.eAlbum)
+                    else if (favouritesType == EDatumType.Album)
                     {
                         break;
                     }
-                    else if (favouritesType == EDatumType.eArtist)
+                    else if (favouritesType == EDatumType.Artist)
                     {
                         favouritesPinApiRequest = requestFactory.GetFavouriteArtists(userIdFunc());
                         favouritesResponseKey = EPinResponseType.Albums;

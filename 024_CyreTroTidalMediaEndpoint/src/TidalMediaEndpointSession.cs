@@ -107,7 +107,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             var token = iCancellationTokenSource.Token;
             var datumType = iFactory.Support.GetDatumType(aDatum);
 
-            if (datumType == EDatumType.Tidal) {
+            if (datumType == EDatumType.Container) {
                 var root = iFactory.Support.Search(aDatum, kRoot);
                 Do.Assert(root != null);
 
@@ -151,7 +151,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 var artistTags = new[] { iTagManager.Audio.Artist };
                 // The key id must parse as a uint. If it doesn't, the throw happens inside
                 // aSnapshotFn and is reported as an error.
-                CreateSortedSnapshot(() => iClient.GetArtistAlbums(uint.Parse(iFactory.Support.GetKeyId(aDatum)), EAlbumTypeFilter.None, token),
+                CreateSortedSnapshot(() => iClient.GetArtistAlbums(uint.Parse(iFactory.Support.GetKeyId(aDatum)), EAlbumTypeFilter.ALL, token),
                     aAlbum => iFactory.CreateAlbum(aDatum, aAlbum, iFactory.Support.GetKeyId(aDatum)),
                     new ArtistAlbumComparer(iTagManager),
                     artistTags,
@@ -648,7 +648,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
         private string GetArtworkUri(IBrowseRoot aRoot)
         {
-            var artwork = aRoot.ArtworkUri(EArtworkResolution.Small);
+            var artwork = aRoot.ArtworkUri(EArtworkResolution.Low);
             return artwork;
         }
 

@@ -94,7 +94,7 @@ namespace CyreTro.Tidal.MediaEndpoint
         private Task<TidalCredentials> GetUserInformation(string accessToken, CancellationToken cancellationToken)
         {
             var request = RestRequest.Get()
-                .WithUrl("/v1/sessions")
+                .WithUrl("sessions")
                 .AddHeader("Authorization", string.Format("Bearer {0}", accessToken));
 
             // The raw response is needed because the body stream is read here and disposed once
@@ -112,7 +112,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
                     // The session response does not carry the token, so the token used for the
                     // request is copied onto the credentials.
-                    credentials.TokenType = ETidalCredentialType.oauth;
+                    credentials.TokenType = ETidalCredentialType.OAuthToken;
                     credentials.AccessToken = accessToken;
 
                     return credentials;
@@ -132,7 +132,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             Do.Assert(tidalCredentials != null);
 
             var request = RestRequest.Post()
-                .WithUrl("/v1/logout")
+                .WithUrl("logout")
                 .AddHeader("Authorization", string.Format("Bearer {0}", tidalCredentials.AccessToken));
 
             var authTask = restApi.Execute(request, cancellationToken, true);
