@@ -56,6 +56,21 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void BrowserLoginCodeIsRedeemedWithItsVerifier()
+        {
+            var loginUrl = new Uri(iHandler.GetLoginUrl());
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                // The browser's part: the login page of the stand-in signs the account in and redirects.
+                var redirect = browser.GetAsync(iHost.UriOf("tidal") + "authorize" + loginUrl.Query).Result.Headers.Location;
+
+                Assert.True(iHandler.TryParseRedirectUrl(redirect, out var code));
+                var token = iHandler.GetInitialToken(code, CancellationToken.None).Result;
+                Assert.Equal("listener@example.com", iHandler.GetUsernameForToken(token.AccessToken, CancellationToken.None).Result);
+            }
+        }
+
+        [Fact]
         public void BrowseFeaturedThenAnAlbumsTracks()
         {
             SignIn();
