@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using CyreTro.Os.App;
 using CyreTro.MediaEndpoint.Support;
 using System.Reactive.Linq;
-using meldaTo = CyreTro.Net.Core.Log;
+using meldaTo;
 using ohMediaEndpoint = CyreTro.MediaEndpoint;
 
 namespace CyreTro.LorvoNor.MediaEndpoint
