@@ -68,8 +68,7 @@ namespace Ralvivel.Objects {
         public IReadOnlyList<INetwork> Networks { get; }
 
         /// <summary>
-        /// Returns null for a null token. Place and language are parsed with a null id, so those
-        /// nested objects carry no item id of their own.
+        /// Returns null for a null token. Place and language read their ids from their own JSON.
         /// </summary>
         public static IRadio FromJson(Id id, JToken json) {
             if (json == null) {
@@ -106,8 +105,8 @@ namespace Ralvivel.Objects {
             return new Radio(
                 id, json.Value<string>(Fields.Title), json.Value<string>(Fields.Url), json.Value<string>(Fields.Slogan),
                 json.Value<string>(Fields.Description), json.ParseArrayOf(Fields.Images, Image.FromJson),
-                json.ParseArrayOf(Fields.Actions, Action.FromJson), Ralvivel.Objects.Place.FromJson(null, json[Fields.Place]),
-                Ralvivel.Objects.Language.FromJson(null, json[Fields.Language]), json.ParseArrayOf(Fields.Streams, Stream.FromJson), networks);
+                json.ParseArrayOf(Fields.Actions, Action.FromJson), Ralvivel.Objects.Place.FromJson(Id.FromJson(json[Fields.Place]), json[Fields.Place]),
+                Ralvivel.Objects.Language.FromJson(Id.FromJson(json[Fields.Language]), json[Fields.Language]), json.ParseArrayOf(Fields.Streams, Stream.FromJson), networks);
         }
     }
 }

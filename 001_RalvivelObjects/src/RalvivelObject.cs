@@ -30,8 +30,7 @@ namespace Ralvivel.Objects
         #region Concrete Types To/From
         /// <summary>
         /// Maps each object type to the parser for it. LoadFromJson indexes this table directly, so
-        /// every type that Id can produce must have an entry or parsing throws. Action has none
-        /// here.
+        /// every type that Id can produce must have an entry or parsing throws.
         /// </summary>
         internal static readonly IReadOnlyDictionary<ERalvivelObjectType, Func<Id, JToken, IRalvivelObject>> kConcreteItemParsers =
             new Dictionary<ERalvivelObjectType, Func<Id, JToken, IRalvivelObject>>
@@ -53,6 +52,7 @@ namespace Ralvivel.Objects
                 { ERalvivelObjectType.Language, Language.FromJson },
                 { ERalvivelObjectType.Place, Place.FromJson },
                 { ERalvivelObjectType.Network, Network.FromJson },
+                { ERalvivelObjectType.Action, (id, json) => Action.FromJson(json) },
                 { ERalvivelObjectType.Unknown, (id, json) => (IRalvivelObject) null }
             };
         #endregion

@@ -30,7 +30,7 @@ namespace Ralvivel.Objects
         {
             if(json == null) { return null; }
             
-            Id     id     = Id.FromJson(json);
+            RalvivelObject.Id id = RalvivelObject.Id.FromJson(json);
             string surl   = json.Value<string>(Fields.Url);
 
             return new Stream(id.ItemId, surl);

@@ -11,6 +11,10 @@ namespace Ralvivel.MediaEndpoint
         /// <summary>
         /// Implicitly 1, the first bit.
         /// </summary>
-        DisableContainerPins
+        DisableContainerPins,
+        /// <summary>
+        /// Asked for by the radio service. The endpoint writes no float values, so it changes nothing here.
+        /// </summary>
+        EmitNaNForFloatSerialisation
     }
 }

@@ -8,6 +8,7 @@ using Ralvivel.Objects;
 
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
+using Action = System.Action;
 
 namespace Ralvivel.MediaEndpoint
 {
@@ -94,11 +95,10 @@ namespace Ralvivel.MediaEndpoint
             var availableItems = (uint)AvailablePageNumbers.Count * RalvivelPageSize;
             itemCountToRequest = Math.Min(itemCountToRequest, availableItems);
 
-            // Takes the original count, not the capped one, so the held entries may supply more
-            // items than the cap allows.
+            // Takes the capped count, so the held entries never supply more items than the cap.
             resultingItems.AddRange(collection.Entries
                 .Skip((int)startingIndex)
-                .Take((int)count)
+                .Take((int)itemCountToRequest)
                 .Select((x, i) =>
                 {
                     var itemIndex = i + startingIndex;
@@ -106,8 +106,6 @@ namespace Ralvivel.MediaEndpoint
                 }));
 
             var actualStartIndex = startingIndex + (uint)resultingItems.Count;
-            // If the held entries exceed the capped count this subtraction wraps around as an
-            // unsigned value.
             var remainingCount = itemCountToRequest - (uint)resultingItems.Count;
             var usedNumberOfCachedItems = resultingItems.Count;
             var usedCachedItems = usedNumberOfCachedItems > 0;

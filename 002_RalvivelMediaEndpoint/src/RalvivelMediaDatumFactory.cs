@@ -5,7 +5,6 @@ using System.Text;
 using Ralvivel.Objects;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
-using CyreTro.Os.App.Extensions;
 using CyreTro.Os.App.Pins;
 using CyreTro.Os.App.Support.Extensions;
 
@@ -67,7 +66,7 @@ namespace Ralvivel.MediaEndpoint
                     return CreateContainerFromGenericItem(obj.AsFilter());
                 case ERalvivelObjectType.Language:
                     return CreateContainerFromGenericItem(obj.AsLanguage());
-                case ERalvivelObjectType.Location:
+                case ERalvivelObjectType.Place:
                     return CreateContainerFromGenericItem(obj.AsPlace());
                 default:
                     return CreateUnknownContainer(obj);
@@ -76,7 +75,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateContainerFromGenericItem(IGenericContainerItem item)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: item.ServiceId, browseId: item.ItemId, titleTags: new[] { this.tagManager.Container.Title });
+            var bm = this.browseTreeSupport.CreateContainer(parentContainer: null, pathKey: item.ServiceId, pathValue: item.ItemId, type: new[] { this.tagManager.Container.Title });
             bm.Add(this.tagManager.Container.Title, item.Title);
             bm.Add(this.tagManager.Browse.Link, item.Url);
 
@@ -85,7 +84,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateContainerFromListing(IListing listing)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: listing.ServiceId, browseId: listing.ItemId, titleTags: new[] { this.tagManager.Container.Title });
+            var bm = this.browseTreeSupport.CreateContainer(parentContainer: null, pathKey: listing.ServiceId, pathValue: listing.ItemId, type: new[] { this.tagManager.Container.Title });
             bm.Add(this.tagManager.Container.Title, listing.Title);
             bm.AddImageUrls(this.tagManager.Container.Artwork, listing.Images, kMinArtworkSizeCutoff);
             bm.Add(this.tagManager.Browse.Link, listing.Url);
@@ -102,7 +101,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateContainerFromDirectory(IDirectory directory)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: directory.ServiceId, browseId: directory.ItemId, titleTags: new[] { this.tagManager.Container.Title });
+            var bm = this.browseTreeSupport.CreateContainer(parentContainer: null, pathKey: directory.ServiceId, pathValue: directory.ItemId, type: new[] { this.tagManager.Container.Title });
             bm.Add(this.tagManager.Container.Title, directory.Title);
             bm.AddImageUrls(this.tagManager.Container.Artwork, directory.Images, kMinArtworkSizeCutoff);
             bm.Add(this.tagManager.Browse.Link, directory.Url);
@@ -119,7 +118,7 @@ namespace Ralvivel.MediaEndpoint
         {
             // A programme becomes a mix. Its play URI wraps the programme URL, so it can be played
             // as a whole rather than only browsed.
-            var bm = this.browseTreeSupport.CreateMix(parent: null, mixId: program.ItemId);
+            var bm = this.browseTreeSupport.CreateMix(parentContainer: null, leafId: program.ItemId);
             bm.Add(this.tagManager.Container.Title, program.Title);
             bm.AddImageUrls(this.tagManager.Container.Artwork, program.Images, kMinArtworkSizeCutoff);
             bm.AddFavouritingInformation(this.tagManager, program.Actions);
@@ -128,7 +127,7 @@ namespace Ralvivel.MediaEndpoint
 
             if(!string.IsNullOrEmpty(program.Url))
             {
-                bm.AddPinInformation(this.tagManager, EPinType.Mix, serviceId: program.ServiceId, url: program.Url, deviceId: this.deviceId);
+                bm.AddPinInformation(this.tagManager, EPinType.Mix, pinMode: program.ServiceId, itemUrl: program.Url, deviceId: this.deviceId);
             }
 
             return bm;
@@ -136,7 +135,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateUnknownContainer(IRalvivelObject obj)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: obj.ServiceId, browseId: obj.ItemId, titleTags: new[] { this.tagManager.Container.Title });
+            var bm = this.browseTreeSupport.CreateContainer(parentContainer: null, pathKey: obj.ServiceId, pathValue: obj.ItemId, type: new[] { this.tagManager.Container.Title });
             // With no title available, the label is built from the identifying fields. For
             // example, service "s", type Artist and id "42" give "s-Artist-42".
             bm.Add(this.tagManager.Container.Title, string.Join("-", obj.ServiceId, obj.Type, obj.ItemId));
@@ -145,7 +144,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateTrack(ITrack track, int index)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: track.ServiceId, browseId: track.ItemId);
+            var bm = this.browseTreeSupport.CreateTrack(parentContainer: null, leafId: track.ItemId);
             bm.Add(this.tagManager.Audio.Title, track.Title);
 
             if(!string.IsNullOrEmpty(track.Album?.Title))
@@ -189,7 +188,7 @@ namespace Ralvivel.MediaEndpoint
 
             if (!string.IsNullOrEmpty(track.Url))
             {
-                bm.AddPinInformation(this.tagManager, EPinType.Track, serviceId: track.ServiceId, url: track.Url, deviceId: this.deviceId);
+                bm.AddPinInformation(this.tagManager, EPinType.Track, pinMode: track.ServiceId, itemUrl: track.Url, deviceId: this.deviceId);
             }
 
             return bm;
@@ -197,7 +196,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateAlbum(IAlbum album)
         {
-            var bm = this.browseTreeSupport.CreateAlbum(parent: null, albumId: album.ItemId);
+            var bm = this.browseTreeSupport.CreateAlbum(parentContainer: null, leafId: album.ItemId);
             bm.Add(this.tagManager.Audio.AlbumTitle, album.Title);
 
             if(!string.IsNullOrEmpty(album.Artist?.Title))
@@ -205,9 +204,9 @@ namespace Ralvivel.MediaEndpoint
                 bm.Add(this.tagManager.Audio.Artist, album.Artist.Title);
             }
 
-            // A negative NumberOfTracks means the count is unknown, so the size of the track
+            // A zero NumberOfTracks means the count is unknown, so the size of the track
             // collection is used instead. If both are missing, zero results and no tag is added.
-            var numTracks = album.NumberOfTracks >= 0 ? album.NumberOfTracks : album.Tracks?.CollectionDetails?.Size ?? 0;
+            var numTracks = album.NumberOfTracks > 0 ? album.NumberOfTracks : album.Tracks?.CollectionDetails?.Size ?? 0;
             if(numTracks != 0)
             {
                 bm.Add(this.tagManager.Audio.Tracks, numTracks.ToString());
@@ -235,14 +234,14 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreatePlaylist(IPlaylist playlist)
         {
-            var bm = this.browseTreeSupport.CreatePlaylist(parent: null, playlistId: playlist.ItemId);
+            var bm = this.browseTreeSupport.CreatePlaylist(parentContainer: null, leafId: playlist.ItemId);
             bm.Add(this.tagManager.Playlist.Title, playlist.Title);
             // The title is stored under both playlist tags, so either can be read for it.
             bm.Add(this.tagManager.Playlist.PlaylistTitle, playlist.Title);
 
-            // This uses the same fallback as albums: a negative count means the track collection
-            // size is used, and zero adds no tag.
-            var numTracks = playlist.NumberOfTracks >= 0 ? playlist.NumberOfTracks : playlist?.Tracks?.CollectionDetails?.Size ?? 0;
+            // This uses the same fallback as albums: a zero count means the track collection
+            // size is used, and zero from both adds no tag.
+            var numTracks = playlist.NumberOfTracks > 0 ? playlist.NumberOfTracks : playlist?.Tracks?.CollectionDetails?.Size ?? 0;
             if(numTracks != 0)
             {
                 bm.Add(this.tagManager.Playlist.Tracks, numTracks.ToString());
@@ -252,11 +251,10 @@ namespace Ralvivel.MediaEndpoint
             bm.Add(this.tagManager.Browse.Link, playlist.Url);
             bm.AddFavouritingInformation(this.tagManager, playlist.Actions);
             bm.AddPlaylistManagementInformation(this.tagManager, playlist.Actions);
-            bm.AddPlaylistManagementInformation(this.tagManager, playlist.Actions);
 
             if (!string.IsNullOrEmpty(playlist.Url))
             {
-                bm.AddPinInformation(this.tagManager, EPinType.Playlist, serviceId: playlist.ServiceId, url: playlist.Url, deviceId: this.deviceId);
+                bm.AddPinInformation(this.tagManager, EPinType.Playlist, pinMode: playlist.ServiceId, itemUrl: playlist.Url, deviceId: this.deviceId);
             }
 
             return bm;
@@ -264,7 +262,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateArtist(IArtist artist)
         {
-            var bm = this.browseTreeSupport.CreateArtist(parent: null, artistId: artist.ItemId);
+            var bm = this.browseTreeSupport.CreateArtist(parentContainer: null, leafId: artist.ItemId);
             bm.Add(this.tagManager.Audio.Artist, artist.Title);
             bm.AddImageUrls(this.tagManager.Audio.Artwork, artist.Images, kMinArtworkSizeCutoff);
             bm.Add(this.tagManager.Browse.Link, artist.Url);
@@ -279,7 +277,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateGenre(IGenre genre)
         {
-            var bm = this.browseTreeSupport.CreateContainer(parent: null, serviceId: genre.ServiceId, browseId: genre.ItemId, titleTags: new[] { this.tagManager.Container.Title });
+            var bm = this.browseTreeSupport.CreateContainer(parentContainer: null, pathKey: genre.ServiceId, pathValue: genre.ItemId, type: new[] { this.tagManager.Container.Title });
             bm.Add(this.tagManager.Container.Title, genre.Title);
             bm.AddImageUrls(this.tagManager.Container.Artwork, genre.Images, kMinArtworkSizeCutoff);
             bm.Add(this.tagManager.Browse.Link, genre.Url);
@@ -295,7 +293,7 @@ namespace Ralvivel.MediaEndpoint
 
         public IMediaDatum CreateRadio(IRadio radio)
         {
-            var bm = this.browseTreeSupport.CreateRadioStation(parent: null, stationId: radio.ItemId);
+            var bm = this.browseTreeSupport.CreateRadioStation(parentContainer: null, leafId: radio.ItemId);
             bm.Add(this.tagManager.Container.Title, radio.Title);
 
             if(!string.IsNullOrEmpty(radio.Slogan))

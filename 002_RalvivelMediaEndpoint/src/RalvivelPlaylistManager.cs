@@ -68,7 +68,7 @@ namespace Ralvivel.MediaEndpoint
             var playlistUrl = $"{currentItemAddToUrl}?{kPlaylistIdKey}={playlist.Id}";
 
             var response = await client.MakePlaylistRequest(playlistUrl, cancellationTokenSource.Token);
-            var wasSuccess = response.Type == ERalvivelObjectType.Success;
+            var wasSuccess = response.Type == ERalvivelObjectType.Message;
 
             // notify on success
             if (wasSuccess)
@@ -110,14 +110,14 @@ namespace Ralvivel.MediaEndpoint
 
             // get the name field, and the create new playlist button
             var nameField = creationForm.FormFields?.SingleOrDefault(x => x.ParameterId == kNewPlaylistNameFieldKey);
-            var createNewButton = creationForm.FormButtons?.SingleOrDefault(x => x.Type == EFormButtonType.AddToPlaylist);
+            var createNewButton = creationForm.FormButtons?.SingleOrDefault(x => x.Type == EFormButtonType.Submit);
             Do.Assert(nameField != null, "Unable to find a suitable field for name");
             Do.Assert(createNewButton != null, "Unable to find suitable button to create playlist");
 
             // get the actual creation URL
             var creationUrl = createNewButton.Url + $"?{nameField.ParameterId}={Uri.EscapeDataString(newPlaylistName)}";
             var response = await client.MakePlaylistRequest(creationUrl, cancellationTokenSource.Token);
-            var wasSuccess = response.Type == ERalvivelObjectType.Success;
+            var wasSuccess = response.Type == ERalvivelObjectType.Message;
 
             // notify on success
             if (wasSuccess)
@@ -147,7 +147,7 @@ namespace Ralvivel.MediaEndpoint
 
             var response = await client.MakePlaylistRequest(deleteUrl, cancellationTokenSource.Token).ConfigureAwait(false);
             // Any non-null reply counts as success here, unlike add and create, which require a
-            // Success object.
+            // Message reply.
             var wasSuccess = response != null;
 
             // notify on success
@@ -206,7 +206,7 @@ namespace Ralvivel.MediaEndpoint
                 Do.Assert(availablePlaylistField.Options != null, $"'p' field found, but there were no options");
 
                 // also examine the form for the "AddTo" button
-                var addToButton = playlistForm.FormButtons?.SingleOrDefault(x => x.Type == EFormButtonType.AddToPlaylist);
+                var addToButton = playlistForm.FormButtons?.SingleOrDefault(x => x.Type == EFormButtonType.Submit);
 
                 // have the form, but no 'addTo' button, that's no good
                 Do.Assert(addToButton != null, "No 'add to' button found as part of form");

@@ -114,12 +114,12 @@ namespace StreamingService
                 // SingleOrDefault throws if more than one root item has the id "flow"; that error
                 // is caught and logged below.
                 var rawFlow          = contents.SingleOrDefault(x => x.ItemId == "flow");
-                var hasFlowItem      = (rawFlow != null && rawFlow.Type == ERalvivelObjectType.StaticItem);
+                var hasFlowItem      = (rawFlow != null && rawFlow.Type == ERalvivelObjectType.Program);
                 if (hasFlowItem && !token.IsCancellationRequested)
                 {
                     var flowItem        = rawFlow.AsProgram();
                     var rawExpandedFlow = await client.GetContainerContents(flowItem.Url, token);
-                    var hasExpendedFlow = (rawExpandedFlow != null && rawExpandedFlow.Type == ERalvivelObjectType.StaticItem);
+                    var hasExpendedFlow = (rawExpandedFlow != null && rawExpandedFlow.Type == ERalvivelObjectType.Program);
                     // If "flow" is missing or of another type, the free-tier flag keeps its
                     // previous value.
                     if (hasExpendedFlow && !token.IsCancellationRequested)

@@ -31,6 +31,14 @@ namespace Ralvivel
         /// Logged in state is returned when user successfully logs in to the service and new access token is saved to the
         /// data.json file, so the client can continue its work
         /// </summary>
-        LoggedIn
+        LoggedIn,
+        /// <summary>
+        /// NoDevice is published while there is no device to serve the service for
+        /// </summary>
+        NoDevice,
+        /// <summary>
+        /// Unavailable is published when the device can not use the service
+        /// </summary>
+        Unavailable
     }
 }

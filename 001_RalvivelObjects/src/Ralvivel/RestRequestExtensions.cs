@@ -14,7 +14,7 @@ namespace Ralvivel
             // match is case-sensitive.
             var signatureParam =
                 request.Parameters
-                       .Where(p => p.Type == EParameterType.RequestHeader &&
+                       .Where(p => p.Type == EParameterType.Header &&
                                    p.Id == "Authorization")
                        .SingleOrDefault();
 

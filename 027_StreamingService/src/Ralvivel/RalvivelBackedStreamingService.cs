@@ -174,20 +174,20 @@ namespace StreamingService.Ralvivel
         {
             switch (ralvivelState)
             {
-                case ERalvivelServiceState.Uninitialised:
-                case ERalvivelServiceState.Init:
+                case ERalvivelServiceState.Unknown:
+                case ERalvivelServiceState.Refreshing:
                     this.MoveToState(EStreamingServiceState.Busy, this.StatusLocalisation.Subscribing());
                     break;
-                case ERalvivelServiceState.LoginFailedInternalError:
+                case ERalvivelServiceState.RefreshFailed:
                     this.MoveToState(EStreamingServiceState.UPLoginError, this.StatusLocalisation.InternalError());
                     break;
-                case ERalvivelServiceState.NotLoggedIn:
+                case ERalvivelServiceState.RequiredLogin:
                     this.MoveToState(EStreamingServiceState.UPLogin, this.StatusLocalisation.NotLoggedIn());
                     break;
-                case ERalvivelServiceState.InvalidCredentialsProvided:
+                case ERalvivelServiceState.InvalidDetails:
                     this.MoveToState(EStreamingServiceState.UPLogin, this.StatusLocalisation.InvalidLogin());
                     break;
-                case ERalvivelServiceState.ValidLoginExists:
+                case ERalvivelServiceState.LoggedIn:
                     this.CreateEndpoint(this.handler);
                     break;
                 // Any other client state leaves the service state as it is.

@@ -108,19 +108,19 @@ namespace StreamingService.Ralvivel
         {
             switch (clientState)
             {
-                case ERalvivelServiceState.Init:
+                case ERalvivelServiceState.Refreshing:
                     this.observableState.OnNext(EUsernamePasswordLoginState.Waiting);
                     break;
-                case ERalvivelServiceState.LoginFailedInternalError:
+                case ERalvivelServiceState.RefreshFailed:
                     this.observableState.OnNext(EUsernamePasswordLoginState.LoginError);
                     break;
-                case ERalvivelServiceState.InvalidCredentialsProvided:
+                case ERalvivelServiceState.InvalidDetails:
                     this.observableState.OnNext(EUsernamePasswordLoginState.InvalidDetails);
                     break;
-                case ERalvivelServiceState.NotLoggedIn:
+                case ERalvivelServiceState.RequiredLogin:
                     this.observableState.OnNext(EUsernamePasswordLoginState.NoDetails);
                     break;
-                case ERalvivelServiceState.ValidLoginExists:
+                case ERalvivelServiceState.LoggedIn:
                     this.observableState.OnNext(EUsernamePasswordLoginState.LoggedIn);
                     break;
             }
