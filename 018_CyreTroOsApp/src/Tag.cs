@@ -67,5 +67,18 @@ namespace CyreTro.Os.App
         {
             return FullName;
         }
+
+        /// <summary>
+        /// Tags are equal by id, so a datum made with one tag manager's tags is read with another's.
+        /// </summary>
+        public override bool Equals(object aObject)
+        {
+            return (aObject as ITag)?.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)Id;
+        }
     }
 }
