@@ -12,7 +12,10 @@ namespace CyreTro.Os.App
     /// </summary>
     public static class WatcherExtensions
     {
-        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T> aAction)
+        /// <summary>
+        /// aId names the watcher for diagnostics only.
+        /// </summary>
+        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T> aAction, string aId = null)
         {
             return new ActionWatcher<T>(aWatchable, aAction);
         }

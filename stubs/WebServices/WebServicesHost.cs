@@ -52,6 +52,7 @@ namespace WebServices
             builder.Logging.ClearProviders();
             builder.WebHost.UseKestrel(o => o.Listen(IPAddress.Loopback, aPort));
             var app = builder.Build();
+            app.UseWebSockets();
             var data = new WebServicesData(aDataFolder);
             var services = new Dictionary<Type, IWebService>();
             foreach (var type in typeof(WebServicesHost).Assembly.GetTypes()

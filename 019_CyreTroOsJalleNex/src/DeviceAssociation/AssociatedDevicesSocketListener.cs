@@ -89,7 +89,7 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
                 return;
             }
 
-            if (msg.MessageType != WebSocketMessageType.Text)
+            if (msg.MessageType != EWebSocketMessageType.Text)
             {
                 log.Write("non text-type message received from websocket : ignoring");
                 return;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyreTro.Os.App;
 using CyreTro.Os.JalleNex.Authentication;
-using meldaTo = CyreTro.Os.Log;
 
 namespace CyreTro.Os.JalleNex.DeviceAssociation
 {

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
 using CyreTro.Os.JalleNex.Authentication;
-using meldaTo = CyreTro.Os.Log;
 
 namespace CyreTro.Os.JalleNex.DeviceAssociation
 {

@@ -51,6 +51,18 @@ namespace CyreTro.Os.JalleNex.Socket
         public IObservable<WebSocketMessage> ReceivedMessages => this.subject;
 
         /// <summary>
+        /// Gets a session whenever there is a bearer token and keeps its socket connected. Call it
+        /// once, on the watchable thread.
+        /// </summary>
+        public void Start()
+        {
+            this.socketSessionManager = new SocketSessionManager(this.jalleNexAuthentication, this.socketSessionsEndpoint,
+                this.sessionEndpointUriBase, this.wssEndpointUriBase, kSessionInitialDelayMs, this.log);
+            this.socketConnectionManager = new SocketConnectionManager(this.socketSessionManager, this.socketFactory, this.log,
+                kSocketRetryDelayMs, kSocketTimeoutMs, this.subject.OnNext);
+        }
+
+        /// <summary>
         /// These do nothing until a session manager exists.
         /// </summary>
         public void Suspend()

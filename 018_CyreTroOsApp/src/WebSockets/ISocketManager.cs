@@ -1,0 +1,16 @@
+using System;
+
+namespace CyreTro.Os.App.WebSockets
+{
+    /// <summary>
+    /// Keeps a websocket to the cloud open while signed in, and hands on what arrives on it.
+    /// </summary>
+    public interface ISocketManager
+    {
+        IObservable<WebSocketMessage> ReceivedMessages { get; }
+        void Start();
+        void Send(WebSocketMessage message);
+        void Suspend();
+        void Resume();
+    }
+}
