@@ -4,9 +4,8 @@ using CyreTro.Os.App.Support.Extensions;
 namespace CyreTro.Qobuz
 {
     /// <summary>
-    /// Builds unsent GET requests for the catalogue API. Every URL except the purchase ones is
-    /// absolute under AppendToBaseUrl's fixed base; app id and user token are added later by
-    /// QobuzSession.
+    /// Builds unsent GET requests for the catalogue API. URLs are relative to the base address of
+    /// the IRestApi they are sent through; app id and user token are added later by QobuzSession.
     /// </summary>
     public class QobuzRequestFactory
     {
@@ -284,10 +283,6 @@ namespace CyreTro.Qobuz
                 .AddQueryString(kFilter, kOwner);
         }
 
-        /// <summary>
-        /// The URL here is the relative "purchase/getUserPurchases" without the base prefix, so how
-        /// it resolves depends on the IRestApi the request is sent through.
-        /// </summary>
         public IRestRequest GetUserPurchases()
         {
             return RestRequest.Get()
@@ -305,12 +300,11 @@ namespace CyreTro.Qobuz
         }
 
         /// <summary>
-        /// Joins base, service and method with slashes; the base already ends in "/", so no
-        /// separator is added before service.
+        /// Joins service and method with a slash, relative to the base address.
         /// </summary>
         string AppendToBaseUrl(string service, string method)
         {
-            var url = "https://www.qobuz.com/api.json/0.2/" + service + "/" + method;
+            var url = service + "/" + method;
             return url;
         }
     }

@@ -43,7 +43,7 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(aRequest);
 
-            return iRestApi.Execute<T>(aRequest, aCancellationToken, shouldDeserialiseError: true).ContinueWith(aTask =>
+            return iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus: true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -53,7 +53,7 @@ namespace CyreTro.Qobuz
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
 
-                        var result = iRestApi.Execute<T>(aRequest, aCancellationToken, shouldDeserialiseError: true);
+                        var result = iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus: true);
                         // Blocks the continuation thread on the retry; a second authentication
                         // failure faults the returned task rather than logging in again.
                         result.Wait();
@@ -72,7 +72,7 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(aRequest);
 
-            return iRestApi.Execute(aRequest, aCancellationToken, shouldDeserialiseError: true).ContinueWith(aTask =>
+            return iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus: true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -84,7 +84,7 @@ namespace CyreTro.Qobuz
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
 
-                        var result = iRestApi.Execute(aRequest, aCancellationToken, shouldDeserialiseError: true);
+                        var result = iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus: true);
                         result.Wait();
                         return result.Result;
                     }

@@ -2,9 +2,6 @@ namespace CyreTro.Qobuz
 {
     public class QobuzSessionOptions
     {
-        /// <summary>
-        /// Same base as the one written directly into QobuzRequestFactory.
-        /// </summary>
         public const string kDefaultBaseUri = "https://www.qobuz.com/api.json/0.2/";
 
         public QobuzSessionOptions(string aApplicationToken)

@@ -4,7 +4,7 @@ using System.Linq;
 using CyreTro.Os.App;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App.Pins;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using CyreTro.Os.App.Support.Extensions;
 using CyreTro.Os.App.Support.Types;
 

@@ -205,7 +205,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
         {
             // The Genres tag is in each child's type, but no favourites are watched for this list,
             // because the watch set passed below is empty.
-            IEnumerable<ITag> tags = new[] {iTagManager.Container.Title, iTagManager.Browse.Genres};
+            ITag[] tags = new[] {iTagManager.Container.Title, iTagManager.Browse.Genres};
             CreateSnapshot(
                 () => iQobuzClientFactory.GenreClient.GetBrowseGenres(token),
                 genre =>

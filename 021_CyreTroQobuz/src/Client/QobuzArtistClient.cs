@@ -39,7 +39,7 @@ namespace CyreTro.Qobuz.Client
             // Artist id is sent as a string here, unlike GetArtistAlbums which takes a uint.
             return GetSnapshot<SimilarArtistsResponse, Artist, IArtist>(() =>
                 RestRequest.Get()
-                    .WithUrl("artists/getSimilarArtists")
+                    .WithUrl("artist/getSimilarArtists")
                     .AddQueryString("artist_id", artistId), item => item.Artists, cancellationToken);
         }
     }
