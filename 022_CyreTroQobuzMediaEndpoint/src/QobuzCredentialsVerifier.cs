@@ -25,7 +25,10 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
         private readonly CancellationTokenSource cancellationTokenSource;
 
-        public QobuzCredentialsVerifier(IHttpClientFactory httpClientFactory, string appId, ILog log)
+        /// <summary>
+        /// baseUri points the check at another host, such as a stand-in on this machine.
+        /// </summary>
+        public QobuzCredentialsVerifier(IHttpClientFactory httpClientFactory, string appId, ILog log, string baseUri = kBaseUri)
         {
             this.log = log;
             this.appId = appId;
@@ -36,7 +39,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             // A 30 second limit per request; a timeout surfaces as a cancelled task and so yields
             // false.
             httpClient.Timeout = TimeSpan.FromSeconds(30);
-            httpClient.BaseAddress = new Uri(kBaseUri);
+            httpClient.BaseAddress = new Uri(baseUri);
         }
 
         public Task<bool> Verify(string username, string password)
