@@ -67,18 +67,5 @@ namespace CyreTro.Os.App
         {
             return FullName;
         }
-
-        /// <summary>
-        /// Tags are equal by id, so the same tag from two tag managers is one key in a dictionary.
-        /// </summary>
-        public override bool Equals(object aObject)
-        {
-            return aObject is ITag tag && tag.Id == Id;
-        }
-
-        public override int GetHashCode()
-        {
-            return (int)Id;
-        }
     }
 }
