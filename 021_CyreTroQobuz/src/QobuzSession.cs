@@ -76,10 +76,8 @@ namespace CyreTro.Qobuz
             {
                 if (aTask.IsFaulted)
                 {
-                    // Unlike the generic overload this checks only the direct inner exception, and
-                    // also treats NotFoundError on "sessions" URLs as an expired login.
-                    if (aTask.Exception.InnerException is RestAuthenticationError ||
-                        (aRequest.Url.StartsWith("sessions") && aTask.Exception.InnerException is NotFoundError))
+                    // Unlike the generic overload this checks only the direct inner exception.
+                    if (aTask.Exception.InnerException is RestAuthenticationError)
                     {
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
