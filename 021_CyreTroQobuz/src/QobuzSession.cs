@@ -43,7 +43,7 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(aRequest);
 
-            return iRestApi.Execute<T>(aRequest, aCancellationToken, shouldDeserialiseError: true).ContinueWith(aTask =>
+            return iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus: true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -53,7 +53,7 @@ namespace CyreTro.Qobuz
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
 
-                        var result = iRestApi.Execute<T>(aRequest, aCancellationToken, shouldDeserialiseError: true);
+                        var result = iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus: true);
                         // Blocks the continuation thread on the retry; a second authentication
                         // failure faults the returned task rather than logging in again.
                         result.Wait();
@@ -72,19 +72,17 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(aRequest);
 
-            return iRestApi.Execute(aRequest, aCancellationToken, shouldDeserialiseError: true).ContinueWith(aTask =>
+            return iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus: true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
-                    // Unlike the generic overload this checks only the direct inner exception, and
-                    // also treats NotFoundError on "sessions" URLs as an expired login.
-                    if (aTask.Exception.InnerException is RestAuthenticationError ||
-                        (aRequest.Url.StartsWith("sessions") && aTask.Exception.InnerException is NotFoundError))
+                    // Unlike the generic overload this checks only the direct inner exception.
+                    if (aTask.Exception.InnerException is RestAuthenticationError)
                     {
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
 
-                        var result = iRestApi.Execute(aRequest, aCancellationToken, shouldDeserialiseError: true);
+                        var result = iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus: true);
                         result.Wait();
                         return result.Result;
                     }
