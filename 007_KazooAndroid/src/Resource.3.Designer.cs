@@ -3,7 +3,7 @@
 namespace KazooAndroid {
 	public partial class Resource {
 
-		public class String {
+		public partial class String {
 			
 			static String() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();

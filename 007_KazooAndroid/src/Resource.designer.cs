@@ -5,7 +5,7 @@ namespace KazooAndroid {
 	
 	public partial class Resource {
 		
-		public class Dimension {
+		public partial class Dimension {
 			
 			// aapt resource value: 0x7f060000
 			public const int DatumGridMediaPresetSpacing = 2131099648;
@@ -495,7 +495,7 @@ namespace KazooAndroid {
 			}
 		}
 		
-		public class Drawable {
+		public partial class Drawable {
 			
 			// aapt resource value: 0x7f070006
 			public const int abc_ab_share_pack_mtrl_alpha = 2131165190;

@@ -80,7 +80,7 @@ namespace KazooAndroid
             if (ViewModel != null)
             {
                 aAlertDialog.Window.Attributes.X = 0;
-                aAlertDialog.Window.Attributes.Y = (int)Resources.GetDimension(Resource.Dimen.volume_popup_bottom_offset);
+                aAlertDialog.Window.Attributes.Y = (int)Resources.GetDimension(Resource.Dimension.volume_popup_bottom_offset);
                 // on multiroom width is preset according to max extent of the rotary, and height is proporational relative to width
                 if ((ViewModel as VolumeViewModel).IsMultiroom)
                 {
