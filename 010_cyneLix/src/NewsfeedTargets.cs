@@ -125,7 +125,7 @@ namespace cyneLix
 
             iRoomModelWatchers = new List<RoomModelWatcher>();
 
-            iRoomsWatcher = aHouse.RoomsAll.CreateWatcher(rooms =>
+            iRoomsWatcher = aHouse.RoomsAvailable.CreateWatcher(rooms =>
             {
                 var remainingRooms = iRoomModelWatchers.Select(w => w.Room);
 

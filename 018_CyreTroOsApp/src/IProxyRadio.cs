@@ -16,5 +16,9 @@ namespace CyreTro.Os.App
         Task Stop();
         Task SeekSecondAbsolute(uint aValue);
         Task SeekSecondRelative(int aValue);
+        /// <summary>
+        /// Tunes the radio to a stream that is not one of its presets.
+        /// </summary>
+        Task SetChannel(string aUri, IMediaMetadata aMetadata);
     }
 }

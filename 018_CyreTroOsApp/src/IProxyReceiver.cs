@@ -8,8 +8,13 @@ namespace CyreTro.Os.App
     public interface IProxyReceiver : IProxy
     {
         IWatchable<string> TransportState { get; }
+        /// <summary>
+        /// The sender it is set to play; its Uri is empty when none.
+        /// </summary>
+        IWatchable<ISenderMetadata> Sender { get; }
 
         Task Play();
         Task Stop();
+        Task SetSender(ISenderMetadata aSender);
     }
 }

@@ -6,5 +6,9 @@ namespace CyreTro.Os.App
     public interface ISenderMetadata
     {
         string Name { get; }
+        /// <summary>
+        /// The address receivers play the sender's stream from.
+        /// </summary>
+        string Uri { get; }
     }
 }

@@ -3,18 +3,13 @@ namespace CyreTro.Os.App
     /// <summary>
     /// A source of a room: one source of one of its groups.
     /// </summary>
-    public interface ITopologySource
+    public interface ITopologySource : IInfoChannel
     {
         /// <summary>
         /// Index of the source in its group's source list.
         /// </summary>
         uint Index { get; }
-        string Name { get; }
         string SystemName { get; }
-        /// <summary>
-        /// The source type, e.g. Playlist, Radio, Receiver or Disc (see SourceExtensions).
-        /// </summary>
-        string Type { get; }
         bool Visible { get; }
         /// <summary>
         /// The group whose source this is, and its device.

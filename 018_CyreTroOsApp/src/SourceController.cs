@@ -4,7 +4,6 @@ using System.Threading;
 
 using CyreTro.Os.App.Refresh;
 
-using meldaTo = CyreTro.Os.Platform.Log;
 
 namespace CyreTro.Os.App
 {

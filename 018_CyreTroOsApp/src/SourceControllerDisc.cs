@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 
 using CyreTro.Os.App.Refresh;
 
-using meldaTo = CyreTro.Os.Platform.Log;
 
 namespace CyreTro.Os.App
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using meldaTo;
-using CyreTro.MediaServer;
 using CyreTro.Net.ControlPoint;
 using CyreTro.Net.ControlPoint.Proxies;
 

@@ -3,8 +3,6 @@ using System.Threading;
 
 using CyreTro.Os;
 using CyreTro.Os.App;
-using CyreTro.Topology1;
-using CyreTro.Av;
 
 namespace CyreTro.Os.App
 {

@@ -16,6 +16,7 @@ namespace CyreTro.Os
         public Task Stop() => service.Stop();
         public Task SeekSecondAbsolute(uint aValue) => service.SeekSecondAbsolute(aValue);
         public Task SeekSecondRelative(int aValue) => service.SeekSecondRelative(aValue);
+        public Task SetChannel(string aUri, IMediaMetadata aMetadata) => service.SetChannel(aUri, aMetadata);
 
         IDevice IProxy.Device => Device;
         void IDisposable.Dispose() => Dispose();

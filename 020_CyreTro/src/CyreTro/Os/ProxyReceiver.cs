@@ -9,9 +9,11 @@ namespace CyreTro.Os
         public ProxyReceiver(ServiceReceiver aService, IDevice aDevice) : base(aService, aDevice) { }
 
         public IWatchable<string> TransportState => service.TransportState;
+        public IWatchable<ISenderMetadata> Sender => service.Sender;
 
         public Task Play() => service.Play();
         public Task Stop() => service.Stop();
+        public Task SetSender(ISenderMetadata aSender) => service.SetSender(aSender);
 
         IDevice IProxy.Device => Device;
         void IDisposable.Dispose() => Dispose();

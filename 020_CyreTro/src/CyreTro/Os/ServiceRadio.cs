@@ -36,6 +36,7 @@ namespace CyreTro.Os
         public abstract Task Stop();
         public abstract Task SeekSecondAbsolute(uint aValue);
         public abstract Task SeekSecondRelative(int aValue);
+        public abstract Task SetChannel(string aUri, IMediaMetadata aMetadata);
         protected abstract Task PlayPreset(MediaPresetTrack aPreset);
     }
 }

@@ -16,16 +16,24 @@ namespace CyreTro.Os
     {
         public const uint kChannelsMax = 100;
 
+        private string iChannel;
+
         public ServiceRadioMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
             : base(aDevice, aLog)
         {
         }
 
-        public override Task Play() => Start(() => iTransportState.Update(iId.Value != 0 ? "Playing" : throw new InvalidOperationException("no preset chosen")));
+        public override Task Play() => Start(() => iTransportState.Update(iId.Value != 0 || iChannel != null ? "Playing" : throw new InvalidOperationException("no preset chosen")));
         public override Task Pause() => Start(() => iTransportState.Update("Paused"));
         public override Task Stop() => Start(() => iTransportState.Update("Stopped"));
         public override Task SeekSecondAbsolute(uint aValue) => Start(() => { });
         public override Task SeekSecondRelative(int aValue) => Start(() => { });
+
+        public override Task SetChannel(string aUri, IMediaMetadata aMetadata) => Start(() =>
+        {
+            iId.Update(0);
+            iChannel = aUri;
+        });
 
         protected override Task PlayPreset(MediaPresetTrack aPreset)
         {

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using CyreTro.Os.App;
 using CyreTro.Net.ControlPoint.Proxies;
 
 namespace CyreTro.Os
@@ -44,6 +45,12 @@ namespace CyreTro.Os
         public override Task Stop() => CpProxyTasks.Action(iService.BeginStop, iService.EndStop);
         public override Task SeekSecondAbsolute(uint aValue) => CpProxyTasks.Action(c => iService.BeginSeekSecondAbsolute(aValue, c), iService.EndSeekSecondAbsolute);
         public override Task SeekSecondRelative(int aValue) => CpProxyTasks.Action(c => iService.BeginSeekSecondRelative(aValue, c), iService.EndSeekSecondRelative);
+
+        public override Task SetChannel(string aUri, IMediaMetadata aMetadata)
+        {
+            string metadata = Device.Network.TagManager.SerializeDatum(new MediaDatum(aMetadata, null));
+            return CpProxyTasks.Action(c => iService.BeginSetChannel(aUri, metadata, c), iService.EndSetChannel);
+        }
 
         protected override async Task PlayPreset(MediaPresetTrack aPreset)
         {

@@ -10,11 +10,13 @@ namespace CyreTro.Os
     public abstract class ServiceReceiver : Service
     {
         protected readonly Watchable<string> iTransportState;
+        protected readonly Watchable<ISenderMetadata> iSender;
 
         protected ServiceReceiver(IInjectorDevice aDevice, meldaTo.ILog aLog)
             : base(aDevice, aLog)
         {
             iTransportState = new Watchable<string>(aDevice.Network, "TransportState", "Stopped");
+            iSender = new Watchable<ISenderMetadata>(aDevice.Network, "Sender", new SenderMetadata(string.Empty, string.Empty));
         }
 
         public override IProxy OnCreate(IDevice aDevice)
@@ -23,8 +25,10 @@ namespace CyreTro.Os
         }
 
         public IWatchable<string> TransportState => iTransportState;
+        public IWatchable<ISenderMetadata> Sender => iSender;
 
         public abstract Task Play();
         public abstract Task Stop();
+        public abstract Task SetSender(ISenderMetadata aSender);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CyreTro.Os.App;
 
 namespace CyreTro.Os
 {
@@ -21,6 +22,7 @@ namespace CyreTro.Os
 
         public override Task Play() => Start(() => iTransportState.Update(iHasSender ? "Playing" : "Waiting"));
         public override Task Stop() => Start(() => iTransportState.Update("Stopped"));
+        public override Task SetSender(ISenderMetadata aSender) => Start(() => iSender.Update(aSender));
 
         public override void Execute(IEnumerable<string> aValue)
         {

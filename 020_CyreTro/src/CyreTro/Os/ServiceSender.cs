@@ -13,7 +13,7 @@ namespace CyreTro.Os
         protected ServiceSender(IInjectorDevice aDevice, meldaTo.ILog aLog)
             : base(aDevice, aLog)
         {
-            iMetadata = new Watchable<ISenderMetadata>(aDevice.Network, "Metadata", new SenderMetadata(string.Empty));
+            iMetadata = new Watchable<ISenderMetadata>(aDevice.Network, "Metadata", new SenderMetadata(string.Empty, string.Empty));
         }
 
         public override IProxy OnCreate(IDevice aDevice)

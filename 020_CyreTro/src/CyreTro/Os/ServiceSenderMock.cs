@@ -12,6 +12,7 @@ namespace CyreTro.Os
         public ServiceSenderMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
             : base(aDevice, aLog)
         {
+            iMetadata.Update(new SenderMetadata(string.Empty, "ohz://239.255.255.250:51972/" + aDevice.Udn));
         }
 
         public override void Execute(IEnumerable<string> aValue)
@@ -20,7 +21,7 @@ namespace CyreTro.Os
             switch (words[0].ToLowerInvariant())
             {
                 case "name":
-                    iMetadata.Update(new SenderMetadata(string.Join(" ", words.Skip(1))));
+                    iMetadata.Update(new SenderMetadata(string.Join(" ", words.Skip(1)), iMetadata.Value.Uri));
                     break;
                 default:
                     throw new NotSupportedException();

@@ -16,14 +16,19 @@ namespace CyreTro.Os
             : base(aDevice, aLog)
         {
             iService = aService;
-            aService.SetPropertyMetadataChanged(iMetadata.Into(() => new SenderMetadata(ReadName(aService.PropertyMetadata()))));
+            aService.SetPropertyMetadataChanged(iMetadata.Into(() => ReadMetadata(aService.PropertyMetadata())));
         }
 
-        private string ReadName(string aValue)
+        /// <summary>
+        /// The sender's name and stream address from its metadata, a serialized media datum.
+        /// </summary>
+        internal static ISenderMetadata ReadMetadata(ITagManager aTags, string aValue)
         {
-            ITagManager tags = Device.Network.TagManager;
-            return string.IsNullOrEmpty(aValue) ? string.Empty : tags.DeserializeDatum(aValue)[tags.Audio.Title]?.Value ?? string.Empty;
+            IMediaDatum datum = string.IsNullOrEmpty(aValue) ? null : aTags.DeserializeDatum(aValue);
+            return new SenderMetadata(datum?[aTags.Audio.Title]?.Value ?? string.Empty, datum?[aTags.Audio.Uri]?.Value ?? string.Empty);
         }
+
+        private ISenderMetadata ReadMetadata(string aValue) => ReadMetadata(Device.Network.TagManager, aValue);
 
         protected override Task OnSubscribe() => iService.SubscribeInitial();
         protected override void OnUnsubscribe() => iService.Unsubscribe();

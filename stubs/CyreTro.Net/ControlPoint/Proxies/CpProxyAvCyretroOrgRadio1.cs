@@ -31,6 +31,8 @@ namespace CyreTro.Net.ControlPoint.Proxies
         public void EndSeekSecondRelative(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginSetId(uint aId, string aUri, CallbackAsyncComplete aCallback) => BeginAction("SetId", aCallback, aId, aUri);
         public void EndSetId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSetChannel(string aUri, string aMetadata, CallbackAsyncComplete aCallback) => BeginAction("SetChannel", aCallback, aUri, aMetadata);
+        public void EndSetChannel(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         /// <summary>
         /// Answers with a JSON array of the presets' Id, Uri and Metadata (a serialized media datum).
         /// </summary>

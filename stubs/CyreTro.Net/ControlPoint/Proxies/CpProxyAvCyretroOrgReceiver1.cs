@@ -11,10 +11,14 @@ namespace CyreTro.Net.ControlPoint.Proxies
 
         public void SetPropertyTransportStateChanged(Action aChanged) => SetPropertyChanged("TransportState", aChanged);
         public string PropertyTransportState() => Property<string>("TransportState");
+        public void SetPropertyMetadataChanged(Action aChanged) => SetPropertyChanged("Metadata", aChanged);
+        public string PropertyMetadata() => Property<string>("Metadata");
 
         public void BeginPlay(CallbackAsyncComplete aCallback) => BeginAction("Play", aCallback);
         public void EndPlay(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginStop(CallbackAsyncComplete aCallback) => BeginAction("Stop", aCallback);
         public void EndStop(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
+        public void BeginSetSender(string aUri, string aMetadata, CallbackAsyncComplete aCallback) => BeginAction("SetSender", aCallback, aUri, aMetadata);
+        public void EndSetSender(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
     }
 }

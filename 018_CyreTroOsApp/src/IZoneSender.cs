@@ -1,0 +1,19 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// A room's sender, with the rooms listening to it.
+    /// </summary>
+    public interface IZoneSender
+    {
+        IStandardRoom Room { get; }
+        /// <summary>
+        /// The device whose Sender service it is; null when the room sends nothing.
+        /// </summary>
+        IDevice Device { get; }
+        IWatchableOrdered<IStandardRoom> Listeners { get; }
+        IWatchable<bool> HasListeners { get; }
+        IWatchable<bool> CanAddListeners { get; }
+
+        IVolumeController CreateVolumeController();
+    }
+}
