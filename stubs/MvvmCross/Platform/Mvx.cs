@@ -41,6 +41,8 @@ namespace MvvmCross.Platform
             return (T)instance;
         }
 
+        public static T GetSingleton<T>() where T : class => Resolve<T>();
+
         public static bool TryResolve<T>(out T aInstance) where T : class
         {
             var found = TryResolve(typeof(T), out var instance);

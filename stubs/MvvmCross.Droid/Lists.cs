@@ -1,0 +1,281 @@
+// Stand-in for MvvmCross.Binding.Droid.Views and .Support.V7.RecyclerView (MvvmCross 5): the adapter that
+// shows an ItemsSource through an item template whose views bind to each item, and the list, grid and
+// recycler views that carry it.
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows.Input;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Binding.Droid.BindingContext;
+
+namespace MvvmCross.Binding.Droid.Views
+{
+    public interface IMvxLayoutInflaterHolder
+    {
+        LayoutInflater LayoutInflater { get; }
+    }
+
+    public static class MvxAttributeHelpers
+    {
+        /// <summary>The layout a view's MvxItemTemplate attribute ("@layout/name") names, or 0.</summary>
+        public static int ReadListItemTemplateId(Context aContext, IAttributeSet aAttrs) => ReadTemplateId(aAttrs, "MvxItemTemplate");
+
+        public static int ReadDropDownListItemTemplateId(Context aContext, IAttributeSet aAttrs) => ReadTemplateId(aAttrs, "MvxDropDownItemTemplate");
+
+        private static int ReadTemplateId(IAttributeSet aAttrs, string aName)
+        {
+            var value = aAttrs?.GetAttributeValue(null, aName);
+            return value == null ? 0 : ResourceIdManager.IdOf(value);
+        }
+    }
+
+    public interface IMvxListItemView
+    {
+        int TemplateId { get; }
+        View Content { get; }
+        object DataContext { get; set; }
+    }
+
+    /// <summary>An item's view: its template inflated with its views bound to the item.</summary>
+    public class MvxListItemView : FrameLayout, IMvxListItemView, IMvxBindingContextOwner
+    {
+        public MvxListItemView(Context aContext, IMvxLayoutInflaterHolder aLayoutInflaterHolder, object aDataContext, ViewGroup aParent, int aTemplateId)
+            : base(aContext)
+        {
+            TemplateId = aTemplateId;
+            var context = new MvxAndroidBindingContext(aContext, aLayoutInflaterHolder, aDataContext);
+            BindingContext = context;
+            Content = context.BindingInflate(aTemplateId, this, false);
+            AddView(Content);
+        }
+
+        public IMvxBindingContext BindingContext { get; set; }
+        public int TemplateId { get; }
+        public View Content { get; }
+
+        public virtual object DataContext
+        {
+            get => BindingContext.DataContext;
+            set => BindingContext.DataContext = value;
+        }
+    }
+
+    public interface IMvxAdapter : IListAdapter, ISpinnerAdapter
+    {
+        IEnumerable ItemsSource { get; set; }
+        int ItemTemplateId { get; set; }
+        int DropDownItemTemplateId { get; set; }
+        object GetRawItem(int aPosition);
+        int GetPosition(object aItem);
+    }
+
+    /// <summary>Shows an ItemsSource: a bound item view per item, refreshed when the source's collection changes.</summary>
+    public class MvxAdapter : BaseAdapter, IMvxAdapter
+    {
+        private IEnumerable iItemsSource;
+
+        public MvxAdapter(Context aContext) : this(aContext, MvxAndroidBindingContextHelpers.Current())
+        {
+        }
+
+        public MvxAdapter(Context aContext, IMvxAndroidBindingContext aBindingContext)
+        {
+            Context = aContext;
+            BindingContext = aBindingContext ?? new MvxAndroidBindingContext(aContext, null);
+        }
+
+        protected MvxAdapter(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
+        {
+        }
+
+        protected Context Context { get; }
+        protected IMvxAndroidBindingContext BindingContext { get; }
+        public int ItemTemplateId { get; set; }
+        public int DropDownItemTemplateId { get; set; }
+
+        public IEnumerable ItemsSource
+        {
+            get => iItemsSource;
+            set => SetItemsSource(value);
+        }
+
+        protected virtual void SetItemsSource(IEnumerable aValue)
+        {
+            if (iItemsSource is INotifyCollectionChanged old)
+            {
+                old.CollectionChanged -= CollectionChanged;
+            }
+            iItemsSource = aValue;
+            if (iItemsSource is INotifyCollectionChanged changing)
+            {
+                changing.CollectionChanged += CollectionChanged;
+            }
+            NotifyDataSetChanged();
+        }
+
+        private void CollectionChanged(object aSender, NotifyCollectionChangedEventArgs aArgs) => NotifyDataSetChanged();
+
+        public override int Count => iItemsSource?.Cast<object>().Count() ?? 0;
+        public virtual object GetRawItem(int aPosition) => iItemsSource?.Cast<object>().ElementAtOrDefault(aPosition);
+        public virtual int GetPosition(object aItem) => iItemsSource?.Cast<object>().ToList().IndexOf(aItem) ?? -1;
+        public override Java.Lang.Object GetItem(int aPosition) => new Java.Lang.Boxed(GetRawItem(aPosition));
+        public override long GetItemId(int aPosition) => aPosition;
+
+        public override View GetView(int aPosition, View aConvertView, ViewGroup aParent) =>
+            GetBindableView(aConvertView, GetRawItem(aPosition), aParent, ItemTemplateId);
+
+        public override View GetDropDownView(int aPosition, View aConvertView, ViewGroup aParent) =>
+            GetBindableView(aConvertView, GetRawItem(aPosition), aParent, DropDownItemTemplateId == 0 ? ItemTemplateId : DropDownItemTemplateId);
+
+        /// <summary>Reuses the convert view when it shows the same template, else makes a new item view.</summary>
+        protected virtual View GetBindableView(View aConvertView, object aDataContext, ViewGroup aParent, int aTemplateId)
+        {
+            if (aConvertView is IMvxListItemView reused && reused.TemplateId == aTemplateId)
+            {
+                reused.DataContext = aDataContext;
+                return aConvertView;
+            }
+            return CreateBindableView(aDataContext, aParent, aTemplateId) as View;
+        }
+
+        protected virtual IMvxListItemView CreateBindableView(object aDataContext, ViewGroup aParent, int aTemplateId) =>
+            new MvxListItemView(Context, BindingContext.LayoutInflaterHolder, aDataContext, aParent, aTemplateId);
+    }
+
+    /// <summary>A list of an MvxAdapter's items; ItemClick runs its command with the tapped item.</summary>
+    public class MvxListView : ListView
+    {
+        public MvxListView(Context aContext, IAttributeSet aAttrs) : this(aContext, aAttrs, new MvxAdapter(aContext))
+        {
+        }
+
+        public MvxListView(Context aContext, IAttributeSet aAttrs, IMvxAdapter aAdapter) : base(aContext, aAttrs)
+        {
+            if (aAdapter != null)
+            {
+                aAdapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(aContext, aAttrs);
+                Adapter = aAdapter;
+            }
+            base.ItemClick += (s, e) => Execute(ItemClick, e.Position);
+            base.ItemLongClick += (s, e) => Execute(ItemLongClick, e.Position);
+        }
+
+        protected MvxListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
+        {
+        }
+
+        public new IMvxAdapter Adapter
+        {
+            get => base.Adapter as IMvxAdapter ?? (base.Adapter as HeaderViewListAdapter)?.WrappedAdapter as IMvxAdapter;
+            set => base.Adapter = value;
+        }
+
+        public IEnumerable ItemsSource
+        {
+            get => Adapter?.ItemsSource;
+            set => Adapter.ItemsSource = value;
+        }
+
+        public int ItemTemplateId
+        {
+            get => Adapter?.ItemTemplateId ?? 0;
+            set => Adapter.ItemTemplateId = value;
+        }
+
+        public new ICommand ItemClick { get; set; }
+        public new ICommand ItemLongClick { get; set; }
+
+        internal void Execute(ICommand aCommand, int aPosition)
+        {
+            var item = base.Adapter?.GetItem(aPosition) is Java.Lang.Boxed boxed ? boxed.Value : null;
+            if (aCommand?.CanExecute(item) == true)
+            {
+                aCommand.Execute(item);
+            }
+        }
+
+        public override bool OnTouchEvent(MotionEvent aEvent) => base.OnTouchEvent(aEvent);
+        protected override void DispatchDraw(Android.Graphics.Canvas aCanvas) => base.DispatchDraw(aCanvas);
+    }
+
+    /// <summary>A grid of an MvxAdapter's items; ItemClick runs its command with the tapped item.</summary>
+    public class MvxGridView : GridView
+    {
+        public MvxGridView(Context aContext, IAttributeSet aAttrs) : this(aContext, aAttrs, new MvxAdapter(aContext))
+        {
+        }
+
+        public MvxGridView(Context aContext, IAttributeSet aAttrs, IMvxAdapter aAdapter) : base(aContext, aAttrs)
+        {
+            if (aAdapter != null)
+            {
+                aAdapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(aContext, aAttrs);
+                Adapter = aAdapter;
+            }
+            base.ItemClick += (s, e) =>
+            {
+                var item = GetAdapterItem(e.Position);
+                if (ItemClick?.CanExecute(item) == true)
+                {
+                    ItemClick.Execute(item);
+                }
+            };
+        }
+
+        protected MvxGridView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
+        {
+        }
+
+        public new IMvxAdapter Adapter
+        {
+            get => base.Adapter as IMvxAdapter;
+            set => base.Adapter = value;
+        }
+
+        public IEnumerable ItemsSource
+        {
+            get => Adapter?.ItemsSource;
+            set => Adapter.ItemsSource = value;
+        }
+
+        public int ItemTemplateId
+        {
+            get => Adapter?.ItemTemplateId ?? 0;
+            set => Adapter.ItemTemplateId = value;
+        }
+
+        public new ICommand ItemClick { get; set; }
+
+        private object GetAdapterItem(int aPosition) => Adapter?.GetRawItem(aPosition);
+
+        protected override void OnMeasure(int aWidthMeasureSpec, int aHeightMeasureSpec) => base.OnMeasure(aWidthMeasureSpec, aHeightMeasureSpec);
+    }
+}
+
+namespace MvvmCross.Droid.Support.V7.RecyclerView
+{
+    /// <summary>A recycler view of an ItemsSource through an item template.</summary>
+    public class MvxRecyclerView : Android.Support.V7.Widget.RecyclerView
+    {
+        public MvxRecyclerView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs)
+        {
+            ItemTemplateId = MvvmCross.Binding.Droid.Views.MvxAttributeHelpers.ReadListItemTemplateId(aContext, aAttrs);
+        }
+
+        protected MvxRecyclerView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
+        {
+        }
+
+        public IEnumerable ItemsSource { get; set; }
+        public int ItemTemplateId { get; set; }
+        public ICommand ItemClick { get; set; }
+
+        public override bool OnTouchEvent(MotionEvent aEvent) => base.OnTouchEvent(aEvent);
+    }
+}
