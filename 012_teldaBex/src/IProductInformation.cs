@@ -1,5 +1,4 @@
 using CyreTro.Os;
-using ProductExtensions = CyreTro.Os.ProductExtensions;
 
 namespace teldaBex
 {

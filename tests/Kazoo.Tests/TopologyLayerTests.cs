@@ -14,6 +14,7 @@ namespace Kazoo.Tests
     /// The topology layers stacked as Application.Init stacks them, over devices with mock
     /// services added to the network; and the Volkano topology fed by hand.
     /// </summary>
+    [Collection("Players")]
     public class TopologyLayerTests : IDisposable
     {
         private const string kSources = "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"

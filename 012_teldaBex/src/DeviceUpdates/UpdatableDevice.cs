@@ -72,14 +72,15 @@ namespace teldaBex.DeviceUpdates
                 // UpdateProxies.
                 updateWorker.UpdateProxy(ProxyUpdate);
 
-                return Task.Run(() => updateWorker.Update(), CancellationToken).Unwrap()
+                return Task.Run(() => updateWorker.Update(), CancellationToken)
                     .ContinueWith((t) =>
                     {
                         // The worker is cleared under the lock so a new UpdateDevice can start as
-                        // soon as this one finishes.
+                        // soon as this one finishes. Its watchers are on the watchable thread, so
+                        // it is disposed there.
                         lock (LockObject)
                         {
-                            updateWorker.Dispose();
+                            Thread.Schedule(updateWorker.Dispose);
                             updateWorker = null;
                         }
 

@@ -135,13 +135,13 @@ namespace teldaBex.DeviceUpdates
             {
                 case ESoftwareStatus.Unknown:
                     return EUpdateCheckStatus.Unknown;
-                case ESoftwareStatus.Checking:
+                case ESoftwareStatus.WaitingForData:
                     return EUpdateCheckStatus.Checking;
                 case ESoftwareStatus.UpdateAvailable:
                     return EUpdateCheckStatus.UpdateAvailable;
-                case ESoftwareStatus.NoUpdates:
+                case ESoftwareStatus.OnLatest:
                     return EUpdateCheckStatus.NoUpdates;
-                case ESoftwareStatus.Error:
+                case ESoftwareStatus.NetworkError:
                     return EUpdateCheckStatus.CheckingFailed;
                 // Any new software status not listed here shows as Unknown.
                 default:

@@ -16,8 +16,9 @@ namespace CyreTro.Net.ControlPoint
     /// Nothing reaches a proxy after Unsubscribe or Dispose.
     ///
     /// This stand-in uses no network. ReportEvent and ActionHandler are its device end: the first
-    /// stands for an event the device sends, the second answers the actions. With no handler, no
-    /// device answers and every action ends in a ProxyError with code 0.
+    /// stands for an event the device sends, the second answers the actions. A proxy made on a
+    /// StandInPlayer gets both from the player. With no handler, no device answers and every action
+    /// ends in a ProxyError with code 0.
     /// </summary>
     public abstract class CpProxy : ICpProxy
     {
@@ -44,6 +45,7 @@ namespace CyreTro.Net.ControlPoint
         protected CpProxy(ICpDevice aDevice)
         {
             iDevice = aDevice;
+            (aDevice as StandInPlayer)?.Attach(this);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using CyreTro.Os.App;
 using teldaBex.DeviceConfiguration.ConfigurationValues;
-using meldaTo = CyreTro.Os.Log;
 
 namespace teldaBex.DeviceConfiguration.Components
 {

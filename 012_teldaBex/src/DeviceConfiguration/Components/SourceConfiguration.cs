@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using CyreTro.Os;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using teldaBex.DeviceConfiguration.ConfigurationValues;
 
 namespace teldaBex.DeviceConfiguration.Components
@@ -21,7 +21,6 @@ namespace teldaBex.DeviceConfiguration.Components
             this.log = log;
             this.thread = thread;
 
-            sourceXmlParser = new SourceXmlParser();
             sourceConfigLookup = new Dictionary<string, SourceConfigurationValue>();
             watchableSources = new WatchableUnordered<ISourceConfigurationValue>(this.thread);
         }
@@ -98,7 +97,7 @@ namespace teldaBex.DeviceConfiguration.Components
             {
                 // ToDictionary throws on two sources sharing a system name; the catch below logs
                 // that, and the lookup is left unchanged.
-                var sources = sourceXmlParser.ParseSourceXml(sourceXml, proxyProduct.Name.Value)
+                var sources = ProductSource.Parse(sourceXml)
                     .Where(s => !kFilteredSourceTypes.Contains(s.Type))
                     .ToDictionary((s) => s.SystemName);
                 
@@ -185,7 +184,6 @@ namespace teldaBex.DeviceConfiguration.Components
 
         private readonly meldaTo.ILog log;
         private readonly IWatchableThread thread;
-        private readonly SourceXmlParser sourceXmlParser;
         private readonly Dictionary<string, SourceConfigurationValue> sourceConfigLookup;
         private readonly WatchableUnordered<ISourceConfigurationValue> watchableSources;
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using teldaBex.DeviceConfiguration.ConfigurationValues;
 using meldaTo;
 using CyreTro.Os.App;
-using ohNet;
+using CyreTro.Net.ControlPoint;
 
 namespace teldaBex.DeviceConfiguration.Components
 {

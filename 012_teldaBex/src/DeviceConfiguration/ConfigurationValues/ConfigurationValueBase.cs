@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 
 namespace teldaBex.DeviceConfiguration.ConfigurationValues
 {

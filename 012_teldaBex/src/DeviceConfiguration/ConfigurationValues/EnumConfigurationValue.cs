@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 namespace teldaBex.DeviceConfiguration.ConfigurationValues
 {

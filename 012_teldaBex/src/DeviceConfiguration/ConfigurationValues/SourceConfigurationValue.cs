@@ -3,7 +3,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 namespace teldaBex.DeviceConfiguration.ConfigurationValues
 {

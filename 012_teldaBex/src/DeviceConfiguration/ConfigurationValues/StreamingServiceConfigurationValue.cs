@@ -1,7 +1,6 @@
 using CyreTro.Os.App;
 using System;
 using System.Threading.Tasks;
-using meldaTo = CyreTro.Os.Log;
 
 namespace teldaBex.DeviceConfiguration.ConfigurationValues
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Linq;
 
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 namespace teldaBex.DeviceConfiguration.ConfigurationValues
 {

@@ -104,20 +104,18 @@ namespace teldaBex.DeviceUpdates.Components
 
                 if (theJob != null)
                 {
-                    if (theJob.Status == EJobStatus.Done)
+                    if (theJob.Status == EJobStatus.Closed)
                     {
                         log.With("UpdateWorker", "CheckStatus")
                             .Write($"Updater V2 has finished: [Id: {theJob.Id}] [Outcome: {theJob.Outcome}] [CloseMsg: {theJob.CloseMessage}]");
 
                         switch (theJob.Outcome)
                         {
-                            case EJobOutcome.SuccessIsLatest:
-                            case EJobOutcome.SuccessIsNotLatest:
+                            case EJobOutcome.Success:
                                 Callback(EUpdateStatus.Success);
                                 break;
-                            case EJobOutcome.ErrorUnknown:
-                            case EJobOutcome.ErrorPartialComplete:
-                            case EJobOutcome.Cancel:
+                            case EJobOutcome.Error:
+                            case EJobOutcome.Interrupted:
                             // Any outcome not listed here, including ones added later, counts as
                             // failure.
                             default:
@@ -135,7 +133,7 @@ namespace teldaBex.DeviceUpdates.Components
                     log.With("UpdateProgressWatcher", "CheckStatus").Write("Updater V1 has finished with status error.");
                     Callback(EUpdateStatus.Failure);
                 }
-                else if (executorStatus?.Status == EExecutorStatus.Success)
+                else if (executorStatus?.Status == EExecutorStatus.Complete)
                 {
                     log.With("UpdateProgressWatcher", "CheckStatus").Write("Updater V1 has finished with status success!");
                     Callback(EUpdateStatus.Success);
@@ -145,7 +143,7 @@ namespace teldaBex.DeviceUpdates.Components
             // Checked on every pass, so with succeedIfOnLatest a player already on the latest
             // software succeeds even while no job has finished. Only the first of these results
             // reaches the callback.
-            if (succeedIfOnLatest && softwareStatus?.Status == ESoftwareStatus.Latest)
+            if (succeedIfOnLatest && softwareStatus?.Status == ESoftwareStatus.OnLatest)
             {
                 Callback(EUpdateStatus.Success);
             }

@@ -164,8 +164,7 @@ namespace Core.Common.Configuration.DeviceUpdates
                             finalStatus = EUpdateWorkerStatus.Success;
                             break;
                         // do nothing and let it cause a notification because it failed
-                        case EUpdateStatus.NoNetworkFailure:
-                        case EUpdateStatus.UpdateFailure:
+                        case EUpdateStatus.Failure:
                             finalStatus = EUpdateWorkerStatus.Failed;
                             break;
                         case EUpdateStatus.Timeout:
@@ -274,9 +273,9 @@ namespace Core.Common.Configuration.DeviceUpdates
             : base(store)
         {
             this.device = device;
-            // Dispatched without cancellation so the add is not dropped and precedes every later
-            // action for this device.
-            this.DispatchWithoutCancellation(new UpdatableDeviceAdd(device.MacAddress));
+            // Dispatched at once, outside the cancellable queue, so the add is not dropped and
+            // precedes every later action for this device.
+            this.store.Dispatch(new UpdatableDeviceAdd(device.MacAddress));
             this.deviceWatcher = this.CreateDeviceWatcher();
             this.availabilityWatcher = this.CreateAvailabilityWatcher();
             this.productInformationWatcher = this.CreateProductInformationWatcher();

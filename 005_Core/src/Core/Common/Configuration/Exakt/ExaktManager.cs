@@ -143,9 +143,9 @@ namespace Core.Common.Configuration.Exakt
         {
             this.device = device;
 
-            // Sent outside the cancellable queue so the device entry exists before any list update
-            // can arrive.
-            this.DispatchWithoutCancellation(new Store.VolkanoDeviceAdd(this.device.MacAddress));
+            // Sent at once, outside the cancellable queue, so the device entry exists before any
+            // list update can arrive.
+            this.store.Dispatch(new Store.VolkanoDeviceAdd(this.device.MacAddress));
 
             this.exaktDevicesWatcher = this.CreateExaktDevicesWatcher();
         }

@@ -51,7 +51,7 @@ namespace Core.Common.Configuration.DeviceUpdates.Store
             // Each handler edits a copy, so the previous state is never changed.
             var newDevices = previousState.Devices.MutableCopy();
             // Until we know the real status of the device we cautiosly prohibit the user from updating a device.
-            var deviceState = new DeviceState(new ProductInformationState(), false, false, EUpdateCheckStatus.Sync, null, EUpdateWorkerStatus.Idle);
+            var deviceState = new DeviceState(new ProductInformationState(), false, false, EUpdateCheckStatus.Unknown, null, EUpdateWorkerStatus.Idle);
             // Dictionary.Add throws if the MAC address is already present, so adds and removes
             // must alternate per device.
             newDevices.Add(action.MacAddress, deviceState);
