@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using IO.Peldevio.Kazoo.Utils;
 using evtaFen;
-using Peldevio.ProductSupport;
 using MvvmCross.Platform.Core;
 using CyreTro.Os.App;
 using meldaTo;
-using lorbeTor.Support;
-using CyreTro.MediaServer;
 using System.Linq.Expressions;
-using IO.Peldevio.Kazoo.Services;
 using Newtonsoft.Json;
 
 

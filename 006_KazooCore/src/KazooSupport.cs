@@ -5,10 +5,8 @@ using CyreTro.Os.App;
 using CyreTro.Xen;
 using Peldevio;
 using CyreTro.Os.Support;
-using CyreTro.TaskSchedule;
 using CyreTro.Tcp;
 using CyreTro.Http;
-using Peldevio.Analytics;
 namespace Kazoo.Core
 {
 	/// <summary>
