@@ -27,14 +27,7 @@ namespace Kazoo.Tests
         public HouseTests()
         {
             iNetwork = new TopologyNetwork(iThread, 100, iLog);
-            var topology1 = new Topology1(iNetwork, iLog);
-            var topology2 = new Topology2(topology1, iLog);
-            var topology3 = new Topology3(topology2, iLog);
-            var topology4 = new Topology4(topology3, iLog);
-            var topology5 = new Topology5(topology4, iLog);
-            var topology6 = new Topology6(topology5, iLog);
-            iLayers.AddRange(new IDisposable[] { topology6, topology5, topology4, topology3, topology2, topology1 });
-            iHouse = new StandardHouse(iNetwork, topology6.Rooms, iLog);
+            iHouse = iNetwork.CreateHouse(iLog, iLayers);
         }
 
         public void Dispose()

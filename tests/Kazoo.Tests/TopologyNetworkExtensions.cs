@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -23,6 +24,22 @@ namespace Kazoo.Tests
             aNetwork.Execute(() => aNetwork.Create<T>().Values.Single().Create<T>(p => proxy.SetResult(p), CancellationToken.None));
             Assert.True(proxy.Task.Wait(10000));
             return proxy.Task.Result;
+        }
+
+        /// <summary>
+        /// The house over Topology1-6 on the network, as the model builds it; aLayers gets the
+        /// layers, top first, for the caller to dispose after the house.
+        /// </summary>
+        public static StandardHouse CreateHouse(this TopologyNetwork aNetwork, meldaTo.ILog aLog, List<IDisposable> aLayers)
+        {
+            var topology1 = new Topology1(aNetwork, aLog);
+            var topology2 = new Topology2(topology1, aLog);
+            var topology3 = new Topology3(topology2, aLog);
+            var topology4 = new Topology4(topology3, aLog);
+            var topology5 = new Topology5(topology4, aLog);
+            var topology6 = new Topology6(topology5, aLog);
+            aLayers.AddRange(new IDisposable[] { topology6, topology5, topology4, topology3, topology2, topology1 });
+            return new StandardHouse(aNetwork, topology6.Rooms, aLog);
         }
 
         public static TValue Read<TValue>(this TopologyNetwork aNetwork, Func<TValue> aRead)
