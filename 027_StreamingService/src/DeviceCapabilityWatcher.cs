@@ -9,11 +9,6 @@ using CyreTro.Os.App;
 
 namespace StreamingService
 {
-    internal interface IDeviceCapabilityWatcher
-    {
-        IObservable<EDeviceSupportState> State { get; }
-    }
-
     /// <summary>
     /// Publishes NoRoom until a room arrives, then one of NoSource, Available or NoFirmwareSupport
     /// each time the selected room's sources change.

@@ -2,19 +2,24 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using ohAppNetwork = CyreTro.Os.App.INetworkingEnvironment;
 using CyreTro.Os.App;
-using ohl = CyreTro.Os.Log;
+using meldaTo;
+using ohl = meldaTo;
 using CyreTro.MediaEndpoint.Support;
 using StreamingService.OAuth;
 
 namespace StreamingService
 {
     /// <summary>
-    /// Unlike the username/password factory, this one creates its endpoint synchronously from the
-    /// subscription.
+    /// Like the username/password factory, creation reports through callbacks, and the token lets
+    /// a superseded creation be abandoned.
     /// </summary>
-    public delegate IProxyMediaEndpoint OAuthBackedEndpointFactory(IOAuthCredentialsSubscription subscription);
+    public delegate void OAuthBackedEndpointFactory(
+        IOAuthCredentials credentials,
+        IOAuthCredentialsSubscription subscription,
+        System.Threading.CancellationToken cancellationToken,
+        Action<IProxyMediaEndpoint> successCallback,
+        Action<Exception> failureCallback);
 
     /// <summary>
     /// Streaming service whose login uses an OAuth token kept by the device's OAuth service.
@@ -171,7 +176,7 @@ namespace StreamingService
             }
             catch (Exception e)
             {
-                Log.With("StreamingService").Write("Failed to calculate state changes. Something went wrong internally.", e);
+                Log.With("StreamingService", nameof(OnStateChanged)).Write("Failed to calculate state changes. Something went wrong internally.", e);
                 MoveToState(EStreamingServiceState.Busy, StatusLocalisation.InternalError());
             }
         }

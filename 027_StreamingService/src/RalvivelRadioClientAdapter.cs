@@ -3,11 +3,10 @@ using System.Threading;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using System.Collections.Generic;
 using Ralvivel;
 using Ralvivel.Objects;
-using StreamingService.Base;
 using CyreTro.Os.App;
 
 namespace StreamingService

@@ -5,9 +5,7 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
-using CyreTro.Os.Log;
-using meldaTo = CyreTro.Os.Log;
-using StreamingService.Base;
+using meldaTo;
 using StreamingService.Ralvivel;
 
 namespace StreamingService
@@ -187,7 +185,7 @@ namespace StreamingService
                 currentRoom.Device.Create<IProxyConfigApp>(p =>
                 {
                     // This checks proxyCloud, not proxyConfigApp.
-                    Do.Assert(proxyCloud == null, "Proxy not null in callback");
+                    Do.Assert(proxyConfigApp == null, "Proxy not null in callback");
                     Do.Assert(!token.IsCancellationRequested, "Cancelled in callback");
 
                     proxyConfigApp = p;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 
 namespace StreamingService
 {
@@ -71,7 +71,7 @@ namespace StreamingService
             // is unchanged, so a status text can update on its own.
             if (currentStatus?.State != newState)
             {
-                Log.With("StreamingService").Write("Service {0} - update state : {1}, {2}", ServiceId, newState, statusMessage);
+                Log.With("StreamingService", nameof(MoveToState)).Write("Service {0} - update state : {1}, {2}", ServiceId, newState, statusMessage);
             }
             
             var c = new StreamingServiceStateCollection(newState, statusMessage);
@@ -107,7 +107,7 @@ namespace StreamingService
                 if (t.IsFaulted)
                 {
                     var e = t.Exception.GetBaseException();
-                    Log.With("StreamingService-" + ServiceId).Write("Failed to construct a streaming service endpoint.", e);
+                    Log.With("StreamingService-" + ServiceId, nameof(CreateEndpoint)).Write("Failed to construct a streaming service endpoint.", e);
                     CancelRetryTimer();
                     // The retry reuses the same factory and goes through CreateEndpoint again,
                     // which cancels whatever creation is still in flight.

@@ -1,11 +1,10 @@
 using System;
 using System.Threading;
 using CyreTro.MediaEndpoint.Support;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using CyreTro.LorvoNor;
 using CyreTro.LorvoNor.MediaEndpoint;
 using System.Net.Http;
-using StreamingService.Base;
 using StreamingService.OAuth;
 using CyreTro.Os.App;
 using CyreTro.Os.App.HttpClients;

@@ -1,11 +1,10 @@
 using System;
 using System.Threading;
 using Ralvivel.MediaEndpoint;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using CyreTro.Os.App;
 using StreamingService.Ralvivel;
 using Ralvivel;
-using ohAppNetwork = CyreTro.Os.App.INetworkingEnvironment;
 
 namespace StreamingService
 {
@@ -42,19 +41,18 @@ namespace StreamingService
             ILocalisedTextProvider textProvider = null)
         {
             RalvivelRadioDeviceCapabilityWatcher deviceCapabilityWatcher = new RalvivelRadioDeviceCapabilityWatcher(
-                logger: log,
+                log: log,
                 thread: thread,
-                room: observableRoom,
+                observableRoom: observableRoom,
                 sourceSelectionPolicy: StreamingService.SourceSelectionPolicies.RadioSourceRequired,
-                defaultServiceId: kRalvivelServiceId,
-                desiredPriority: 10);
+                ralvivelServiceId: kRalvivelServiceId);
 
             // A single client serves both the service and every endpoint it creates, so they share
             // one device capability watcher.
             IRalvivelClient ralvivelClient = new RalvivelRadioClientAdapter(
-                    logger: log,
+                    log: log,
                     thread: thread,
-                    clientFactory: ralvivelApiFactory,
+                    ralvivelApiFactory: ralvivelApiFactory,
                     deviceCapabilityWatcher: deviceCapabilityWatcher);
 
             var constructionParams = new RalvivelBackedStreamingServiceConstructionParams(kServiceId, new DefaultStreamingServiceStatusLocalisation(textProvider))

@@ -107,7 +107,7 @@ namespace StreamingService
         {
             // A new Guid is made on every call, so each endpoint session gets its own identifier
             // even when the token is the same.
-            var tidalSessionOptions = new TidalSessionOptions(ETidalApi.eOpenApi, Guid.NewGuid().ToString(), credentials.TokenId);
+            var tidalSessionOptions = new TidalSessionOptions(ETidalApi.Production, Guid.NewGuid().ToString(), credentials.TokenId);
 
             var restapi = new RestApi(
                 tidalSessionOptions.BaseUri,

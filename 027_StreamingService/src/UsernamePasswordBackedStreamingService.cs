@@ -1,9 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ohAppNetwork = CyreTro.Os.App.INetworkingEnvironment;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 using System.Reactive.Linq;
 using CyreTro.MediaEndpoint.Support;
 
@@ -60,7 +59,7 @@ namespace StreamingService
                 constructionParams.CredentialsVerifierFactory(),
                 null,
                 endpointFactory: constructionParams.EndpointFactory,
-                dsCredentialDataObfuscator: constructionParams.DSCredentialDataObfuscator,
+                obfuscateDSCredentialData: constructionParams.DSCredentialDataObfuscator,
                 onSuccessfulLogin: constructionParams.OnSuccessfulLogin,
                 onSuccessfulLogout: constructionParams.OnSuccessfulLogout,
                 observableSubscription);
@@ -183,7 +182,7 @@ namespace StreamingService
             }
             catch (Exception e)
             {
-                Log.With("StreamingService").Write("Failed to calculate state changes. Something went wrong internally.", e);
+                Log.With("StreamingService", nameof(OnStateChanged)).Write("Failed to calculate state changes. Something went wrong internally.", e);
                 MoveToState(EStreamingServiceState.Busy, StatusLocalisation.InternalError());
             }
         }

@@ -9,7 +9,7 @@ namespace StreamingService
     using CyreTro.MediaEndpoint.Support;
     using CyreTro.Os.App;
 
-    using meldaTo = CyreTro.Os.Log;
+    using meldaTo;
 
     /// <summary>
     /// Turns the credentials published by the current service subscription into login, enabled and

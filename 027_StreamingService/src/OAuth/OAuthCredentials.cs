@@ -12,11 +12,11 @@ namespace StreamingService.OAuth
             : this(false, false, false, EOAuthTokenState.TokenRefreshInProgress, string.Empty, string.Empty) 
         { }
 
-        public OAuthCredentials(bool active, bool enabled, bool available, EOAuthTokenState tokenState, string username, string tokenId)
+        public OAuthCredentials(bool linked, bool visible, bool supported, EOAuthTokenState tokenState, string username, string tokenId)
         {
-            Active = active;
-            Enabled = enabled;
-            Available = available;
+            Active = linked;
+            Enabled = visible;
+            Available = supported;
             TokenState = tokenState;
             Username = username;
             TokenId = tokenId;

@@ -8,6 +8,7 @@ using System.Reactive.Subjects;
 using meldaTo;
 
 using CyreTro.MediaEndpoint.Support;
+using CyreTro.Os.App;
 
 namespace StreamingService.OAuth
 {

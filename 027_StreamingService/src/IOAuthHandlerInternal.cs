@@ -1,0 +1,9 @@
+namespace StreamingService
+{
+    /// <summary>
+    /// What the OAuth service needs of its handler besides sign-in.
+    /// </summary>
+    internal interface IOAuthHandlerInternal : IServiceEnabledWatcher, IStreamingServiceEndpointFactory
+    {
+    }
+}
