@@ -13,9 +13,8 @@ namespace StreamingService
     public class MediaEndpointPlaylistManager : IMediaEndpointPlaylistManager
     {
         /// <summary>
-        /// Handlers are keyed by ServiceId while IsRegistered, Register and UnRegister look them up
-        /// by endpoint Id, so the two need to match for the assertions to hold. These maps take no
-        /// lock, unlike the favourites manager.
+        /// Handlers, like checkers, are keyed by endpoint Id. These maps take no lock, unlike the
+        /// favourites manager.
         /// </summary>
         private readonly Dictionary<string, IMediaEndpointPlaylists> playlistHandlers;
 
@@ -60,7 +59,7 @@ namespace StreamingService
             // later IsRegistered for them is false.
             if (endpoint is IMediaEndpointPlaylists endpointPlaylists)
             {
-                this.playlistHandlers.Add(endpointPlaylists.ServiceId, endpointPlaylists);
+                this.playlistHandlers.Add(endpoint.Id, endpointPlaylists);
                 return true;
             }
 
@@ -73,10 +72,7 @@ namespace StreamingService
             Do.Assert(endpoint != null, "Can't unregister an empty endpoint");
             Do.Assert(this.IsRegistered(endpoint.Id), "Can't unregister an endpoint not already registered");
 
-            // The as-cast gives null for endpoints without the playlists interface, and the line
-            // below then throws.
-            var endpointPlaylists = endpoint as IMediaEndpointPlaylists;
-            this.playlistHandlers.Remove(endpointPlaylists.ServiceId);
+            this.playlistHandlers.Remove(endpoint.Id);
         }
 
         /// <inheritdoc />

@@ -113,7 +113,7 @@ namespace StreamingService
 
         public string ServiceEndpoint => clientInternal?.ServiceEndpoint;
 
-        public IObservable<string> CurrentUsername => Observable.Return("Halvard");
+        public IObservable<string> CurrentUsername => Observable.Return(string.Empty);
 
         private class DeviceState
         {

@@ -186,9 +186,8 @@ namespace StreamingService
                     observableEndpoint.Value.Dispose();
                 }
 
-                // This throws if StartWatchingForUsernameChanges was never called, because the
-                // field is then null.
-                currentUsernameWatcher.Dispose();
+                // Null if StartWatchingForUsernameChanges was never called.
+                currentUsernameWatcher?.Dispose();
 
                 observableCombinedState.Dispose();
                 observableEndpoint.Dispose();

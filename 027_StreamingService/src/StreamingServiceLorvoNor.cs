@@ -21,9 +21,13 @@ namespace StreamingService
         public const String kSupportedFirmware = "Davaar 58";
         public const string kServiceId = "lorvonor.com";
         public const string kServiceName = "LorvoNor";
-        private const String kBaseUri = "https://api.lorvonor.com/";
+        /// <summary>
+        /// The API and favourites addresses are read each time a client is made, so a setting can
+        /// point them at another host, such as a stand-in on this machine.
+        /// </summary>
+        public static String kBaseUri = "https://api.lorvonor.com/";
         private const String kBaseArtworkUri = "https://arts.lorvonor.com";
-        private const String kBaseFavouritesUri = "https://lorvonor.com/player/";
+        public static String kBaseFavouritesUri = "https://lorvonor.com/player/";
 
         public static IOwnedStreamingService Create
             (meldaTo.ILog log,
@@ -88,6 +92,11 @@ namespace StreamingService
             // endpoint exists.
             factory.Create(cancellationToken, successCallback, failureCallback);
         }
+
+        /// <summary>
+        /// The (empty) labels for every locale.
+        /// </summary>
+        public static Func<String[], CyreTro.LorvoNor.MediaEndpoint.ILocalisation> DefaultLocalisation() => locale => new Localisation();
 
         private class Localisation : CyreTro.LorvoNor.MediaEndpoint.ILocalisation
         {

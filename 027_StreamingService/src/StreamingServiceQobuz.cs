@@ -24,6 +24,12 @@ namespace StreamingService
         private const string kVerificationApi = "user/login";
 
         /// <summary>
+        /// The Qobuz API address that the verifier and every endpoint use; a setting can point it
+        /// at another host, such as a stand-in on this machine.
+        /// </summary>
+        public static string BaseUri = QobuzSessionOptions.kDefaultBaseUri;
+
+        /// <summary>
         /// A single tag manager is shared by every endpoint and by the section classes below, so
         /// their tags come from the same instance.
         /// </summary>
@@ -68,7 +74,7 @@ namespace StreamingService
         private static ICredentialsVerifier CreateCredentialsVerifier(
             ILog log,
             IHttpClientFactory httpClientFactory
-        ) => new QobuzCredentialsVerifier(httpClientFactory, kQobuzAppId, log);
+        ) => new QobuzCredentialsVerifier(httpClientFactory, kQobuzAppId, log, BaseUri);
 
         private static void CreateEndpoint(
             ILog log,
@@ -85,7 +91,7 @@ namespace StreamingService
         {
             // The session options and the REST API base URI both come from the credential data, so
             // every endpoint gets its own client.
-            var sessionOptions = new QobuzSessionOptions(credentials.Data);
+            var sessionOptions = new QobuzSessionOptions(credentials.Data) { BaseUri = BaseUri };
             var restApi        = new RestApi(sessionOptions.BaseUri, log, kServiceName, httpClientFactory.CreateClient())
             {
                 LoggingEnabled = verboseHttpLogging
@@ -101,6 +107,41 @@ namespace StreamingService
         private static string ObfuscateDSCredentialData(string data)
         {
             return string.IsNullOrEmpty(data) ? data : "********";
+        }
+
+        /// <summary>
+        /// The section labels for every locale, read from the text provider (English when it has
+        /// none) each time they are shown.
+        /// </summary>
+        public static Func<string[], ILocalisation> DefaultLocalisation(ILocalisedTextProvider textProvider)
+        {
+            Func<string> T(string key, string text) => () => textProvider?.Text("Qobuz." + key, text) ?? text;
+            var localisation = new Localisation(
+                T("ArtistTab", "Artists"),
+                T("AlbumTab", "Albums"),
+                T("PlaylistTab", "Playlists"),
+                T("TrackTab", "Tracks"),
+                T("MyArtists", "My artists"),
+                T("MyAlbums", "My albums"),
+                T("MyPlaylists", "My playlists"),
+                T("MyTracks", "My tracks"),
+                T("Purchased", "Purchased"),
+                T("PurchasedAlbums", "Purchased albums"),
+                T("PurchasedTracks", "Purchased tracks"),
+                T("UserPlaylists", "Your playlists"),
+                T("DiscoverTab", "Discover"),
+                T("MyQobuzTab", "My Qobuz"),
+                T("GenreTab", "Genres"),
+                T("Favourites", "Favourites"),
+                T("NewReleases", "New releases"),
+                T("QobuzPlaylists", "Qobuz playlists"),
+                T("MostStreamed", "Most streamed"),
+                T("BestSellers", "Best sellers"),
+                T("QobuzPicks", "Qobuz picks"),
+                T("PressAwards", "Press awards"),
+                T("Trending", "Trending"),
+                T("TopAlbums", "Top albums"));
+            return locale => localisation;
         }
 
         /// <summary>

@@ -127,6 +127,42 @@ namespace StreamingService
         }
 
         /// <summary>
+        /// The section labels for every locale, read from the text provider (English when it has
+        /// none) each time they are shown.
+        /// </summary>
+        public static Func<string[], ILocalisation> DefaultLocalisation(ILocalisedTextProvider textProvider)
+        {
+            Func<string> T(string key, string text) => () => textProvider?.Text("Tidal." + key, text) ?? text;
+            var localisation = new Localisation(
+                T("ArtistTab", "Artists"),
+                T("AlbumTab", "Albums"),
+                T("PlaylistTab", "Playlists"),
+                T("TrackTab", "Tracks"),
+                T("MyArtists", "My artists"),
+                T("MyAlbums", "My albums"),
+                T("MyPlaylists", "My playlists"),
+                T("MyTracks", "My tracks"),
+                T("UserPlaylists", "Your playlists"),
+                T("NewAlbums", "New albums"),
+                T("NewPlaylists", "New playlists"),
+                T("NewTracks", "New tracks"),
+                T("RecommendedAlbums", "Recommended albums"),
+                T("RecommendedPlaylists", "Recommended playlists"),
+                T("RecommendedTracks", "Recommended tracks"),
+                T("TopAlbums", "Top albums"),
+                T("TopTracks", "Top tracks"),
+                T("ExclusivePlaylists", "Exclusive playlists"),
+                T("WhatsNewTab", "What's new"),
+                T("TidalRisingTab", "Rising"),
+                T("GenreTab", "Genres"),
+                T("LocalAlbums", "Local albums"),
+                T("LocalPlaylists", "Local playlists"),
+                T("LocalTracks", "Local tracks"),
+                T("MyTidalTab", "My TIDAL"));
+            return locale => localisation;
+        }
+
+        /// <summary>
         /// Adapts 25 text getters to ILocalisation. Each property calls its getter on every read,
         /// so a change of language shows up without rebuilding this object.
         /// </summary>

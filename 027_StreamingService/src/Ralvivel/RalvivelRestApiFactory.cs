@@ -15,11 +15,17 @@ namespace StreamingService.Ralvivel
     /// </summary>
     public static class RalvivelRestApiFactory
     {
+        /// <summary>
+        /// The production host; a setting can point it at another host, such as a stand-in on this
+        /// machine.
+        /// </summary>
+        public static string ProductionBaseUri = "https://YOUR_PARTNER_ID.ralvivel.io";
+
         public static RalvivelRestApi CreateProductionApi(ILog log, 
                                                           IHttpClientFactory httpClientFactory,
                                                           RalvivelDeviceDescription deviceDescription)
         {
-            return Create(log, httpClientFactory, deviceDescription, "https://YOUR_PARTNER_ID.ralvivel.io", "YOUR_PRODUCTION_SECRET");
+            return Create(log, httpClientFactory, deviceDescription, ProductionBaseUri, "YOUR_PRODUCTION_SECRET");
         }
 
         public static RalvivelRestApi CreateStagingApi(ILog log,

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Reactive.Linq;
+
+using meldaTo;
+
+using CyreTro.Os.App;
+using CyreTro.Os.App.HttpClients;
+
+using evtaFen;
+
+using Kazoo.Core;
+
+using Ralvivel;
+
+using StreamingService.OAuth;
+using StreamingService.Ralvivel;
+
+namespace StreamingService
+{
+    /// <summary>
+    /// Builds the six streaming services over the selected room and hands each signed-in service's
+    /// endpoint to the app (addEndpoint, under the service id) until it goes (removeEndpoint).
+    /// OAuth tokens are kept in the secure settings. Owns the services and the credentials.
+    /// </summary>
+    public class StreamingServiceManager : IDisposable
+    {
+        private readonly ITopologyNetwork network;
+        private readonly List<IDisposable> disposables = new List<IDisposable>();
+        private readonly Dictionary<string, IProxyMediaEndpoint> endpoints = new Dictionary<string, IProxyMediaEndpoint>();
+        private Action unregister = () => { };
+
+        public StreamingServiceManager(ILog log,
+                                       ITopologyNetwork network,
+                                       ILocalisedTextProvider textProvider,
+                                       IHttpClientFactory httpClientFactory,
+                                       bool verboseHttpLogging,
+                                       IWatchable<IModelRoom> room,
+                                       Action<string, IProxyMediaEndpoint> addEndpoint,
+                                       Action<string, IProxyMediaEndpoint> removeEndpoint,
+                                       StreamingServiceCredentials credentials,
+                                       ISecureSettings secureSettings,
+                                       RalvivelDeviceDescription ralvivelDeviceDescription)
+        {
+            this.network = network;
+            var observableRoom = room.ToObservable().Select(r => r?.Room);
+
+            var tokenRegistry = new OAuthTokenRegistry(new OAuthTokenSecureStorage(secureSettings), log);
+            var oauthFactory = new OAuthFactory(log, network, tokenRegistry, false);
+            oauthFactory.PopulateWithServices(httpClientFactory, log);
+            PlaylistManager = new MediaEndpointPlaylistManager();
+
+            Tidal = Add(StreamingServiceTidal.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+                StreamingServiceTidal.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
+            Qobuz = Add(StreamingServiceQobuz.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+                StreamingServiceQobuz.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
+            TuneIn = Add(StreamingServiceTuneIn.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+                username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, true, username),
+                username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, false, username),
+                observableRoom, textProvider), addEndpoint, removeEndpoint);
+            LorvoNor = Add(StreamingServiceLorvoNor.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+                StreamingServiceLorvoNor.DefaultLocalisation(), observableRoom, textProvider), addEndpoint, removeEndpoint);
+            Deezer = Add(StreamingServiceDeezer.Create(log, network,
+                RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, ralvivelDeviceDescription), PlaylistManager,
+                verboseHttpLogging, username => { }, observableRoom, textProvider), addEndpoint, removeEndpoint);
+            RalvivelRadio = Add(StreamingServiceRalvivelRadio.Create(log, network,
+                deviceId => RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, new RalvivelDeviceDescription(deviceId,
+                    ralvivelDeviceDescription.Name, ralvivelDeviceDescription.Version, ralvivelDeviceDescription.Languages)),
+                PlaylistManager, verboseHttpLogging, observableRoom, textProvider), addEndpoint, removeEndpoint);
+
+            disposables.Add(PlaylistManager);
+            disposables.Add(tokenRegistry);
+            disposables.Add(credentials);
+        }
+
+        public IStreamingService Tidal { get; }
+        public IStreamingService Qobuz { get; }
+        public IStreamingService TuneIn { get; }
+        public IStreamingService LorvoNor { get; }
+        public IStreamingService Deezer { get; }
+        public IStreamingService RalvivelRadio { get; }
+
+        /// <summary>
+        /// The playlists of the Ralvivel endpoints.
+        /// </summary>
+        public IMediaEndpointPlaylistManager PlaylistManager { get; }
+
+        /// <summary>
+        /// Each endpoint the service publishes is added, and the one before it removed, on the
+        /// watchable thread.
+        /// </summary>
+        private IStreamingService Add(IOwnedStreamingService service, Action<string, IProxyMediaEndpoint> addEndpoint, Action<string, IProxyMediaEndpoint> removeEndpoint)
+        {
+            // The watcher goes before the service, so the service's teardown is not handed on.
+            disposables.Add(service.Endpoint.Subscribe(endpoint => network.Schedule(() =>
+            {
+                if (endpoints.TryGetValue(service.ServiceId, out var current) && current != null)
+                {
+                    removeEndpoint(service.ServiceId, current);
+                }
+                endpoints[service.ServiceId] = endpoint;
+                if (endpoint != null)
+                {
+                    addEndpoint(service.ServiceId, endpoint);
+                }
+            })));
+            disposables.Add(service);
+            unregister += () =>
+            {
+                if (endpoints.TryGetValue(service.ServiceId, out var current) && current != null)
+                {
+                    removeEndpoint(service.ServiceId, current);
+                }
+            };
+            return service;
+        }
+
+        /// <summary>
+        /// Runs on the watchable thread: the endpoints still added are removed first.
+        /// </summary>
+        public void Dispose()
+        {
+            unregister();
+            disposables.ForEach(d => d.Dispose());
+        }
+    }
+}
