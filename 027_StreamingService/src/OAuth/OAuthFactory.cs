@@ -90,10 +90,8 @@ namespace StreamingService.OAuth
                 GetFactory(serviceId),
                 GetHandler(serviceId),
                 log,
-                onTokenCreated: token =>
-                {
-                    tokenRegistry.Register(token);
-                });
+                // The registry watches the token's state, which is done on the watchable thread.
+                onTokenCreated: token => thread.Execute(() => tokenRegistry.Register(token)));
         }
 
         private IOAuthLoginHandler GetHandler(string serviceId)

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CyreTro.Os;
+using CyreTro.Os.App;
+using CyreTro.Os.App.HttpClients;
+using evtaFen;
+using Kazoo.Core;
+using meldaTo;
+using Newtonsoft.Json.Linq;
+using Ralvivel;
+using StreamingService;
+using StreamingService.Ralvivel;
+using WebServices;
+using Xunit;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// The streaming services as the model builds them (StreamingServiceManager) over the house, on a
+    /// mock player whose credentials and OAuth services stand in for the device's own, against the
+    /// stand-in web services.
+    /// </summary>
+    [Collection("TIDAL addresses")]
+    public class StreamingServiceTests : IDisposable
+    {
+        private const string kSources = "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source></SourceList>";
+        private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(10);
+
+        private readonly WebServicesHost iHost = WebServicesHost.Start();
+        private readonly TestWatchableThread iThread = new TestWatchableThread();
+        private readonly ILog iLog = new Log();
+        private readonly TopologyNetwork iNetwork;
+        private readonly List<IDisposable> iLayers = new List<IDisposable>();
+        private readonly StandardHouse iHouse;
+        private readonly Watchable<IModelRoom> iRoom;
+        private readonly MediaEndpointFavouritesManager iFavourites = new MediaEndpointFavouritesManager();
+        private StreamingServiceManager iManager;
+        private DeviceCredentials iCredentials;
+        private DeviceOAuth iOAuth;
+
+        public StreamingServiceTests()
+        {
+            TidalSessionAddresses(iHost.UriOf("tidal").ToString());
+            StreamingServiceQobuz.BaseUri = iHost.UriOf("qobuz").ToString();
+            RalvivelRestApiFactory.ProductionBaseUri = iHost.UriOf("ralvivel").ToString();
+            iNetwork = new TopologyNetwork(iThread, 100, iLog);
+            var topology1 = new Topology1(iNetwork, iLog);
+            var topology2 = new Topology2(topology1, iLog);
+            var topology3 = new Topology3(topology2, iLog);
+            var topology4 = new Topology4(topology3, iLog);
+            var topology5 = new Topology5(topology4, iLog);
+            var topology6 = new Topology6(topology5, iLog);
+            iLayers.AddRange(new IDisposable[] { topology6, topology5, topology4, topology3, topology2, topology1 });
+            iHouse = new StandardHouse(iNetwork, topology6.Rooms, iLog);
+            var http = new HttpClientFactory(new DefaultMessageHandlerFactory(null));
+            iRoom = new Watchable<IModelRoom>(iNetwork, "room", null);
+            iNetwork.Execute(() => iManager = new StreamingServiceManager(iLog, iNetwork, null, http, false, iRoom,
+                (id, endpoint) => iNetwork.Schedule(() => iFavourites.Register(endpoint)),
+                (id, endpoint) => iFavourites.UnRegister(endpoint),
+                new StreamingServiceCredentials(iNetwork, new WriteableSettings()), new TokenSettings(),
+                new RalvivelDeviceDescription("install", "Kazoo", "1.0.0", new[] { "en" })));
+        }
+
+        public void Dispose()
+        {
+            iNetwork.Execute(() => iManager.Dispose());
+            iHouse.Dispose();
+            iLayers.ForEach(l => l.Dispose());
+            iNetwork.Dispose();
+            iThread.Dispose();
+            iHost.Dispose();
+        }
+
+        private static void TidalSessionAddresses(string aUri) =>
+            CyreTro.Tidal.TidalSessionOptions.kDefaultBaseUri = CyreTro.Tidal.TidalSessionOptions.kDefaultAuthBaseUri = aUri;
+
+        private static T Wait<T>(Task<T> aTask)
+        {
+            Assert.True(aTask.Wait(kTimeout), "timed out");
+            return aTask.Result;
+        }
+
+        /// <summary>
+        /// A player in the Kitchen with a Playlist source and the credentials and OAuth services, chosen as the room.
+        /// </summary>
+        private void AddPlayer()
+        {
+            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
+            iNetwork.Execute(() =>
+            {
+                device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, iLog));
+                device.Add<IProxyCredentials>(iCredentials = new DeviceCredentials(device, iHost.UriOf("qobuz").ToString(), iLog));
+                device.Add<IProxyOAuth>(iOAuth = new DeviceOAuth(device, iLog));
+            });
+            iNetwork.Add(device);
+            iNetwork.WaitFor(() => iHouse.RoomsAvailable.Values.Any(r => r.Name == "Kitchen"));
+            iNetwork.Execute(() => iRoom.Update(new ModelRoom(iHouse.RoomsAvailable.Values.Single())));
+        }
+
+        private StreamingServiceStateCollection State(IStreamingService aService) => aService.CombinedState.Take(1).Wait();
+
+        private void WaitForState(IStreamingService aService, EStreamingServiceState aState) =>
+            iNetwork.WaitFor(() => State(aService).State == aState);
+
+        private IStreamingService SignedInQobuz()
+        {
+            AddPlayer();
+            WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
+            Assert.True(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "secret")));
+            WaitForState(iManager.Qobuz, EStreamingServiceState.Available);
+            return iManager.Qobuz;
+        }
+
+        /// <summary>
+        /// Runs one List or Browse call on the watchable thread and reads the whole snapshot.
+        /// </summary>
+        private List<IMediaDatum> Read(IMediaEndpointSession aSession, Action<Action> aCall)
+        {
+            var read = new TaskCompletionSource<List<IMediaDatum>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            iNetwork.Execute(() =>
+            {
+                aSession.Error = e => read.TrySetException(e);
+                aCall(() => aSession.Snapshot.Read(0, aSession.Snapshot.Total, CancellationToken.None, f => read.TrySetResult(f.Data.ToList())));
+            });
+            return Wait(read.Task);
+        }
+
+        private IMediaDatum Titled(IEnumerable<IMediaDatum> aData, string aTitle) =>
+            aData.Single(d => d[iNetwork.TagManager.Container.Title]?.Value == aTitle);
+
+        private IMediaEndpointSession Session(IStreamingService aService)
+        {
+            var session = new TaskCompletionSource<IMediaEndpointSession>(TaskCreationOptions.RunContinuationsAsynchronously);
+            aService.Endpoint.Take(1).Wait().CreateSession("test", s => session.SetResult(s), "en");
+            return Wait(session.Task);
+        }
+
+        [Fact]
+        public void ARoomWhoseDeviceSupportsQobuzShowsItNotSignedIn()
+        {
+            AddPlayer();
+            WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
+            Assert.Equal("Requires login", State(iManager.Qobuz).StatusMessage);
+            Assert.Null(iManager.Qobuz.Endpoint.Take(1).Wait());
+        }
+
+        [Fact]
+        public void SigningInStoresTheCredentialsOnTheDeviceAndTheEndpointBrowsesTheStandIn()
+        {
+            var qobuz = SignedInQobuz();
+            Assert.Equal("listener", iCredentials.Username);
+            Assert.Equal("Logged in as listener", State(qobuz).StatusMessage);
+
+            var session = Session(qobuz);
+            var featured = Read(session, c => session.List(iNetwork.TagManager.Browse.Featured, c));
+            Assert.Equal(6, featured.Count);
+            iNetwork.Execute(() => session.Dispose());
+        }
+
+        [Fact]
+        public void AWrongPasswordGivesTheInvalidLoginState()
+        {
+            AddPlayer();
+            WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
+            Assert.False(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "wrong")));
+            iNetwork.WaitFor(() => State(iManager.Qobuz).StatusMessage == "Invalid username and password combination");
+            Assert.Equal(EStreamingServiceState.UPLogin, State(iManager.Qobuz).State);
+            Assert.Null(iCredentials.Username);
+        }
+
+        [Fact]
+        public void SigningOutClearsTheDevicesCredentials()
+        {
+            var qobuz = SignedInQobuz();
+            Assert.True(qobuz.Logout().Wait(kTimeout));
+            WaitForState(qobuz, EStreamingServiceState.UPLogin);
+            Assert.Null(iCredentials.Username);
+            Assert.Null(qobuz.Endpoint.Take(1).Wait());
+        }
+
+        [Fact]
+        public void AFavouriteAddedThroughTheFavouritesManagerIsListedByTheService()
+        {
+            var qobuz = SignedInQobuz();
+            var session = Session(qobuz);
+            var featured = Read(session, c => session.List(iNetwork.TagManager.Browse.Featured, c));
+            var album = Titled(Read(session, c => session.Browse(Titled(featured, "Most streamed"), c)), "Blue Hours");
+            iNetwork.WaitFor(() => iFavourites.CanFavourite(album));
+
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            iNetwork.Execute(() => iFavourites.SetFavourited(album, true, () => done.SetResult(true)));
+            Wait(done.Task);
+
+            var myQobuz = Read(session, c => session.List(iNetwork.TagManager.Browse.UserContent, c));
+            var favourites = Read(session, c => session.Browse(Titled(myQobuz, "Favourites"), c));
+            var albums = Read(session, c => session.Browse(Titled(favourites, "Albums"), c));
+            Assert.Equal(new[] { "Blue Hours" }, albums.Select(a => a[iNetwork.TagManager.Container.Title].Value));
+            iNetwork.Execute(() => session.Dispose());
+        }
+
+        [Fact]
+        public void TidalDeviceCodeLoginHandsTheTokenToTheDeviceAndARefreshReplacesIt()
+        {
+            AddPlayer();
+            var tidal = iManager.Tidal;
+            WaitForState(tidal, EStreamingServiceState.OAuthLogin);
+
+            var flow = Wait(tidal.OAuthHandler.BeginLimitedInputFlow());
+            iHost.Service<Tidal>().ApproveDevice(flow.UserAuthCode);
+            Assert.Equal("listener@example.com", Wait(flow.CompletionCallback).Username);
+            WaitForState(tidal, EStreamingServiceState.Available);
+            var token = iOAuth.Tokens.Single();
+            Assert.StartsWith("rt-", token.Value);
+
+            Assert.True(tidal.OAuthHandler.ForceRefreshToken().Wait(kTimeout));
+            iNetwork.WaitFor(() => iOAuth.Sets > 1);
+            Assert.Equal(token.Key, iOAuth.Tokens.Single().Key);
+        }
+
+        private sealed class ModelRoom : IModelRoom
+        {
+            public ModelRoom(IStandardRoom aRoom) { Room = aRoom; }
+            public IStandardRoom Room { get; }
+        }
+
+        private sealed class WriteableSettings : IWriteableSettings
+        {
+            private readonly Dictionary<string, string> iValues = new Dictionary<string, string>();
+            public string this[string aKey] => iValues.TryGetValue(aKey, out var value) ? value : null;
+            public void Set(string aKey, string aValue) => iValues[aKey] = aValue;
+        }
+
+        private sealed class TokenSettings : ISecureSettings
+        {
+            private readonly Dictionary<string, string> iValues = new Dictionary<string, string>();
+            public string GetValueOrDefaultDecrypted(string key, string defaultValue) => iValues.TryGetValue(key, out var value) ? value : defaultValue;
+            public void AddOrUpdateValueEncrypted(string key, string value) => iValues[key] = value;
+            public T GetValueOrDefault<T>(string aKey, T aDefault) => throw new NotSupportedException();
+            public void AddOrUpdateValue<T>(string aKey, T aValue) => throw new NotSupportedException();
+            public void Flush() { }
+            public string ToJson => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The player's credentials service for Qobuz: it keeps what the app sets and signs in to
+        /// the Qobuz stand-in as the player would, handing the app the user token.
+        /// </summary>
+        private sealed class DeviceCredentials : ServiceCredentials
+        {
+            private const string kAppId = "QOBUZ_APP_ID";
+            private readonly HttpClient iClient = new HttpClient();
+            private readonly string iBaseUri;
+            private string iPassword;
+
+            public DeviceCredentials(IInjectorDevice aDevice, string aBaseUri, ILog aLog) : base(aDevice, aLog)
+            {
+                iBaseUri = aBaseUri;
+                iIds.Add(StreamingServiceQobuz.kServiceId);
+                iPublicKey.Update("key");
+            }
+
+            public string Username { get; private set; }
+
+            public override Task<ICredentials> Get(string aId) =>
+                Task.FromResult<ICredentials>(new CyreTro.Os.Credentials(true, Username ?? string.Empty, iPassword != null, true, string.Empty, iPassword != null ? kAppId : string.Empty));
+
+            public override Task Set(string aId, string aUsername, string aPassword) => Change(() => { Username = aUsername; iPassword = aPassword; });
+            public override Task Clear(string aId) => Change(() => { Username = null; iPassword = null; });
+            public override Task SetEnabled(string aId, bool aEnabled) => throw new NotSupportedException();
+            public override Task<string> Login(string aId) => Token();
+            public override Task<string> ReLogin(string aId, string aToken) => Token();
+            public override void Create(string aId, Action<ICredentialsSubscription> aCallback) => Create(aId, aCallback, t => { });
+
+            private Task Change(Action aChange) => Start(() => { aChange(); iSequenceNumber.Update(iSequenceNumber.Value + 1); });
+
+            private async Task<string> Token()
+            {
+                var reply = await iClient.GetStringAsync(iBaseUri + "user/login?app_id=" + kAppId + "&username=" + Username + "&password=" + Hash.Create(iPassword));
+                return (string)JObject.Parse(reply)["user_auth_token"];
+            }
+        }
+
+        /// <summary>
+        /// The player's OAuth service for TIDAL: it keeps the tokens the app sets and lists them in its status.
+        /// </summary>
+        private sealed class DeviceOAuth : ServiceOAuth
+        {
+            private readonly Dictionary<string, string> iTokens = new Dictionary<string, string>();
+            private int iSets;
+
+            public DeviceOAuth(IInjectorDevice aDevice, ILog aLog) : base(aDevice, aLog)
+            {
+                supportedServices.Add("tidalhifi.com");
+                Publish();
+            }
+
+            public KeyValuePair<string, string>[] Tokens { get { lock (iTokens) return iTokens.ToArray(); } }
+            public int Sets => iSets;
+
+            public override Task SetToken(string serviceId, string tokenId, string refreshToken, bool isLongLived) =>
+                Start(() => { lock (iTokens) iTokens[tokenId] = refreshToken; iSets++; Publish(); });
+
+            public override Task ClearShortLivedToken(string serviceId, string tokenId) =>
+                Start(() => { lock (iTokens) iTokens.Remove(tokenId); Publish(); });
+
+            public override Task<IServiceStatus> GetServiceStatus() => Task.FromResult(ServiceStatus.Value);
+            public override Task ClearToken(string serviceId, string tokenId) => throw new NotSupportedException();
+            public override Task ClearLongLivedToken(string serviceId, string tokenId) => throw new NotSupportedException();
+            public override Task ClearShortLivedTokens(string serviceId) => throw new NotSupportedException();
+            public override Task ClearLongLivedTokens(string serviceId) => throw new NotSupportedException();
+            public override Task ClearAllTokens(string serviceId) => throw new NotSupportedException();
+
+            private void Publish()
+            {
+                var tokens = new JArray(Tokens.Select(t => new JObject { ["id"] = t.Key, ["isLongLived"] = false }));
+                watchableServiceStatus.Update(CyreTro.Os.ServiceStatus.FromJson(new JObject
+                {
+                    ["updateId"] = iSets,
+                    ["services"] = new JArray(new JObject { ["id"] = "tidalhifi.com", ["visible"] = true, ["tokens"] = tokens })
+                }));
+            }
+        }
+    }
+}
