@@ -1,5 +1,6 @@
 using Android.Util;
 using meldaTo;
+using Log = Android.Util.Log;
 
 namespace KazooAndroid
 {

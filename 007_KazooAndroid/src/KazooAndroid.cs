@@ -22,6 +22,18 @@ namespace KazooAndroid
         {
         }
 
+        /// <summary>
+        /// Sets Instance and registers the lifecycle listener, which holds the network locks, tracks
+        /// the current activity and reads the "Mocking" extra of the first activity.
+        /// </summary>
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            Instance = this;
+            lifecycleListener = new ActivityLifecycleListener(this);
+            RegisterActivityLifecycleCallbacks(lifecycleListener);
+        }
+
         public Activity CurrentActivity
         {
             get

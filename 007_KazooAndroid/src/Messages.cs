@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Android.App;
+using Application = Android.App.Application;
 using Kazoo.Core;
 
 namespace KazooAndroid

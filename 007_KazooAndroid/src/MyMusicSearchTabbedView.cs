@@ -1,5 +1,4 @@
 using Android.Runtime;
-using KazooAndroid.Controls.ViewPager;
 using MvvmCross.Droid.Shared.Attributes;
 using Kazoo.Core;
 

@@ -29,8 +29,8 @@ namespace KazooAndroid
         private RelativeLayout iDrawerContainer;
 
         /// <summary>
-        /// Drawer views come from the activity, so the activity layout must contain drawer_layout
-        /// and container.
+        /// Drawer views come from the activity, so the activity layout must contain view_drawer
+        /// and view_drawer_container.
         /// </summary>
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -42,8 +42,8 @@ namespace KazooAndroid
 
             iLayoutSpinner = view.FindViewById<LinearLayout>(Resource.Id.layoutSpinner);
             iLayoutHelp = view.FindViewById<LinearLayout>(Resource.Id.layoutHelp);
-            iDrawer = Activity.FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
-            iDrawerContainer = Activity.FindViewById<RelativeLayout>(Resource.Id.container);
+            iDrawer = Activity.FindViewById<DrawerLayout>(Resource.Id.view_drawer);
+            iDrawerContainer = Activity.FindViewById<RelativeLayout>(Resource.Id.view_drawer_container);
 
 
             // Progress changes are ignored while the drawer is open; closing the drawer reapplies

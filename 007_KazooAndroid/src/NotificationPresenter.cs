@@ -95,7 +95,7 @@ namespace KazooAndroid
 
                     var closeButton = popup.FindViewById(Resource.Id.closeButton);
 
-                    if (notification.Options.HasFlag(ENotificationOptions.Closeable))
+                    if (notification.Options.HasFlag(ENotificationOptions.Cancellable))
                     {
                         closeButton.SetOnClickListener(new ToastClickListener(() =>
                         {
@@ -108,7 +108,7 @@ namespace KazooAndroid
                         closeButton.Visibility = ViewStates.Gone;
                     }
 
-                    if (notification.Options.HasFlag(ENotificationOptions.Interactive))
+                    if (notification.Options.HasFlag(ENotificationOptions.Interactable))
                     {
                         popup.SetOnClickListener(new ToastClickListener(() =>
                         {

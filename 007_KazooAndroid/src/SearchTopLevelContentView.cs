@@ -1,7 +1,6 @@
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using KazooAndroid.Controls.ViewPager;
 using MvvmCross.Droid.Shared.Attributes;
 using Kazoo.Core;
 

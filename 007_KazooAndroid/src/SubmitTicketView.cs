@@ -4,6 +4,7 @@ using Kazoo.Core;
 using Android.Views;
 using Android.Widget;
 using Android.App;
+using Application = Android.App.Application;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -45,7 +46,7 @@ namespace KazooAndroid
         protected override string Convert(Peldevio.Ticketing.ETicketType value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
             var resource = Resource.String.oh_no_something_went_wrong_please_send_a_diagnostic;
-            if (value ==  Peldevio.Ticketing.ETicketType.ETechnicalSupport)
+            if (value ==  Peldevio.Ticketing.ETicketType.eProblem)
             {
                 resource = Resource.String.sorry_there_was_a_problem_with_your_request_ticket;
             }
@@ -63,7 +64,7 @@ namespace KazooAndroid
         protected override string Convert(Peldevio.Ticketing.ETicketType value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
             var resource = Resource.String.comments;
-            if (value ==  Peldevio.Ticketing.ETicketType.ETechnicalSupport)
+            if (value ==  Peldevio.Ticketing.ETicketType.eProblem)
             {
                 resource = Resource.String.describe_your_problem;
             }
@@ -151,7 +152,7 @@ namespace KazooAndroid
         protected override string Convert(bool value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
             // Technical support asks for a problem description; other types ask for comments.
-            var resource = (Peldevio.Ticketing.ETicketType)parameter == Peldevio.Ticketing.ETicketType.ETechnicalSupport ? Resource.String.describe_your_problem : Resource.String.comments;
+            var resource = (Peldevio.Ticketing.ETicketType)parameter == Peldevio.Ticketing.ETicketType.eProblem ? Resource.String.describe_your_problem : Resource.String.comments;
             
             return value ? null : Application.Context.GetString (resource);
         }

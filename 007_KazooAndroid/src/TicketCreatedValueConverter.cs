@@ -20,14 +20,14 @@ namespace KazooAndroid
                 return null;
             }
          
-            var ticketType = ETicketType.ETechnicalSupport;
+            var ticketType = ETicketType.eProblem;
 
             // If the parameter does not parse, TryParse sets the out value to the enum default,
             // not to ETechnicalSupport.
             Enum.TryParse(parameter.ToString(), out ticketType);
 
 
-            if (ticketType == ETicketType.EPeldevioAppFeedback)
+            if (ticketType == ETicketType.eEnhancement)
             { 
               return string.Format(Application.Context.GetString(Resource.String.support_request_was_successful_description), value);
             }

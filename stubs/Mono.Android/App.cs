@@ -64,7 +64,6 @@ namespace Android.App
                 }
                 activity.Window = new Window(activity);
                 activity.OnCreate(null);
-                Callbacks(c => c.OnActivityCreated(activity, null));
                 activity.OnPostCreate(null);
                 activity.StartAndResume();
                 if (below != null)
@@ -144,8 +143,10 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
+        /// <summary>Tells the application's lifecycle callbacks, as Android's Activity.onCreate does.</summary>
         protected virtual void OnCreate(Bundle aSavedInstanceState)
         {
+            Callbacks(c => c.OnActivityCreated(this, aSavedInstanceState));
         }
 
         protected virtual void OnPostCreate(Bundle aSavedInstanceState)

@@ -1,7 +1,7 @@
 using Android.Content;
 using Android.Views;
 
-using Kazoo.Core.KazooViewModel;
+using static Kazoo.Core.KazooViewModel;
 
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Binding.Droid.Views;

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Android.App;
+using Application = Android.App.Application;
 using Kazoo.Core;
 using MvvmCross.Platform.Converters;
 

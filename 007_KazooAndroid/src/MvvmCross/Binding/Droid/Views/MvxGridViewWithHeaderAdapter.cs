@@ -32,6 +32,7 @@ namespace MvvmCross.Binding.Droid.Views
             _adapter = adapter;
         }
 
+        public uint[] IndexList { get; set; }
 
         public int DropDownItemTemplateId
         {
