@@ -160,6 +160,28 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void APinSetByCommandIsListedAndInvokingItPlaysItInThePlaylist()
+        {
+            ServicePlaylistMock playlist = null;
+            ProxyPins proxy = Create<ProxyPins, ServicePinsMock>(d => new ServicePinsMock(d, 2, new[] { "qobuz" }, playlist = new ServicePlaylistMock(d, iLog), iLog), out var mock);
+            Words(mock, "set 1 qobuz album http://127.0.0.1/album/1 Blue Hours");
+            Assert.Throws<ArgumentOutOfRangeException>(() => Words(mock, "set 2 qobuz album http://127.0.0.1/album/2 Red"));
+            Assert.Equal(1u, Read(() => proxy.DeviceCountSparse.Value));
+
+            var read = new TaskCompletionSource<IMediaPreset[]>();
+            iNetwork.Execute(() => proxy.Snapshot.Value.Read(0, 2, CancellationToken.None, f => read.SetResult(f.Data.ToArray())));
+            Assert.True(read.Task.Wait(10000));
+            Assert.Null(read.Task.Result[0]);
+            IMediaPreset pin = read.Task.Result[1];
+            Assert.Equal("qobuz", pin[iNetwork.TagManager.Pins.Mode].Value);
+
+            Done(pin.Play());
+            iNetwork.WaitFor(() => playlist.TransportState.Value == "Playing");
+            Assert.Equal(new[] { "Blue Hours*" }, Entries(playlist.Snapshot));
+            Assert.IsType<ArgumentOutOfRangeException>(Failure(proxy.InvokeIndex(2)));
+        }
+
+        [Fact]
         public void DiscStepsThroughItsTracksAndStopsAtTheEnd()
         {
             IProxySdp proxy = Create<IProxySdp, ServiceSdpMock>(d => new ServiceSdpMock(d, iLog), out var mock);

@@ -14,7 +14,7 @@ using Xunit;
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// The Product, Volkano, Zones and ConfigApp services, read through IDevice.Create as callers
+    /// The Product, Volkano, Zones, ConfigApp and Credentials services, read through IDevice.Create as callers
     /// read them: the mocks' commands and the stand-in device's values reach their proxies.
     /// </summary>
     public class DeviceServiceTests : IDisposable
@@ -142,6 +142,31 @@ namespace Kazoo.Tests
 
             Assert.Equal(new[] { "other>c", "sender>d" },
                 Read(() => proxy.Mappings.Value.Select(m => m.InputUdn + ">" + m.OutputUdn).OrderBy(m => m).ToArray()));
+        }
+
+        [Fact]
+        public void CredentialsMockReportsCredentialsSetThroughItsProxyUntilCleared()
+        {
+            ServiceCredentialsMock service = null;
+            AddDevice(d => d.Add<IProxyCredentials>(service = new ServiceCredentialsMock(d, new[] { "qobuz.com" }, iLog)));
+            IProxyCredentials proxy = CreateProxy<IProxyCredentials>();
+            var created = new TaskCompletionSource<ICredentialsSubscription>();
+            iNetwork.Execute(() => proxy.Create("qobuz.com", s => created.SetResult(s)));
+            var subscription = (ICredentialsServiceSubscription)created.Task.Result;
+            IPasswordCredentials Credentials() => (IPasswordCredentials)subscription.Credentials.Value;
+
+            Assert.True(Read(() => subscription.Set("listener", "secret")).Wait(10000));
+            iNetwork.Execute(() => service.Execute("token qobuz.com t-1".Split(' ')));
+            WaitFor(() => Credentials().Username == "listener" && Credentials().Password);
+            Assert.Equal("t-1", Read(() => subscription.Login()).Result);
+
+            iNetwork.Execute(() => service.Execute("status qobuz.com Login failed".Split(' ')));
+            WaitFor(() => Credentials().Status == "Login failed");
+            Assert.Throws<AggregateException>(() => Read(() => subscription.ReLogin()).Wait(10000));
+
+            Assert.True(Read(() => subscription.Clear()).Wait(10000));
+            WaitFor(() => Credentials().Username == string.Empty && !Credentials().Password && Credentials().Status == string.Empty);
+            iNetwork.Execute(() => subscription.Dispose());
         }
 
         [Fact]

@@ -22,13 +22,14 @@ namespace Kazoo.Tests
 {
     /// <summary>
     /// The streaming services as the model builds them (StreamingServiceManager) over the house, on a
-    /// mock player whose credentials and OAuth services stand in for the device's own, against the
-    /// stand-in web services.
+    /// mock player (the credentials mock, and an OAuth service that keeps the tokens it is given),
+    /// against the stand-in web services.
     /// </summary>
     [Collection("TIDAL addresses")]
     public class StreamingServiceTests : IDisposable
     {
         private const string kSources = "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source></SourceList>";
+        private const string kAppId = "QOBUZ_APP_ID";
         private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(10);
 
         private readonly WebServicesHost iHost = WebServicesHost.Start();
@@ -40,7 +41,7 @@ namespace Kazoo.Tests
         private readonly Watchable<IModelRoom> iRoom;
         private readonly MediaEndpointFavouritesManager iFavourites = new MediaEndpointFavouritesManager();
         private StreamingServiceManager iManager;
-        private DeviceCredentials iCredentials;
+        private ServiceCredentialsMock iCredentials;
         private DeviceOAuth iOAuth;
 
         public StreamingServiceTests()
@@ -94,13 +95,26 @@ namespace Kazoo.Tests
             iNetwork.Execute(() =>
             {
                 device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, iLog));
-                device.Add<IProxyCredentials>(iCredentials = new DeviceCredentials(device, iHost.UriOf("qobuz").ToString(), iLog));
+                device.Add<IProxyCredentials>(iCredentials = new ServiceCredentialsMock(device, new[] { StreamingServiceQobuz.kServiceId }, iLog));
+                iCredentials.Execute(new[] { "data", StreamingServiceQobuz.kServiceId, kAppId });
                 device.Add<IProxyOAuth>(iOAuth = new DeviceOAuth(device, iLog));
             });
             iNetwork.Add(device);
             iNetwork.WaitFor(() => iHouse.RoomsAvailable.Values.Any(r => r.Name == "Kitchen"));
             iNetwork.Execute(() => iRoom.Update(new ModelRoom(iHouse.RoomsAvailable.Values.Single())));
         }
+
+        /// <summary>
+        /// A user token from the Qobuz stand-in, as the player gets one by signing in there.
+        /// </summary>
+        private string QobuzToken()
+        {
+            using var client = new HttpClient();
+            string reply = client.GetStringAsync(iHost.UriOf("qobuz") + "user/login?app_id=" + kAppId + "&username=listener&password=" + Hash.Create("secret")).Result;
+            return (string)JObject.Parse(reply)["user_auth_token"];
+        }
+
+        private string Username() => iNetwork.Read(() => ((IPasswordCredentials)iCredentials.Get(StreamingServiceQobuz.kServiceId).Result).Username);
 
         private StreamingServiceStateCollection State(IStreamingService aService) => aService.CombinedState.Take(1).Wait();
 
@@ -111,6 +125,8 @@ namespace Kazoo.Tests
         {
             AddPlayer();
             WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
+            string token = QobuzToken();
+            iNetwork.Execute(() => iCredentials.Execute(new[] { "token", StreamingServiceQobuz.kServiceId, token }));
             Assert.True(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "secret")));
             WaitForState(iManager.Qobuz, EStreamingServiceState.Available);
             return iManager.Qobuz;
@@ -153,7 +169,7 @@ namespace Kazoo.Tests
         public void SigningInStoresTheCredentialsOnTheDeviceAndTheEndpointBrowsesTheStandIn()
         {
             var qobuz = SignedInQobuz();
-            Assert.Equal("listener", iCredentials.Username);
+            Assert.Equal("listener", Username());
             Assert.Equal("Logged in as listener", State(qobuz).StatusMessage);
 
             var session = Session(qobuz);
@@ -170,7 +186,7 @@ namespace Kazoo.Tests
             Assert.False(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "wrong")));
             iNetwork.WaitFor(() => State(iManager.Qobuz).StatusMessage == "Invalid username and password combination");
             Assert.Equal(EStreamingServiceState.UPLogin, State(iManager.Qobuz).State);
-            Assert.Null(iCredentials.Username);
+            Assert.Empty(Username());
         }
 
         [Fact]
@@ -179,7 +195,7 @@ namespace Kazoo.Tests
             var qobuz = SignedInQobuz();
             Assert.True(qobuz.Logout().Wait(kTimeout));
             WaitForState(qobuz, EStreamingServiceState.UPLogin);
-            Assert.Null(iCredentials.Username);
+            Assert.Empty(Username());
             Assert.Null(qobuz.Endpoint.Take(1).Wait());
         }
 
@@ -244,45 +260,6 @@ namespace Kazoo.Tests
             public void AddOrUpdateValue<T>(string aKey, T aValue) => throw new NotSupportedException();
             public void Flush() { }
             public string ToJson => throw new NotSupportedException();
-        }
-
-        /// <summary>
-        /// The player's credentials service for Qobuz: it keeps what the app sets and signs in to
-        /// the Qobuz stand-in as the player would, handing the app the user token.
-        /// </summary>
-        private sealed class DeviceCredentials : ServiceCredentials
-        {
-            private const string kAppId = "QOBUZ_APP_ID";
-            private readonly HttpClient iClient = new HttpClient();
-            private readonly string iBaseUri;
-            private string iPassword;
-
-            public DeviceCredentials(IInjectorDevice aDevice, string aBaseUri, ILog aLog) : base(aDevice, aLog)
-            {
-                iBaseUri = aBaseUri;
-                iIds.Add(StreamingServiceQobuz.kServiceId);
-                iPublicKey.Update("key");
-            }
-
-            public string Username { get; private set; }
-
-            public override Task<ICredentials> Get(string aId) =>
-                Task.FromResult<ICredentials>(new CyreTro.Os.Credentials(true, Username ?? string.Empty, iPassword != null, true, string.Empty, iPassword != null ? kAppId : string.Empty));
-
-            public override Task Set(string aId, string aUsername, string aPassword) => Change(() => { Username = aUsername; iPassword = aPassword; });
-            public override Task Clear(string aId) => Change(() => { Username = null; iPassword = null; });
-            public override Task SetEnabled(string aId, bool aEnabled) => throw new NotSupportedException();
-            public override Task<string> Login(string aId) => Token();
-            public override Task<string> ReLogin(string aId, string aToken) => Token();
-            public override void Create(string aId, Action<ICredentialsSubscription> aCallback) => Create(aId, aCallback, t => { });
-
-            private Task Change(Action aChange) => Start(() => { aChange(); iSequenceNumber.Update(iSequenceNumber.Value + 1); });
-
-            private async Task<string> Token()
-            {
-                var reply = await iClient.GetStringAsync(iBaseUri + "user/login?app_id=" + kAppId + "&username=" + Username + "&password=" + Hash.Create(iPassword));
-                return (string)JObject.Parse(reply)["user_auth_token"];
-            }
         }
 
         /// <summary>

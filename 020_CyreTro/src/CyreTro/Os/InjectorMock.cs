@@ -13,7 +13,8 @@ namespace CyreTro.Os
     /// The mock network: creates and removes simulated players, each an InjectorDevice holding the
     /// mock services, and drives those services. Words: create &lt;udn&gt; &lt;room&gt;
     /// [&lt;source type&gt; ...], remove &lt;udn&gt;, and &lt;udn&gt; &lt;service&gt; &lt;words&gt;,
-    /// where a service is named by its proxy interface without "IProxy" (product, volume, ...).
+    /// where a service is named by its proxy type without "IProxy" or "Proxy" (product, volume,
+    /// pins, ...).
     /// Devices are reported through the add and remove callbacks; everything runs on the network
     /// thread. No mock service serves content, so the HTTP framework factory is not used.
     /// </summary>
@@ -75,8 +76,8 @@ namespace CyreTro.Os
                     iRemove(device);
                     break;
                 default:
-                    string name = "IProxy" + aWords[1];
-                    Service service = Find(aWords[0]).Services.FirstOrDefault(s => string.Equals(s.Key.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
+                    string name = "Proxy" + aWords[1];
+                    Service service = Find(aWords[0]).Services.FirstOrDefault(s => s.Key.Name.EndsWith(name, StringComparison.OrdinalIgnoreCase)).Value;
                     if (service == null)
                     {
                         throw new KeyNotFoundException("Device " + aWords[0] + " has no service " + aWords[1]);
@@ -111,7 +112,8 @@ namespace CyreTro.Os
             device.Add<IProxyVolume>(new ServiceVolumeMock(device, iLog));
             device.Add<IProxyInfo>(new ServiceInfoMock(device, iLog));
             device.Add<IProxyTime>(new ServiceTimeMock(device, iLog));
-            device.Add<IProxyPlaylist>(new ServicePlaylistMock(device, iLog));
+            var playlist = new ServicePlaylistMock(device, iLog);
+            device.Add<IProxyPlaylist>(playlist);
             device.Add<IProxyRadio>(new ServiceRadioMock(device, iLog));
             device.Add<IProxySdp>(new ServiceSdpMock(device, iLog));
             device.Add<IProxyReceiver>(new ServiceReceiverMock(device, iLog));
@@ -120,6 +122,8 @@ namespace CyreTro.Os
             device.Add<IProxyCloud>(new ServiceCloudMock(device, EAssociationState.NotAssociated.ToString(), iLog));
             device.Add<IProxyPrivacy>(new ServicePrivacyMock(device, new PolicyDetails { PolicyVersion = 1, VersionAgreed = 1 }, iLog));
             device.Add<IProxyOAuth>(new ServiceOAuthMock(device, string.Empty, iLog));
+            device.Add<IProxyCredentials>(new ServiceCredentialsMock(device, new[] { "qobuz.com", "tunein.com", "lorvonor.com" }, iLog));
+            device.Add<ProxyPins>(new ServicePinsMock(device, 6, new[] { "cyretrosource", "qobuz", "tidal", "tunein" }, playlist, iLog));
             return device;
         }
     }
