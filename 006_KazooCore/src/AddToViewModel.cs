@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 using telreRen;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Core.Common.Radio;
 
 using telreRen;
 
@@ -11,18 +10,17 @@ using StreamingService;
 using Kazoo.Core.Controllers;
 using meldaTo;
 using CyreTro.Os.App;
-using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using MvvmCross.Platform;
 using garviZo;
-using CustomComparer = Kazoo.Core.ViewModels.Utils.CustomComparer;
-using ITicket = peldevioTicketing.ITicket;
 using Core.Common.Notifications;
 using Kazoo.Core.Models;
 using Kazoo.Core.Models.Newsfeed;
 using Kazoo.Core.Pins;
+using Kazoo.Core.Playlists;
+using CyreTro.Os.Support;
 using Kazoo.Core.ViewModels.Types;
 using Peldevio;
-using StreamingService.RadioApi;
 
 namespace Kazoo.Core
 {

@@ -8,7 +8,7 @@ namespace Kazoo.Core
     /// Favourite state is local to this item: it starts false, and ToggleFavourite flips it without
     /// touching the datum.
     /// </summary>
-    public class MediaDatumItem : IMediaDatumItem
+    public class MediaDatumItem : IMediaDatumItem, INotifyPropertyChanged
     {
         private readonly IMediaDatum iMediaPreset;
         private bool iFavourited;

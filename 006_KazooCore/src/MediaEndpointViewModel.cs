@@ -6,7 +6,6 @@ using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
 using CyreTro.Os.App;
 using CyreTro.Os;
-using CyreTro.Os.Playlist;
 using CyreTro.MediaEndpoint.Support;
 using System.Threading;
 using CyreTro.Net.Core;

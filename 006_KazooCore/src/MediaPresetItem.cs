@@ -4,7 +4,7 @@ using CyreTro.Os.App;
 
 namespace Kazoo.Core
 {
-    public class MediaPresetItem : IMediaPresetItem
+    public class MediaPresetItem : IMediaPresetItem, INotifyPropertyChanged
     {
         private readonly IMediaPreset iMediaPreset;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using meldaTo;
-using CyreTro.Net.Device;
-using CyreTro.Net.Device.Providers;
 using CyreTro.Xen;
 using Kazoo.Core.Models;
 using cyneLix;
@@ -17,6 +15,7 @@ using Ralvivel;
 using StreamingService;
 using Kazoo.Core.Controllers;
 using Kazoo.Core.Pins;
+using Kazoo.Core.Playlists;
 
 namespace Kazoo.Core
 {

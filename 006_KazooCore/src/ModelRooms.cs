@@ -6,7 +6,6 @@ using MvvmCross.Plugins.Messenger;
 using CyreTro.Os.App;
 using meldaTo;
 using Kazoo.Core.Adapters;
-using KazooInfo;
 
 namespace Kazoo.Core
 {

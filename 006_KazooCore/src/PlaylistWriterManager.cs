@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using meldaTo;
+using Kazoo.Core.Playlists;
 
 namespace Kazoo.Core
 {

@@ -9,20 +9,16 @@ namespace Kazoo.Core
     using System.Linq;
     using JetBrains.Annotations;
 
-    using Kazoo.Core.Converters;
     using Kazoo.Core.ViewModels.Types;
 
     using MvvmCross.Core.ViewModels;
     using MvvmCross.Plugins.Messenger;
     using MvvmCross.Platform;
     using MvvmCross.Platform.Converters;
-    using Kazoo.Core.Common.Models;
     using Kazoo.Core.Common.ViewModels.Actions;
 
     using CyreTro.Os.App;
 
-    using IModel = Kazoo.Core.IModel;
-    using IPins = Kazoo.Core.Common.Models.IPins;
 
     using StandardRoomWatcherRadio = CyreTro.Os.App.StandardRoomWatcherRadio;
 

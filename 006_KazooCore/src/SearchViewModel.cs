@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Linq.Expressions;
-using CyreTro.Common.Utils;
 using CyreTro.Os.App;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;

@@ -9,6 +9,7 @@ using Kazoo.Core.Models;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using CyreTro.Os.App;
+using CyreTro.Os.Support;
 using ohAutoUpdate;
 
 namespace Kazoo.Core

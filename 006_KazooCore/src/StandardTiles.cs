@@ -8,7 +8,6 @@ using MvvmCross.Platform;
 using CyreTro.Os.App;
 
 using meldaTo;
-using AppResources;
 
 using telreRen;
 using StreamingService;

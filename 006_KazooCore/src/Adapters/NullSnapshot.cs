@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using CyreTro.Os.App;
 
 namespace Kazoo.Core.Adapters
@@ -18,6 +21,11 @@ namespace Kazoo.Core.Adapters
             get {
                 return null;
             }
+        }
+
+        public void Read(uint aIndex, uint aCount, CancellationToken aCancellationToken, Action<IWatchableFragment<T>> aCallback)
+        {
+            aCallback(new WatchableFragment<T>(aIndex, Enumerable.Empty<T>()));
         }
     }
 }

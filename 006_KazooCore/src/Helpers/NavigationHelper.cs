@@ -9,8 +9,6 @@ using Kazoo.Core.Models;
 using Kazoo.Core.ViewModels;
 using Kazoo.Core.ViewModels.Types;
 using MvvmCross.Platform;
-using meldaTo = CyreTro.Os.Log;
-using Kazoo.Core.MediaEndpointContent;
 
 namespace Kazoo.Core.Helpers
 {

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using CyreTro.Http;
 using CyreTro.Os;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 namespace Kazoo.Core.Mocking
 {

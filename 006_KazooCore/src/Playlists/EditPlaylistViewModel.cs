@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Kazoo.Core.Models;
 using telreRen;
 using MvvmCross.Core.ViewModels;

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
-using ohMediaEndpoint.Support;
 using CyreTro.Os.App;
 
 namespace Kazoo.Core.Playlists

@@ -6,7 +6,6 @@ using MvvmCross.Platform.Converters;
 
 using CyreTro.Os.App;
 
-using Kazoo.Core.Extensions;
 
 namespace Kazoo.Core.ValueConverters
 {

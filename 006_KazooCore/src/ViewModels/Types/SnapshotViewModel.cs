@@ -4,6 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using CyreTro.Os.App;
+using Kazoo.Core.Models;
 
 namespace Kazoo.Core.ViewModels.Types
 {

@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using Kazoo.Core.Controllers;
 
 using CyreTro.Os.App;
+using Kazoo.Core.Models;
 
 namespace Kazoo.Core.ViewModels.Types
 {

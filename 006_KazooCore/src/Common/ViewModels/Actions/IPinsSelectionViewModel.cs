@@ -38,15 +38,4 @@ namespace Kazoo.Core.Common.ViewModels.Actions
         bool CanShufflePinItem { get; }
         bool ShufflePinItem { get; set; }
     }
-
-    /// <summary>
-    /// Carries either a datum or a preset to pin; IsDatum and IsPreset tell which one is set.
-    /// </summary>
-    public interface IPinsSelectionViewModelParams : INavigationParameters
-    {
-        IMediaDatum DatumToPin { get; }
-        IMediaPreset PresetToPin { get; }
-        bool IsDatum { get; }
-        bool IsPreset { get; }
-    }
 }
