@@ -19,6 +19,7 @@ using CyreTro.Os.App;
 using CyreTro.Os.Support;
 using CyreTro.Xen;
 using Core.Common.Notifications;
+using Core.Common.Notifications.Store;
 using quariNia;
 using evtaFen;
 using Core.Common.Configuration;
@@ -321,9 +322,9 @@ namespace Kazoo.Core
         void ConfigureDeviceListRefreshing(IStore<AppState> store, ITopologyVolkano topologyVolkano, Action refreshDeviceLists)
         {
             var missingDeviceManager = new MissingDeviceManager(iThread, topologyVolkano);
-            // True while any device reports an available update worker; DistinctUntilChanged stops
+            // True while any device reports an available update; DistinctUntilChanged stops
             // the timer being restarted on every unrelated store change.
-            var deviceUpdatesAvailable = store.Select(state => state.DeviceUpdates.Devices.Values.Any(x => x.UpdateWorkerStatus == global::Core.Common.Configuration.DeviceUpdates.Store.EUpdateWorkerStatus.Available))
+            var deviceUpdatesAvailable = store.Select(state => state.DeviceUpdates.Devices.Values.Any(x => x.UpdateCheckStatus == EUpdateCheckStatus.UpdateAvailable))
                 .DistinctUntilChanged();
             
             // CombineLatest emits only after both sources have produced a value.
@@ -451,6 +452,7 @@ namespace Kazoo.Core
         IStore<AppState> ConstructAndConfigureStore(meldaTo.ILog log, INotificationManager notificationManager)
         {
             var middleware = AppMiddleware.Create();
+            middleware.Add(new NotificationMiddleware<AppState>(notificationManager).Dispatch);
 
             // Store starts from an empty AppState; PrepareForStartup is dispatched only after
             // registration so middleware and consumers can resolve it.

@@ -45,7 +45,7 @@ namespace Kazoo.Core
 			return null;
 		}
 
-		public static string AppendSize(string aUrl, uint? aSize, bool aForceSize)
+		public static string AppendSize(string aUrl, uint? aSize, bool aForceSize = false)
 		{
 			if (!aSize.HasValue)
 			{

@@ -97,7 +97,7 @@ namespace Kazoo.Core
             DisposeExistingReader();
             if (aModelRoom.Room != null)
             {
-                iRoomWatcherExternal = new StandardRoomWatcherExternalWithDiscNetAuxAndUpnpAv(aModelRoom.Room, asp.Log);
+                iRoomWatcherExternal = new StandardRoomWatcherExternalWithDiscNetAuxAndUpnpAv(aModelRoom.Room, Model.Log);
                 iEnabledWatcher = iRoomWatcherExternal.Enabled.CreateWatcher(enabled =>
                 {
                     // Only the base reader and the adapter are reset here; the enabled watcher
@@ -109,7 +109,7 @@ namespace Kazoo.Core
                     // until the next update.
                     if (enabled)
                     {
-                        presetsAdapter = new SourcePresetsSnapshotAdapter(asp.WatchableThread, iRoomWatcherExternal.Unconfigured);
+                        presetsAdapter = new SourcePresetsSnapshotAdapter(Model.WatchableThread, iRoomWatcherExternal.Unconfigured);
                         UpdateSnapshot(presetsAdapter.Snapshot);
                     }
                 });
@@ -131,9 +131,9 @@ namespace Kazoo.Core
             }
             MediaPresetItems.Clear();
             iSnapshot = new TrulyObservableVirtualListAdapter<MediaPresetItem, IMediaPreset>(
-                asp.WatchableThread, aSnapshot, (s, i, p) =>
+                Model.WatchableThread, aSnapshot, (s, i, p) =>
             {
-                MediaPresetItem item = new PinnableMediaPresetItem(p, asp.PinsManager, (IMediaPreset preset) => {
+                MediaPresetItem item = new PinnableMediaPresetItem(p, Model.PinsManager, (IMediaPreset preset) => {
                     ShowViewModel<PinsSelectionViewModel, PinsSelectionViewModelParams>(new PinsSelectionViewModelParams(preset));
                 });
                 MediaPresetItems.Add(item);

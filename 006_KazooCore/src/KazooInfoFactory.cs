@@ -29,12 +29,12 @@ namespace Kazoo.Core
                     {
                         switch (result.State)
                         {
-                            case EQueryState.Initialising:
+                            case EQueryState.eInProgress:
                                 break;
-                            case EQueryState.Failed:
+                            case EQueryState.eFailed:
                                 aCallback(default(T));
                                 break;
-                            case EQueryState.Completed:
+                            case EQueryState.eComplete:
                                 aCallback(result.Result);
                                 break;
                         }

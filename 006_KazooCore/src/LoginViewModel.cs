@@ -78,23 +78,23 @@ namespace Kazoo.Core
                 // asserts and reads as empty, which keeps CanLogin false.
                 if (iServiceId == "tidalhifi.com")
                 {
-                    return asp.Settings.TidalUsername;
+                    return Model.Settings.TidalUsername;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    return asp.Settings.QobuzUsername;
+                    return Model.Settings.QobuzUsername;
                 }
                 else if (iServiceId == "tunein.com")
                 {
-                    return asp.Settings.TuneInUsername;
+                    return Model.Settings.TuneInUsername;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    return asp.Settings.LorvoNorUsername;
+                    return Model.Settings.LorvoNorUsername;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    return asp.Settings.DeezerUsername;
+                    return Model.Settings.DeezerUsername;
                 }
                 Do.Assert(false);
                 return string.Empty;
@@ -105,23 +105,23 @@ namespace Kazoo.Core
             {
                 if (iServiceId == "tidalhifi.com")
                 {
-                    asp.Settings.TidalUsername = value;
+                    Model.Settings.TidalUsername = value;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    asp.Settings.QobuzUsername = value;
+                    Model.Settings.QobuzUsername = value;
                 }
                 else if (iServiceId == "tunein.com")
                 {
-                    asp.Settings.TuneInUsername = value;
+                    Model.Settings.TuneInUsername = value;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    asp.Settings.LorvoNorUsername = value;
+                    Model.Settings.LorvoNorUsername = value;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    asp.Settings.DeezerUsername = value;
+                    Model.Settings.DeezerUsername = value;
                 }
                 RaisePropertyChanged(() => CanLogin);
             }
@@ -133,23 +133,23 @@ namespace Kazoo.Core
             {
                 if (iServiceId == "tidalhifi.com")
                 {
-                    return asp.Settings.TidalPassword;
+                    return Model.Settings.TidalPassword;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    return asp.Settings.QobuzPassword;
+                    return Model.Settings.QobuzPassword;
                 }
                 else if (iServiceId == "tunein.com")
                 {
-                    return asp.Settings.TuneInPassword;
+                    return Model.Settings.TuneInPassword;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    return asp.Settings.LorvoNorPassword;
+                    return Model.Settings.LorvoNorPassword;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    return asp.Settings.DeezerPassword;
+                    return Model.Settings.DeezerPassword;
                 }
                 Do.Assert(false);
                 return string.Empty;
@@ -158,23 +158,23 @@ namespace Kazoo.Core
             {
                 if (iServiceId == "tidalhifi.com")
                 {
-                    asp.Settings.TidalPassword = value;
+                    Model.Settings.TidalPassword = value;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    asp.Settings.QobuzPassword = value;
+                    Model.Settings.QobuzPassword = value;
                 }
                 else if (iServiceId == "tunein.com")
                 {
-                    asp.Settings.TuneInPassword = value;
+                    Model.Settings.TuneInPassword = value;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    asp.Settings.LorvoNorPassword = value;
+                    Model.Settings.LorvoNorPassword = value;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    asp.Settings.DeezerPassword = value;
+                    Model.Settings.DeezerPassword = value;
                 }
                 RaisePropertyChanged(() => CanLogin);
             }
@@ -190,23 +190,23 @@ namespace Kazoo.Core
             {
                 if (iServiceId == "tidalhifi.com")
                 {
-                    return asp.Settings.TidalDefaultCredentials;
+                    return Model.Settings.TidalDefaultCredentials;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    return asp.Settings.QobuzDefaultCredentials;
+                    return Model.Settings.QobuzDefaultCredentials;
                 }
                 else if (iServiceId == "tunein.com")
                 {
-                    return asp.Settings.TuneInDefaultCredentials;
+                    return Model.Settings.TuneInDefaultCredentials;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    return asp.Settings.LorvoNorDefaultCredentials;
+                    return Model.Settings.LorvoNorDefaultCredentials;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    return asp.Settings.DeezerDefaultCredentials;
+                    return Model.Settings.DeezerDefaultCredentials;
                 }
                 Do.Assert(false);
                 return false;
@@ -215,19 +215,19 @@ namespace Kazoo.Core
             {
                 if (iServiceId == "tidalhifi.com")
                 {
-                    asp.Settings.TidalDefaultCredentials = value;
+                    Model.Settings.TidalDefaultCredentials = value;
                 }
                 else if (iServiceId == "qobuz.com")
                 {
-                    asp.Settings.QobuzDefaultCredentials = value;
+                    Model.Settings.QobuzDefaultCredentials = value;
                 }
                 else if (iServiceId == "lorvonor.com")
                 {
-                    asp.Settings.LorvoNorDefaultCredentials = value;
+                    Model.Settings.LorvoNorDefaultCredentials = value;
                 }
                 else if (iServiceId == "deezer.com")
                 {
-                    asp.Settings.DeezerDefaultCredentials = value;
+                    Model.Settings.DeezerDefaultCredentials = value;
                 }
             }
         }
@@ -321,7 +321,7 @@ namespace Kazoo.Core
                         {
                             // The last argument is passed as true on every name-and-password login
                             // from this screen.
-                            asp.GetStreamingServiceFor(iServiceId).UsernamePasswordHandler.Login(Username, Password, true);
+                            Model.GetStreamingServiceFor(iServiceId).UsernamePasswordHandler.Login(Username, Password, true);
                         }
                         else if (credentialsType == ECredentialsType.eOAuth)
                         {
@@ -338,7 +338,7 @@ namespace Kazoo.Core
                             Do.Assert(false, "Codepath should not be reached.");
                         }
 
-                        asp.Track("StreamingServiceAction",
+                        Model.Track("StreamingServiceAction",
                             new Dictionary<string, string> { { "Action", "Login" } });
                     }
                 });
@@ -351,14 +351,14 @@ namespace Kazoo.Core
 
             iServiceId = Parameters.ServiceId;
 
-            IStreamingService streamingService = asp.GetStreamingServiceFor(iServiceId);
+            IStreamingService streamingService = Model.GetStreamingServiceFor(iServiceId);
 
             // Only Tidal creates a registration. The 3000u argument is passed through unchanged.
             // The registration joins the disposables so it is released with the screen.
             if (iServiceId == "tidalhifi.com")
             {
-                iTidalRegistration = new TidalRegistration(asp.House, asp.RegistrationEndpoint,
-                    System.DateTime.Now, asp.Settings.InstallId, TidalRegistrationCallback, asp.Log, 3000u);
+                iTidalRegistration = new TidalRegistration(Model.House, Model.RegistrationEndpoint,
+                    System.DateTime.Now, Model.Settings.InstallId, TidalRegistrationCallback, Model.Log, 3000u);
                 disposables.Add(iTidalRegistration);
             }
 
@@ -381,10 +381,10 @@ namespace Kazoo.Core
             {
                 switch (loginMethod)
                 {
-                    case EPreferredLoginMethod.eOAuth:
+                    case EPreferredLoginMethod.OAuth:
                         credentialsType = ECredentialsType.eOAuth;
                         break;
-                    case EPreferredLoginMethod.eUsernamePassword:
+                    case EPreferredLoginMethod.UsernamePassword:
                         credentialsType = ECredentialsType.eUsernamePassword;
                         break;
                     default:
@@ -404,7 +404,7 @@ namespace Kazoo.Core
 
         void TidalRegistrationCallback(bool aResult)
         {
-            asp.Log.Write(String.Format("TidalRegistrationCallback result={0}", aResult));
+            Model.Log.Write(String.Format("TidalRegistrationCallback result={0}", aResult));
             // The callback can arrive after the screen is disposed. The handler is the first item
             // added to the disposables, so once disposed it drops late results instead of touching
             // a finished view model.
@@ -417,12 +417,12 @@ namespace Kazoo.Core
                     // either is empty, or the registration failed, the banner is cleared to null.
                     if (!String.IsNullOrEmpty(job.Url) && !String.IsNullOrEmpty(job.BannerUrl))
                     {
-                        asp.Log.Write(String.Format("TidalRegistrationCallback banner URL={0}", job.BannerUrl));
+                        Model.Log.Write(String.Format("TidalRegistrationCallback banner URL={0}", job.BannerUrl));
                         BannerUrl = job.BannerUrl;
                     }
                     else
                     {
-                        asp.Log.Write(String.Format("TidalRegistrationCallback banner URL={0}", job.BannerUrl));
+                        Model.Log.Write(String.Format("TidalRegistrationCallback banner URL={0}", job.BannerUrl));
                         BannerUrl = null;
                     }
                 }

@@ -32,7 +32,7 @@ namespace Kazoo.Core
                 return new MvxCommand(() =>
                 {
                     PlayNow(new List<IMediaDatum>() { iDatum });
-                    asp.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayNow" } });
+                    Model.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayNow" } });
                 });
             }
         }
@@ -44,7 +44,7 @@ namespace Kazoo.Core
                 return new MvxCommand(() =>
                 {
                     PlayNext(new List<IMediaDatum>() { iDatum });
-                    asp.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayNext" } });
+                    Model.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayNext" } });
                 });
             }
         }
@@ -56,7 +56,7 @@ namespace Kazoo.Core
                 return new MvxCommand(() =>
                 {
                     PlayLater(new List<IMediaDatum>() { iDatum });
-                    asp.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayLater" } });
+                    Model.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumPlayLater" } });
                 });
             }
         }
@@ -74,9 +74,9 @@ namespace Kazoo.Core
                         {
                             MediaEndpointType = Parameters.MediaEndpointType,
                             MediaEndpointId = iMediaEndpointId,
-                            DatumJson = MediaDatumSerializationExtensions.SerializeDatum(asp.TagManager, iDatum)
+                            DatumJson = MediaDatumSerializationExtensions.SerializeDatum(Model.TagManager, iDatum)
                         });
-                    asp.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumInformation" } });
+                    Model.Track("TrackAction", new Dictionary<string, string> { { "Action", "AlbumInformation" } });
                 });
             }
         }

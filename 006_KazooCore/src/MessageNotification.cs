@@ -92,7 +92,7 @@ namespace Kazoo.Core
             {
                 case ENotificationPriority.Info:
                     return EMessageNotificationType.Info;
-                case ENotificationPriority.Warn:
+                case ENotificationPriority.Warning:
                     return EMessageNotificationType.Warning;
                 case ENotificationPriority.Error:
                     return EMessageNotificationType.Error;

@@ -51,7 +51,7 @@ namespace Kazoo.Core
             return iAllItems.Values.SingleOrDefault(aPredicate);
         }
 
-        public void Add(T aItem, bool aEnabled, uint aSectionIndex, bool aPrependToSection)
+        public void Add(T aItem, bool aEnabled, uint aSectionIndex, bool aPrependToSection = false)
         {
             // Items are matched with Equals, and each item may appear only once. A duplicate would
             // make SingleOrDefault throw on later lookups.

@@ -114,7 +114,7 @@ namespace Kazoo.Core
 
             // The file is deleted only after Migrate has applied its values, so a crash before
             // this point leaves the legacy file for a retry.
-            file.DeleteAsync(aCancellationToken).Wait(aCancellationToken);
+            file.DeleteAsync().Wait(aCancellationToken);
 
             iLog.Write("Legacy settings file deleted.");
 		}

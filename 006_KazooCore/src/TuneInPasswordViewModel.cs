@@ -25,7 +25,7 @@ namespace Kazoo.Core
 
             // Keeps the latest endpoint; a value that is not an ITuneInEndpoint leaves the field
             // null.
-            endpointWatcher = asp.TuneIn.Endpoint.Subscribe(ep => endpoint = ep as ITuneInEndpoint);
+            endpointWatcher = Model.TuneIn.Endpoint.Subscribe(ep => endpoint = ep as ITuneInEndpoint);
 
         }
 
@@ -41,12 +41,12 @@ namespace Kazoo.Core
         {
             get
             {
-                return asp.Settings.TuneInPassword;
+                return Model.Settings.TuneInPassword;
             }
 
             set
             {
-                asp.Settings.TuneInPassword = value;
+                Model.Settings.TuneInPassword = value;
                 // Any edit clears the previous failure so the error hides while the user retypes.
                 iPasswordVerificationFailed = false;
                 RaisePropertyChanged(() => PasswordVerificationFailed);
@@ -83,13 +83,13 @@ namespace Kazoo.Core
                     {
                         // Verification completes off the UI thread; results are applied on the
                         // watchable thread.
-                        asp.WatchableThread.Schedule(() =>
+                        Model.WatchableThread.Schedule(() =>
                         {
                             if (t.Result == true)
                             {
                                 // The endpoint password is taken from settings, which hold the
                                 // verified value at this point.
-                                endpoint.Password = asp.Settings.TuneInPassword;
+                                endpoint.Password = Model.Settings.TuneInPassword;
                                 Close(this);
                             }
                             else

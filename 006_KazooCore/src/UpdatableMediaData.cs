@@ -48,14 +48,14 @@ namespace Kazoo.Core
         {
             // The lookup reads the view model's own datum, not the argument passed in; the two are
             // the same when called from OnInitialised.
-            IMediaValue artist = iDatum[asp.TagManager.Audio.Artist];
+            IMediaValue artist = iDatum[Model.TagManager.Audio.Artist];
 
             if (artist != null)
             {
                 return artist.Value;
             }
 
-            IMediaValue title = iDatum[asp.TagManager.Container.Title];
+            IMediaValue title = iDatum[Model.TagManager.Container.Title];
 
             if (title != null)
             {
@@ -151,7 +151,7 @@ namespace Kazoo.Core
             if (iDatum != null)
             {
                 var localisedTextProvider = Mvx.Resolve<ILocalisedTextProvider>();
-                var kazooInfo = KazooInfoFactory.GetInstance(asp.WatchableThread, asp.Log, localisedTextProvider.Language);
+                var kazooInfo = KazooInfoFactory.GetInstance(Model.WatchableThread, Model.Log, localisedTextProvider.Language);
 
                 var biographyName = GetBiographyName(iDatum);
 
@@ -173,7 +173,7 @@ namespace Kazoo.Core
                     // every later callback takes the container branch and keeps that first value.
                     iImageWatcher = KazooInfoFactory.CreateWatcher<IImage>(iBiography.ProfileImage, delegate (IImage result)
                     {
-                        var container = iDatum[asp.TagManager.Container.Artwork];
+                        var container = iDatum[Model.TagManager.Container.Artwork];
 
                         if (container != null)
                         {
@@ -187,7 +187,7 @@ namespace Kazoo.Core
                             // result can still fill the artwork.
                             if (!String.IsNullOrEmpty(iImageUri))
                             {
-                                (iDatum as MediaDatum).Add(asp.TagManager.Container.Artwork, iImageUri, false);
+                                (iDatum as MediaDatum).Add(Model.TagManager.Container.Artwork, iImageUri, false);
                             }
                         }
                     });
@@ -195,7 +195,7 @@ namespace Kazoo.Core
                 else
                 {
                     Description = string.Empty;
-                    var container = iDatum[asp.TagManager.Container.Artwork];
+                    var container = iDatum[Model.TagManager.Container.Artwork];
                     ImageUri = container != null ? container.Value : string.Empty;
                 }
             }
@@ -262,14 +262,14 @@ namespace Kazoo.Core
 
         protected override string GetBiographyName(IMediaDatum aMediaDatum)
         {
-            IMediaValue composer = iDatum[asp.TagManager.Audio.Composer];
+            IMediaValue composer = iDatum[Model.TagManager.Audio.Composer];
 
             if (composer != null)
             {
                 return composer.Value;
             }
 
-            IMediaValue title = iDatum[asp.TagManager.Container.Title];
+            IMediaValue title = iDatum[Model.TagManager.Container.Title];
 
             if (title != null)
             {
@@ -345,7 +345,7 @@ namespace Kazoo.Core
         {
             // Tag and title must be set before base initialisation, because the session controller
             // is built with iTag.
-            iTag = asp.TagManager[Parameters.TagId];
+            iTag = Model.TagManager[Parameters.TagId];
             iTitle = Parameters.Title;
             base.OnInitialised();
         }
@@ -435,35 +435,35 @@ namespace Kazoo.Core
             // A tag not listed below looks up an empty key with an empty fallback.
             var key = Tuple.Create(String.Empty, String.Empty);
 
-            if (iTag.Id == asp.TagManager.Audio.Genre.Id)
+            if (iTag.Id == Model.TagManager.Audio.Genre.Id)
             {
                 key = Tuple.Create(kGenresTab, "Genres");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Album.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Album.Id)
             {
                 key = Tuple.Create(kAlbumsTab, "Albums");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Artist.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Artist.Id)
             {
                 key = Tuple.Create(kArtistsTab, "Artists");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Composer.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Composer.Id)
             {
                 key = Tuple.Create(kClassicalTab, "Classical");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Playlist.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Playlist.Id)
             {
                 key = Tuple.Create(kPlaylistsTab, "Playlists");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Tracks.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Tracks.Id)
             {
                 key = Tuple.Create(kAllTracksTab, "Tracks");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Book.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Book.Id)
             {
                 key = Tuple.Create(kBooksTab, "Books");
             }
-            else if (iTag.Id == asp.TagManager.Audio.Podcast.Id)
+            else if (iTag.Id == Model.TagManager.Audio.Podcast.Id)
             {
                 key = Tuple.Create(kPodcastsTab, "Podcasts");
             }
@@ -502,7 +502,7 @@ namespace Kazoo.Core
             // Only the first profile that reports itself available triggers LoadTabs; iLoaded
             // stops later profile updates from reloading. Every profile is still stored, so
             // OnCreateTabs reads the latest one.
-            iTileSearchProfileSubscription = asp.Tiles.EnabledTiles
+            iTileSearchProfileSubscription = Model.Tiles.EnabledTiles
                 .ToObservable()
                 .Select(tiles =>
                     tiles.SingleOrDefault(t => t.Id == Parameters.TileId))
@@ -533,7 +533,7 @@ namespace Kazoo.Core
 
             // The flag is only ever set, never reset; once any new search is issued, this view
             // model builds no more tabs and stops clearing the searching state.
-            iWhenSearchChangesSubscription = asp.Search.WhenSearchChanges.Subscribe(_ => iSearcHasChanged = true);
+            iWhenSearchChangesSubscription = Model.Search.WhenSearchChanges.Subscribe(_ => iSearcHasChanged = true);
         }
 
         protected override void OnLoadCompleted()
@@ -550,7 +550,7 @@ namespace Kazoo.Core
                     this.ShowViewModel<NoSearchResultsViewModel, NavigationParameters>(new NavigationParameters());
                 }
 
-                asp.Search.SetSearching(false);
+                Model.Search.SetSearching(false);
             }
         }
 
@@ -595,7 +595,7 @@ namespace Kazoo.Core
         protected virtual ISearchTabViewModel CreateTabViewModel(MediaEndpointSearchTabbedNavigationParameters aParameters)
         {
             var vm = new MyMusicSearchViewModel
-                         (asp)
+                         (Model)
                          {
                              Parameters = aParameters,
                          } ;
@@ -677,7 +677,7 @@ namespace Kazoo.Core
             {
                 var localisedTextProvider = Mvx.Resolve<ILocalisedTextProvider>();
                 
-                var tagManager = asp.TagManager;
+                var tagManager = Model.TagManager;
                 
                 var key = Tuple.Create(String.Empty, String.Empty);
 
@@ -777,13 +777,13 @@ namespace Kazoo.Core
         {
             // Tag, hint and search text are read from Parameters before base initialisation,
             // because CreateSessionController uses iTag and iSearch.
-            iTag = asp.TagManager[Parameters.TagId];
+            iTag = Model.TagManager[Parameters.TagId];
             iPresentationHintSimpleView = Parameters.PresentationHintSimpleView;
             iSearch = Parameters.Search;
             
             // The subscription is made before base initialisation, so a search change during setup
             // is already caught.
-            iWhenSearchChangesSubscription = asp.Search.WhenSearchChanges.Subscribe(_ => iSearchChanged = true);
+            iWhenSearchChangesSubscription = Model.Search.WhenSearchChanges.Subscribe(_ => iSearchChanged = true);
             
             base.OnInitialised();
         }
@@ -937,7 +937,7 @@ namespace Kazoo.Core
                 param.MediaEndpointType = Parameters.MediaEndpointType;
             }
 
-            var tabViewModels = tabs.Select(p => new MyMusicListViewModel(asp) { Parameters = p });
+            var tabViewModels = tabs.Select(p => new MyMusicListViewModel(Model) { Parameters = p });
 
             return tabViewModels;
         }
@@ -962,14 +962,14 @@ namespace Kazoo.Core
                 {
                     tabs = new List<MediaEndpointTabbedNavigationParameters>
                         {
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Album.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Artist.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Genre.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Composer.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Playlist.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Tracks.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Book.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Podcast.Id }
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Album.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Artist.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Genre.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Composer.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Playlist.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Tracks.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Book.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Podcast.Id }
                         };
 
                     break;
@@ -982,10 +982,10 @@ namespace Kazoo.Core
                 {
                     tabs = new List<MediaEndpointTabbedNavigationParameters>
                         {
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Album.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Artist.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Genre.Id },
-                            new MediaEndpointTabbedNavigationParameters { TagId = asp.TagManager.Audio.Composer.Id }
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Album.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Artist.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Genre.Id },
+                            new MediaEndpointTabbedNavigationParameters { TagId = Model.TagManager.Audio.Composer.Id }
                         };
 
                     break;

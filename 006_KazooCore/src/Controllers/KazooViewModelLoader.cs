@@ -3,8 +3,6 @@ using MvvmCross.Core.ViewModels;
 
 namespace Kazoo.Core.Controllers
 {
-    namespace Kazoo.Core.Controllers
-    {
         /// <summary>
         /// View model loader that reuses a view model already open in navigation before asking the
         /// base loader for a new one.
@@ -22,7 +20,7 @@ namespace Kazoo.Core.Controllers
 
             public IMvxViewModel LoadViewModel(MvxViewModelRequest aRequest, IMvxBundle aSavedState)
             {
-                var vm = iNavigationController.FindViewModel(aRequest);
+                IMvxViewModel vm = iNavigationController.FindViewModel(aRequest);
                 var found = vm != null;
                 if (vm == null)
                 {
@@ -57,5 +55,4 @@ namespace Kazoo.Core.Controllers
                 return ReloadViewModel(viewModel, request, savedState);
             }
         }
-    }
 }

@@ -79,7 +79,7 @@ namespace Kazoo.Core.Helpers
             return paramType;
         }
 
-        public static IMediaDatum ExtractParameterMetadata(INavigationParameters aParameters)
+        public static IMediaDatum ExtractParameterMetadata(this INavigationParameters aParameters)
         {
             var parameters = aParameters as IMediaEndpointNavigationParameters;
             if (parameters != null)

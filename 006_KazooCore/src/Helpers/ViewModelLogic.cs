@@ -59,9 +59,9 @@ namespace Kazoo.Core.Helpers
             // Assignability checks, so any subclass of these types also qualifies as a tile root;
             // the other checks in this class mostly use exact type equality.
             return ((aVmType != null) &&
-                (typeof(Qobuz.QobuzViewModel).IsAssignableFrom(aVmType) ||
-                 typeof(Tidal.TidalViewModel).IsAssignableFrom(aVmType) ||
-                 typeof(LorvoNor.LorvoNorViewModel).IsAssignableFrom(aVmType) ||
+                (typeof(QobuzViewModel).IsAssignableFrom(aVmType) ||
+                 typeof(TidalViewModel).IsAssignableFrom(aVmType) ||
+                 typeof(LorvoNorViewModel).IsAssignableFrom(aVmType) ||
                  typeof(MyPlaylistsListViewModel).IsAssignableFrom(aVmType) ||
                  typeof(RadioViewModel).IsAssignableFrom(aVmType) ||
                  typeof(InputsViewModel).IsAssignableFrom(aVmType) ||

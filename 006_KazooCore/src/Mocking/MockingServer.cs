@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using CyreTro.Http;
 using CyreTro.Os;
 using CyreTro.Os.App;
+using meldaTo;
 
 namespace Kazoo.Core.Mocking
 {

@@ -38,10 +38,10 @@ namespace Kazoo.Core.Playlists
             base.OnInitialised();
             //Get a peldevioPlaylist from the Playlist MediaDatum
             //this will be the current playlist version
-            iPlaylist = asp.PlaylistManager.GetPlaylist(iDatum);
+            iPlaylist = Model.PlaylistManager.GetPlaylist(iDatum);
         }
 
-        public IMediaEndpointFavouritesManager MediaEndpointFavouritesManager => asp.FavouritesManager;
+        public IMediaEndpointFavouritesManager MediaEndpointFavouritesManager => Model.FavouritesManager;
 
         public List<string> GroupHeaders => iGroupHeaders;
 
@@ -111,7 +111,7 @@ namespace Kazoo.Core.Playlists
 
             // The callback replaces iPlaylist with the returned version so later reorders, deletes
             // and renames act on the playlist as it is after this move.
-            asp.PlaylistManager.MoveTracks(iPlaylist, tracks, afterTrack,
+            Model.PlaylistManager.MoveTracks(iPlaylist, tracks, afterTrack,
                 new Action<IPlaylist>(p => {iPlaylist = p;}),
                 e => 
                 {
@@ -119,7 +119,7 @@ namespace Kazoo.Core.Playlists
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.ReorderPlaylistTrackFailed));
                 });
 
-            asp.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Reorder" } });
+            Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Reorder" } });
         });
 
         protected override void UpdateSnapshot(VirtualSnapshot<IMediaDatum> aSnapshot, IEnumerable<uint> aAlphaMap)
@@ -181,7 +181,7 @@ namespace Kazoo.Core.Playlists
         {
             get
             {
-                var tagmanager = asp.TagManager;
+                var tagmanager = Model.TagManager;
 
                 // An empty playlist clears the group tables so the view shows no headers rather
                 // than stale ones from the previous read.
@@ -254,7 +254,7 @@ namespace Kazoo.Core.Playlists
             IsBusy = true;
             RaisePropertyChanged(() => IsBusy);
 
-            asp.PlaylistManager.DeletePlaylist(iPlaylist,
+            Model.PlaylistManager.DeletePlaylist(iPlaylist,
                 new Action(() => 
                 {
                     var messenger = MvvmCross.Platform.Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
@@ -269,7 +269,7 @@ namespace Kazoo.Core.Playlists
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.DeletePlaylistFailed));
                 }));
 
-            asp.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "PlaylistDelete" } });
+            Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "PlaylistDelete" } });
         });
 
         public ICommand CommandPlaylistRename => new MvxCommand<string>(name =>
@@ -284,7 +284,7 @@ namespace Kazoo.Core.Playlists
 
                 // All three title tags are rewritten so every place that reads a playlist name
                 // sees the new one; other tags are copied as they are.
-                if( kvp.Key == asp.TagManager.Container.Title || kvp.Key == asp.TagManager.Playlist.PlaylistTitle || kvp.Key == asp.TagManager.Playlist.Title)
+                if( kvp.Key == Model.TagManager.Container.Title || kvp.Key == Model.TagManager.Playlist.PlaylistTitle || kvp.Key == Model.TagManager.Playlist.Title)
                 {
                     newValue = new MediaValue(name, false);
                 }
@@ -292,7 +292,7 @@ namespace Kazoo.Core.Playlists
                 newDatum.Add(kvp.Key, newValue);
             }
 
-            asp.PlaylistManager.UpdatePlaylist(new Playlist(iPlaylist) { MediaDatum = newDatum}, 
+            Model.PlaylistManager.UpdatePlaylist(new Playlist(iPlaylist) { MediaDatum = newDatum}, 
                 new Action<IPlaylist>(p => 
                 { 
                     // Only a successful update replaces iPlaylist; on failure the previous version
@@ -307,7 +307,7 @@ namespace Kazoo.Core.Playlists
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.RenamePlaylistFailed));
                 }));
 
-            asp.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "PlaylistRename" } });
+            Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "PlaylistRename" } });
         });
 
         public ICommand CommandTrackDelete => new MvxCommand<IList<IPlaylistItem>>(l =>
@@ -323,7 +323,7 @@ namespace Kazoo.Core.Playlists
                 tracks.Add(iPlaylist.Tracks.ElementAt((int)track.Track - 1));
             }
 
-            asp.PlaylistManager.DeleteTracks(iPlaylist, tracks, 
+            Model.PlaylistManager.DeleteTracks(iPlaylist, tracks, 
                 new Action<IPlaylist>(p => 
                 { 
                     iPlaylist = p;
@@ -354,7 +354,7 @@ namespace Kazoo.Core.Playlists
                     }
                 }));
 
-                asp.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Delete" } });
+                Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Delete" } });
         });
 
         private List<IMediaDatum> iSnapshotItems;

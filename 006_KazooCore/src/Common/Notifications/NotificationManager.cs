@@ -13,7 +13,7 @@ namespace Kazoo.Core.Common.Notifications
     /// resolves the presenter anew, and when none can be resolved it changes nothing, so the cache
     /// only holds notices a presenter was given.
     /// </summary>
-    internal class NotificationManager : INotificationManager
+    internal class NotificationManager : INotificationManager, IDisposable
     {
         private readonly Dictionary<uint, Tuple<INotification, SafeTimer>> notificationCache;
         private readonly ILog log;

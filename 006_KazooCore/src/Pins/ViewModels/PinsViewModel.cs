@@ -324,7 +324,7 @@ namespace Kazoo.Core.Pins.ViewModels
             this.WhenPinsSelectedChanges();
             this.virtualSnapshot?.Dispose();
             this.pager?.Dispose();
-            this.pager = new SnapshotPager<IMediaPreset>(asp.WatchableThread, snapshot,
+            this.pager = new SnapshotPager<IMediaPreset>(Model.WatchableThread, snapshot,
                 kPageSize, kCacheSize,
                 () =>
                 {
@@ -333,7 +333,7 @@ namespace Kazoo.Core.Pins.ViewModels
                 },
                 _ => { });
 
-            this.virtualSnapshot = new VirtualSnapshot<IMediaPreset>(asp.WatchableThread, this.pager, asp.Log, ex => { });
+            this.virtualSnapshot = new VirtualSnapshot<IMediaPreset>(Model.WatchableThread, this.pager, Model.Log, ex => { });
             // The virtual snapshot replaces the base snapshot. The count properties are raised
             // afterwards, because their getters depend on Snapshot being non-null.
             this.UpdateSnapshot(this.virtualSnapshot, null);

@@ -106,5 +106,6 @@ namespace Kazoo.Core.ViewModels.Types
 
         protected readonly INavigationController iNavigationController;
         protected readonly IModel iModel;
+        protected IModel Model => iModel;
     }
 }

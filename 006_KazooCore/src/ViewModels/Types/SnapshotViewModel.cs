@@ -91,7 +91,7 @@ namespace Kazoo.Core.ViewModels.Types
             return default(T);
         }
 
-        protected virtual void UpdateSnapshot(VirtualSnapshot<T> aSnapshot, IEnumerable<uint> aAlphaMap)
+        protected virtual void UpdateSnapshot(VirtualSnapshot<T> aSnapshot, IEnumerable<uint> aAlphaMap = null)
         {
             // A null snapshot means loading again, and also clears the index list and IsEmpty.
             iLoading = aSnapshot == null;

@@ -182,7 +182,7 @@ namespace Kazoo.Core.Common.ViewModels.Actions
             pager?.Dispose();
 
             pager = new SnapshotPager<IMediaPreset>(
-               asp.WatchableThread,
+               Model.WatchableThread,
                snapshot,
                kPageSize,
                kCacheSize,
@@ -190,9 +190,9 @@ namespace Kazoo.Core.Common.ViewModels.Actions
                _ => { });
 
             virtualSnapshot = new VirtualSnapshot<IMediaPreset>(
-               asp.WatchableThread,
+               Model.WatchableThread,
                pager,
-               asp.Log,
+               Model.Log,
                ex => { });
 
             UpdateSnapshot(virtualSnapshot);

@@ -205,7 +205,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
             {
                 // While the worker is Working with an update still available, this case doesn't
                 // match and control goes to default, which gives Unknown.
-                case teldaBex.DeviceUpdates.EUpdateCheckStatus.eAvailable when deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Working:
+                case teldaBex.DeviceUpdates.EUpdateCheckStatus.UpdateAvailable when deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Updating:
                     var hasExaktUpdate = deviceState.PendingUpdateState?.ExaktUpdates.Any() ?? false;
                     var hasFirmwareUpdate = !string.IsNullOrEmpty(deviceState.PendingUpdateState?.NewFirmwareVersion);
 
@@ -224,15 +224,15 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
                         ViewModelState = EUpdatableDeviceViewModelState.CombinedUpdateAvailable;
                     }
                     break;
-                case teldaBex.DeviceUpdates.EUpdateCheckStatus.eNotAvailable:
+                case teldaBex.DeviceUpdates.EUpdateCheckStatus.NoUpdates:
                     // A worker status with no case here keeps the previous ViewModelState.
                     switch (deviceState.UpdateWorkerStatus)
                     {
-                        case EUpdateWorkerStatus.Working:
+                        case EUpdateWorkerStatus.Updating:
                             ViewModelState = EUpdatableDeviceViewModelState.Updating;
                             break;
                         case EUpdateWorkerStatus.Failed:
-                        case EUpdateWorkerStatus.Cancelled:
+                        case EUpdateWorkerStatus.Timeout:
                             ViewModelState = EUpdatableDeviceViewModelState.UpdateFailed;
                             break;
                         case EUpdateWorkerStatus.Success:
