@@ -59,7 +59,7 @@ namespace Kazoo.Core
     /// <summary>
     /// A playlist writer that also reports whether inserting is possible.
     /// </summary>
-    public interface IKazooPlaylistWriter : IStandardPlaylistWriter
+    public interface IKazooPlaylistWriter : IStandardPlaylistWriter, IDisposable
     {
         IWatchable<bool> InsertAvailable { get; }
     }

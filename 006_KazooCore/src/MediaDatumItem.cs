@@ -92,5 +92,10 @@ namespace Kazoo.Core
                 PropertyChanged(this, args);
             }
         }
+
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> aProperty)
+        {
+            RaisePropertyChanged(new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)aProperty.Body).Member.Name));
+        }
     }
 }

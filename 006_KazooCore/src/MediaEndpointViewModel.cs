@@ -827,11 +827,11 @@ pinsController.Dispose();
                     IMvxMessenger messenger = Mvx.Resolve<IMvxMessenger>();
                     if (aList.Count > 1)
                     {
-                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.AddToFavouritesSuccessMultiple : EMessageNotification.RemovedFromFavouritesMultiple, aList.Count));
+                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.FavouritedMultipleSuccess : EMessageNotification.UnFavouritedMultipleSuccess, aList.Count));
                     }
                     else
                     {
-                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.AddToFavouritesSuccess : EMessageNotification.RemovedFromFavourites));
+                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.FavouritedSingleSuccess : EMessageNotification.UnFavouritedSingleSuccess));
                     }
                 });
             }

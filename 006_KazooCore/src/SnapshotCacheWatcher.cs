@@ -85,7 +85,7 @@ namespace Kazoo.Core
             // Events from a snapshot that is no longer the view model's current one are ignored.
             if (iViewModel.Snapshot == iSnapshot)
             {
-                IMediaDatum itm = iViewModel.Snapshot.ElementAt(index);
+                IMediaDatum itm = iViewModel.Snapshot.ElementAt((int)index);
                 Do.Assert(itm != null);
                 this.iLoaded(index, itm);
             }

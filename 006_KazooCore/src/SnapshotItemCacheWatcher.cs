@@ -82,7 +82,7 @@ namespace Kazoo.Core
                         {
                             // An item that is already cached is reported at once, with no
                             // subscription. Otherwise the watcher waits for ItemCached.
-                            IMediaDatum itm = this.iViewModel.Snapshot.ElementAt(this.iIndex);
+                            IMediaDatum itm = this.iViewModel.Snapshot.ElementAt((int)this.iIndex);
                             if (itm != null)
                             {
                                 this.iLoaded(itm, iInitialLoad);
@@ -111,7 +111,7 @@ namespace Kazoo.Core
             // Acts only on the watched index of the current snapshot.
             if (iViewModel.Snapshot == iSnapshot && index == iIndex)
             {
-                IMediaDatum itm = iViewModel.Snapshot.ElementAt(index);
+                IMediaDatum itm = iViewModel.Snapshot.ElementAt((int)index);
                 Do.Assert(itm != null);
                 // Unhooks before the callback, so each snapshot reports the item at most once.
                 this.iSnapshot.ItemCached -= ItemCached;

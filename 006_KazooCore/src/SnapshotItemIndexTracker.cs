@@ -132,7 +132,7 @@ namespace Kazoo.Core
             // count.
             if (iViewModel.Snapshot == iContainerSnapshot)
             {
-                var item = iViewModel.Snapshot.ElementAt(index);
+                var item = iViewModel.Snapshot.ElementAt((int)index);
                 Do.Assert(item != null);
 
                 // Items are matched by Id rather than by reference, because each new snapshot can

@@ -21,6 +21,20 @@ namespace CyreTro.Os.App
         }
 
         /// <summary>
+        /// The action also gets whether the value is the first one, given when the watcher is added.
+        /// </summary>
+        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T, bool> aAction)
+        {
+            bool initial = true;
+            return new ActionWatcher<T>(aWatchable, v =>
+            {
+                bool first = initial;
+                initial = false;
+                aAction(v, first);
+            });
+        }
+
+        /// <summary>
         /// The action gets all the items, in order: once the watcher is initialised and after each
         /// add, move and remove.
         /// </summary>

@@ -106,7 +106,7 @@ namespace Kazoo.Core.Playlists
                         var iMessenger = Mvx.Resolve<IMvxMessenger>();
                         // The notice is chosen from the value at the moment of the callback; a
                         // favourites-changed event that arrives first could alter it.
-                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.MediaFavouritedSucceeded : EMessageNotification.MediaUnFavouritedSucceeded));
+                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.FavouritedSingleSuccess : EMessageNotification.UnFavouritedSingleSuccess));
                         RaisePropertyChanged(() => IsFavourited);
                     });
                 });

@@ -106,7 +106,7 @@ namespace Kazoo.Core.Playlists
                     iPlaylistViewModel.MediaEndpointFavouritesManager.SetFavourited(Metadata, iIsFavourited, ()=>
                     {
                         var iMessenger = Mvx.Resolve<IMvxMessenger>();
-                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.MediaFavouritedSucceeded : EMessageNotification.MediaUnFavouritedSucceeded));
+                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.FavouritedSingleSuccess : EMessageNotification.UnFavouritedSingleSuccess));
                         RaisePropertyChanged(() => IsFavourited);
                     });
                 });
