@@ -269,7 +269,7 @@ namespace Kazoo.Core
             var policy = new StandardTrackCollectorPolicy(new TagManager(), 1000);
             var collector = new TrackCollector(this.iModel.WatchableThread, policy);
 
-            var task = collector.Collect(this.iMediaEndpoint, this.iDatums, this.cancellationTokenSource.Token, this.iLocalisedTextProvider.Language);
+            var task = collector.Collect(this.iMediaEndpoint, this.iDatums, this.cancellationTokenSource.Token, new[] { this.iLocalisedTextProvider.Language });
             // This continuation runs whatever the outcome of the collection task; t.Result
             // rethrows if the task faulted or was cancelled, which skips the callback, the Saving
             // reset and Close, so the view stays busy.

@@ -238,22 +238,22 @@ namespace Kazoo.Core
             // Each change also re-raises RoomInfo so bindings on the whole info object refresh
             // along with the single field.
             iInfoWatcher = new RoomInfo(iInfo,
-                handler: () =>
+                () =>
                 {
                     RaisePropertyChanged(() => Channel);
                     RaisePropertyChanged(() => RoomInfo);
                 },
-                handlerMetadata: () =>
+                () =>
                 {
                     RaisePropertyChanged(() => Metadata);
                     RaisePropertyChanged(() => RoomInfo);
                 },
-                handlerMetatext: () =>
+                () =>
                 {
                     RaisePropertyChanged(() => Metatext);
                     RaisePropertyChanged(() => RoomInfo);
                 },
-                handlerEmpty: () => { });
+                () => { });
 
             iZoneList = new ZoneList(iModel.WatchableThread, aNewRoomInstance, iModel.House.RoomsAvailable);
             iZoneListWatcher = iZoneList.CreateWatcher(zones =>

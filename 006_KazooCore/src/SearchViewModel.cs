@@ -39,7 +39,7 @@ namespace Kazoo.Core
         public SearchViewModel(IModel aModel)
             : base(aModel)
         {
-            Mvx.Resolve<ISearchWrapper>().SetVisible(true);
+            iModel.Search.SetVisible(true);
 
             iDisposeHandler = new DisposeHandler();
 
@@ -61,12 +61,12 @@ namespace Kazoo.Core
                     );
             });
 
-            iSearchingWatcher = Mvx.Resolve<ISearchWrapper>().Searching.CreateWatcher(searching => Searching = searching);
+            iSearchingWatcher = iModel.Search.Searching.CreateWatcher(searching => Searching = searching);
 
             // A watcher reports the current tile once when it is created, so that first report
             // must not close the page; only a later tile change closes it.
             bool tilePreviouslySet = false;
-            iTileWatcher = Mvx.Resolve<ITilesWrapper>().SelectedTile.CreateWatcher(tile =>
+            iTileWatcher = iModel.Tiles.SelectedTile.CreateWatcher(tile =>
                 {
                     if (tilePreviouslySet)
                     {
@@ -89,7 +89,7 @@ namespace Kazoo.Core
             {
                 iTileSearchProfileSubscription.Dispose();
             }
-            iTileSearchProfileSubscription = Mvx.Resolve<ITilesWrapper>().EnabledTiles.ToObservable()
+            iTileSearchProfileSubscription = iModel.Tiles.EnabledTiles.ToObservable()
                 .Select(tiles => tiles.SingleOrDefault(t => t.Id == this.Parameters.TileId))
                 .OfType<IBrowsableTile>()
                 .Select(tile =>
@@ -140,18 +140,18 @@ namespace Kazoo.Core
                 }
                 else
                 {
-                    Mvx.Resolve<ISearchWrapper>().SetSearchChanged(iSearch);
+                    iModel.Search.SetSearchChanged(iSearch);
 
                     if (Available)
                     {
                         if (string.IsNullOrEmpty(iSearch))
                         {
                             ShowViewModel<NoSearchViewModel, NavigationParameters>(new NavigationParameters());
-                            Mvx.Resolve<ISearchWrapper>().SetSearching(false);
+                            iModel.Search.SetSearching(false);
                         }
                         else
                         {
-                            Log.Write("Searching: " + iSearch);
+                            iModel.Log.Write("Searching: " + iSearch);
                         
                             ShowViewModel<MyMusicSearchTabbedViewModel, MediaEndpointSearchTabbedNavigationParameters>(new MediaEndpointSearchTabbedNavigationParameters() 
                             {
@@ -160,13 +160,13 @@ namespace Kazoo.Core
                                 MediaEndpointType = Parameters.MediaEndpointType,
                                 TileId = Parameters.TileId
                             });
-                            Mvx.Resolve<ISearchWrapper>().SetSearching(true);
+                            iModel.Search.SetSearching(true);
                         }
                     }
                     else
                     {
                         ShowViewModel<SearchUnavailableViewModel, NavigationParameters>(new NavigationParameters());
-                        Mvx.Resolve<ISearchWrapper>().SetSearching(false);
+                        iModel.Search.SetSearching(false);
                     }
                 }
             });
@@ -225,8 +225,8 @@ namespace Kazoo.Core
                     iModerator.Dispose();
                     // Visibility and searching are reset before the searching watcher is disposed,
                     // so the last change can still reach the Searching property.
-                    Mvx.Resolve<ISearchWrapper>().SetVisible(false);
-                    Mvx.Resolve<ISearchWrapper>().SetSearching(false);
+                    iModel.Search.SetVisible(false);
+                    iModel.Search.SetSearching(false);
                     iSearchingWatcher.Dispose();
                 }
             }

@@ -10,5 +10,6 @@ namespace CyreTro.Os.App
         /// The source type, e.g. Playlist, Radio, Receiver or Disc (see SourceExtensions).
         /// </summary>
         string Type { get; }
+        bool Enabled { get; }
     }
 }

@@ -10,6 +10,10 @@ namespace CyreTro.Os.App
         string Id { get; }
         string Name { get; }
         IWatchable<bool> HasVolume { get; }
+        /// <summary>
+        /// Whether this volume takes part in a zone's volume: a room while it has volume.
+        /// </summary>
+        IWatchable<bool> CanParticipateInZoneVolume { get; }
         IWatchable<bool> Mute { get; }
         IWatchable<uint> Volume { get; }
         IWatchable<uint> VolumeLimit { get; }

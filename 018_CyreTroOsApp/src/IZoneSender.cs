@@ -10,6 +10,10 @@ namespace CyreTro.Os.App
         /// The device whose Sender service it is; null when the room sends nothing.
         /// </summary>
         IDevice Device { get; }
+        /// <summary>
+        /// The topology's sender, or null while the room has no enabled sender.
+        /// </summary>
+        ITopologySender Sender { get; }
         IWatchableOrdered<IStandardRoom> Listeners { get; }
         IWatchable<bool> HasListeners { get; }
         IWatchable<bool> CanAddListeners { get; }

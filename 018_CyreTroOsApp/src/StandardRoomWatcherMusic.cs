@@ -24,6 +24,23 @@ namespace CyreTro.Os.App
         /// </summary>
         public IWatchable<IWatchableSnapshot<IMediaPreset>> Snapshot => iPlaylist?.Proxy?.Snapshot;
 
+        /// <summary>
+        /// The playlist's play modes and playing track; null while not enabled.
+        /// </summary>
+        public IWatchable<bool> Shuffle => iPlaylist?.Proxy?.Shuffle;
+        public IWatchable<bool> Repeat => iPlaylist?.Proxy?.Repeat;
+        public IWatchable<int> InfoCurrentIndex => iPlaylist?.Proxy?.InfoCurrentIndex;
+
+        public void SetShuffle(bool aValue)
+        {
+            iPlaylist?.Proxy?.SetShuffle(aValue);
+        }
+
+        public void SetRepeat(bool aValue)
+        {
+            iPlaylist?.Proxy?.SetRepeat(aValue);
+        }
+
         protected override bool IsSource(ITopologySource aSource) => aSource.IsPlaylistSource();
 
         protected override void OnOpen(ITopologySource aSource)

@@ -55,6 +55,7 @@ namespace CyreTro.Os.App
         public string Id { get; }
         public string Name { get; }
         public IWatchable<bool> HasVolume => iHasVolume;
+        public IWatchable<bool> CanParticipateInZoneVolume => iHasVolume;
         public IWatchable<bool> Mute => iMute;
         public IWatchable<uint> Volume => iVolume;
         public IWatchable<uint> VolumeLimit => iVolumeLimit;

@@ -71,6 +71,20 @@ namespace CyreTro.Os.App
             return Observable.Create<IEnumerable<T>>(aObserver => aWatchable.CreateWatcher(aObserver.OnNext));
         }
 
+        /// <summary>
+        /// Follows the watchable that aSelector picks from each value, giving aDefault while it
+        /// picks none; like Switch, the watchable of an earlier value is no longer followed.
+        /// </summary>
+        public static IObservable<TResult> SwitchSafe<T, TResult>(this IObservable<T> aSource, Func<T, IWatchable<TResult>> aSelector, TResult aDefault)
+        {
+            return aSource.Select(v => aSelector(v)?.ToObservable() ?? Observable.Return(aDefault)).Switch();
+        }
+
+        public static IObservable<IEnumerable<TItem>> SwitchSafe<T, TItem>(this IObservable<T> aSource, Func<T, IWatchableOrdered<TItem>> aSelector, IEnumerable<TItem> aDefault)
+        {
+            return aSource.Select(v => aSelector(v)?.ToObservable() ?? Observable.Return(aDefault)).Switch();
+        }
+
         private class ActionWatcher<T> : IWatcher<T>, IDisposable
         {
             private readonly IWatchable<T> iWatchable;

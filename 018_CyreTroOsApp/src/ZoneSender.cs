@@ -19,6 +19,7 @@ namespace CyreTro.Os.App
             Room = aRoom;
             bool enabled = aSender != null && aSender.Enabled && aSender.Device != null;
             Device = enabled ? aSender.Device : null;
+            Sender = enabled ? aSender : null;
             iListeners = new WatchableOrdered<IStandardRoom>(aRoom.Network);
             iHasListeners = new Watchable<bool>(aRoom.Network, "HasListeners", false);
             iCanAddListeners = new Watchable<bool>(aRoom.Network, "CanAddListeners", enabled);
@@ -26,6 +27,7 @@ namespace CyreTro.Os.App
 
         public IStandardRoom Room { get; }
         public IDevice Device { get; }
+        public ITopologySender Sender { get; }
         public IWatchableOrdered<IStandardRoom> Listeners => iListeners;
         public IWatchable<bool> HasListeners => iHasListeners;
         public IWatchable<bool> CanAddListeners => iCanAddListeners;

@@ -27,6 +27,7 @@ namespace CyreTro.Os.App
         public string Id => iMaster.Id;
         public string Name => iMaster.Name;
         public IWatchable<bool> HasVolume => iMaster.HasVolume;
+        public IWatchable<bool> CanParticipateInZoneVolume => iMaster.HasVolume;
         public IWatchable<bool> Mute => iMaster.Mute;
         public IWatchable<uint> Volume => iMaster.Volume;
         public IWatchable<uint> VolumeLimit => iMaster.VolumeLimit;

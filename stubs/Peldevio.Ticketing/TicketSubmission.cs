@@ -23,5 +23,6 @@ namespace Peldevio.Ticketing
         public string TicketId { get; }
         public string Title { get; }
         public Exception Error { get; }
+        public string Message => Error?.Message;
     }
 }

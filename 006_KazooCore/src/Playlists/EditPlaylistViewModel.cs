@@ -90,7 +90,7 @@ namespace Kazoo.Core.Playlists
             {
                 if(aReorderPreset.InsertAfter is IPlaylistAlbum)
                 {
-                    if(aReorderPreset.InsertAfter.Position == 0)
+                    if(((IPlaylistItem)aReorderPreset.InsertAfter).Position == 0)
                     {
                         afterTrack = null;
                     }
@@ -100,12 +100,12 @@ namespace Kazoo.Core.Playlists
                         // so inserting after the header means inserting after the track before it,
                         // hence the -2 offset; Position 0 means the header leads the list and the
                         // moved tracks go to the front.
-                        afterTrack = iPlaylist.Tracks.ElementAt((int)aReorderPreset.InsertAfter.Track - 2);
+                        afterTrack = iPlaylist.Tracks.ElementAt((int)((IPlaylistItem)aReorderPreset.InsertAfter).Track - 2);
                     }
                 }
                 else
                 {
-                    afterTrack = iPlaylist.Tracks.ElementAt((int)aReorderPreset.InsertAfter.Track - 1);
+                    afterTrack = iPlaylist.Tracks.ElementAt((int)((IPlaylistItem)aReorderPreset.InsertAfter).Track - 1);
                 }
             }
 

@@ -267,7 +267,7 @@ namespace Kazoo.Core.Playlists
 
                 var grouping = new PlaylistGroupingByAlbum<IMediaPreset>(this.iSnapshot, this.GetAlbum, this.GetArtist);
 
-                var enumeratedPlaylistItems = grouping.GroupedItems.Select(itm =>
+                var enumeratedPlaylistItems = grouping.GroupedItems.Select<IGroupedPlaylistItem<IMediaPreset>, IPlaylistItem>(itm =>
                 {
                     var parent = itm as IGroupedPlaylistParentItem<IMediaPreset>;
                     var albumIndex = grouping.GroupIndexOf(itm);

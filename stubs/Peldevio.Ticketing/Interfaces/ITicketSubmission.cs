@@ -9,5 +9,7 @@ namespace Peldevio.Ticketing.Interfaces
         bool Succeeded { get; }
         string TicketId { get; }
         Exception Error { get; }
+        /// <summary>What went wrong, for the user; null after success.</summary>
+        string Message { get; }
     }
 }

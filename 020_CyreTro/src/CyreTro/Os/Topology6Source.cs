@@ -21,6 +21,7 @@ namespace CyreTro.Os
         public string SystemName => iSource.SystemName;
         public string Type => iSource.Type;
         public bool Visible => iSource.Visible;
+        public bool Enabled => iSource.Visible;
         public ITopologyGroup Group => iGroup;
         public IDevice Device => iGroup.Device;
 

@@ -58,7 +58,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
             this.disposeHandler = new DisposeHandler();
             // The signal can fire on another thread, so the property change is marshalled onto the
             // watchable thread and dropped once this view model is disposed.
-            this.moderatorDeviceListChanged = new ModeratorMaxRate(maxRateMs: 1000, sendSignal: () =>
+            this.moderatorDeviceListChanged = new ModeratorMaxRate(1000, () =>
             {
                 this.watchableThread.ScheduleWhenNotDisposed(this.disposeHandler, () =>
                 {
