@@ -169,12 +169,12 @@ namespace Kazoo.Core
             pinsState = null;
             // Every service starts as network unavailable, which maps to the busy page until its
             // first real state arrives.
-            iTidalState = EStreamingServiceState.ENetworkUnavailable;
-            iQobuzState = EStreamingServiceState.ENetworkUnavailable;
-            iTuneInState = EStreamingServiceState.ENetworkUnavailable;
-            iLorvoNorState = EStreamingServiceState.ENetworkUnavailable;
-            iDeezerState = EStreamingServiceState.ENetworkUnavailable;
-            iRalvivelRadioState = EStreamingServiceState.ENetworkUnavailable;
+            iTidalState = EStreamingServiceState.NotAssociated;
+            iQobuzState = EStreamingServiceState.NotAssociated;
+            iTuneInState = EStreamingServiceState.NotAssociated;
+            iLorvoNorState = EStreamingServiceState.NotAssociated;
+            iDeezerState = EStreamingServiceState.NotAssociated;
+            iRalvivelRadioState = EStreamingServiceState.NotAssociated;
             // The toggle is read once at construction, so a change at runtime has no effect on an
             // existing instance.
             fetchTabsSupported = Mvx.Resolve<FeatureToggles>().UseCyreTroFetchTabs;
@@ -1265,7 +1265,7 @@ namespace Kazoo.Core
         {
             switch (iTidalState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 this.ShowViewModel<TidalViewModel, NavigationParameters>(
                     new NavigationParameters {
                         Id = string.Format("Tile.{0}", "tidal")
@@ -1273,22 +1273,22 @@ namespace Kazoo.Core
                 break;
             // For TIDAL a login error shows the error page. The other services treat a login error
             // as needing a new login.
-            case EStreamingServiceState.ELoginInvalid:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.UPLoginError:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tidalhifi.com" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tidalhifi.com" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tidalhifi.com" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tidalhifi.com" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:
@@ -1301,28 +1301,28 @@ namespace Kazoo.Core
         {
             switch (iLorvoNorState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 this.ShowViewModel<LorvoNorViewModel, NavigationParameters>(
                     new NavigationParameters {
                         Id = string.Format("Tile.{0}", "lorvonor")
                     });
                 break;
-            case EStreamingServiceState.ELoginInvalid:
+            case EStreamingServiceState.UPLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "lorvonor.com" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "lorvonor.com" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "lorvonor.com" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "lorvonor.com" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:
@@ -1335,26 +1335,26 @@ namespace Kazoo.Core
         {
             switch (iQobuzState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 this.ShowViewModel<QobuzViewModel, NavigationParameters>(
                     new NavigationParameters { Id = string.Format("Tile.{0}", "qobuz") });
                 break;
-            case EStreamingServiceState.ELoginInvalid:
+            case EStreamingServiceState.UPLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "qobuz.com" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "qobuz.com" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "qobuz.com" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "qobuz.com" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:
@@ -1367,7 +1367,7 @@ namespace Kazoo.Core
         {
             switch (iTuneInState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 this.ShowViewModel<MyMusicTrackViewModel, MediaEndpointNavigationParameters>(new MediaEndpointNavigationParameters
                 {
                     MediaEndpointId = "tunein",
@@ -1376,22 +1376,22 @@ namespace Kazoo.Core
                     Id = string.Format("Tile.{0}", "tunein")
                 });
                 break;
-            case EStreamingServiceState.ELoginInvalid:
+            case EStreamingServiceState.UPLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tunein.com" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tunein.com" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tunein.com" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "tunein.com" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:
@@ -1404,7 +1404,7 @@ namespace Kazoo.Core
         {
             switch (iDeezerState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 this.ShowViewModel<MyMusicTrackViewModel, MediaEndpointNavigationParameters>(new MediaEndpointNavigationParameters() {
                     MediaEndpointId = "deezer.com",
                     MediaEndpointType = MediaEndpointType.Deezer,
@@ -1412,22 +1412,22 @@ namespace Kazoo.Core
                     Id = string.Format("Tile.{0}", "deezer.com")
                 });
                 break;
-            case EStreamingServiceState.ELoginInvalid:
+            case EStreamingServiceState.UPLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "deezer.com" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "deezer.com" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "deezer.com" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "deezer.com" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:
@@ -1440,7 +1440,7 @@ namespace Kazoo.Core
         {
             switch (iRalvivelRadioState)
             {
-            case EStreamingServiceState.EReady:
+            case EStreamingServiceState.Available:
                 // ralvivel radio reuses the Deezer endpoint type with its own endpoint id.
                 this.ShowViewModel<MyMusicTrackViewModel, MediaEndpointNavigationParameters>(new MediaEndpointNavigationParameters() {
                     MediaEndpointId = "ralvivel.radio",
@@ -1449,22 +1449,22 @@ namespace Kazoo.Core
                     Id = string.Format("Tile.{0}", "ralvivel.radio")
                 });
                 break;
-            case EStreamingServiceState.ELoginInvalid:
+            case EStreamingServiceState.UPLoginError:
                 this.ShowViewModel<ErrorViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "ralvivel.radio" });
                 break;
-            case EStreamingServiceState.ELoginInProgress:
-            case EStreamingServiceState.ELoginRequired:
-            case EStreamingServiceState.ELoginError:
+            case EStreamingServiceState.OAuthLogin:
+            case EStreamingServiceState.UPLogin:
+            case EStreamingServiceState.OAuthLoginError:
                 this.ShowViewModel<LoginViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "ralvivel.radio" });
                 break;
-            case EStreamingServiceState.ENoUserName:
+            case EStreamingServiceState.Unsupported:
                 this.ShowViewModel<UnsupportedViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "ralvivel.radio" });
                 break;
-            case EStreamingServiceState.ELimitedTier:
+            case EStreamingServiceState.Disabled:
                 this.ShowViewModel<DisabledViewModel, StreamingServiceNavigationParameters>(new StreamingServiceNavigationParameters { ServiceId = "ralvivel.radio" });
                 break;
-            case EStreamingServiceState.ENetworkUnavailable:
-            case EStreamingServiceState.EStarting:
+            case EStreamingServiceState.NotAssociated:
+            case EStreamingServiceState.Busy:
                 this.ShowViewModel<BusyViewModel, NavigationParameters>(new NavigationParameters());
                 break;
             default:

@@ -51,13 +51,13 @@ namespace Kazoo.Core
                         iServiceState = combinedState.State;
                         // Logout is offered whenever the service is in any state other than logged
                         // out, even while it cannot be used.
-                        SetHasLogout(iServiceState != EStreamingServiceState.eLoggedOut);
+                        SetHasLogout(iServiceState != EStreamingServiceState.UPLogin);
                         // show logout button when authenticated/loading but not when loading after login
                         // this means logout is still enabled when creating profile
                         SetLogoutEnabled(
-                            (iServiceState == EStreamingServiceState.eAuthenticated || iServiceState == EStreamingServiceState.eLoading)
+                            (iServiceState == EStreamingServiceState.Available || iServiceState == EStreamingServiceState.Busy)
                             ||
-                            (iServiceState == EStreamingServiceState.eLoadingProfile));
+                            (iServiceState == EStreamingServiceState.Unknown));
                         UpdateBusyState();
                     }
                 });
@@ -107,11 +107,11 @@ namespace Kazoo.Core
 
             // iServiceState starts at the enum default, so the tile is busy until the service
             // reports eAuthenticated.
-            if (iServiceState != EStreamingServiceState.eAuthenticated)
+            if (iServiceState != EStreamingServiceState.Available)
             {
                 switch (iServiceState)
                 {
-                    case EStreamingServiceState.eLoggingIn:
+                    case EStreamingServiceState.Busy:
                         busyState |= EBusyState.Loading;
                         break;
                     default:
@@ -148,8 +148,8 @@ namespace Kazoo.Core
             // logout or a failed login. When another flag is also set, the state no longer equals
             // that single value and the tile is disabled.
             var loading = (aState == EBusyState.StreamingServiceUnavailable || aState == EBusyState.Loading)
-                && iServiceState != EStreamingServiceState.eLoggedOut
-                && iServiceState != EStreamingServiceState.eLoginFailed;
+                && iServiceState != EStreamingServiceState.UPLogin
+                && iServiceState != EStreamingServiceState.UPLoginError;
 
             SetEnabled(aState == EBusyState.None || loading);
         }

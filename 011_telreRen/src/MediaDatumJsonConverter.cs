@@ -20,6 +20,18 @@ namespace telreRen
         /// </summary>
         private static ITagManager iTagManager;
         
+        public MediaDatumJsonConverter()
+        {
+        }
+
+        /// <summary>
+        /// Sets the shared tag manager.
+        /// </summary>
+        public MediaDatumJsonConverter(ITagManager aTagManager)
+        {
+            iTagManager = aTagManager;
+        }
+
         public static ITagManager TagManager
         {
             get

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using CyreTro.Os.App;
 using System;
+using telreRen;
 
 namespace Kazoo.Core.Helpers
 {
