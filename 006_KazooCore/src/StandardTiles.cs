@@ -239,6 +239,12 @@ namespace Kazoo.Core
         {
             foreach (BrowsableTile tile in iBrowsableTiles)
             {
+                // The Pins tile goes to the first section and every other default tile to the
+                // standard section. Section order follows ESectionIndex.
+                uint sectionIndex = tile.Id == "Pins" ? (uint)ESectionIndex.Pins : (uint)ESectionIndex.Standard;
+                // Default tiles start disabled. Each one is shown once its Enabled watcher reports
+                // true.
+                iOrderedTileCollections.Add(tile, false, sectionIndex);
                 iTileWatchers.Add(tile.Enabled.CreateWatcher(enabled =>
                 {
                     iOrderedTileCollections.SetEnabled(tile, enabled);
@@ -251,12 +257,6 @@ namespace Kazoo.Core
                     }
                 }));
 
-                // The Pins tile goes to the first section and every other default tile to the
-                // standard section. Section order follows ESectionIndex.
-                uint sectionIndex = tile.Id == "Pins" ? (uint)ESectionIndex.Pins : (uint)ESectionIndex.Standard;
-                // Default tiles start disabled. Each one is shown once its Enabled watcher reports
-                // true.
-                iOrderedTileCollections.Add(tile, false, sectionIndex);
                 tile.SetSelected(tile.SettingsId == iSettings.SelectedTile);
             }
         }

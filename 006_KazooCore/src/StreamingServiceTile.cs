@@ -36,7 +36,9 @@ namespace Kazoo.Core
                 (hasRoom) =>
                 {
                     iHasRoom = hasRoom;
-                    UpdateBusyState();
+                    // Scheduled here and below, since the first call comes before the derived
+                    // tile has set the fields its search profile needs.
+                    aThread.Schedule(() => { if (!disposed) UpdateBusyState(); });
                 }
             );
 
@@ -68,7 +70,7 @@ namespace Kazoo.Core
                 (enabled) =>
                 {
                     iPlaylistEnabled = enabled;
-                    UpdateBusyState();
+                    aThread.Schedule(() => { if (!disposed) UpdateBusyState(); });
                 }
             );
 

@@ -13,6 +13,7 @@ namespace Kazoo.Tests
     /// The MvvmCross stand-in (stubs/MvvmCross) as the core uses it: IoC, navigation with Init
     /// parameters, the messenger and commands. Mvx is app-wide, so these run in one class.
     /// </summary>
+    [Collection("Mvx")]
     public class MvvmCrossTests
     {
         [Fact]
