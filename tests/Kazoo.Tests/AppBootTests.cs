@@ -71,6 +71,31 @@ network lounge-1 product standby true
             }
         }
 
+        [Fact]
+        public void VersionOneSettingsAreMigratedOnceAndKeptForTheNextRun()
+        {
+            using (var temp = new TempFolder())
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(temp.Path, "Options.xml"),
+                    "<Dictionary><Entry><Key>kazoo.room</Key><Value>Kitchen</Value></Entry></Dictionary>");
+                using (var thread = new TestWatchableThread())
+                {
+                    var app = Boot(temp, thread, new Dispatcher());
+                    var settings = Mvx.Resolve<IModel>().Settings;
+                    Assert.Equal("Kitchen", settings.Room);
+                    Assert.Equal(2u, settings.Version);
+                    settings.Room = "Lounge";
+                    thread.Execute(app.Dispose);
+                }
+                using (var thread = new TestWatchableThread())
+                {
+                    var app = Boot(temp, thread, new Dispatcher());
+                    Assert.Equal("Lounge", Mvx.Resolve<IModel>().Settings.Room);
+                    thread.Execute(app.Dispose);
+                }
+            }
+        }
+
         static Application Boot(TempFolder aTemp, TestWatchableThread aThread, Dispatcher aDispatcher)
         {
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
