@@ -8,7 +8,7 @@ namespace Kazoo.Core
     /// Favourite state is local to this item: it starts false, and ToggleFavourite flips it without
     /// touching the datum.
     /// </summary>
-    public class MediaDatumItem : IMediaDatumItem
+    public class MediaDatumItem : IMediaDatumItem, INotifyPropertyChanged
     {
         private readonly IMediaDatum iMediaPreset;
         private bool iFavourited;
@@ -91,6 +91,11 @@ namespace Kazoo.Core
             {
                 PropertyChanged(this, args);
             }
+        }
+
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> aProperty)
+        {
+            RaisePropertyChanged(new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)aProperty.Body).Member.Name));
         }
     }
 }

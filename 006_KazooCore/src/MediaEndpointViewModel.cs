@@ -6,7 +6,6 @@ using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
 using CyreTro.Os.App;
 using CyreTro.Os;
-using CyreTro.Os.Playlist;
 using CyreTro.MediaEndpoint.Support;
 using System.Threading;
 using CyreTro.Net.Core;
@@ -828,11 +827,11 @@ pinsController.Dispose();
                     IMvxMessenger messenger = Mvx.Resolve<IMvxMessenger>();
                     if (aList.Count > 1)
                     {
-                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.AddToFavouritesSuccessMultiple : EMessageNotification.RemovedFromFavouritesMultiple, aList.Count));
+                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.FavouritedMultipleSuccess : EMessageNotification.UnFavouritedMultipleSuccess, aList.Count));
                     }
                     else
                     {
-                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.AddToFavouritesSuccess : EMessageNotification.RemovedFromFavourites));
+                        messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, aState ? EMessageNotification.FavouritedSingleSuccess : EMessageNotification.UnFavouritedSingleSuccess));
                     }
                 });
             }

@@ -4,7 +4,7 @@ using CyreTro.Os.App;
 
 namespace Kazoo.Core
 {
-    public class MediaPresetItem : IMediaPresetItem
+    public class MediaPresetItem : IMediaPresetItem, INotifyPropertyChanged
     {
         private readonly IMediaPreset iMediaPreset;
 
@@ -117,6 +117,11 @@ namespace Kazoo.Core
             {
                 PropertyChanged(this, args);
             }
+        }
+
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> aProperty)
+        {
+            RaisePropertyChanged(new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)aProperty.Body).Member.Name));
         }
     }
 }

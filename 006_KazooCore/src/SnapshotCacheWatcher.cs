@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 
 using CyreTro.Os.App;
 
@@ -85,7 +86,7 @@ namespace Kazoo.Core
             // Events from a snapshot that is no longer the view model's current one are ignored.
             if (iViewModel.Snapshot == iSnapshot)
             {
-                IMediaDatum itm = iViewModel.Snapshot.ElementAt(index);
+                IMediaDatum itm = iViewModel.Snapshot.ElementAt((int)index);
                 Do.Assert(itm != null);
                 this.iLoaded(index, itm);
             }

@@ -21,6 +21,20 @@ namespace CyreTro.Os.App
         }
 
         /// <summary>
+        /// The action also gets whether the value is the first one, given when the watcher is added.
+        /// </summary>
+        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T, bool> aAction)
+        {
+            bool initial = true;
+            return new ActionWatcher<T>(aWatchable, v =>
+            {
+                bool first = initial;
+                initial = false;
+                aAction(v, first);
+            });
+        }
+
+        /// <summary>
         /// The action gets all the items, in order: once the watcher is initialised and after each
         /// add, move and remove.
         /// </summary>
@@ -55,6 +69,20 @@ namespace CyreTro.Os.App
         public static IObservable<IEnumerable<T>> ToObservable<T>(this IWatchableUnordered<T> aWatchable)
         {
             return Observable.Create<IEnumerable<T>>(aObserver => aWatchable.CreateWatcher(aObserver.OnNext));
+        }
+
+        /// <summary>
+        /// Follows the watchable that aSelector picks from each value, giving aDefault while it
+        /// picks none; like Switch, the watchable of an earlier value is no longer followed.
+        /// </summary>
+        public static IObservable<TResult> SwitchSafe<T, TResult>(this IObservable<T> aSource, Func<T, IWatchable<TResult>> aSelector, TResult aDefault)
+        {
+            return aSource.Select(v => aSelector(v)?.ToObservable() ?? Observable.Return(aDefault)).Switch();
+        }
+
+        public static IObservable<IEnumerable<TItem>> SwitchSafe<T, TItem>(this IObservable<T> aSource, Func<T, IWatchableOrdered<TItem>> aSelector, IEnumerable<TItem> aDefault)
+        {
+            return aSource.Select(v => aSelector(v)?.ToObservable() ?? Observable.Return(aDefault)).Switch();
         }
 
         private class ActionWatcher<T> : IWatcher<T>, IDisposable

@@ -9,8 +9,6 @@ using Kazoo.Core.Models;
 using Kazoo.Core.ViewModels;
 using Kazoo.Core.ViewModels.Types;
 using MvvmCross.Platform;
-using meldaTo = CyreTro.Os.Log;
-using Kazoo.Core.MediaEndpointContent;
 
 namespace Kazoo.Core.Helpers
 {
@@ -81,7 +79,7 @@ namespace Kazoo.Core.Helpers
             return paramType;
         }
 
-        public static IMediaDatum ExtractParameterMetadata(INavigationParameters aParameters)
+        public static IMediaDatum ExtractParameterMetadata(this INavigationParameters aParameters)
         {
             var parameters = aParameters as IMediaEndpointNavigationParameters;
             if (parameters != null)

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
-using ohMediaEndpoint.Support;
 using CyreTro.Os.App;
 
 namespace Kazoo.Core.Playlists
@@ -107,7 +106,7 @@ namespace Kazoo.Core.Playlists
                     iPlaylistViewModel.MediaEndpointFavouritesManager.SetFavourited(Metadata, iIsFavourited, ()=>
                     {
                         var iMessenger = Mvx.Resolve<IMvxMessenger>();
-                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.MediaFavouritedSucceeded : EMessageNotification.MediaUnFavouritedSucceeded));
+                        iMessenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, iIsFavourited ? EMessageNotification.FavouritedSingleSuccess : EMessageNotification.UnFavouritedSingleSuccess));
                         RaisePropertyChanged(() => IsFavourited);
                     });
                 });

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 using telreRen;
 
@@ -267,7 +267,7 @@ namespace Kazoo.Core.Playlists
 
                 var grouping = new PlaylistGroupingByAlbum<IMediaPreset>(this.iSnapshot, this.GetAlbum, this.GetArtist);
 
-                var enumeratedPlaylistItems = grouping.GroupedItems.Select(itm =>
+                var enumeratedPlaylistItems = grouping.GroupedItems.Select<IGroupedPlaylistItem<IMediaPreset>, IPlaylistItem>(itm =>
                 {
                     var parent = itm as IGroupedPlaylistParentItem<IMediaPreset>;
                     var albumIndex = grouping.GroupIndexOf(itm);

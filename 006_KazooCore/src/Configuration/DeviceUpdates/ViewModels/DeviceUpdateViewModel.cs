@@ -58,7 +58,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
             this.disposeHandler = new DisposeHandler();
             // The signal can fire on another thread, so the property change is marshalled onto the
             // watchable thread and dropped once this view model is disposed.
-            this.moderatorDeviceListChanged = new ModeratorMaxRate(maxRateMs: 1000, sendSignal: () =>
+            this.moderatorDeviceListChanged = new ModeratorMaxRate(1000, () =>
             {
                 this.watchableThread.ScheduleWhenNotDisposed(this.disposeHandler, () =>
                 {
@@ -381,8 +381,8 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
             // check status, so a device that drops off the network mid-update stays listed.
             // Otherwise the device must be available, support updating and have a check result of
             // UpdateAvailable.
-            return deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.NotWorking
-                && deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.GatheringInformation
+            return deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Idle
+                && deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Idle
                 || (isAvailable && supportsUpdating && updateCheckStatusIsUpdateAvailable);
         }
 
