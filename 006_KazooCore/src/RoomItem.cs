@@ -161,8 +161,8 @@ namespace Kazoo.Core
             {
                 return new MvxCommand(() =>
                 {
-                    // The room name is passed as the aName navigation parameter.
-                    this.ShowViewModel<GroupViewModel>(new { aName = Room.Name });
+                    // The room name is passed as GroupViewModel.Init's aRoomName parameter.
+                    this.ShowViewModel<GroupViewModel>(new { aRoomName = Room.Name });
                 });
             }
         }
