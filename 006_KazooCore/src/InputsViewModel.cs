@@ -19,7 +19,7 @@ namespace Kazoo.Core
     /// </summary>
     public class InputsViewModel : RoomViewModel<IMediaPreset>
     {
-        private readonly List<MediaPresetItem> MediaPresetItems;
+        private readonly List<MediaPresetItem> MediaPresetItems = new List<MediaPresetItem>();
         private StandardRoomWatcherExternalWithDiscNetAuxAndUpnpAv iRoomWatcherExternal;
         private IDisposable iEnabledWatcher;
         private TrulyObservableVirtualListAdapter<MediaPresetItem, IMediaPreset> iSnapshot;
@@ -31,7 +31,6 @@ namespace Kazoo.Core
         public InputsViewModel(IModel aModel)
             : base(aModel)
         {
-            MediaPresetItems = new List<MediaPresetItem>();
         }
 
         /**

@@ -28,8 +28,8 @@ namespace Kazoo.Core
     /// </summary>
     public class RadioViewModel : RoomViewModel<IMediaPreset>
     {
-        private readonly PinnableMediaPresetComparer comparer;
-        private readonly ObservableCollection<PinnableMediaPresetItem> observableItems;
+        private readonly PinnableMediaPresetComparer comparer = new PinnableMediaPresetComparer();
+        private readonly ObservableCollection<PinnableMediaPresetItem> observableItems = new ObservableCollection<PinnableMediaPresetItem>();
 
         private bool disposed;
         private string sourceName;
@@ -43,8 +43,6 @@ namespace Kazoo.Core
         public RadioViewModel(IModel aModel)
             : base(aModel)
         {
-            this.comparer = new PinnableMediaPresetComparer();
-            this.observableItems = new ObservableCollection<PinnableMediaPresetItem>();
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace Kazoo.Core
             iLog = aModel.Log;
             // The room watcher drives everything; it is disposed last in Dispose so no callback
             // can recreate a controller after teardown.
-            iWatcher = aModel.Room.CreateWatcher(UpdateRoom);
             roomWatchers = new CompositeDisposable(10);
+            iWatcher = aModel.Room.CreateWatcher(UpdateRoom);
         }
 
         public void Dispose()

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using CyreTro.Os.App;
 using Kazoo.Core;
 using Kazoo.Core.Controllers;
 using Kazoo.Core.ViewModels.Types;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform.Converters;
 using Xunit;
 
 namespace Kazoo.Tests
@@ -44,6 +46,12 @@ namespace Kazoo.Tests
             }
         }
 
+        /// <summary>What a binding through that value converter shows.</summary>
+        public static string Text(IMvxValueConverter aConverter, object aValue)
+        {
+            return (string)aConverter.Convert(aValue, typeof(string), null, CultureInfo.InvariantCulture);
+        }
+
         [Fact]
         public void PickingARoomShowsItOnTheHomeScreenAndItsItemTogglesStandby()
         {
@@ -56,7 +64,7 @@ namespace Kazoo.Tests
                 var rooms = (RoomsViewModel)Load(core, request);
                 Assert.Equal(2, core.WaitFor(() => rooms.RoomCount, n => n == 2));
 
-                RoomItem lounge = rooms.Rooms.Single(r => r.Name == "Lounge");
+                RoomItem lounge = core.WaitFor(() => rooms.Rooms.SingleOrDefault(r => r.Name == "Lounge"), r => r != null);
                 Execute(core, rooms.CommandSet, lounge);
                 Assert.Equal("Lounge", core.WaitFor(() => home.RoomNameAndListenerCount, n => n == "Lounge"));
                 Assert.True(core.WaitFor(() => lounge.IsSelected, s => s));
@@ -79,8 +87,7 @@ namespace Kazoo.Tests
             {
                 core.Run("network create kitchen-1 Kitchen Playlist Receiver\nnetwork create lounge-1 Lounge Playlist Receiver\nnetwork create hall-1 Hall Playlist");
                 var rooms = Load<RoomsViewModel>(core);
-                core.WaitFor(() => rooms.RoomCount, n => n == 3);
-                RoomItem kitchen = rooms.Rooms.Single(r => r.Name == "Kitchen");
+                RoomItem kitchen = core.WaitFor(() => rooms.Rooms.SingleOrDefault(r => r.Name == "Kitchen"), r => r != null);
                 var group = (GroupViewModel)Load(core, Execute(core, kitchen.CommandGroup));
                 Assert.Equal("Kitchen", group.Room?.Name);
 

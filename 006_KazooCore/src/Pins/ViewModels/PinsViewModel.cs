@@ -283,8 +283,8 @@ namespace Kazoo.Core.Pins.ViewModels
         private void WhenPinsSelectedChanges()
         {
             this.RaisePropertyChanged("NumberToDelete");
-            this.CommandDeleteSelected.RaiseCanExecuteChanged();
-            this.CommandSwapSelected.RaiseCanExecuteChanged();
+            this.CommandDeleteSelected?.RaiseCanExecuteChanged();
+            this.CommandSwapSelected?.RaiseCanExecuteChanged();
         }
 
         /// <summary>

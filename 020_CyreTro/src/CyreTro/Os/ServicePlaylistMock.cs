@@ -25,6 +25,8 @@ namespace CyreTro.Os
             iTracks = new MediaPresetList(aDevice.Network);
             TracksMax = 1000;
             ProtocolInfo = "http-get:*:*:*";
+            // A player's empty playlist reports Stopped.
+            iTransportState.Update("Stopped");
             Changed();
         }
 
@@ -181,6 +183,7 @@ namespace CyreTro.Os
                 case "insert":
                     var metadata = new MediaMetadata();
                     metadata.Add(Device.Network.TagManager.Audio.Title, string.Join(" ", words.Skip(2)));
+                    metadata.Add(Device.Network.TagManager.Audio.Uri, words[1]);
                     Add(iList.Count, words[1], metadata);
                     break;
                 default:
