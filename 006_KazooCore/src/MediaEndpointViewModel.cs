@@ -1166,7 +1166,7 @@ pinsController.Dispose();
 
         private void AddTo(IList<IMediaDatum> datums)
         {
-            ShowViewModel<AddToViewModel>(new { mediaDatums = Model.TagManager.SerializeDatums(datums), mediaEndpointId = iMediaEndpointId });
+            ShowViewModel<AddToViewModel>(new { aDatumsJson = Model.TagManager.SerializeDatums(datums), aMediaEndpointId = iMediaEndpointId });
             Model.Track("TrackAction", new Dictionary<String, String> { { "Action", "AddTo" } });
         }
         

@@ -24,10 +24,10 @@ namespace Kazoo.Core
         /// Each Init resets the finished flag, so reuse of the view model starts the reminder logic
         /// afresh.
         /// </summary>
-        public void Init(string aUrl)
+        public void Init(string url)
         {
             this.iFinished = false;
-            this.Url = aUrl;
+            this.Url = url;
         }
 
         public ICommand CommandClose

@@ -106,7 +106,7 @@ namespace Kazoo.Core
                 // Built lazily and kept, so the watchers can refresh its can-execute state.
                 if (this.iCommandCreateEnhancementTicket == null)
                 {
-                    this.iCommandCreateEnhancementTicket = new MvxCommand(() => this.ShowViewModel<SubmitTicketViewModel>(new { ticketType = ETicketType.eEnhancement }), () => this.CanCreateTicket);
+                    this.iCommandCreateEnhancementTicket = new MvxCommand(() => this.ShowViewModel<SubmitTicketViewModel>(new { aTicketType = ETicketType.eEnhancement }), () => this.CanCreateTicket);
                 }
                 return this.iCommandCreateEnhancementTicket;
             }
@@ -118,7 +118,7 @@ namespace Kazoo.Core
             {
                 if (this.iCommandCreateProblemTicket == null)
                 {
-                    this.iCommandCreateProblemTicket = new MvxCommand(() => this.ShowViewModel<SubmitTicketViewModel>(new { ticketType = ETicketType.eProblem }), () => this.CanCreateTicket);
+                    this.iCommandCreateProblemTicket = new MvxCommand(() => this.ShowViewModel<SubmitTicketViewModel>(new { aTicketType = ETicketType.eProblem }), () => this.CanCreateTicket);
                 }
                 return this.iCommandCreateProblemTicket;
             }

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using Kazoo.Core.Configuration.DeviceUpdates.ViewModels;
 using Kazoo.Core.Models;
 using Kazoo.Core.ViewModels.Types;
+using MvvmCross.Platform;
 
 namespace Kazoo.Core
 {
     /// <summary>
-    /// The settings page: the app settings tab and the player updates tab, each an entry under
-    /// this page's id.
+    /// The settings page: the app settings, player updates and (when the feature is on) cloud
+    /// account tabs, each an entry under this page's id.
     /// </summary>
     public class SettingsTabbedViewModel : TabbedViewModelBase<NavigationParameters>
     {
@@ -24,11 +25,16 @@ namespace Kazoo.Core
 
         protected override IEnumerable<ITabViewModel> OnCreateTabs()
         {
-            return new ITabViewModel[]
+            var tabs = new List<ITabViewModel>
             {
                 new SettingsAppTabViewModel(Model) { Parameters = TabParameters("App") },
                 new DeviceUpdateViewModel(Model) { Parameters = TabParameters("DeviceUpdates") },
             };
+            if (Mvx.Resolve<FeatureToggles>().PeldevioLabs)
+            {
+                tabs.Add(new SettingsPeldevioLabsTabViewModel(Model) { Parameters = TabParameters("PeldevioLabs") });
+            }
+            return tabs;
         }
 
         TabbedNavigationParameters TabParameters(string aTab)

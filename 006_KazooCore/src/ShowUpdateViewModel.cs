@@ -1,14 +1,11 @@
-using System;
-using System.Windows.Input;
 using Kazoo.Core.ViewModels.Types;
-using MvvmCross.Core.ViewModels;
 using ohAutoUpdate;
 
 namespace Kazoo.Core
 {
     /// <summary>
-    /// The app update prompt: shows the available update and applies it, reporting the download
-    /// progress; it closes once the update is applied or has failed.
+    /// The app update prompt: the available update, which the host's view offers from the app
+    /// store.
     /// </summary>
     public class ShowUpdateViewModel : SuspendableMvxViewModel, IModalViewModel
     {
@@ -20,24 +17,5 @@ namespace Kazoo.Core
         }
 
         public AutoUpdateInfo Update => iModel.AutoUpdate?.AvailableUpdateDetails;
-
-        public uint Progress { get; private set; }
-
-        public bool Applying { get; private set; }
-
-        public ICommand CommandApply => new MvxCommand(() =>
-        {
-            Applying = true;
-            RaisePropertyChanged(() => Applying);
-            iModel.AutoUpdate.ApplyUpdate(Update, progress => iModel.WatchableThread.Schedule(() =>
-            {
-                Progress = progress;
-                RaisePropertyChanged(() => Progress);
-            }),
-            succeeded => iModel.WatchableThread.Schedule(() => Close(this)));
-            iModel.Track("UpdateAction", "Action", "Apply");
-        }, () => !Applying && Update != null && iModel.AutoUpdate.CanApplyUpdate(Update));
-
-        public ICommand CommandCancel => new MvxCommand(() => Close(this));
     }
 }

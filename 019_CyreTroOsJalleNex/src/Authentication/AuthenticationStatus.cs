@@ -16,5 +16,6 @@ namespace CyreTro.Os.JalleNex.Authentication
 
         public bool IsLoggedIn => !string.IsNullOrEmpty(BearerToken);
         public string BearerToken { get; }
+        public string Email { get; }
     }
 }
