@@ -205,12 +205,12 @@ namespace KazooAndroid
 
                 var availableButtons = iViewModel.AvailableActions(GetDatumsFromIndex());
 
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_now).SetVisible(availableButtons.Contains(EActions.eNow));
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_next).SetVisible(availableButtons.Contains(EActions.eNext));
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_later).SetVisible(availableButtons.Contains(EActions.eLater));
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_add_to).SetVisible(availableButtons.Contains(EActions.eAdd));
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_favourite).SetVisible(availableButtons.Contains(EActions.eFavourite));
-                mode.Menu.FindItem(Resource.Id.playlist_item_menu_unfavourite).SetVisible(availableButtons.Contains(EActions.eUnFavourite));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_now).SetVisible(availableButtons.Contains(EActions.EA_PlayNow));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_next).SetVisible(availableButtons.Contains(EActions.EA_PlayNext));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_play_later).SetVisible(availableButtons.Contains(EActions.EA_PlayLater));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_add_to).SetVisible(availableButtons.Contains(EActions.EA_AddTo));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_favourite).SetVisible(availableButtons.Contains(EActions.EA_Favourite));
+                mode.Menu.FindItem(Resource.Id.playlist_item_menu_unfavourite).SetVisible(availableButtons.Contains(EActions.EA_UnFavourite));
                 mode.Menu.FindItem(Resource.Id.playlist_item_menu_information).SetVisible(iSelectedItems.Count == 1);
             }
         }

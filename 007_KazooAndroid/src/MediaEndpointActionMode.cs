@@ -131,7 +131,7 @@ namespace KazooAndroid
         /// </summary>
         protected virtual IList<EActions> TopLevelActions()
         {
-            return new EActions[] { EActions.ePlayNow, EActions.ePlayLater };
+            return new EActions[] { EActions.EA_PlayNow, EActions.EA_PlayLater };
         }
 
         private void ShowAvailableActions(IMenu menu)
@@ -143,14 +143,14 @@ namespace KazooAndroid
             // hide the stuff that goes on the top level first
             available.RemoveAll(i => top.Contains(i));
 
-            menu.FindItem(Resource.Id.actionmode_playnow).SetVisible(available.Contains(EActions.ePlayNow));
-            menu.FindItem(Resource.Id.actionmode_playnext).SetVisible(available.Contains(EActions.ePlayNext));
-            menu.FindItem(Resource.Id.actionmode_playlater).SetVisible(available.Contains(EActions.ePlayLater));
-            menu.FindItem(Resource.Id.actionmode_addto).SetVisible(available.Contains(EActions.eAdd));
-            menu.FindItem(Resource.Id.actionmode_favourite).SetVisible(available.Contains(EActions.eFavourite));
-            menu.FindItem(Resource.Id.actionmode_unfavourite).SetVisible(available.Contains(EActions.eUnFavourite));
-            menu.FindItem(Resource.Id.actionmode_pin).SetVisible(available.Contains(EActions.ePin));
-            menu.FindItem(Resource.Id.actionmode_information).SetVisible(available.Contains(EActions.eInformation));
+            menu.FindItem(Resource.Id.actionmode_playnow).SetVisible(available.Contains(EActions.EA_PlayNow));
+            menu.FindItem(Resource.Id.actionmode_playnext).SetVisible(available.Contains(EActions.EA_PlayNext));
+            menu.FindItem(Resource.Id.actionmode_playlater).SetVisible(available.Contains(EActions.EA_PlayLater));
+            menu.FindItem(Resource.Id.actionmode_addto).SetVisible(available.Contains(EActions.EA_AddTo));
+            menu.FindItem(Resource.Id.actionmode_favourite).SetVisible(available.Contains(EActions.EA_Favourite));
+            menu.FindItem(Resource.Id.actionmode_unfavourite).SetVisible(available.Contains(EActions.EA_UnFavourite));
+            menu.FindItem(Resource.Id.actionmode_pin).SetVisible(available.Contains(EActions.EA_PinItem));
+            menu.FindItem(Resource.Id.actionmode_information).SetVisible(available.Contains(EActions.EA_ContainerInformation) || available.Contains(EActions.EA_AlbumInformation) || available.Contains(EActions.EA_PlaylistInformation));
         }
     }
 }

@@ -255,17 +255,17 @@ namespace KazooAndroid
         private void ShowAvailableActions(ActionMode mode)
         {
             IList<EActions> availableActions = iViewModel.AvailableActions(iSelectedDatums.ToList());
-            mode.Menu.FindItem(Resource.Id.my_music_action_play_now).SetVisible(availableActions.Contains(EActions.PlayNow));
-            mode.Menu.FindItem(Resource.Id.my_music_action_play_next).SetVisible(availableActions.Contains(EActions.PlayNext));
-            mode.Menu.FindItem(Resource.Id.my_music_action_play_later).SetVisible(availableActions.Contains(EActions.PlayLater));
-            mode.Menu.FindItem(Resource.Id.my_music_action_add_to_playlist).SetVisible(availableActions.Contains(EActions.Add));
-            mode.Menu.FindItem(Resource.Id.my_music_action_favourite).SetVisible(availableActions.Contains(EActions.Favourite));
-            mode.Menu.FindItem(Resource.Id.my_music_action_remove_favourite).SetVisible(availableActions.Contains(EActions.UnFavourite));
-            mode.Menu.FindItem(Resource.Id.my_music_action_pin).SetVisible(availableActions.Contains(EActions.PinUsingAddCommand));
-            mode.Menu.FindItem(Resource.Id.my_music_action_information).SetVisible(availableActions.Contains(EActions.CopyString)
-                || availableActions.Contains(EActions.Information)
-                || availableActions.Contains(EActions.ProfileURL)
-                || availableActions.Contains(EActions.ExternalURL));
+            mode.Menu.FindItem(Resource.Id.my_music_action_play_now).SetVisible(availableActions.Contains(EActions.EA_PlayNow));
+            mode.Menu.FindItem(Resource.Id.my_music_action_play_next).SetVisible(availableActions.Contains(EActions.EA_PlayNext));
+            mode.Menu.FindItem(Resource.Id.my_music_action_play_later).SetVisible(availableActions.Contains(EActions.EA_PlayLater));
+            mode.Menu.FindItem(Resource.Id.my_music_action_add_to_playlist).SetVisible(availableActions.Contains(EActions.EA_AddTo));
+            mode.Menu.FindItem(Resource.Id.my_music_action_favourite).SetVisible(availableActions.Contains(EActions.EA_Favourite));
+            mode.Menu.FindItem(Resource.Id.my_music_action_remove_favourite).SetVisible(availableActions.Contains(EActions.EA_UnFavourite));
+            mode.Menu.FindItem(Resource.Id.my_music_action_pin).SetVisible(availableActions.Contains(EActions.EA_PinItem));
+            mode.Menu.FindItem(Resource.Id.my_music_action_information).SetVisible(availableActions.Contains(EActions.EA_ContainerInformation)
+                || availableActions.Contains(EActions.EA_AlbumInformation)
+                || availableActions.Contains(EActions.EA_PlaylistInformation)
+                || availableActions.Contains(EActions.EA_TrackInformation));
         }
 
         protected override void Dispose(bool disposing)

@@ -9,6 +9,11 @@ namespace android.support.v4.view { }
 namespace uk.co.peldevio.kazoo { }
 namespace uk.co.peldevio.evtafen { }
 namespace MvvmCross.Droid.Support.V7.AppCompat.Cirrious { }
+namespace Kazoo.Core.Menu { }
+namespace Kazoo.Core.Peldevio { }
+namespace Kazoo.Core.Strings { }
+namespace Kazoo.Core.ViewModels.Preset { }
+namespace Kazoo.Core.ViewModels.Source { }
 
 // Namespaces of Android and MvvmCross that first-commit files import but whose types no file uses,
 // and that the stand-ins (stubs/) hold no type of.

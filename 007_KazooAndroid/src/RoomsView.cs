@@ -40,7 +40,7 @@ namespace KazooAndroid
                 case Resource.Id.action_refresh:
                     iViewModel.CommandRefresh.Execute(null);
                     // Also asks the toolbar to refresh so it matches the reloaded rooms.
-                    Mvx.Resolve<IMvxMessenger>().Publish(new MessageNotification(this, EMessageNotificationType.ePartnerMessage, EMessageNotification.RefreshToolbar));
+                    Mvx.Resolve<IMvxMessenger>().Publish(new MessageNotification(this, EMessageNotificationType.Info, EMessageNotification.RefreshRooms));
                     return true;
                 case Resource.Id.action_standbyall:
                     iViewModel.CommandStandbyAll.Execute(null);

@@ -27,7 +27,7 @@ namespace KazooAndroid
     {
         protected override string Convert(SubmitTicketViewModel.ESubmitTicketState value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value == SubmitTicketViewModel.ESubmitTicketState.Failed)
+            if (value == SubmitTicketViewModel.ESubmitTicketState.SubmitFailed)
             {
                 return Application.Context.GetString (Resource.String.retry);
             }
@@ -96,7 +96,7 @@ namespace KazooAndroid
     {
         protected override MvvmCross.Platform.UI.MvxVisibility Convert(SubmitTicketViewModel.ESubmitTicketState value, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value == SubmitTicketViewModel.ESubmitTicketState.Failed)
+            if (value == SubmitTicketViewModel.ESubmitTicketState.SubmitFailed)
             {
                 return MvvmCross.Platform.UI.MvxVisibility.Visible;
             }

@@ -14,7 +14,7 @@ namespace Kazoo.Core.Helpers
 {
     public static class NavigationHelper
     {
-        public static INavigationParameters ExtractNavigationParameters(MvxViewModelRequest aRequest)
+        public static INavigationParameters ExtractNavigationParameters(this MvxViewModelRequest aRequest)
         {
             if (!CanDeserializeParameters(aRequest))
             {
@@ -42,7 +42,7 @@ namespace Kazoo.Core.Helpers
             }
         }
 
-        public static T ExtractNavigationParameters<T>(MvxViewModelRequest aRequest) where T : INavigationParameters
+        public static T ExtractNavigationParameters<T>(this MvxViewModelRequest aRequest) where T : INavigationParameters
         {
             string paramJson;
             if (!aRequest.ParameterValues.TryGetValue("aSerializedNavigationParameters", out paramJson))
@@ -90,7 +90,7 @@ namespace Kazoo.Core.Helpers
             return null;
         }
 
-        public static MvxViewModelRequest CreateMvxViewModelRequest(Type aType, INavigationParameters aParameters)
+        public static MvxViewModelRequest CreateMvxViewModelRequest(this Type aType, INavigationParameters aParameters)
         {
             var parameterValues = new System.Collections.Generic.Dictionary<string, string>();
             parameterValues["aSerializedNavigationParameters"] = NavigationParameterSerialization.Serialize(aParameters);
@@ -206,7 +206,7 @@ namespace Kazoo.Core.Helpers
             return aViewFinder.GetViewType(viewModelType);
 
         }
-        public static IMediaDatum ExtractRequestMetadata(MvxViewModelRequest aRequest)
+        public static IMediaDatum ExtractRequestMetadata(this MvxViewModelRequest aRequest)
         {
             var parameters = ExtractNavigationParameters(aRequest) as IMediaEndpointNavigationParameters;
             if (parameters != null)

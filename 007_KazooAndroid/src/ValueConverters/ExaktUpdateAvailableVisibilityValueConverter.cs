@@ -15,7 +15,7 @@ namespace KazooAndroid.ValueConverters
         protected override ViewStates Convert(EUpdatableDeviceViewModelState value, Type targetType, object parameter, CultureInfo culture)
         {
             Console.WriteLine("view model state: " + value);
-            if (value == EUpdatableDeviceViewModelState.UpdateAvailable || value == EUpdatableDeviceViewModelState.Compatible)
+            if (value == EUpdatableDeviceViewModelState.ExaktUpdateAvailable || value == EUpdatableDeviceViewModelState.CombinedUpdateAvailable)
             {
                 return ViewStates.Visible;
             }

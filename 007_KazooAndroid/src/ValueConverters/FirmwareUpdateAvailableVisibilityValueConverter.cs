@@ -19,8 +19,8 @@ namespace KazooAndroid.ValueConverters
         {
             switch (value)
             {
-                case EUpdatableDeviceViewModelState.DeviceVersionUpdated:
-                case EUpdatableDeviceViewModelState.DeviceUpdateError:
+                case EUpdatableDeviceViewModelState.UpdateSuccess:
+                case EUpdatableDeviceViewModelState.UpdateFailed:
                     return ViewStates.Visible;
                 default:
                     return ViewStates.Gone;

@@ -16,9 +16,9 @@ namespace KazooAndroid.ValueConverters
         {
             switch (aState)
             {
-                case EQuality.EFormatCompactDisc:
+                case EQuality.EQ_Medium:
                     return string.Format("android.resource://{0}/drawable/{1}", "uk.co.peldevio.kazoo2", "quality_cd");
-                case EQuality.EFormatHighdefinition:
+                case EQuality.EQ_High:
                     return string.Format("android.resource://{0}/drawable/{1}", "uk.co.peldevio.kazoo2", "quality_hd");
                 // Any other quality yields an empty string, so no badge image is shown.
                 default:

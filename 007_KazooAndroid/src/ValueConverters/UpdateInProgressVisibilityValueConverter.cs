@@ -17,7 +17,7 @@ namespace KazooAndroid.ValueConverters
         /// </summary>
         protected override ViewStates Convert(EUpdatableDeviceViewModelState value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == EUpdatableDeviceViewModelState.DeviceUpdateInProgress)
+            if (value == EUpdatableDeviceViewModelState.Updating)
             {
                 return ViewStates.Visible;
             }
@@ -35,9 +35,9 @@ namespace KazooAndroid.ValueConverters
         {
             switch (value)
             {
-                case EUpdatableDeviceViewModelState.DeviceUpdateInProgress:
-                case EUpdatableDeviceViewModelState.DeviceUpdateFinished:
-                case EUpdatableDeviceViewModelState.DeviceUpdateApplied:
+                case EUpdatableDeviceViewModelState.Updating:
+                case EUpdatableDeviceViewModelState.UpdateSuccess:
+                case EUpdatableDeviceViewModelState.UpdateFailed:
                     return ViewStates.Visible;
                 default:
                     return ViewStates.Gone;

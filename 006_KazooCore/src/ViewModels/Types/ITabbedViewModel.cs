@@ -26,7 +26,7 @@ namespace Kazoo.Core.ViewModels.Types
     /// <summary>
     /// A view model that holds tabs and lets one of them be selected.
     /// </summary>
-    public interface ITabbedViewModel : INavigableViewModel
+    public interface ITabbedViewModel : INavigableViewModel, System.ComponentModel.INotifyPropertyChanged
     {
         IEnumerable<ITabViewModel> Tabs { get; }
         bool Loading { get; }
