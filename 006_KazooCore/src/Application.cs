@@ -302,8 +302,9 @@ namespace Kazoo.Core
 
             disposables.Add(exaktManager);
 
-            // Runs last because it needs the store and the Volkano topology built above.
-            ConfigureDeviceListRefreshing(store, topologyVolkano, refresh);
+            // Runs last because it needs the store and the Volkano topology built above; on the
+            // watchable thread, since the host's setup may call Init from another thread.
+            iThread.Execute(() => ConfigureDeviceListRefreshing(store, topologyVolkano, refresh));
         }
 
         /// <summary>

@@ -31,10 +31,11 @@ namespace Kazoo.Core
         public TransportControlsViewModelBase(IModel aModel)
         {
             iLog = aModel.Log;
-            // The room watcher drives everything; it is disposed last in Dispose so no callback
-            // can recreate a controller after teardown.
-            iWatcher = aModel.Room.CreateWatcher(UpdateRoom);
             roomWatchers = new CompositeDisposable(10);
+            // The room watcher drives everything (the current room at once, so roomWatchers is
+            // made first); it is disposed last in Dispose so no callback can recreate a
+            // controller after teardown.
+            iWatcher = aModel.Room.CreateWatcher(UpdateRoom);
         }
 
         public void Dispose()

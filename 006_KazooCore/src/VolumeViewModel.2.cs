@@ -38,11 +38,12 @@ namespace Kazoo.Core
         public VolumeViewModelBase(IModel aModel)
         {
             this.iModel = aModel;
-            // UpdateRoom runs for every room change this watcher reports. The watcher lives until
-            // Dispose, which releases it last.
-            this.iWatcher = aModel.Room.CreateWatcher(this.UpdateRoom);
             this.iRoomVolumeItems = new ObservableCollection<RoomVolumeItem>();
             this.iRoomVolumeName = new RoomVolumeName();
+            // UpdateRoom runs for every room change this watcher reports, the current one at once,
+            // so the fields it uses are made first. The watcher lives until Dispose, which
+            // releases it last.
+            this.iWatcher = aModel.Room.CreateWatcher(this.UpdateRoom);
         }
 
         public void Dispose()

@@ -1,7 +1,9 @@
 // The Android host's part, for a run without a device: it registers the app's resources with the
-// Android stand-in, creates the KazooAndroid application, launches MainActivity with the extra
-// Mocking = true (so the app starts its mocking server instead of looking for players), and keeps
-// the process running until SIGTERM or Ctrl+C.
+// Android stand-in, points the streaming services at the stand-in web services
+// (`dotnet run --project stubs/WebServices`, http://127.0.0.1:12080/ by default, or the address
+// given as the first argument), creates the KazooAndroid application, launches MainActivity with
+// the extra Mocking = true (so the app starts its mocking server on port 12055 instead of looking
+// for players), and keeps the process running until SIGTERM or Ctrl+C.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -9,13 +11,25 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
+using CyreTro.Tidal;
+using CyreTro.TuneIn;
+using StreamingService;
+using StreamingService.Ralvivel;
 
 namespace KazooAndroid.Host
 {
     public static class Program
     {
-        public static void Main()
+        public static void Main(string[] aArgs)
         {
+            string services = aArgs.Length > 0 ? aArgs[0].TrimEnd('/') : "http://127.0.0.1:12080";
+            TidalSessionOptions.kDefaultBaseUri = TidalSessionOptions.kDefaultAuthBaseUri = services + "/tidal/";
+            TuneInSessionOptions.kBaseUri = services + "/tunein";
+            StreamingServiceQobuz.BaseUri = services + "/qobuz/";
+            StreamingServiceLorvoNor.kBaseUri = services + "/lorvonor/";
+            StreamingServiceLorvoNor.kBaseFavouritesUri = services + "/lorvonor/player/";
+            RalvivelRestApiFactory.ProductionBaseUri = services + "/ralvivel/";
+
             ResourceIdManager.Register(typeof(Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));
             Application.Launch(typeof(KazooAndroid));
             var intent = new Intent(Application.Context, typeof(MainActivity));

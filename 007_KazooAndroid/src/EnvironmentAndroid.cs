@@ -12,7 +12,7 @@ namespace KazooAndroid
     {
         public EnvironmentAndroid(IAssemblyInfo aAssemblyInfo)
         {
-            AppPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            AppPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify);
             UserDataPath = Path.Combine(AppPath, "Peldevio", aAssemblyInfo.Product);
         }
 

@@ -170,10 +170,20 @@ namespace MvvmCross.Binding.Droid.Views
         {
         }
 
+        /// <summary>A new adapter takes over the items and item template of the one it replaces.</summary>
         public new IMvxAdapter Adapter
         {
             get => base.Adapter as IMvxAdapter ?? (base.Adapter as HeaderViewListAdapter)?.WrappedAdapter as IMvxAdapter;
-            set => base.Adapter = value;
+            set
+            {
+                var existing = Adapter;
+                if (existing != null && value != null && existing != value)
+                {
+                    value.ItemsSource = existing.ItemsSource;
+                    value.ItemTemplateId = existing.ItemTemplateId;
+                }
+                base.Adapter = value;
+            }
         }
 
         public IEnumerable ItemsSource
@@ -232,10 +242,20 @@ namespace MvvmCross.Binding.Droid.Views
         {
         }
 
+        /// <summary>A new adapter takes over the items and item template of the one it replaces.</summary>
         public new IMvxAdapter Adapter
         {
             get => base.Adapter as IMvxAdapter;
-            set => base.Adapter = value;
+            set
+            {
+                var existing = Adapter;
+                if (existing != null && value != null && existing != value)
+                {
+                    value.ItemsSource = existing.ItemsSource;
+                    value.ItemTemplateId = existing.ItemTemplateId;
+                }
+                base.Adapter = value;
+            }
         }
 
         public IEnumerable ItemsSource

@@ -87,6 +87,9 @@ namespace MvvmCross.Droid.Platform
             var bindingBuilder = CreateBindingBuilder();
             bindingBuilder.DoRegistration();
             FillTargetFactories(Mvx.Resolve<IMvxTargetBindingFactoryRegistry>());
+            // the Messenger plugin, which MvvmCross loads before the app; main-thread deliveries go to the UI thread
+            Mvx.RegisterSingleton<MvvmCross.Plugins.Messenger.IMvxMessenger>(new MvvmCross.Plugins.Messenger.MvxMessengerHub(
+                a => { if (Looper.MyLooper() == Looper.MainLooper) a(); else new Handler(Looper.MainLooper).Post(a); }));
             Mvx.RegisterSingleton(CreateApp());
             Mvx.RegisterSingleton(CreateViewModelLoader(new LocatorCollection()));
             var presenter = CreateViewPresenter();

@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Kazoo.Tests
 {
+    [Collection("Mvx")]
     public class AndroidStandInTests
     {
         public static class TestResource
