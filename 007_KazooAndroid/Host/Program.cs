@@ -3,9 +3,13 @@
 // (`dotnet run --project stubs/WebServices`, http://127.0.0.1:12080/ by default, or the address
 // given as the first argument), creates the KazooAndroid application, launches MainActivity with
 // the extra Mocking = true (so the app starts its mocking server on port 12055 instead of looking
-// for players), and keeps the process running until SIGTERM or Ctrl+C.
+// for players), and keeps the process running until SIGTERM or Ctrl+C. The app's other outside
+// addresses (its cloud endpoints, the news feed) go through a proxy on 127.0.0.1 that nothing
+// serves, so a run sends nothing off this machine.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Android.App;
@@ -29,6 +33,7 @@ namespace KazooAndroid.Host
             StreamingServiceLorvoNor.kBaseUri = services + "/lorvonor/";
             StreamingServiceLorvoNor.kBaseFavouritesUri = services + "/lorvonor/player/";
             RalvivelRestApiFactory.ProductionBaseUri = services + "/ralvivel/";
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9") { BypassProxyOnLocal = true };
 
             ResourceIdManager.Register(typeof(Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));
             Application.Launch(typeof(KazooAndroid));
