@@ -60,11 +60,17 @@ namespace CyreTro.Qobuz.MediaEndpoint
         }
 
         /// <summary>
-        /// Qobuz lists its roots instead of tabs, so there are none.
+        /// The tabs ("title,tag id") are the roots Discover, Genres and My Qobuz, given at once.
         /// </summary>
         public void FetchTabs(Action<IEnumerable<string>> aCallback, params string[] aLocale)
         {
-            iThread.Schedule(() => aCallback(new string[0]));
+            var text = iLocalisation(aLocale);
+            aCallback(new[]
+            {
+                text.DiscoverTab + "," + iTagManager.Browse.Featured.Id,
+                text.GenreTab + "," + iTagManager.Browse.Genres.Id,
+                text.MyQobuzTab + "," + iTagManager.Browse.UserContent.Id,
+            });
         }
 
         #region Favourites

@@ -29,6 +29,7 @@ namespace StreamingService
         private readonly List<IDisposable> disposables = new List<IDisposable>();
         private readonly Dictionary<string, IProxyMediaEndpoint> endpoints = new Dictionary<string, IProxyMediaEndpoint>();
         private Action unregister = () => { };
+        private bool disposed;
 
         public StreamingServiceManager(ILog log,
                                        ITopologyNetwork network,
@@ -50,20 +51,20 @@ namespace StreamingService
             oauthFactory.PopulateWithServices(httpClientFactory, log);
             PlaylistManager = new MediaEndpointPlaylistManager();
 
-            Tidal = Add(StreamingServiceTidal.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+            Tidal = Add("tidal", StreamingServiceTidal.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
                 StreamingServiceTidal.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
-            Qobuz = Add(StreamingServiceQobuz.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+            Qobuz = Add("qobuz", StreamingServiceQobuz.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
                 StreamingServiceQobuz.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
-            TuneIn = Add(StreamingServiceTuneIn.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+            TuneIn = Add("tunein", StreamingServiceTuneIn.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
                 username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, true, username),
                 username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, false, username),
                 observableRoom, textProvider), addEndpoint, removeEndpoint);
-            LorvoNor = Add(StreamingServiceLorvoNor.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
+            LorvoNor = Add("lorvonor", StreamingServiceLorvoNor.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
                 StreamingServiceLorvoNor.DefaultLocalisation(), observableRoom, textProvider), addEndpoint, removeEndpoint);
-            Deezer = Add(StreamingServiceDeezer.Create(log, network,
+            Deezer = Add("deezer.com", StreamingServiceDeezer.Create(log, network,
                 RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, ralvivelDeviceDescription), PlaylistManager,
                 verboseHttpLogging, username => { }, observableRoom, textProvider), addEndpoint, removeEndpoint);
-            RalvivelRadio = Add(StreamingServiceRalvivelRadio.Create(log, network,
+            RalvivelRadio = Add("ralvivel.radio", StreamingServiceRalvivelRadio.Create(log, network,
                 deviceId => RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, new RalvivelDeviceDescription(deviceId,
                     ralvivelDeviceDescription.Name, ralvivelDeviceDescription.Version, ralvivelDeviceDescription.Languages)),
                 PlaylistManager, verboseHttpLogging, observableRoom, textProvider), addEndpoint, removeEndpoint);
@@ -86,30 +87,35 @@ namespace StreamingService
         public IMediaEndpointPlaylistManager PlaylistManager { get; }
 
         /// <summary>
-        /// Each endpoint the service publishes is added, and the one before it removed, on the
-        /// watchable thread.
+        /// Each endpoint the service publishes is added under id (the app's key for it), and the
+        /// one before it removed, on the watchable thread.
         /// </summary>
-        private IStreamingService Add(IOwnedStreamingService service, Action<string, IProxyMediaEndpoint> addEndpoint, Action<string, IProxyMediaEndpoint> removeEndpoint)
+        private IStreamingService Add(string id, IOwnedStreamingService service, Action<string, IProxyMediaEndpoint> addEndpoint, Action<string, IProxyMediaEndpoint> removeEndpoint)
         {
             // The watcher goes before the service, so the service's teardown is not handed on.
+            // A change still queued when the manager is disposed is dropped.
             disposables.Add(service.Endpoint.Subscribe(endpoint => network.Schedule(() =>
             {
-                if (endpoints.TryGetValue(service.ServiceId, out var current) && current != null)
+                if (disposed)
                 {
-                    removeEndpoint(service.ServiceId, current);
+                    return;
                 }
-                endpoints[service.ServiceId] = endpoint;
+                if (endpoints.TryGetValue(id, out var current) && current != null)
+                {
+                    removeEndpoint(id, current);
+                }
+                endpoints[id] = endpoint;
                 if (endpoint != null)
                 {
-                    addEndpoint(service.ServiceId, endpoint);
+                    addEndpoint(id, endpoint);
                 }
             })));
             disposables.Add(service);
             unregister += () =>
             {
-                if (endpoints.TryGetValue(service.ServiceId, out var current) && current != null)
+                if (endpoints.TryGetValue(id, out var current) && current != null)
                 {
-                    removeEndpoint(service.ServiceId, current);
+                    removeEndpoint(id, current);
                 }
             };
             return service;
@@ -120,6 +126,7 @@ namespace StreamingService
         /// </summary>
         public void Dispose()
         {
+            disposed = true;
             unregister();
             disposables.ForEach(d => d.Dispose());
         }

@@ -25,10 +25,10 @@ namespace Kazoo.Tests
     /// mock player (the credentials mock, and an OAuth service that keeps the tokens it is given),
     /// against the stand-in web services.
     /// </summary>
-    [Collection("TIDAL addresses")]
+    [Collection("Mvx")] // sets the process-wide service addresses, as the booted core's tests do
     public class StreamingServiceTests : IDisposable
     {
-        private const string kSources = "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source></SourceList>";
+        internal const string kSources = "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source></SourceList>";
         private const string kAppId = "QOBUZ_APP_ID";
         private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(10);
 
@@ -265,7 +265,7 @@ namespace Kazoo.Tests
         /// <summary>
         /// The player's OAuth service for TIDAL: it keeps the tokens the app sets and lists them in its status.
         /// </summary>
-        private sealed class DeviceOAuth : ServiceOAuth
+        internal sealed class DeviceOAuth : ServiceOAuth
         {
             private readonly Dictionary<string, string> iTokens = new Dictionary<string, string>();
             private int iSets;

@@ -17,7 +17,7 @@ namespace Kazoo.Tests
     /// TIDAL (023, 024) against its stand-in: the device-code login, then the media endpoint that
     /// the login's token opens, browsing, searching and favouriting through its sessions.
     /// </summary>
-    [Collection("TIDAL addresses")]
+    [Collection("Mvx")] // sets the process-wide service addresses, as the booted core's tests do
     public class TidalTests : IDisposable
     {
         private const int kTimeoutMs = 10000;
