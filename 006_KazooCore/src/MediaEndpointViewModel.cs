@@ -280,14 +280,15 @@ pinsController.Dispose();
 
             Model.Log.Write(String.Format("~MediaEndpointViewModel Init ({0}) - {1}", iId, iMediaEndpointId));
 
+            iDatum = iTagManager.DeserializeDatum(Parameters.DatumJson);
+            RaisePropertyChanged(() => Metadata);
+
+            // The watcher reports the endpoint at once, and the session browses iDatum.
             if (iEndpointWatcher != null)
             {
                 iEndpointWatcher.Dispose();
             }
             iEndpointWatcher = Model.MediaEndpointManager.MediaEndpoint(iMediaEndpointId).CreateWatcher(UpdateMediaEndpoint);
-
-            iDatum = iTagManager.DeserializeDatum(Parameters.DatumJson);
-            RaisePropertyChanged(() => Metadata);
 
             // The selection and index are restored from Parameters, and the tracker then finds the
             // item's current position in the snapshot.

@@ -1,14 +1,15 @@
 using System;
 using System.Linq;
+using System.Threading;
+using CyreTro.Os;
 
 namespace CyreTro.Os.App
 {
     /// <summary>
-    /// The media servers of the network, ordered by name, and the one chosen for music (by
-    /// SetLocal). No device lists a media server yet (the injectors find them but hold no
-    /// ContentDirectory service), so the list stays empty and the music endpoint disabled.
+    /// The media servers of the network (the devices with a media endpoint service), ordered by
+    /// name, and the one chosen for music (by SetLocal).
     /// </summary>
-    public class StandardMedia : IStandardMedia, IDisposable
+    public class StandardMedia : TopologyLayer<IDevice, IProxyMediaEndpoint>, IStandardMedia
     {
         private readonly ITopologyNetwork iNetwork;
         private readonly WatchableOrdered<IProxyMediaEndpoint> iMusicEndpoints;
@@ -16,6 +17,7 @@ namespace CyreTro.Os.App
         private string iLocalId;
 
         public StandardMedia(ITopologyNetwork aNetwork, meldaTo.ILog aLog)
+            : base(aNetwork, () => aNetwork.Create<ProxyMediaEndpoint>(), aLog)
         {
             iNetwork = aNetwork;
             iMusicEndpoints = new WatchableOrdered<IProxyMediaEndpoint>(aNetwork);
@@ -25,13 +27,33 @@ namespace CyreTro.Os.App
         public IWatchableOrdered<IProxyMediaEndpoint> MusicEndpoints => iMusicEndpoints;
         public IWatchable<IMusicEndpoint> MusicEndpoint => iMusicEndpoint;
 
+        /// <summary>
+        /// Scheduled, so that a caller changing its registrations sees the change after it is done.
+        /// </summary>
         public void SetLocal(string aId)
         {
-            iNetwork.Execute(() =>
+            iNetwork.Schedule(() =>
             {
                 iLocalId = aId;
                 Update();
             });
+        }
+
+        protected override void Create(IDevice aItem, Action<IProxyMediaEndpoint> aMade, CancellationToken aCancel)
+        {
+            aItem.Create<ProxyMediaEndpoint>(e =>
+            {
+                aMade(e);
+                iMusicEndpoints.Add(e, (uint)iMusicEndpoints.Values.Count(m => string.Compare(m.Name, e.Name, StringComparison.CurrentCultureIgnoreCase) <= 0));
+                Update();
+            }, aCancel);
+        }
+
+        protected override void Destroy(IProxyMediaEndpoint aItem)
+        {
+            iMusicEndpoints.Remove(aItem);
+            Update();
+            base.Destroy(aItem);
         }
 
         private void Update()
@@ -44,8 +66,9 @@ namespace CyreTro.Os.App
             }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
+            base.Dispose();
             iNetwork.Execute(() =>
             {
                 iMusicEndpoints.Dispose();

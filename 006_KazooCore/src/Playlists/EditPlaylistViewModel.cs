@@ -136,7 +136,9 @@ namespace Kazoo.Core.Playlists
 
             iSnapshotItems.Clear();
 
-            iSnapshotReaderWatcher = iSnapshotReader.Snapshot.CreateWatcher(s =>
+            // The reader reports its first, empty snapshot while it is being made, before
+            // iSnapshotReader is set.
+            iSnapshotReaderWatcher = iSnapshotReader?.Snapshot.CreateWatcher(s =>
             {
                 // A null or empty snapshot skips the read and publishes an empty list instead.
                 if (s.Value != null && s.Value.Total != 0)

@@ -12,7 +12,8 @@ namespace CyreTro.Os
     /// <summary>
     /// The mock network: creates and removes simulated players, each an InjectorDevice holding the
     /// mock services, and drives those services. Words: create &lt;udn&gt; &lt;room&gt;
-    /// [&lt;source type&gt; ...], remove &lt;udn&gt;, and &lt;udn&gt; &lt;service&gt; &lt;words&gt;,
+    /// [&lt;source type&gt; ...], createserver &lt;udn&gt; &lt;name…&gt; (a media server with an empty
+    /// catalogue), remove &lt;udn&gt;, and &lt;udn&gt; &lt;service&gt; &lt;words&gt;,
     /// where a service is named by its proxy type without "IProxy" or "Proxy" (product, volume,
     /// pins, ...).
     /// Devices are reported through the add and remove callbacks; everything runs on the network
@@ -63,11 +64,12 @@ namespace CyreTro.Os
             switch (aWords[0].ToLowerInvariant())
             {
                 case "create":
+                case "createserver":
                     if (iDevices.ContainsKey(aWords[1]))
                     {
                         throw new ArgumentException("Device " + aWords[1] + " already exists");
                     }
-                    iDevices.Add(aWords[1], Create(aWords[1], aWords[2], aWords.Skip(3)));
+                    iDevices.Add(aWords[1], aWords[0].ToLowerInvariant() == "create" ? Create(aWords[1], aWords[2], aWords.Skip(3)) : CreateServer(aWords[1], string.Join(" ", aWords.Skip(2))));
                     iAdd(iDevices[aWords[1]]);
                     break;
                 case "remove":
@@ -94,6 +96,13 @@ namespace CyreTro.Os
             {
                 throw new KeyNotFoundException("No device " + aUdn);
             }
+            return device;
+        }
+
+        private InjectorDevice CreateServer(string aUdn, string aName)
+        {
+            var device = new InjectorDevice(iNetwork, aUdn, string.Empty);
+            device.Add<ProxyMediaEndpoint>(new ServiceMediaEndpointMock(device, aName, iLog));
             return device;
         }
 
