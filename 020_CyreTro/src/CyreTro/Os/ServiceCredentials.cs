@@ -63,6 +63,8 @@ namespace CyreTro.Os
             // value.
             if (iRefCount == 0) {
                 if (iService.Ids.Contains(iId)) {
+                    // Scheduled as each read completes, so reads land in order and a stale one
+                    // cannot overwrite a newer value.
                     iAction(iService.Get(iId).ContinueWith(t => {
                         iService.Schedule(() => {
                             try {
@@ -84,7 +86,7 @@ namespace CyreTro.Os
                                 log.With("CredentialsSubscriptionFactory", "Create").Write("Failed to process change in credentials values.", e);
                             }
                         });
-                    }));
+                    }, TaskContinuationOptions.ExecuteSynchronously));
                 } else {
                     // An unknown id publishes an active but unavailable, empty credential.
                     iCredentials.Update(new Credentials(false, string.Empty, false, false, string.Empty, string.Empty));
@@ -187,6 +189,8 @@ namespace CyreTro.Os
         {
             if (iRefCount != 0) {
                 if (iService.Ids.Contains(iId)) {
+                    // Scheduled as each read completes, so reads land in order and a stale one
+                    // cannot overwrite a newer value.
                     iAction(iService.Get(iId).ContinueWith(t => {
                         iService.Schedule(() => {
                             try {
@@ -203,7 +207,7 @@ namespace CyreTro.Os
                                 log.With("CredentialsSubscriptionFactory", "ItemUpdate").Write("Failed to compare credential values.", e);
                             }
                         });
-                    }));
+                    }, TaskContinuationOptions.ExecuteSynchronously));
                 }
             }
         }
