@@ -174,14 +174,14 @@ namespace Kazoo.Tests
             iNetwork.WaitFor(() => zones.Values.Select(r => r.Name).SequenceEqual(new[] { "Lounge" }));
 
             iNetwork.Execute(() => Room("Lounge").GroupWith(Room("Kitchen")));
-            iNetwork.WaitFor(() => Room("Kitchen").ZoneSender.Value.Listeners.Values.SingleOrDefault() == Room("Lounge"));
-            Assert.Empty(iNetwork.Read(() => zones.Values));
-            Assert.Equal("Kitchen", iNetwork.Read(() => Room("Lounge").ZoneReceiver.Value.ZoneSender.Room.Name));
-            Assert.True(iNetwork.Read(() => iHouse.HasMultiroom.Value));
+            // The sender's listeners, the zone list and the house follow the receiver each in turn.
+            iNetwork.WaitFor(() => Room("Kitchen").ZoneSender.Value.Listeners.Values.SingleOrDefault() == Room("Lounge")
+                && !zones.Values.Any() && iHouse.HasMultiroom.Value
+                && Room("Lounge").ZoneReceiver.Value.ZoneSender?.Room.Name == "Kitchen");
 
             iNetwork.Execute(() => Room("Lounge").UnGroup());
-            iNetwork.WaitFor(() => !Room("Kitchen").ZoneSender.Value.HasListeners.Value && zones.Values.Count() == 1);
-            Assert.Null(iNetwork.Read(() => Room("Lounge").ZoneReceiver.Value.ZoneSender));
+            iNetwork.WaitFor(() => !Room("Kitchen").ZoneSender.Value.HasListeners.Value && zones.Values.Count() == 1
+                && Room("Lounge").ZoneReceiver.Value.ZoneSender == null);
             iNetwork.Execute(() => zones.Dispose());
         }
     }
