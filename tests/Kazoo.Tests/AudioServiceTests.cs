@@ -36,15 +36,10 @@ namespace Kazoo.Tests
         /// </summary>
         private T Create<T, TService>(Func<InjectorDevice, TService> aService, out TService aMock) where T : IProxy where TService : Service
         {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
             TService service = null;
-            iNetwork.Execute(() => device.Add<T>(service = aService(device)));
-            iNetwork.Add(device);
+            iNetwork.AddDevice("udn-1", d => d.Add<T>(service = aService(d)));
             aMock = service;
-            var proxy = new TaskCompletionSource<T>();
-            iNetwork.Execute(() => iNetwork.Create<T>().Values.Single().Create<T>(p => proxy.SetResult(p), CancellationToken.None));
-            Assert.True(proxy.Task.Wait(10000));
-            return proxy.Task.Result;
+            return iNetwork.CreateProxy<T>();
         }
 
         private void Words(Service aService, string aWords)
@@ -52,12 +47,7 @@ namespace Kazoo.Tests
             iNetwork.Execute(() => aService.Execute(aWords.Split(' ')));
         }
 
-        private TValue Read<TValue>(Func<TValue> aRead)
-        {
-            TValue value = default(TValue);
-            iNetwork.Execute(() => value = aRead());
-            return value;
-        }
+        private TValue Read<TValue>(Func<TValue> aRead) => iNetwork.Read(aRead);
 
         private static void Done(Task aTask)
         {

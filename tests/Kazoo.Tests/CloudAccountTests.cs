@@ -70,14 +70,12 @@ namespace Kazoo.Tests
         /// </summary>
         private IWatchableUnordered<IProxyProduct> AddPlayer(string aAssociationStatus, out ServiceCloudMock aCloud)
         {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
             ServiceCloudMock cloud = null;
-            iNetwork.Execute(() =>
+            iNetwork.AddDevice("udn-1", device =>
             {
                 device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", "<SourceList/>", "Info Cloud", "Maker", "Model", "P1", "", iLog));
                 device.Add<IProxyCloud>(cloud = new ServiceCloudMock(device, aAssociationStatus, iLog));
             });
-            iNetwork.Add(device);
             aCloud = cloud;
             var products = new WatchableUnordered<IProxyProduct>(iNetwork);
             IProxyProduct product = iNetwork.CreateProxy<IProxyProduct>();

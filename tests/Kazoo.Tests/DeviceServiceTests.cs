@@ -44,12 +44,7 @@ namespace Kazoo.Tests
         /// <summary>
         /// Adds a device holding the services, on the network thread as an injector does.
         /// </summary>
-        private void AddDevice(Action<InjectorDevice> aAddServices)
-        {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
-            iNetwork.Execute(() => aAddServices(device));
-            iNetwork.Add(device);
-        }
+        private void AddDevice(Action<InjectorDevice> aAddServices) => iNetwork.AddDevice("udn-1", aAddServices);
 
         private T CreateProxy<T>() where T : IProxy => iNetwork.CreateProxy<T>();
 

@@ -43,8 +43,7 @@ namespace Kazoo.Tests
         /// </summary>
         private InjectorDevice AddPlayer(string aUdn, string aRoom, Dictionary<string, IMockable> aMocks = null)
         {
-            var device = new InjectorDevice(iNetwork, aUdn, string.Empty);
-            iNetwork.Execute(() =>
+            return iNetwork.AddDevice(aUdn, device =>
             {
                 var services = new Dictionary<string, IMockable>
                 {
@@ -60,8 +59,6 @@ namespace Kazoo.Tests
                     aMocks?.Add(entry.Key, entry.Value);
                 }
             });
-            iNetwork.Add(device);
-            return device;
         }
 
         private static IMockable Add<T>(InjectorDevice aDevice, Service aService) where T : IProxy

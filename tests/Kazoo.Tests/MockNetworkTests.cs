@@ -15,19 +15,6 @@ namespace Kazoo.Tests
     /// </summary>
     public class MockNetworkTests : IDisposable
     {
-        /// <summary>
-        /// The README's example script ("Mocking mode").
-        /// </summary>
-        private const string kExample = @"# Two players, each a room with a Playlist and a Radio source
-network create kitchen-1 Kitchen Playlist Radio
-network kitchen-1 playlist insert http://127.0.0.1/one.flac One
-network kitchen-1 playlist insert http://127.0.0.1/two.flac Two
-network create lounge-1 Lounge Playlist Radio
-network lounge-1 radio preset 0 http://127.0.0.1/stream.mp3 Mock Radio
-network lounge-1 product source 1
-network lounge-1 product standby true
-";
-
         private readonly TestWatchableThread iThread = new TestWatchableThread();
         private readonly ILog iLog = new Log();
         private readonly TopologyNetwork iNetwork;
@@ -85,7 +72,7 @@ network lounge-1 product standby true
         [Fact]
         public void TheExampleScriptAddsTwoRoomsWithTheirSourcesAndStandby()
         {
-            Run(kExample);
+            Run(BootedCore.kScript);
 
             iNetwork.WaitFor(() => iHouse.Rooms.Values.Count() == 2 && Room("Lounge").Standby.Value == EStandby.eAllInStandby && Room("Lounge").Source.Value?.Name == "Radio");
             Assert.Equal(new[] { "Kitchen", "Lounge" }, iNetwork.Read(() => iHouse.Rooms.Values.Select(r => r.Name).ToArray()));
@@ -96,7 +83,7 @@ network lounge-1 product standby true
         [Fact]
         public void ALaterScriptSetsARoomsVolume()
         {
-            Run(kExample);
+            Run(BootedCore.kScript);
             iNetwork.WaitFor(() => Room("Kitchen") != null);
             IVolumeController volume = iNetwork.Read(() => Room("Kitchen").CreateVolumeController());
             iNetwork.WaitFor(() => volume.HasVolume.Value);
@@ -109,7 +96,7 @@ network lounge-1 product standby true
         [Fact]
         public void RemoveTakesTheRoomAway()
         {
-            Run(kExample);
+            Run(BootedCore.kScript);
             iNetwork.WaitFor(() => iHouse.Rooms.Values.Count() == 2);
 
             Run("network remove lounge-1");

@@ -42,9 +42,7 @@ namespace Kazoo.Tests
         /// </summary>
         private T Subscribe<T>(Func<InjectorDevice, Service> aService) where T : IProxy
         {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
-            iNetwork.Execute(() => device.Add<T>(aService(device)));
-            iNetwork.Add(device);
+            iNetwork.AddDevice("udn-1", d => d.Add<T>(aService(d)));
             return iNetwork.CreateProxy<T>();
         }
 

@@ -48,11 +48,9 @@ namespace Kazoo.Tests
 
         private void AddPlayer(string aUdn, string aRoom, string aManufacturer)
         {
-            var device = new InjectorDevice(iNetwork, aUdn, string.Empty);
-            iNetwork.Execute(() => device.Add<IProxyProduct>(new ServiceProductMock(device, aRoom, "Main",
+            iNetwork.AddDevice(aUdn, device => device.Add<IProxyProduct>(new ServiceProductMock(device, aRoom, "Main",
                 "<SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source></SourceList>",
                 string.Empty, aManufacturer, "Model", "SN-" + aUdn, string.Empty, iLog)));
-            iNetwork.Add(device);
         }
 
         private Registration Start(Uri aService)

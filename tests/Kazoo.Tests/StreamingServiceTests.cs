@@ -91,15 +91,13 @@ namespace Kazoo.Tests
         /// </summary>
         private void AddPlayer()
         {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
-            iNetwork.Execute(() =>
+            iNetwork.AddDevice("udn-1", device =>
             {
                 device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, iLog));
                 device.Add<IProxyCredentials>(iCredentials = new ServiceCredentialsMock(device, new[] { StreamingServiceQobuz.kServiceId }, iLog));
                 iCredentials.Execute(new[] { "data", StreamingServiceQobuz.kServiceId, kAppId });
                 device.Add<IProxyOAuth>(iOAuth = new DeviceOAuth(device, iLog));
             });
-            iNetwork.Add(device);
             iNetwork.WaitFor(() => iHouse.RoomsAvailable.Values.Any(r => r.Name == "Kitchen"));
             iNetwork.Execute(() => iRoom.Update(new ModelRoom(iHouse.RoomsAvailable.Values.Single())));
         }

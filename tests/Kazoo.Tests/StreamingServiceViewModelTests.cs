@@ -137,16 +137,14 @@ namespace Kazoo.Tests
             {
                 // The mock players' OAuth service takes no tokens, so this player has one that keeps them.
                 var network = (TopologyNetwork)core.Model.House.Network;
-                var device = new InjectorDevice(network, "tidal-1", string.Empty);
                 StreamingServiceTests.DeviceOAuth oauth = null;
                 var log = new meldaTo.Log();
-                network.Execute(() =>
+                network.AddDevice("tidal-1", device =>
                 {
                     device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", StreamingServiceTests.kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
                     device.Add<IProxyPlaylist>(new ServicePlaylistMock(device, log));
                     device.Add<IProxyOAuth>(oauth = new StreamingServiceTests.DeviceOAuth(device, log));
                 });
-                network.Add(device);
                 core.Room("Kitchen");
                 var home = Load<KazooViewModel>(core);
                 var login = (LoginViewModel)OpenTile<TidalTile>(core, home, typeof(LoginViewModel));

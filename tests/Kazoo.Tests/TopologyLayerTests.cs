@@ -59,16 +59,14 @@ namespace Kazoo.Tests
         /// </summary>
         private InjectorDevice AddPlayer(string aUdn, string aRoom, string aName, string aSource, string aType, out ServiceProductMock aProduct, Action<InjectorDevice> aServices = null)
         {
-            var device = new InjectorDevice(iNetwork, aUdn, string.Empty);
             ServiceProductMock product = null;
-            iNetwork.Execute(() =>
+            InjectorDevice added = iNetwork.AddDevice(aUdn, device =>
             {
                 device.Add<IProxyProduct>(product = new ServiceProductMock(device, aRoom, aName, string.Format(kSources, aSource, aType), "Info Time", "Peldevio", "Model", "P" + aUdn, string.Empty, iLog));
                 aServices?.Invoke(device);
             });
-            iNetwork.Add(device);
             aProduct = product;
-            return device;
+            return added;
         }
 
         private ITopologyRoom Room(string aName) => iTopology6.Rooms.Values.SingleOrDefault(r => r.Name == aName);

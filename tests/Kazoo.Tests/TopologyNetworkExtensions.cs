@@ -17,6 +17,17 @@ namespace Kazoo.Tests
     public static class TopologyNetworkExtensions
     {
         /// <summary>
+        /// Adds a device whose services aAddServices adds, on the network thread as an injector does.
+        /// </summary>
+        public static InjectorDevice AddDevice(this TopologyNetwork aNetwork, string aUdn, Action<InjectorDevice> aAddServices)
+        {
+            var device = new InjectorDevice(aNetwork, aUdn, string.Empty);
+            aNetwork.Execute(() => aAddServices(device));
+            aNetwork.Add(device);
+            return device;
+        }
+
+        /// <summary>
         /// A proxy onto the service of the one device the network lists for T.
         /// </summary>
         public static T CreateProxy<T>(this TopologyNetwork aNetwork) where T : IProxy

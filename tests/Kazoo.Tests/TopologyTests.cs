@@ -39,13 +39,7 @@ namespace Kazoo.Tests
         /// Adds a device holding the service the factory builds, on the network thread as an
         /// injector does.
         /// </summary>
-        private InjectorDevice AddDevice<T>(Func<InjectorDevice, Service> aService) where T : IProxy
-        {
-            var device = new InjectorDevice(iNetwork, "udn-1", string.Empty);
-            iNetwork.Execute(() => device.Add<T>(aService(device)));
-            iNetwork.Add(device);
-            return device;
-        }
+        private InjectorDevice AddDevice<T>(Func<InjectorDevice, Service> aService) where T : IProxy => iNetwork.AddDevice("udn-1", d => d.Add<T>(aService(d)));
 
         /// <summary>
         /// The first device the network lists for T, and a proxy onto its service.
