@@ -23,7 +23,7 @@ namespace WebServices
     /// </summary>
     public sealed class Ralvivel : IWebService
     {
-        public const int kPageSize = 10;
+        private const int kPageSize = 10;
         private static readonly string[] kServices = { "deezer", "ralvivel.radios" };
         private static readonly string[] kLists = { "charts", "albums", "radios", "playlists", "favorites", "search" };
         private readonly object iLock = new object();

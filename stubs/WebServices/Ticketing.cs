@@ -21,9 +21,9 @@ namespace WebServices
 
         public void Map(IEndpointRouteBuilder aRoutes)
         {
-            aRoutes.MapPost("/ticket-requests", async (HttpRequest request) =>
+            aRoutes.MapPost("/ticket-requests", async (HttpRequest aRequest) =>
             {
-                var form = await request.ReadFormAsync();
+                var form = await aRequest.ReadFormAsync();
                 var ticket = new PostedTicket { Details = JsonNode.Parse(form["ticket"].ToString()).AsObject() };
                 foreach (var file in form.Files)
                 {

@@ -15,23 +15,23 @@ namespace WebServices
     /// </summary>
     public sealed class UpdateFeed : IWebService
     {
+        /// <summary>The release list of each application, by application name.</summary>
+        private readonly JsonObject iFeeds;
+
         public UpdateFeed(WebServicesData aData)
         {
-            Feeds = JsonNode.Parse(aData.ReadText("updates.json")).AsObject();
+            iFeeds = JsonNode.Parse(aData.ReadText("updates.json")).AsObject();
         }
 
         public string Prefix => "updates";
 
-        /// <summary>The release list of each application, by application name.</summary>
-        public JsonObject Feeds { get; }
-
         public void Map(IEndpointRouteBuilder aRoutes)
         {
             aRoutes.MapGet("/applications/{app}/updates.json", (string app) =>
-                Feeds[app] is JsonArray releases ? Results.Text(releases.ToJsonString(), "application/json") : Results.NotFound());
+                iFeeds[app] is JsonArray releases ? Results.Text(releases.ToJsonString(), "application/json") : Results.NotFound());
             // the installer is a stand-in file naming the release
             aRoutes.MapGet("/applications/{app}/{version}", (string app, string version) =>
-                Feeds[app] is JsonArray releases && releases.Any(r => (string)r["Version"] == version)
+                iFeeds[app] is JsonArray releases && releases.Any(r => (string)r["Version"] == version)
                     ? Results.Bytes(Encoding.UTF8.GetBytes("installer of " + app + " " + version), "application/octet-stream")
                     : Results.NotFound());
         }
