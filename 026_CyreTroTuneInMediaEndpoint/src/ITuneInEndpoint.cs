@@ -1,4 +1,4 @@
-using System.Threading.Tasks;
+using CyreTro.MediaEndpoint.Support;
 
 namespace CyreTro.TuneIn.MediaEndpoint
 {
@@ -6,15 +6,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
     /// The TuneIn endpoint's account: presets belong to Username, and changing them needs the
     /// password, which the app asks for, verifies and then sets here.
     /// </summary>
-    public interface ITuneInEndpoint
+    public interface ITuneInEndpoint : IFavouritingRequiresAuthenticationEndpoint
     {
-        bool IsAuthenticated { get; }
-        string Username { get; set; }
-        string Password { set; }
-
-        /// <summary>
-        /// Checks aPassword for Username against the service without setting it.
-        /// </summary>
-        Task<bool> Verify(string aPassword);
     }
 }
