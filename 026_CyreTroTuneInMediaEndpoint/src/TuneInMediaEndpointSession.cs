@@ -109,7 +109,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
         }
 
         /// <summary>
-        /// The guide entry with the id aValue, e.g. a station's or a category's.
+        /// The guide entry with the id value, e.g. a station's or a category's.
         /// </summary>
         public void Link(ITag tag, string value, Action callback)
         {
