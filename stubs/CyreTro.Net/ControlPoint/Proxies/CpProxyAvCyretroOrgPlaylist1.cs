@@ -5,16 +5,10 @@ using System;
 
 namespace CyreTro.Net.ControlPoint.Proxies
 {
-    public class CpProxyAvCyretroOrgPlaylist1 : CpProxy
+    public class CpProxyAvCyretroOrgPlaylist1 : CpProxyRepeatShuffleActions
     {
         public CpProxyAvCyretroOrgPlaylist1(ICpDevice aDevice) : base(aDevice) { }
 
-        public void SetPropertyTransportStateChanged(Action aChanged) => SetPropertyChanged("TransportState", aChanged);
-        public string PropertyTransportState() => Property<string>("TransportState");
-        public void SetPropertyRepeatChanged(Action aChanged) => SetPropertyChanged("Repeat", aChanged);
-        public bool PropertyRepeat() => Property<bool>("Repeat");
-        public void SetPropertyShuffleChanged(Action aChanged) => SetPropertyChanged("Shuffle", aChanged);
-        public bool PropertyShuffle() => Property<bool>("Shuffle");
         public void SetPropertyIdChanged(Action aChanged) => SetPropertyChanged("Id", aChanged);
         public uint PropertyId() => Property<uint>("Id");
         /// <summary>
@@ -25,26 +19,12 @@ namespace CyreTro.Net.ControlPoint.Proxies
         public uint PropertyTracksMax() => Property<uint>("TracksMax");
         public string PropertyProtocolInfo() => Property<string>("ProtocolInfo");
 
-        public void BeginPlay(CallbackAsyncComplete aCallback) => BeginAction("Play", aCallback);
-        public void EndPlay(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginPause(CallbackAsyncComplete aCallback) => BeginAction("Pause", aCallback);
-        public void EndPause(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginStop(CallbackAsyncComplete aCallback) => BeginAction("Stop", aCallback);
-        public void EndStop(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginPrevious(CallbackAsyncComplete aCallback) => BeginAction("Previous", aCallback);
         public void EndPrevious(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginNext(CallbackAsyncComplete aCallback) => BeginAction("Next", aCallback);
         public void EndNext(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginSeekId(uint aId, CallbackAsyncComplete aCallback) => BeginAction("SeekId", aCallback, aId);
         public void EndSeekId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSeekSecondAbsolute(uint aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondAbsolute", aCallback, aValue);
-        public void EndSeekSecondAbsolute(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSeekSecondRelative(int aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondRelative", aCallback, aValue);
-        public void EndSeekSecondRelative(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSetRepeat(bool aValue, CallbackAsyncComplete aCallback) => BeginAction("SetRepeat", aCallback, aValue);
-        public void EndSetRepeat(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSetShuffle(bool aValue, CallbackAsyncComplete aCallback) => BeginAction("SetShuffle", aCallback, aValue);
-        public void EndSetShuffle(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         /// <summary>
         /// Inserts after the track with the given id (0 for the start of the list) and answers
         /// with the new track's id. The metadata is a serialized media datum.

@@ -5,12 +5,10 @@ using System;
 
 namespace CyreTro.Net.ControlPoint.Proxies
 {
-    public class CpProxyAvCyretroOrgRadio1 : CpProxy
+    public class CpProxyAvCyretroOrgRadio1 : CpProxyTransportActions
     {
         public CpProxyAvCyretroOrgRadio1(ICpDevice aDevice) : base(aDevice) { }
 
-        public void SetPropertyTransportStateChanged(Action aChanged) => SetPropertyChanged("TransportState", aChanged);
-        public string PropertyTransportState() => Property<string>("TransportState");
         public void SetPropertyIdChanged(Action aChanged) => SetPropertyChanged("Id", aChanged);
         public uint PropertyId() => Property<uint>("Id");
         /// <summary>
@@ -19,16 +17,6 @@ namespace CyreTro.Net.ControlPoint.Proxies
         public void SetPropertyIdArrayChanged(Action aChanged) => SetPropertyChanged("IdArray", aChanged);
         public string PropertyIdArray() => Property<string>("IdArray");
 
-        public void BeginPlay(CallbackAsyncComplete aCallback) => BeginAction("Play", aCallback);
-        public void EndPlay(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginPause(CallbackAsyncComplete aCallback) => BeginAction("Pause", aCallback);
-        public void EndPause(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginStop(CallbackAsyncComplete aCallback) => BeginAction("Stop", aCallback);
-        public void EndStop(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSeekSecondAbsolute(uint aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondAbsolute", aCallback, aValue);
-        public void EndSeekSecondAbsolute(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
-        public void BeginSeekSecondRelative(int aValue, CallbackAsyncComplete aCallback) => BeginAction("SeekSecondRelative", aCallback, aValue);
-        public void EndSeekSecondRelative(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginSetId(uint aId, string aUri, CallbackAsyncComplete aCallback) => BeginAction("SetId", aCallback, aId, aUri);
         public void EndSetId(IntPtr aAsyncHandle) => EndAction(aAsyncHandle);
         public void BeginSetChannel(string aUri, string aMetadata, CallbackAsyncComplete aCallback) => BeginAction("SetChannel", aCallback, aUri, aMetadata);
