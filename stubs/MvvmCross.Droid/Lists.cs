@@ -166,24 +166,11 @@ namespace MvvmCross.Binding.Droid.Views
             base.ItemLongClick += (s, e) => Execute(ItemLongClick, e.Position);
         }
 
-        protected MvxListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
-        }
-
         /// <summary>A new adapter takes over the items and item template of the one it replaces.</summary>
         public new IMvxAdapter Adapter
         {
             get => base.Adapter as IMvxAdapter ?? (base.Adapter as HeaderViewListAdapter)?.WrappedAdapter as IMvxAdapter;
-            set
-            {
-                var existing = Adapter;
-                if (existing != null && value != null && existing != value)
-                {
-                    value.ItemsSource = existing.ItemsSource;
-                    value.ItemTemplateId = existing.ItemTemplateId;
-                }
-                base.Adapter = value;
-            }
+            set => base.Adapter = MvxAdapterViewHelpers.TakeOver(Adapter, value);
         }
 
         public IEnumerable ItemsSource
@@ -201,17 +188,8 @@ namespace MvvmCross.Binding.Droid.Views
         public new ICommand ItemClick { get; set; }
         public new ICommand ItemLongClick { get; set; }
 
-        internal void Execute(ICommand aCommand, int aPosition)
-        {
-            var item = base.Adapter?.GetItem(aPosition) is Java.Lang.Boxed boxed ? boxed.Value : null;
-            if (aCommand?.CanExecute(item) == true)
-            {
-                aCommand.Execute(item);
-            }
-        }
-
-        public override bool OnTouchEvent(MotionEvent aEvent) => base.OnTouchEvent(aEvent);
-        protected override void DispatchDraw(Android.Graphics.Canvas aCanvas) => base.DispatchDraw(aCanvas);
+        private void Execute(ICommand aCommand, int aPosition) =>
+            MvxAdapterViewHelpers.Execute(aCommand, base.Adapter?.GetItem(aPosition) is Java.Lang.Boxed boxed ? boxed.Value : null);
     }
 
     /// <summary>A grid of an MvxAdapter's items; ItemClick runs its command with the tapped item.</summary>
@@ -228,34 +206,14 @@ namespace MvvmCross.Binding.Droid.Views
                 aAdapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(aContext, aAttrs);
                 Adapter = aAdapter;
             }
-            base.ItemClick += (s, e) =>
-            {
-                var item = GetAdapterItem(e.Position);
-                if (ItemClick?.CanExecute(item) == true)
-                {
-                    ItemClick.Execute(item);
-                }
-            };
-        }
-
-        protected MvxGridView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
+            base.ItemClick += (s, e) => MvxAdapterViewHelpers.Execute(ItemClick, Adapter?.GetRawItem(e.Position));
         }
 
         /// <summary>A new adapter takes over the items and item template of the one it replaces.</summary>
         public new IMvxAdapter Adapter
         {
             get => base.Adapter as IMvxAdapter;
-            set
-            {
-                var existing = Adapter;
-                if (existing != null && value != null && existing != value)
-                {
-                    value.ItemsSource = existing.ItemsSource;
-                    value.ItemTemplateId = existing.ItemTemplateId;
-                }
-                base.Adapter = value;
-            }
+            set => base.Adapter = MvxAdapterViewHelpers.TakeOver(Adapter, value);
         }
 
         public IEnumerable ItemsSource
@@ -271,10 +229,28 @@ namespace MvvmCross.Binding.Droid.Views
         }
 
         public new ICommand ItemClick { get; set; }
+    }
 
-        private object GetAdapterItem(int aPosition) => Adapter?.GetRawItem(aPosition);
+    /// <summary>What the list and grid views share: a new adapter takes over the items and item template of the one it replaces, and a tap runs a command with the item.</summary>
+    internal static class MvxAdapterViewHelpers
+    {
+        public static IMvxAdapter TakeOver(IMvxAdapter aExisting, IMvxAdapter aValue)
+        {
+            if (aExisting != null && aValue != null && aExisting != aValue)
+            {
+                aValue.ItemsSource = aExisting.ItemsSource;
+                aValue.ItemTemplateId = aExisting.ItemTemplateId;
+            }
+            return aValue;
+        }
 
-        protected override void OnMeasure(int aWidthMeasureSpec, int aHeightMeasureSpec) => base.OnMeasure(aWidthMeasureSpec, aHeightMeasureSpec);
+        public static void Execute(ICommand aCommand, object aItem)
+        {
+            if (aCommand?.CanExecute(aItem) == true)
+            {
+                aCommand.Execute(aItem);
+            }
+        }
     }
 }
 
@@ -288,14 +264,8 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
             ItemTemplateId = MvvmCross.Binding.Droid.Views.MvxAttributeHelpers.ReadListItemTemplateId(aContext, aAttrs);
         }
 
-        protected MvxRecyclerView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
-        }
-
         public IEnumerable ItemsSource { get; set; }
         public int ItemTemplateId { get; set; }
         public ICommand ItemClick { get; set; }
-
-        public override bool OnTouchEvent(MotionEvent aEvent) => base.OnTouchEvent(aEvent);
     }
 }

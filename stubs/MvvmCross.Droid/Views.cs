@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;
@@ -37,14 +36,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
     public class MvxAppCompatActivity : Android.Support.V7.App.AppCompatActivity, IMvxView, IMvxBindingContextOwner, IMvxLayoutInflaterHolder
     {
         public const string ExtrasKey = "MvxLaunchData";
-        private IMvxViewModel iViewModel;
-
         public MvxAppCompatActivity()
-        {
-            BindingContext = new MvxAndroidBindingContext(this, this);
-        }
-
-        protected MvxAppCompatActivity(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
         {
             BindingContext = new MvxAndroidBindingContext(this, this);
         }
@@ -53,17 +45,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 
         public IMvxViewModel ViewModel
         {
-            get => iViewModel;
-            set
-            {
-                iViewModel = value;
-                BindingContext.DataContext = value;
-            }
-        }
-
-        public object DataContext
-        {
-            get => BindingContext.DataContext;
+            get => BindingContext.DataContext as IMvxViewModel;
             set => BindingContext.DataContext = value;
         }
 
@@ -112,14 +94,6 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             ReplaceFragment,
             ReplaceFragmentAndViewModel,
             NoChange = NoReplace,
-        }
-
-        public MvxCachingFragmentCompatActivity()
-        {
-        }
-
-        protected MvxCachingFragmentCompatActivity(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
         }
 
         public IFragmentCacheConfiguration FragmentCacheConfiguration => iFragmentCacheConfiguration ?? (iFragmentCacheConfiguration = BuildFragmentCacheConfiguration());
@@ -269,14 +243,8 @@ namespace MvvmCross.Droid.Support.V4
     public class MvxFragment : Fragment, IMvxFragmentView, IMvxLayoutInflaterHolder
     {
         public const string ViewModelRequestBundleKey = "__mvxViewModelRequest";
-        private IMvxViewModel iViewModel;
 
         public MvxFragment()
-        {
-            BindingContext = new MvxAndroidBindingContext(null, this);
-        }
-
-        protected MvxFragment(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
         {
             BindingContext = new MvxAndroidBindingContext(null, this);
         }
@@ -287,17 +255,7 @@ namespace MvvmCross.Droid.Support.V4
 
         public IMvxViewModel ViewModel
         {
-            get => iViewModel;
-            set
-            {
-                iViewModel = value;
-                BindingContext.DataContext = value;
-            }
-        }
-
-        public object DataContext
-        {
-            get => BindingContext.DataContext;
+            get => BindingContext.DataContext as IMvxViewModel;
             set => BindingContext.DataContext = value;
         }
 
@@ -326,14 +284,7 @@ namespace MvvmCross.Droid.Support.V4
     /// <summary>A dialog fragment showing a view model, with its binding context.</summary>
     public class MvxDialogFragment : DialogFragment, IMvxFragmentView, IMvxLayoutInflaterHolder
     {
-        private IMvxViewModel iViewModel;
-
         public MvxDialogFragment()
-        {
-            BindingContext = new MvxAndroidBindingContext(null, this);
-        }
-
-        protected MvxDialogFragment(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
         {
             BindingContext = new MvxAndroidBindingContext(null, this);
         }
@@ -344,17 +295,7 @@ namespace MvvmCross.Droid.Support.V4
 
         public IMvxViewModel ViewModel
         {
-            get => iViewModel;
-            set
-            {
-                iViewModel = value;
-                BindingContext.DataContext = value;
-            }
-        }
-
-        public object DataContext
-        {
-            get => BindingContext.DataContext;
+            get => BindingContext.DataContext as IMvxViewModel;
             set => BindingContext.DataContext = value;
         }
 
