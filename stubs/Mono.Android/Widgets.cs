@@ -29,7 +29,6 @@ namespace Android.Widget
         public TextView(Context aContext) : base(aContext) { }
         public TextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public TextView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public TextView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         /// <summary>Setting it (in code or as typing) goes through SetText and raises TextChanged and AfterTextChanged.</summary>
         public string Text
@@ -112,7 +111,6 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context aContext) : base(aContext) { }
         public EditText(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public int SelectionStart { get; private set; }
@@ -124,7 +122,6 @@ namespace Android.Widget
         public Button(Context aContext) : base(aContext) { }
         public Button(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public Button(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public Button(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     /// <summary>A two-state button; Checked raises CheckedChange when it changes.</summary>
@@ -161,31 +158,26 @@ namespace Android.Widget
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context aContext) : base(aContext) { }
         public CheckBox(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class Switch : CompoundButton
     {
-        public Switch(Context aContext) : base(aContext) { }
         public Switch(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class ToggleButton : CompoundButton
     {
-        public ToggleButton(Context aContext) : base(aContext) { }
         public ToggleButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context aContext) : base(aContext) { }
         public RadioButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class CheckedTextView : TextView
     {
-        public CheckedTextView(Context aContext) : base(aContext) { }
         public CheckedTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public bool Checked { get; set; }
@@ -196,7 +188,6 @@ namespace Android.Widget
         public ImageView(Context aContext) : base(aContext) { }
         public ImageView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ImageView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ImageView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public Drawable Drawable { get; private set; }
         public ScaleType CurrentScaleType { get; private set; }
@@ -215,7 +206,6 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context aContext) : base(aContext) { }
         public ImageButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
@@ -226,7 +216,6 @@ namespace Android.Widget
         public ProgressBar(Context aContext) : base(aContext) { }
         public ProgressBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ProgressBar(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ProgressBar(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int Max { get; set; } = 100;
         public bool Indeterminate { get; set; }
@@ -246,7 +235,6 @@ namespace Android.Widget
         public SeekBar(Context aContext) : base(aContext) { }
         public SeekBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public SeekBar(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public SeekBar(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
@@ -292,7 +280,6 @@ namespace Android.Widget
 
     public class RatingBar : ProgressBar
     {
-        public RatingBar(Context aContext) : base(aContext) { }
         public RatingBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         private float iRating;
@@ -322,7 +309,6 @@ namespace Android.Widget
         public FrameLayout(Context aContext) : base(aContext) { }
         public FrameLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public FrameLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public FrameLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     public class LinearLayout : ViewGroup
@@ -330,7 +316,6 @@ namespace Android.Widget
         public LinearLayout(Context aContext) : base(aContext) { }
         public LinearLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public LinearLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public LinearLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public Orientation Orientation { get; set; }
     }
@@ -340,12 +325,10 @@ namespace Android.Widget
         public RelativeLayout(Context aContext) : base(aContext) { }
         public RelativeLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public RelativeLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public RelativeLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context aContext) : base(aContext) { }
         public ScrollView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public int ScrollY { get; private set; }
@@ -355,7 +338,6 @@ namespace Android.Widget
     /// <summary>A group of radio buttons; Check selects one and raises CheckedChange.</summary>
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context aContext) : base(aContext) { }
         public RadioGroup(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public int CheckedRadioButtonId { get; private set; } = NoId;
@@ -406,14 +388,6 @@ namespace Android.Widget
     /// <summary>The base of list adapters; NotifyDataSetChanged tells the list views that show it.</summary>
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
-        protected BaseAdapter()
-        {
-        }
-
-        protected BaseAdapter(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
-        }
-
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int aPosition);
         public abstract long GetItemId(int aPosition);
@@ -670,7 +644,6 @@ namespace Android.Widget
         public ListView(Context aContext) : base(aContext) { }
         public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int HeaderViewsCount => iHeaders.Count;
         public int FooterViewsCount => iFooters.Count;

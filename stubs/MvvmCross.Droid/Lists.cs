@@ -90,10 +90,6 @@ namespace MvvmCross.Binding.Droid.Views
             BindingContext = aBindingContext ?? new MvxAndroidBindingContext(aContext, null);
         }
 
-        protected MvxAdapter(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
-        }
-
         protected Context Context { get; }
         protected IMvxAndroidBindingContext BindingContext { get; }
         public int ItemTemplateId { get; set; }
