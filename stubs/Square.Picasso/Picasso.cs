@@ -1,16 +1,15 @@
 // Stand-in for Square's Picasso (Squareup.Picasso): the calls 007 makes, loading nothing. A request
-// records what it was asked for; Into shows the placeholder (a drawable resource) on the image view.
+// keeps its placeholder; Into shows it (a drawable resource) on the image view.
 using System.Collections.Generic;
 using Android.Content;
 using Android.Widget;
 
 namespace Squareup.Picasso
 {
-    /// <summary>The image loader of a context; requests are grouped by tag so a scroll can pause them.</summary>
+    /// <summary>The image loader of a context; nothing loads, so there is nothing to pause or cancel.</summary>
     public class Picasso : Java.Lang.Object
     {
         private static readonly Dictionary<Context, Picasso> iInstances = new Dictionary<Context, Picasso>();
-        private readonly HashSet<object> iPausedTags = new HashSet<object>();
 
         public static Picasso With(Context aContext)
         {
@@ -25,34 +24,35 @@ namespace Squareup.Picasso
             }
         }
 
-        public RequestCreator Load(string aPath) => new RequestCreator(aPath);
-        public RequestCreator Load(int aResourceId) => new RequestCreator(null).Placeholder(aResourceId);
+        public RequestCreator Load(string aPath) => new RequestCreator();
+        public RequestCreator Load(int aResourceId) => new RequestCreator().Placeholder(aResourceId);
 
         public void CancelRequest(ImageView aView)
         {
         }
 
-        public void PauseTag(Java.Lang.Object aTag) => iPausedTags.Add(aTag);
-        public void ResumeTag(Java.Lang.Object aTag) => iPausedTags.Remove(aTag);
-        public bool IsPaused(Java.Lang.Object aTag) => iPausedTags.Contains(aTag);
+        public void PauseTag(Java.Lang.Object aTag)
+        {
+        }
+
+        public void ResumeTag(Java.Lang.Object aTag)
+        {
+        }
     }
 
     /// <summary>A request to load an image into a view.</summary>
     public class RequestCreator : Java.Lang.Object
     {
-        internal RequestCreator(string aPath)
-        {
-            Path = aPath;
-        }
-
-        public string Path { get; }
         private int iPlaceholder;
+
+        internal RequestCreator()
+        {
+        }
 
         public RequestCreator Placeholder(int aResourceId) { iPlaceholder = aResourceId; return this; }
         public RequestCreator Error(int aResourceId) => this;
         public RequestCreator Resize(int aWidth, int aHeight) => this;
         public RequestCreator CenterInside() => this;
-        public RequestCreator CenterCrop() => this;
         public RequestCreator Tag(Java.Lang.Object aTag) => this;
 
         /// <summary>Nothing is loaded: the view shows the placeholder.</summary>
