@@ -37,20 +37,11 @@ namespace Android.Widget
             set => SetText(new Java.Lang.String(value), BufferType.Normal);
         }
 
-        public Java.Lang.ICharSequence TextFormatted
-        {
-            get => new Java.Lang.String(iText);
-            set => SetText(value, BufferType.Spannable);
-        }
-
         public string Hint { get; set; }
         public PaintFlags PaintFlags { get; set; }
         public IMovementMethod MovementMethod { get; set; }
         public bool LinksClickable { get; set; }
-        public Color CurrentTextColor { get; private set; }
         public GravityFlags Gravity { get; set; }
-        public InputTypes InputType { get; set; }
-        public ImeAction ImeOptions { get; set; }
         public IInputFilter[] Filters { get; private set; }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
@@ -72,12 +63,7 @@ namespace Android.Widget
         public void SetText(string aText) => Text = aText;
         public void SetText(string aText, BufferType aType) => SetText(new Java.Lang.String(aText), aType);
         public void SetText(int aResId) => Text = Context.GetString(aResId);
-        public void SetTextColor(Color aColor) => CurrentTextColor = aColor;
         public void SetFilters(IInputFilter[] aFilters) => Filters = aFilters;
-
-        public void SetTypeface(Typeface aTypeface, TypefaceStyle aStyle)
-        {
-        }
 
         /// <summary>The keyboard's action key, as a run presses it.</summary>
         public bool OnEditorAction(ImeAction aAction)
@@ -190,18 +176,9 @@ namespace Android.Widget
         public ImageView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
 
         public Drawable Drawable { get; private set; }
-        public ScaleType CurrentScaleType { get; private set; }
 
         public virtual void SetImageDrawable(Drawable aDrawable) => Drawable = aDrawable;
         public void SetImageResource(int aResId) => Drawable = aResId == 0 ? null : new Drawable { ResourceId = aResId };
-        public void SetImageBitmap(Bitmap aBitmap) => Drawable = aBitmap == null ? null : new BitmapDrawable(aBitmap);
-        public void SetScaleType(ScaleType aScaleType) => CurrentScaleType = aScaleType;
-
-        public enum ScaleType
-        {
-            FitCenter = 0,
-            CenterCrop = 1,
-        }
     }
 
     public class ImageButton : ImageView
@@ -218,7 +195,6 @@ namespace Android.Widget
         public ProgressBar(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
 
         public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; }
 
         public int Progress
         {
@@ -330,9 +306,6 @@ namespace Android.Widget
     public class ScrollView : FrameLayout
     {
         public ScrollView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-
-        public int ScrollY { get; private set; }
-        public void ScrollTo(int aX, int aY) => ScrollY = aY;
     }
 
     /// <summary>A group of radio buttons; Check selects one and raises CheckedChange.</summary>
@@ -418,8 +391,6 @@ namespace Android.Widget
         }
 
         public IListAdapter WrappedAdapter { get; }
-        public int HeadersCount => iHeaders.Count;
-        public int FootersCount => iFooters.Count;
         public virtual int Count => iHeaders.Count + (WrappedAdapter?.Count ?? 0) + iFooters.Count;
 
         public virtual Java.Lang.Object GetItem(int aPosition) => At(aPosition, h => h.Data, p => WrappedAdapter.GetItem(p));
@@ -463,7 +434,6 @@ namespace Android.Widget
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
         public IOnItemClickListener OnItemClickListener { get; set; }
-        public void SetOnItemClickListener(IOnItemClickListener aListener) => OnItemClickListener = aListener;
         public void SetSelection(int aPosition) => SelectedItemPosition = aPosition;
 
         /// <summary>The position of the item a view (or one of its descendants) shows, or -1.</summary>
@@ -545,7 +515,6 @@ namespace Android.Widget
         public ChoiceMode ChoiceMode { get; set; }
         public bool FastScrollEnabled { get; set; }
         public SparseBooleanArray CheckedItemPositions => iChecked;
-        public int CheckedItemCount => iChecked.Size();
 
         public void SetMultiChoiceModeListener(IMultiChoiceModeListener aListener) => iMultiChoiceModeListener = aListener;
         public void SetOnScrollListener(IOnScrollListener aListener) => iOnScrollListener = aListener;
@@ -645,9 +614,6 @@ namespace Android.Widget
         public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
 
-        public int HeaderViewsCount => iHeaders.Count;
-        public int FooterViewsCount => iFooters.Count;
-
         public void AddHeaderView(View aView) => AddHeaderView(aView, null, true);
         public void AddHeaderView(View aView, Java.Lang.Object aData, bool aIsSelectable) => iHeaders.Add(new FixedViewInfo(this) { View = aView, Data = aData, IsSelectable = aIsSelectable });
         public void AddFooterView(View aView) => iFooters.Add(new FixedViewInfo(this) { View = aView, IsSelectable = true });
@@ -679,11 +645,6 @@ namespace Android.Widget
         public GridView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int NumColumns { get; set; } = 1;
-        public int ColumnWidth { get; set; }
-        public int HorizontalSpacing { get; set; }
-        public int VerticalSpacing { get; set; }
-        public void SetNumColumns(int aColumns) => NumColumns = aColumns;
-        public void SetColumnWidth(int aWidth) => ColumnWidth = aWidth;
     }
 
     /// <summary>A popup over an activity; records its content and whether it is showing.</summary>
@@ -704,7 +665,6 @@ namespace Android.Widget
         public int Height { get; set; }
         public bool Focusable { get; set; }
         public bool IsShowing { get; private set; }
-        public int AnimationStyle { get; set; }
         public event EventHandler DismissEvent;
 
         public void ShowAtLocation(View aParent, GravityFlags aGravity, int aX, int aY)
