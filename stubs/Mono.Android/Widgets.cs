@@ -29,7 +29,6 @@ namespace Android.Widget
         public TextView(Context aContext) : base(aContext) { }
         public TextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public TextView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public TextView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         /// <summary>Setting it (in code or as typing) goes through SetText and raises TextChanged and AfterTextChanged.</summary>
         public string Text
@@ -38,20 +37,11 @@ namespace Android.Widget
             set => SetText(new Java.Lang.String(value), BufferType.Normal);
         }
 
-        public Java.Lang.ICharSequence TextFormatted
-        {
-            get => new Java.Lang.String(iText);
-            set => SetText(value, BufferType.Spannable);
-        }
-
         public string Hint { get; set; }
         public PaintFlags PaintFlags { get; set; }
         public IMovementMethod MovementMethod { get; set; }
         public bool LinksClickable { get; set; }
-        public Color CurrentTextColor { get; private set; }
         public GravityFlags Gravity { get; set; }
-        public InputTypes InputType { get; set; }
-        public ImeAction ImeOptions { get; set; }
         public IInputFilter[] Filters { get; private set; }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
@@ -73,12 +63,7 @@ namespace Android.Widget
         public void SetText(string aText) => Text = aText;
         public void SetText(string aText, BufferType aType) => SetText(new Java.Lang.String(aText), aType);
         public void SetText(int aResId) => Text = Context.GetString(aResId);
-        public void SetTextColor(Color aColor) => CurrentTextColor = aColor;
         public void SetFilters(IInputFilter[] aFilters) => Filters = aFilters;
-
-        public void SetTypeface(Typeface aTypeface, TypefaceStyle aStyle)
-        {
-        }
 
         /// <summary>The keyboard's action key, as a run presses it.</summary>
         public bool OnEditorAction(ImeAction aAction)
@@ -112,7 +97,6 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context aContext) : base(aContext) { }
         public EditText(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public int SelectionStart { get; private set; }
@@ -124,7 +108,6 @@ namespace Android.Widget
         public Button(Context aContext) : base(aContext) { }
         public Button(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public Button(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public Button(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     /// <summary>A two-state button; Checked raises CheckedChange when it changes.</summary>
@@ -161,31 +144,26 @@ namespace Android.Widget
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context aContext) : base(aContext) { }
         public CheckBox(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class Switch : CompoundButton
     {
-        public Switch(Context aContext) : base(aContext) { }
         public Switch(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class ToggleButton : CompoundButton
     {
-        public ToggleButton(Context aContext) : base(aContext) { }
         public ToggleButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context aContext) : base(aContext) { }
         public RadioButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
     public class CheckedTextView : TextView
     {
-        public CheckedTextView(Context aContext) : base(aContext) { }
         public CheckedTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public bool Checked { get; set; }
@@ -196,26 +174,15 @@ namespace Android.Widget
         public ImageView(Context aContext) : base(aContext) { }
         public ImageView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ImageView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ImageView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public Drawable Drawable { get; private set; }
-        public ScaleType CurrentScaleType { get; private set; }
 
         public virtual void SetImageDrawable(Drawable aDrawable) => Drawable = aDrawable;
         public void SetImageResource(int aResId) => Drawable = aResId == 0 ? null : new Drawable { ResourceId = aResId };
-        public void SetImageBitmap(Bitmap aBitmap) => Drawable = aBitmap == null ? null : new BitmapDrawable(aBitmap);
-        public void SetScaleType(ScaleType aScaleType) => CurrentScaleType = aScaleType;
-
-        public enum ScaleType
-        {
-            FitCenter = 0,
-            CenterCrop = 1,
-        }
     }
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context aContext) : base(aContext) { }
         public ImageButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
     }
 
@@ -226,10 +193,8 @@ namespace Android.Widget
         public ProgressBar(Context aContext) : base(aContext) { }
         public ProgressBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ProgressBar(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ProgressBar(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; }
 
         public int Progress
         {
@@ -246,7 +211,6 @@ namespace Android.Widget
         public SeekBar(Context aContext) : base(aContext) { }
         public SeekBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public SeekBar(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public SeekBar(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
@@ -292,7 +256,6 @@ namespace Android.Widget
 
     public class RatingBar : ProgressBar
     {
-        public RatingBar(Context aContext) : base(aContext) { }
         public RatingBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         private float iRating;
@@ -322,7 +285,6 @@ namespace Android.Widget
         public FrameLayout(Context aContext) : base(aContext) { }
         public FrameLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public FrameLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public FrameLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     public class LinearLayout : ViewGroup
@@ -330,7 +292,6 @@ namespace Android.Widget
         public LinearLayout(Context aContext) : base(aContext) { }
         public LinearLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public LinearLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public LinearLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public Orientation Orientation { get; set; }
     }
@@ -340,22 +301,16 @@ namespace Android.Widget
         public RelativeLayout(Context aContext) : base(aContext) { }
         public RelativeLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public RelativeLayout(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public RelativeLayout(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
     }
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context aContext) : base(aContext) { }
         public ScrollView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-
-        public int ScrollY { get; private set; }
-        public void ScrollTo(int aX, int aY) => ScrollY = aY;
     }
 
     /// <summary>A group of radio buttons; Check selects one and raises CheckedChange.</summary>
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context aContext) : base(aContext) { }
         public RadioGroup(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public int CheckedRadioButtonId { get; private set; } = NoId;
@@ -406,14 +361,6 @@ namespace Android.Widget
     /// <summary>The base of list adapters; NotifyDataSetChanged tells the list views that show it.</summary>
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
-        protected BaseAdapter()
-        {
-        }
-
-        protected BaseAdapter(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
-        {
-        }
-
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int aPosition);
         public abstract long GetItemId(int aPosition);
@@ -444,8 +391,6 @@ namespace Android.Widget
         }
 
         public IListAdapter WrappedAdapter { get; }
-        public int HeadersCount => iHeaders.Count;
-        public int FootersCount => iFooters.Count;
         public virtual int Count => iHeaders.Count + (WrappedAdapter?.Count ?? 0) + iFooters.Count;
 
         public virtual Java.Lang.Object GetItem(int aPosition) => At(aPosition, h => h.Data, p => WrappedAdapter.GetItem(p));
@@ -489,7 +434,6 @@ namespace Android.Widget
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
         public IOnItemClickListener OnItemClickListener { get; set; }
-        public void SetOnItemClickListener(IOnItemClickListener aListener) => OnItemClickListener = aListener;
         public void SetSelection(int aPosition) => SelectedItemPosition = aPosition;
 
         /// <summary>The position of the item a view (or one of its descendants) shows, or -1.</summary>
@@ -571,7 +515,6 @@ namespace Android.Widget
         public ChoiceMode ChoiceMode { get; set; }
         public bool FastScrollEnabled { get; set; }
         public SparseBooleanArray CheckedItemPositions => iChecked;
-        public int CheckedItemCount => iChecked.Size();
 
         public void SetMultiChoiceModeListener(IMultiChoiceModeListener aListener) => iMultiChoiceModeListener = aListener;
         public void SetOnScrollListener(IOnScrollListener aListener) => iOnScrollListener = aListener;
@@ -670,10 +613,6 @@ namespace Android.Widget
         public ListView(Context aContext) : base(aContext) { }
         public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
         public ListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
-        public ListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
-
-        public int HeaderViewsCount => iHeaders.Count;
-        public int FooterViewsCount => iFooters.Count;
 
         public void AddHeaderView(View aView) => AddHeaderView(aView, null, true);
         public void AddHeaderView(View aView, Java.Lang.Object aData, bool aIsSelectable) => iHeaders.Add(new FixedViewInfo(this) { View = aView, Data = aData, IsSelectable = aIsSelectable });
@@ -706,11 +645,6 @@ namespace Android.Widget
         public GridView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int NumColumns { get; set; } = 1;
-        public int ColumnWidth { get; set; }
-        public int HorizontalSpacing { get; set; }
-        public int VerticalSpacing { get; set; }
-        public void SetNumColumns(int aColumns) => NumColumns = aColumns;
-        public void SetColumnWidth(int aWidth) => ColumnWidth = aWidth;
     }
 
     /// <summary>A popup over an activity; records its content and whether it is showing.</summary>
@@ -731,7 +665,6 @@ namespace Android.Widget
         public int Height { get; set; }
         public bool Focusable { get; set; }
         public bool IsShowing { get; private set; }
-        public int AnimationStyle { get; set; }
         public event EventHandler DismissEvent;
 
         public void ShowAtLocation(View aParent, GravityFlags aGravity, int aX, int aY)
