@@ -15,7 +15,6 @@ namespace StreamingService.OAuth
         void Register(IOAuthToken token);
         void Remove(string serviceId, string tokenId);
         void RemoveAll(string serviceId);
-        bool IsServiceLoggedIn(string serviceId);
         IObservable<IOAuthToken> Observe(OAuthTokenDetails token);
     }
 }
