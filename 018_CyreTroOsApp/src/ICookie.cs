@@ -1,14 +1,9 @@
 namespace CyreTro.Os.App
 {
     /// <summary>
-    /// Names a cookie and where it applies, with its Secure and HttpOnly flags.
+    /// A cookie, by name and where it applies.
     /// </summary>
     public interface ICookie
     {
-        string Name { get; }
-        string Domain { get; }
-        string Path { get; }
-        bool Secure { get; }
-        bool HttpOnly { get; }
     }
 }

@@ -8,7 +8,6 @@ namespace CyreTro.Os.App
         ITagRealmSystem System { get; }
         ITagRealmGlobal Global { get; }
         ITagRealmAudio Audio { get; }
-        ITagRealmVideo Video { get; }
         ITagRealmImage Image { get; }
         ITagRealmPlaylist Playlist { get; }
         ITagRealmContainer Container { get; }

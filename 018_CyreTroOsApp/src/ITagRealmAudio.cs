@@ -46,24 +46,15 @@ namespace CyreTro.Os.App
         ITag Favourited { get; }
         ITag FavouritedAt { get; }
         ITag Episode { get; }
-        ITag Episodes { get; }
-        ITag Provider { get; }
-        ITag Discs { get; }
-        ITag Work { get; }
-        ITag Movement { get; }
-        ITag Author { get; }
-        ITag Narrator { get; }
         ITag Performer { get; }
         ITag Publisher { get; }
         ITag RecordLabelId { get; }
         ITag RecordLabelName { get; }
         ITag Published { get; }
-        ITag Website { get; }
         ITag Location { get; }
         ITag Details { get; }
         ITag Rating { get; }
         ITag Extensions { get; }
-        ITag MimeType { get; }
         ITag Mix { get; }
         ITag Language { get; }
     }

@@ -6,7 +6,6 @@ namespace CyreTro.Os.App
     public interface ITagRealmBrowse : ITagRealm
     {
         ITag New { get; }
-        ITag More { get; }
         ITag Rising { get; }
         ITag Featured { get; }
         ITag Purchased { get; }

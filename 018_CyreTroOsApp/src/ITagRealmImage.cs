@@ -7,7 +7,6 @@ namespace CyreTro.Os.App
     {
         ITag Type { get; }
         ITag Title { get; }
-        ITag Embedded { get; }
         ITag Codec { get; }
         ITag Width { get; }
         ITag Height { get; }

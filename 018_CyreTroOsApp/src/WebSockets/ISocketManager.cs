@@ -1,5 +1,3 @@
-using System;
-
 namespace CyreTro.Os.App.WebSockets
 {
     /// <summary>
@@ -7,10 +5,5 @@ namespace CyreTro.Os.App.WebSockets
     /// </summary>
     public interface ISocketManager
     {
-        IObservable<WebSocketMessage> ReceivedMessages { get; }
-        void Start();
-        void Send(WebSocketMessage message);
-        void Suspend();
-        void Resume();
     }
 }
