@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -22,12 +23,7 @@ namespace CyreTro.Os.App
 
         public override string ToString()
         {
-            var text = new StringBuilder(iDigest.Length * 2);
-            foreach (byte b in iDigest)
-            {
-                text.Append(b.ToString("x2"));
-            }
-            return text.ToString();
+            return Convert.ToHexString(iDigest).ToLowerInvariant();
         }
     }
 }
