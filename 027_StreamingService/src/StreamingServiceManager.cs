@@ -28,7 +28,8 @@ namespace StreamingService
         private readonly ITopologyNetwork network;
         private readonly List<IDisposable> disposables = new List<IDisposable>();
         private readonly Dictionary<string, IProxyMediaEndpoint> endpoints = new Dictionary<string, IProxyMediaEndpoint>();
-        private Action unregister = () => { };
+        private readonly Action<string, IProxyMediaEndpoint> addEndpoint;
+        private readonly Action<string, IProxyMediaEndpoint> removeEndpoint;
         private bool disposed;
 
         public StreamingServiceManager(ILog log,
@@ -44,32 +45,34 @@ namespace StreamingService
                                        RalvivelDeviceDescription ralvivelDeviceDescription)
         {
             this.network = network;
+            this.addEndpoint = addEndpoint;
+            this.removeEndpoint = removeEndpoint;
             var observableRoom = room.ToObservable().Select(r => r?.Room);
 
             var tokenRegistry = new OAuthTokenRegistry(new OAuthTokenSecureStorage(secureSettings), log);
             var oauthFactory = new OAuthFactory(log, network, tokenRegistry, false);
             oauthFactory.PopulateWithServices(httpClientFactory, log);
-            PlaylistManager = new MediaEndpointPlaylistManager();
+            var playlistManager = new MediaEndpointPlaylistManager();
 
             Tidal = Add("tidal", StreamingServiceTidal.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
-                StreamingServiceTidal.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
+                StreamingServiceTidal.DefaultLocalisation(textProvider), observableRoom, textProvider));
             Qobuz = Add("qobuz", StreamingServiceQobuz.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
-                StreamingServiceQobuz.DefaultLocalisation(textProvider), observableRoom, textProvider), addEndpoint, removeEndpoint);
+                StreamingServiceQobuz.DefaultLocalisation(textProvider), observableRoom, textProvider));
             TuneIn = Add("tunein", StreamingServiceTuneIn.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
                 username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, true, username),
                 username => StreamingServiceTuneIn.SetRadioPresetNameOn(room.Value?.Room, false, username),
-                observableRoom, textProvider), addEndpoint, removeEndpoint);
+                observableRoom, textProvider));
             LorvoNor = Add("lorvonor", StreamingServiceLorvoNor.Create(log, network, oauthFactory, httpClientFactory, verboseHttpLogging,
-                StreamingServiceLorvoNor.DefaultLocalisation(), observableRoom, textProvider), addEndpoint, removeEndpoint);
+                StreamingServiceLorvoNor.DefaultLocalisation(), observableRoom, textProvider));
             Deezer = Add("deezer.com", StreamingServiceDeezer.Create(log, network,
-                RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, ralvivelDeviceDescription), PlaylistManager,
-                verboseHttpLogging, username => { }, observableRoom, textProvider), addEndpoint, removeEndpoint);
+                RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, ralvivelDeviceDescription), playlistManager,
+                verboseHttpLogging, username => { }, observableRoom, textProvider));
             RalvivelRadio = Add("ralvivel.radio", StreamingServiceRalvivelRadio.Create(log, network,
                 deviceId => RalvivelRestApiFactory.CreateProductionApi(log, httpClientFactory, new RalvivelDeviceDescription(deviceId,
                     ralvivelDeviceDescription.Name, ralvivelDeviceDescription.Version, ralvivelDeviceDescription.Languages)),
-                PlaylistManager, verboseHttpLogging, observableRoom, textProvider), addEndpoint, removeEndpoint);
+                playlistManager, verboseHttpLogging, observableRoom, textProvider));
 
-            disposables.Add(PlaylistManager);
+            disposables.Add(playlistManager);
             disposables.Add(tokenRegistry);
             disposables.Add(credentials);
         }
@@ -82,15 +85,10 @@ namespace StreamingService
         public IStreamingService RalvivelRadio { get; }
 
         /// <summary>
-        /// The playlists of the Ralvivel endpoints.
-        /// </summary>
-        public IMediaEndpointPlaylistManager PlaylistManager { get; }
-
-        /// <summary>
         /// Each endpoint the service publishes is added under id (the app's key for it), and the
         /// one before it removed, on the watchable thread.
         /// </summary>
-        private IStreamingService Add(string id, IOwnedStreamingService service, Action<string, IProxyMediaEndpoint> addEndpoint, Action<string, IProxyMediaEndpoint> removeEndpoint)
+        private IStreamingService Add(string id, IOwnedStreamingService service)
         {
             // The watcher goes before the service, so the service's teardown is not handed on.
             // A change still queued when the manager is disposed is dropped.
@@ -111,13 +109,6 @@ namespace StreamingService
                 }
             })));
             disposables.Add(service);
-            unregister += () =>
-            {
-                if (endpoints.TryGetValue(id, out var current) && current != null)
-                {
-                    removeEndpoint(id, current);
-                }
-            };
             return service;
         }
 
@@ -127,7 +118,13 @@ namespace StreamingService
         public void Dispose()
         {
             disposed = true;
-            unregister();
+            foreach (var endpoint in endpoints)
+            {
+                if (endpoint.Value != null)
+                {
+                    removeEndpoint(endpoint.Key, endpoint.Value);
+                }
+            }
             disposables.ForEach(d => d.Dispose());
         }
     }
