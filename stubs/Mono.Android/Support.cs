@@ -836,15 +836,88 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.Design.Widget
 {
-    /// <summary>Tabs over a ViewPager: a tab per page.</summary>
+    /// <summary>
+    /// Tabs over a ViewPager. SetupWithViewPager makes a tab per page, titled by the pager's adapter, each
+    /// with a tab view (its title) as a child. Selecting a tab (Tab.Select, or a tap on its view) shows its
+    /// page in the pager, which tells the pager's listeners; a page the pager turns to selects its tab.
+    /// </summary>
     public class TabLayout : Android.Views.ViewGroup
     {
+        private readonly List<Tab> iTabs = new List<Tab>();
+        private PageListener iPageListener;
+        private Tab iSelected;
+
         public TabLayout(Context aContext) : base(aContext) { }
         public TabLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public Android.Support.V4.View.ViewPager ViewPager { get; private set; }
-        public int TabCount => ViewPager?.Adapter?.Count ?? 0;
+        public int TabCount => iTabs.Count;
+        public int SelectedTabPosition => iSelected?.Position ?? -1;
 
-        public void SetupWithViewPager(Android.Support.V4.View.ViewPager aViewPager) => ViewPager = aViewPager;
+        public Tab GetTabAt(int aIndex) => aIndex >= 0 && aIndex < iTabs.Count ? iTabs[aIndex] : null;
+
+        public void SetupWithViewPager(Android.Support.V4.View.ViewPager aViewPager)
+        {
+            if (aViewPager != ViewPager && aViewPager != null)
+            {
+                aViewPager.AddOnPageChangeListener(iPageListener = iPageListener ?? new PageListener(this));
+            }
+            ViewPager = aViewPager;
+            iTabs.Clear();
+            iSelected = null;
+            RemoveAllViews();
+            var adapter = aViewPager?.Adapter;
+            for (int i = 0; i < (adapter?.Count ?? 0); i++)
+            {
+                var tab = new Tab(this, i, adapter.GetPageTitleFormatted(i)?.ToString());
+                iTabs.Add(tab);
+                AddView(tab.View);
+            }
+            GetTabAt(aViewPager?.CurrentItem ?? 0)?.Select();
+        }
+
+        private void SelectTab(Tab aTab)
+        {
+            if (aTab == iSelected)
+            {
+                return;
+            }
+            iSelected = aTab;
+            iTabs.ForEach(t => t.View.Selected = t == aTab);
+            ViewPager?.SetCurrentItem(aTab.Position, true);
+        }
+
+        /// <summary>A tab: its title, its place, and its view, whose tap selects it.</summary>
+        public sealed class Tab : Java.Lang.Object
+        {
+            private readonly TabLayout iParent;
+
+            internal Tab(TabLayout aParent, int aPosition, string aText)
+            {
+                iParent = aParent;
+                Position = aPosition;
+                Text = aText;
+                View = new Android.Widget.TextView(aParent.Context) { Text = aText };
+                View.Click += (s, e) => Select();
+            }
+
+            public int Position { get; }
+            public string Text { get; }
+            internal Android.Widget.TextView View { get; }
+            public bool IsSelected => iParent.iSelected == this;
+
+            public void Select() => iParent.SelectTab(this);
+        }
+
+        private class PageListener : Java.Lang.Object, Android.Support.V4.View.ViewPager.IOnPageChangeListener
+        {
+            private readonly TabLayout iLayout;
+
+            public PageListener(TabLayout aLayout) { iLayout = aLayout; }
+
+            public void OnPageScrollStateChanged(int aState) { }
+            public void OnPageScrolled(int aPosition, float aPositionOffset, int aPositionOffsetPixels) { }
+            public void OnPageSelected(int aPosition) => iLayout.GetTabAt(aPosition)?.Select();
+        }
     }
 }

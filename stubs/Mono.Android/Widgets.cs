@@ -427,14 +427,15 @@ namespace Android.Widget
 
         public virtual IListAdapter Adapter { get; set; }
         public int Count => Adapter?.Count ?? 0;
-        public int SelectedItemPosition { get; private set; } = -1;
+        public int SelectedItemPosition { get; protected set; } = -1;
         public int FirstVisiblePosition => 0;
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
         public IOnItemClickListener OnItemClickListener { get; set; }
-        public void SetSelection(int aPosition) => SelectedItemPosition = aPosition;
+        public virtual void SetSelection(int aPosition) => SelectedItemPosition = aPosition;
 
         /// <summary>The position of the item a view (or one of its descendants) shows, or -1.</summary>
         public int GetPositionForView(View aView)
@@ -456,12 +457,14 @@ namespace Android.Widget
             return OnItemClickListener != null || ItemClick != null;
         }
 
-        public bool PerformItemLongClick(View aView, int aPosition, long aId)
+        public virtual bool PerformItemLongClick(View aView, int aPosition, long aId)
         {
             var args = new ItemLongClickEventArgs(true, this, aView, aPosition, aId);
             ItemLongClick?.Invoke(this, args);
             return args.Handled;
         }
+
+        protected void OnItemSelected(int aPosition) => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, aPosition, Adapter?.GetItemId(aPosition) ?? aPosition));
 
         public interface IOnItemClickListener : IJavaObject
         {
@@ -482,6 +485,11 @@ namespace Android.Widget
             public ItemLongClickEventArgs(bool aHandled, AdapterView aParent, View aView, int aPosition, long aId) : base(aParent, aView, aPosition, aId) { Handled = aHandled; }
             public bool Handled { get; set; }
         }
+
+        public class ItemSelectedEventArgs : ItemClickEventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView aParent, View aView, int aPosition, long aId) : base(aParent, aView, aPosition, aId) { }
+        }
     }
 
     public enum ChoiceMode
@@ -499,20 +507,41 @@ namespace Android.Widget
         Fling = 2,
     }
 
-    /// <summary>A list or grid: item checks (in MultipleModal mode starting an action mode through the listener) and scrolling.</summary>
+    /// <summary>
+    /// A list or grid: item checks and scrolling. The choice mode comes from the layout (android:choiceMode);
+    /// in it a tap checks or unchecks the item as on Android (in MultipleModal mode only while the action
+    /// mode is open, and then instead of an item click), and in MultipleModal mode a long press opens the
+    /// action mode through the listener and checks the item.
+    /// </summary>
     public abstract class AbsListView : AdapterView
     {
+        private static readonly string[] kChoiceModes = { "none", "singleChoice", "multipleChoice", "multipleChoiceModal" };
         private readonly SparseBooleanArray iChecked = new SparseBooleanArray();
         private IMultiChoiceModeListener iMultiChoiceModeListener;
         private ActionMode iChoiceActionMode;
         private IOnScrollListener iOnScrollListener;
+        private ChoiceMode iChoiceMode;
 
         protected AbsListView(Context aContext) : base(aContext) { }
-        protected AbsListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-        protected AbsListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
+        protected AbsListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { iChoiceMode = ChoiceModeOf(aAttrs); }
+        protected AbsListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { iChoiceMode = ChoiceModeOf(aAttrs); }
         protected AbsListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
-        public ChoiceMode ChoiceMode { get; set; }
+        /// <summary>Setting it (even to itself) ends an open action mode; MultipleModal also clears the checks.</summary>
+        public ChoiceMode ChoiceMode
+        {
+            get => iChoiceMode;
+            set
+            {
+                iChoiceMode = value;
+                iChoiceActionMode?.Finish();
+                if (value == ChoiceMode.MultipleModal)
+                {
+                    ClearChoices();
+                }
+            }
+        }
+
         public bool FastScrollEnabled { get; set; }
         public SparseBooleanArray CheckedItemPositions => iChecked;
 
@@ -549,6 +578,36 @@ namespace Android.Widget
         }
 
         public void ClearChoices() => iChecked.Clear();
+
+        public override bool PerformItemClick(View aView, int aPosition, long aId)
+        {
+            if (iChoiceMode == ChoiceMode.MultipleModal && iChoiceActionMode != null)
+            {
+                SetItemChecked(aPosition, !IsItemChecked(aPosition));
+                return true;
+            }
+            if (iChoiceMode == ChoiceMode.Multiple || iChoiceMode == ChoiceMode.Single)
+            {
+                SetItemChecked(aPosition, iChoiceMode == ChoiceMode.Single || !IsItemChecked(aPosition));
+            }
+            return base.PerformItemClick(aView, aPosition, aId) || iChoiceMode != ChoiceMode.None;
+        }
+
+        public override bool PerformItemLongClick(View aView, int aPosition, long aId)
+        {
+            if (iChoiceMode != ChoiceMode.MultipleModal)
+            {
+                return base.PerformItemLongClick(aView, aPosition, aId);
+            }
+            if (iChoiceActionMode == null)
+            {
+                SetItemChecked(aPosition, true);
+            }
+            return true;
+        }
+
+        private static ChoiceMode ChoiceModeOf(IAttributeSet aAttrs) =>
+            (ChoiceMode)Math.Max(0, Array.IndexOf(kChoiceModes, aAttrs?.GetAttributeValue("http://schemas.android.com/apk/res/android", "choiceMode")));
 
         /// <summary>The position of the item at a point: items are laid out one per child view.</summary>
         public int PointToPosition(int aX, int aY)
@@ -645,6 +704,50 @@ namespace Android.Widget
         public GridView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
 
         public int NumColumns { get; set; } = 1;
+    }
+
+    /// <summary>
+    /// A drop-down choice of an adapter's items. SetSelection (the app's, or a run's choice) raises
+    /// ItemSelected when the chosen position changes; when the adapter's items change, the choice is kept
+    /// in range, and the first item is chosen when none was, as Android does at its next layout.
+    /// </summary>
+    public class Spinner : AdapterView
+    {
+        public Spinner(Context aContext) : base(aContext) { }
+        public Spinner(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
+
+        public override IListAdapter Adapter
+        {
+            get => base.Adapter;
+            set
+            {
+                if (base.Adapter is BaseAdapter old)
+                {
+                    old.DataSetChanged -= DataSetChanged;
+                }
+                base.Adapter = value;
+                if (value is BaseAdapter adapter)
+                {
+                    adapter.DataSetChanged += DataSetChanged;
+                }
+                SelectedItemPosition = -1;
+                DataSetChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public override void SetSelection(int aPosition)
+        {
+            if (aPosition != SelectedItemPosition && aPosition >= -1 && aPosition < Count)
+            {
+                SelectedItemPosition = aPosition;
+                if (aPosition >= 0)
+                {
+                    OnItemSelected(aPosition);
+                }
+            }
+        }
+
+        private void DataSetChanged(object aSender, EventArgs aArgs) => SetSelection(Count == 0 ? -1 : Math.Min(Math.Max(SelectedItemPosition, 0), Count - 1));
     }
 
     /// <summary>A popup over an activity; records its content and whether it is showing.</summary>

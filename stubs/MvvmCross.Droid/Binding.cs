@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross.Binding.Droid (MvvmCross 5): the Android binding context and BindingInflate,
 // which builds a layout and binds each view's MvxBind attribute to the data context; the Android target
-// bindings (text and checks both ways, clicks to commands, visibility, colours) and the binding builder.
+// bindings (text and checks both ways, clicks to commands, visibility, colours, a spinner's item) and the
+// binding builder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -240,6 +241,7 @@ namespace MvvmCross.Binding.Droid
             aRegistry.RegisterCustomBindingFactory<View>("Hidden", v => new MvxAndroidViewBinding<View, bool>(v, (t, b) => t.Visibility = b ? ViewStates.Gone : ViewStates.Visible));
             aRegistry.RegisterCustomBindingFactory<View>("BackgroundColor", v => new MvxAndroidViewBinding<View, Android.Graphics.Color>(v, (t, c) => t.SetBackgroundColor(c)));
             aRegistry.RegisterCustomBindingFactory<View>("Click", v => new MvxViewClickBinding(v));
+            aRegistry.RegisterCustomBindingFactory<MvxSpinner>("SelectedItem", v => new MvxSpinnerSelectedItemBinding(v));
             aRegistry.RegisterCustomBindingFactory<Android.App.Activity>("Title", v => new MvxAndroidViewBinding<Android.App.Activity, string>(v, (t, s) => t.Title = s));
         }
 

@@ -14,6 +14,8 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Bindings;
 using MvvmCross.Binding.Bindings.Target;
 using MvvmCross.Binding.Bindings.Target.Construction;
+using MvvmCross.Binding.ValueConverters;
+using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Converters;
 using MvvmCross.Platform.Platform;
@@ -274,28 +276,84 @@ namespace MvvmCross.Binding.Bindings
         public MvxBindingMode Mode { get; set; }
 
         /// <summary>
-        /// Reads MvxBind text: "Target Path[, Converter=Name][, ConverterParameter=Value][, Mode=TwoWay]; ...".
-        /// A missing path binds the data context itself.
+        /// Reads MvxBind text: "Target Path[, Converter=Name][, ConverterParameter=Value][, CommandParameter=Value]
+        /// [, Mode=TwoWay]; ...". A missing path binds the data context itself. Parameter values are read as
+        /// MvvmCross reads them (see Literal); CommandParameter, as in MvvmCross, becomes the converter that
+        /// wraps the bound command so it runs with that value.
         /// </summary>
         public static IEnumerable<MvxBindingDescription> Parse(string aText)
         {
-            foreach (var clause in aText.Split(';').Select(c => c.Trim()).Where(c => c.Length > 0))
+            foreach (var clause in SplitOutsideQuotes(aText, ';').Select(c => c.Trim()).Where(c => c.Length > 0))
             {
-                var parts = clause.Split(',').Select(p => p.Trim()).ToArray();
+                var parts = SplitOutsideQuotes(clause, ',').Select(p => p.Trim()).ToArray();
                 var head = parts[0].Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 var description = new MvxBindingDescription { TargetName = head[0], SourcePath = head.Length > 1 ? head[1].Trim() : "" };
                 foreach (var option in parts.Skip(1).Select(p => p.Split(new[] { '=' }, 2)))
                 {
-                    var value = option[1].Trim().Trim('\'');
+                    var value = option[1].Trim();
                     switch (option[0].Trim())
                     {
-                        case "Converter": description.Converter = MvxValueConverterLookup.Find(value); break;
-                        case "ConverterParameter": description.ConverterParameter = value; break;
-                        case "Mode": description.Mode = (MvxBindingMode)Enum.Parse(typeof(MvxBindingMode), value); break;
+                        case "Converter": description.Converter = MvxValueConverterLookup.Find(value.Trim('\'')); break;
+                        case "ConverterParameter": description.ConverterParameter = Literal(value); break;
+                        case "CommandParameter":
+                            description.Converter = new MvxCommandParameterValueConverter();
+                            description.ConverterParameter = Literal(value);
+                            break;
+                        case "Mode": description.Mode = (MvxBindingMode)Enum.Parse(typeof(MvxBindingMode), value.Trim('\'')); break;
                     }
                 }
                 yield return description;
             }
+        }
+
+        /// <summary>
+        /// A parameter value as MvvmCross's binding parser reads it: quoted text ('x' or "x") is a string,
+        /// true and false a bool, null is null, a number a long (a double when it has a point); other
+        /// text stays a string.
+        /// </summary>
+        private static object Literal(string aText)
+        {
+            if (aText.Length >= 2 && (aText[0] == '\'' || aText[0] == '"') && aText[aText.Length - 1] == aText[0])
+            {
+                return aText.Substring(1, aText.Length - 2);
+            }
+            if (aText == "true" || aText == "false")
+            {
+                return aText == "true";
+            }
+            if (aText == "null")
+            {
+                return null;
+            }
+            if (aText.Length > 0 && (char.IsDigit(aText[0]) || aText[0] == '-'))
+            {
+                return aText.Contains('.') ? double.Parse(aText, CultureInfo.InvariantCulture) : (object)long.Parse(aText, CultureInfo.InvariantCulture);
+            }
+            return aText;
+        }
+
+        /// <summary>The pieces of aText between separators that stand outside quotes.</summary>
+        private static IEnumerable<string> SplitOutsideQuotes(string aText, char aSeparator)
+        {
+            var start = 0;
+            var quote = '\0';
+            for (var i = 0; i < aText.Length; i++)
+            {
+                if (quote != '\0')
+                {
+                    quote = aText[i] == quote ? '\0' : quote;
+                }
+                else if (aText[i] == '\'' || aText[i] == '"')
+                {
+                    quote = aText[i];
+                }
+                else if (aText[i] == aSeparator)
+                {
+                    yield return aText.Substring(start, i - start);
+                    start = i + 1;
+                }
+            }
+            yield return aText.Substring(start);
         }
     }
 
@@ -432,6 +490,16 @@ namespace MvvmCross.Binding.Bindings
             iTarget.ValueChanged -= TargetValueChanged;
             iTarget.Dispose();
         }
+    }
+}
+
+namespace MvvmCross.Binding.ValueConverters
+{
+    /// <summary>The converter a CommandParameter makes: the bound command, wrapped to run with the parameter.</summary>
+    public class MvxCommandParameterValueConverter : MvxValueConverter<ICommand, ICommand>
+    {
+        protected override ICommand Convert(ICommand aValue, Type aTargetType, object aParameter, CultureInfo aCulture) =>
+            aValue == null ? null : new MvxWrappingCommand(aValue, aParameter);
     }
 }
 
