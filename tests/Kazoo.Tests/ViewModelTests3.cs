@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CyreTro.Os.App;
 using Kazoo.Core;
+using Kazoo.Core.Common.ViewModels.Actions;
 using Kazoo.Core.Pins;
 using Kazoo.Core.Pins.ViewModels;
 using Kazoo.Core.Playlists;
@@ -103,6 +104,28 @@ network kitchen-1 pins set 1 cyretrosource playlist http://127.0.0.1/evening.fla
                 Execute(core, pins.CommandDeleteSelected);
                 Assert.Equal(1u, core.WaitFor(() => pins.DevicePinCount, n => n == 1));
                 core.Thread.Execute(() => { pins.Dispose(); transport.Dispose(); });
+            }
+        }
+
+        [Fact]
+        public void ThePinsSelectionOpensForAnInputWhichCanBePinnedToTheDeviceOnly()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist\n"
+                    + "network kitchen-1 product sourcexml <SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
+                    + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>");
+                Load<KazooViewModel>(core);
+                var inputs = Load<InputsViewModel>(core);
+                var phono = (PinnableMediaPresetItem)core.WaitFor(() => inputs.Items?.FirstOrDefault(), p => p != null);
+                Assert.True(core.WaitFor(() => phono.ShowCommandPin, s => s));
+
+                // The selection's watchers see no item to pin at first; what can be pinned follows
+                // once the input is set.
+                var selection = (PinsSelectionViewModel)Load(core, Execute(core, phono.CommandPin));
+                Assert.True(selection.CanPinToDevice);
+                Assert.False(selection.CanPinToAccount);
+                core.Thread.Execute(() => { selection.Dispose(); inputs.Dispose(); });
             }
         }
 

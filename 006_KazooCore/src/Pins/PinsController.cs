@@ -229,6 +229,7 @@ namespace Kazoo.Core.Pins
         private bool CheckCanPin(IMediaMetadata metadata)
         {
             var canPin = this.pinsAvailable
+                         && metadata != null
                          && metadata[this.tagManager.Pins.Uri] != null
                          && !string.IsNullOrEmpty(metadata[this.tagManager.Pins.Uri].Value)
                          && metadata[this.tagManager.Pins.Mode] != null

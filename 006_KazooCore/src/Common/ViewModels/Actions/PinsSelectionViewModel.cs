@@ -170,6 +170,7 @@ namespace Kazoo.Core.Common.ViewModels.Actions
 
             ShufflePinItem = false;
             CanShufflePinItem = pinsController.CanShuffle(MediaToPin);
+            UpdateCanPin();
         }
 
         /// <summary>
@@ -323,12 +324,21 @@ namespace Kazoo.Core.Common.ViewModels.Actions
                 AccountPinCount = 0;
             }
 
+            UpdateCanPin();
+
+            SnapshotChanged(pinsManager.Snapshot.Value);
+        }
+
+        /// <summary>
+        /// What can be pinned where, for the pins state and the media to pin (none before
+        /// OnInitialised sets it).
+        /// </summary>
+        private void UpdateCanPin()
+        {
             // These fields change without a property-changed notification, so bound views see the
             // new CanPinTo values only when availability changes.
             canPinToDevice = pinsController.CanPinToDevice(MediaToPin);
             canPinToAccount = pinsController.CanPinToAccount(MediaToPin);
-
-            SnapshotChanged(pinsManager.Snapshot.Value);
         }
 
         /// <inheritdoc/>
