@@ -104,6 +104,31 @@ network server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac B
             }
         }
 
+        [Fact]
+        public void ARenameAfterATrackDeleteKeepsTheTrackCountAndShowsTheNewName()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist");
+                ITagManager tags = core.Model.TagManager;
+                var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
+                core.Thread.Execute(() => core.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
+                var home = Load<KazooViewModel>(core);
+                Execute(core, home.CommandSet, core.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
+                var playlists = Show<MyPlaylistsListViewModel>(core);
+                Execute(core, playlists.CommandSet, Item(core, playlists, "Mix"));
+                var edit = Show<EditPlaylistViewModel>(core);
+                IPlaylistItem one = core.WaitFor(() => edit.PlaylistSnapshot.FirstOrDefault(i => !(i is IPlaylistAlbum)), i => i != null);
+
+                Execute(core, edit.CommandTrackDelete, new List<IPlaylistItem> { one });
+                Assert.Equal("Two", Tracks(core, "Two"));
+                Execute(core, edit.CommandPlaylistRename, "Road Trip");
+                IMediaDatum stored = core.WaitFor(() => core.Model.PlaylistManager.WatchablePlaylists.Value.Single().MediaDatum, d => d[tags.Playlist.Title].Value == "Road Trip");
+                Assert.Equal("1", stored[tags.Audio.Tracks].Value);
+                Assert.Equal("Road Trip", core.WaitFor(() => Text(new MediaMetadataTitleValueConverter(), edit.Metadata), t => t == "Road Trip"));
+            }
+        }
+
         static string Tracks(BootedCore aCore, string aExpected)
         {
             return aCore.WaitFor(() => string.Join(" ", aCore.Model.PlaylistManager.WatchablePlaylists.Value.Single().Tracks.OrderBy(t => t.Position)

@@ -276,11 +276,11 @@ namespace Kazoo.Core.Playlists
 
         public ICommand CommandPlaylistRename => new MvxCommand<string>(name =>
         {
-            // A copy of the datum is built so the current one is left unchanged if the update
-            // fails.
-            var newDatum = new MediaDatum(iDatum.Id, iDatum.Type.ToArray());
+            // A copy of the playlist's current datum is built so the current one is left
+            // unchanged if the update fails.
+            var newDatum = new MediaDatum(iPlaylist.MediaDatum.Id, iPlaylist.MediaDatum.Type.ToArray());
 
-            foreach(var kvp in iDatum)
+            foreach(var kvp in iPlaylist.MediaDatum)
             {
                 IMediaValue newValue = kvp.Value;
 
@@ -297,9 +297,11 @@ namespace Kazoo.Core.Playlists
             Model.PlaylistManager.UpdatePlaylist(new Playlist(iPlaylist) { MediaDatum = newDatum}, 
                 new Action<IPlaylist>(p => 
                 { 
-                    // Only a successful update replaces iPlaylist; on failure the previous version
-                    // stays in use.
+                    // Only a successful update replaces iPlaylist and the header's datum; on
+                    // failure the previous version stays in use.
                     iPlaylist = p;
+                    SetMetadata(p.MediaDatum);
+                    RaisePropertyChanged(() => Metadata);
                     var messenger = MvvmCross.Platform.Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, EMessageNotification.RenamePlaylistSuccess, name));
                 }),
