@@ -1,6 +1,7 @@
 // Stand-in for Android.Content (Context, Intent, dialogs' interface), .Res and .PM.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
@@ -276,24 +277,49 @@ namespace Android.Content.Res
         public int GetIdentifier(string aName, string aDefType, string aPackage) => ResourceIdManager.IdOf("@" + aDefType + "/" + aName);
     }
 
-    /// <summary>A layout element's attributes, as an IAttributeSet, read by index of the asked-for attributes.</summary>
+    /// <summary>
+    /// The asked-for attributes of a layout element, by their index in the asked-for ids: an app attribute
+    /// (registered as "attr/name") is the element's attribute of that name in the app's namespace
+    /// (local:layout_header="@layout/header", xmlns:local="http://schemas.android.com/apk/res-auto").
+    /// </summary>
     public class TypedArray : Java.Lang.Object
     {
+        private const string kAppNs = "http://schemas.android.com/apk/res-auto";
+        private readonly string[] iValues;
+
         public TypedArray(IAttributeSet aSet, int[] aAttrs)
         {
+            iValues = new string[aAttrs.Length];
+            for (int i = 0; i < aAttrs.Length; i++)
+            {
+                var name = ResourceIdManager.TryNameOf(aAttrs[i]);
+                if (name != null && name.StartsWith("attr/"))
+                {
+                    iValues[i] = aSet?.GetAttributeValue(kAppNs, name.Substring("attr/".Length));
+                }
+            }
         }
 
-        public int IndexCount => 0;
-        public int GetIndex(int aAt) => aAt;
-        public string GetString(int aIndex) => null;
-        public int GetInteger(int aIndex, int aDefault) => aDefault;
+        /// <summary>How many of the asked-for attributes the element has.</summary>
+        public int IndexCount => iValues.Count(v => v != null);
+
+        /// <summary>The index (in the asked-for ids) of the aAt-th attribute the element has.</summary>
+        public int GetIndex(int aAt) => Enumerable.Range(0, iValues.Length).Where(i => iValues[i] != null).ElementAt(aAt);
+
+        public string GetString(int aIndex) => Value(aIndex);
+        public int GetInteger(int aIndex, int aDefault) => Value(aIndex) is string v ? int.Parse(v) : aDefault;
         public int GetDimensionPixelSize(int aIndex, int aDefault) => aDefault;
-        public bool GetBoolean(int aIndex, bool aDefault) => aDefault;
-        public int GetResourceId(int aIndex, int aDefault) => aDefault;
+        public bool GetBoolean(int aIndex, bool aDefault) => Value(aIndex) is string v ? bool.Parse(v) : aDefault;
+
+        /// <summary>The id a reference ("@layout/name") names; aDefault when the element has no such attribute.</summary>
+        public int GetResourceId(int aIndex, int aDefault) => Value(aIndex) is string v && v.StartsWith("@") ? ResourceIdManager.IdOf(v) : aDefault;
+
         public int GetInt(int aIndex, int aDefault) => aDefault;
 
         public void Recycle()
         {
         }
+
+        private string Value(int aIndex) => aIndex >= 0 && aIndex < iValues.Length ? iValues[aIndex] : null;
     }
 }

@@ -86,7 +86,11 @@ namespace Android.Views
             {
                 view.Visibility = (ViewStates)Enum.Parse(typeof(ViewStates), visibility, true);
             }
-            view.Enabled = Attribute(aElement, "enabled") != "false";
+            var enabled = Attribute(aElement, "enabled");
+            if (enabled != null)
+            {
+                view.Enabled = enabled != "false";
+            }
             if (view is Android.Widget.TextView textView)
             {
                 var text = Attribute(aElement, "text");

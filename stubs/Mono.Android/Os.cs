@@ -50,7 +50,7 @@ namespace Android.OS
 
     /// <summary>
     /// A thread that runs queued work in order. MainLooper is the app's one UI thread, started on first use;
-    /// the activity and fragment lifecycles run on it.
+    /// the activity and fragment lifecycles run on it. What queued work throws goes to AppDomain.UnhandledException.
     /// </summary>
     public sealed class Looper
     {
@@ -71,7 +71,10 @@ namespace Android.OS
                     }
                     catch (System.Exception e)
                     {
+                        // as on Android, the app's unhandled-exception handlers get it (007 makes its crash
+                        // report there); Android then ends the app, here the UI thread goes on
                         Console.Error.WriteLine("Unhandled on the UI thread: " + e);
+                        System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
                     }
                 }
             });

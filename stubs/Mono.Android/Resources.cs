@@ -25,10 +25,34 @@ namespace Android.Runtime
         private static readonly Dictionary<int, string> iNames = new Dictionary<int, string>();
         private static readonly Dictionary<string, int> iIds = new Dictionary<string, int>();
         private static Dictionary<string, string> iValues;
+        private static Type iResourceClass;
 
-        /// <summary>Lets the runtime rewrite resource ids; here the generated values are final.</summary>
+        /// <summary>
+        /// Rewrites resource ids at run time, as Android's runtime does: each Styleable array's entries
+        /// become the ids of the attributes its index constants name (Styleable.GridView[GridView_layout_header]
+        /// is Attribute.layout_header's id), so styled attributes are read by the registered ids.
+        /// </summary>
         public static void UpdateIdValues()
         {
+            var styleable = iResourceClass?.GetNestedType("Styleable");
+            if (styleable == null)
+            {
+                return;
+            }
+            var fields = styleable.GetFields(BindingFlags.Public | BindingFlags.Static);
+            foreach (var array in fields.Where(f => f.FieldType == typeof(int[])))
+            {
+                var ids = (int[])array.GetValue(null);
+                foreach (var index in fields.Where(f => f.IsLiteral && f.FieldType == typeof(int) && f.Name.StartsWith(array.Name + "_")))
+                {
+                    var id = IdOf("@attr/" + index.Name.Substring(array.Name.Length + 1));
+                    var at = (int)index.GetValue(null);
+                    if (ids != null && id != 0 && at < ids.Length)
+                    {
+                        ids[at] = id;
+                    }
+                }
+            }
         }
 
         /// <summary>The app's res/ folder (holding layout/, menu/, values/ ...).</summary>
@@ -52,15 +76,20 @@ namespace Android.Runtime
                         iIds[name] = id;
                     }
                 }
+                iResourceClass = aResourceClass;
             }
+            UpdateIdValues();
         }
 
         /// <summary>"kind/name" of a registered id, e.g. "layout/splash".</summary>
-        public static string NameOf(int aId)
+        public static string NameOf(int aId) => TryNameOf(aId) ?? throw new ArgumentException("No resource is registered with id 0x" + aId.ToString("x"));
+
+        /// <summary>"kind/name" of a registered id, or null.</summary>
+        internal static string TryNameOf(int aId)
         {
             lock (iLock)
             {
-                return iNames.TryGetValue(aId, out var name) ? name : throw new ArgumentException("No resource is registered with id 0x" + aId.ToString("x"));
+                return iNames.TryGetValue(aId, out var name) ? name : null;
             }
         }
 

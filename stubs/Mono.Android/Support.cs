@@ -567,7 +567,10 @@ namespace Android.Support.V4.App
         }
     }
 
-    /// <summary>Pages of fragments for a ViewPager: each page's fragment is made by GetItem when the pager shows it.</summary>
+    /// <summary>
+    /// Pages of fragments for a ViewPager: each page's fragment is made by GetItem when the pager shows it,
+    /// and added with no tag, as Android's adapter adds it.
+    /// </summary>
     public abstract class FragmentStatePagerAdapter : Android.Support.V4.View.PagerAdapter
     {
         private readonly FragmentManager iManager;
@@ -583,15 +586,12 @@ namespace Android.Support.V4.App
 
         public abstract Fragment GetItem(int aPosition);
 
-        internal override void ShowPage(Android.Support.V4.View.ViewPager aPager, int aPosition)
+        /// <summary>Shows the page's fragment in the pager, in place of the page shown before.</summary>
+        public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition)
         {
-            if (aPager.Id == Android.Views.View.NoId || iManager == null)
-            {
-                return;
-            }
-            var transaction = iManager.BeginTransaction();
-            transaction.Replace(aPager.Id, GetItem(aPosition));
-            transaction.CommitNow();
+            var fragment = GetItem(aPosition);
+            iManager.BeginTransaction().Replace(aContainer.Id, fragment).CommitNow();
+            return fragment;
         }
     }
 }
@@ -608,17 +608,21 @@ namespace Android.Support.V4.View
         {
         }
 
-        internal virtual void ShowPage(ViewPager aPager, int aPosition)
-        {
-        }
+        /// <summary>Makes the page at aPosition in the pager (aContainer).</summary>
+        public abstract Java.Lang.Object InstantiateItem(Android.Views.ViewGroup aContainer, int aPosition);
     }
 
-    /// <summary>Pages a run can flip: CurrentItem shows its page and tells the listeners.</summary>
+    /// <summary>
+    /// Pages a run can flip: CurrentItem shows its page and tells the listeners. As on Android, the pager
+    /// makes no page before its first layout, which the window's layout pass gives it once it is in an
+    /// activity's or dialog's window; after that a new adapter or current item shows its page at once.
+    /// </summary>
     public class ViewPager : Android.Views.ViewGroup
     {
         private readonly List<IOnPageChangeListener> iListeners = new List<IOnPageChangeListener>();
         private PagerAdapter iAdapter;
         private int iCurrentItem;
+        private bool iFirstLayout = true;
 
         public ViewPager(Context aContext) : base(aContext) { }
         public ViewPager(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
@@ -632,9 +636,13 @@ namespace Android.Support.V4.View
             {
                 iAdapter = value;
                 iCurrentItem = 0;
-                if (value?.Count > 0)
+                if (iFirstLayout)
                 {
-                    value.ShowPage(this, 0);
+                    RequestFirstLayout();
+                }
+                else
+                {
+                    Populate();
                 }
             }
         }
@@ -652,10 +660,37 @@ namespace Android.Support.V4.View
                 return;
             }
             iCurrentItem = aItem;
-            iAdapter.ShowPage(this, aItem);
+            if (!iFirstLayout)
+            {
+                Populate();
+            }
             foreach (var listener in iListeners.ToList())
             {
                 listener.OnPageSelected(aItem);
+            }
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            RequestFirstLayout();
+        }
+
+        /// <summary>The window's layout pass runs after the UI thread's current work, if the pager is in a window then.</summary>
+        private void RequestFirstLayout() => Post(() =>
+        {
+            if (iFirstLayout && IsAttachedToWindow)
+            {
+                iFirstLayout = false;
+                Populate();
+            }
+        });
+
+        private void Populate()
+        {
+            if (iAdapter?.Count > 0)
+            {
+                iAdapter.InstantiateItem(this, iCurrentItem);
             }
         }
 

@@ -36,6 +36,7 @@ namespace Android.Views
         private IOnClickListener iOnClickListener;
         private IOnTouchListener iOnTouchListener;
         private bool iEnabled = true;
+        internal bool iWindowRoot;
 
         public View(Context aContext)
         {
@@ -89,6 +90,7 @@ namespace Android.Views
         public Java.Lang.Object WindowToken => Parent == null ? null : RootView;
         public IViewParent Parent { get; internal set; }
         public View RootView => Parent is View p ? p.RootView : this;
+        internal bool IsAttachedToWindow => RootView.iWindowRoot;
         public bool IsHardwareAccelerated => false;
         public Android.Content.Res.Resources Resources => Context.Resources;
 
@@ -640,7 +642,7 @@ namespace Android.Views
     {
         public Window(Context aContext)
         {
-            DecorView = new Android.Widget.FrameLayout(aContext);
+            DecorView = new Android.Widget.FrameLayout(aContext) { iWindowRoot = true };
             Content = new Android.Widget.FrameLayout(aContext) { Id = Android.Resource.Id.Content };
             DecorView.AddView(Content);
         }

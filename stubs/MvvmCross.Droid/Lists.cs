@@ -117,9 +117,15 @@ namespace MvvmCross.Binding.Droid.Views
 
         private void CollectionChanged(object aSender, NotifyCollectionChangedEventArgs aArgs) => NotifyDataSetChanged();
 
-        public override int Count => iItemsSource?.Cast<object>().Count() ?? 0;
-        public virtual object GetRawItem(int aPosition) => iItemsSource?.Cast<object>().ElementAtOrDefault(aPosition);
-        public virtual int GetPosition(object aItem) => iItemsSource?.Cast<object>().ToList().IndexOf(aItem) ?? -1;
+        // as MvvmCross reads an ItemsSource: a list by its Count and indexer (a virtual list reads an item
+        // not yet fetched as null, and raises CollectionChanged when it comes), another source by enumerating
+        public override int Count => iItemsSource is ICollection collection ? collection.Count : iItemsSource?.Cast<object>().Count() ?? 0;
+
+        public virtual object GetRawItem(int aPosition) => iItemsSource is IList list
+            ? (aPosition >= 0 && aPosition < list.Count ? list[aPosition] : null)
+            : iItemsSource?.Cast<object>().ElementAtOrDefault(aPosition);
+
+        public virtual int GetPosition(object aItem) => iItemsSource is IList list ? list.IndexOf(aItem) : iItemsSource?.Cast<object>().ToList().IndexOf(aItem) ?? -1;
         public override Java.Lang.Object GetItem(int aPosition) => new Java.Lang.Boxed(GetRawItem(aPosition));
         public override long GetItemId(int aPosition) => aPosition;
 

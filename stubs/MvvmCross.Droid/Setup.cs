@@ -162,8 +162,8 @@ namespace MvvmCross.Droid.Platform
 namespace MvvmCross.Droid.Views
 {
     /// <summary>
-    /// The views of the app: each Activity or Fragment class named XView (or XActivity, XFragment) shows
-    /// the view model class XViewModel.
+    /// The views of the app: each view class (activity, fragment or dialog fragment) named XView (or
+    /// XActivity, XFragment) shows the view model class XViewModel.
     /// </summary>
     public class MvxViewsContainer : IMvxViewsContainer
     {
@@ -176,7 +176,7 @@ namespace MvvmCross.Droid.Views
                 .SelectMany(a => a.GetExportedTypes()).Where(t => typeof(IMvxViewModel).IsAssignableFrom(t) && !t.IsAbstract)
                 .GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
             foreach (var view in aViewAssemblies.Distinct().SelectMany(a => a.GetExportedTypes())
-                .Where(t => !t.IsAbstract && typeof(Activity).IsAssignableFrom(t) && typeof(IMvxView).IsAssignableFrom(t)))
+                .Where(t => !t.IsAbstract && typeof(IMvxView).IsAssignableFrom(t)))
             {
                 var viewModel = ViewModelTypeOf(view);
                 if (viewModel != null)

@@ -338,15 +338,20 @@ namespace MvvmCross.Droid.Support.V4
         public object ParameterValuesObject { get; }
     }
 
-    /// <summary>Pages of fragments, one per MvxViewPagerFragmentInfo; GetItem makes the page's fragment.</summary>
+    /// <summary>
+    /// Pages of fragments, one per MvxViewPagerFragmentInfo; GetItem makes the page's fragment, which the
+    /// pager shows under its info's tag.
+    /// </summary>
     public class MvxCachingFragmentStatePagerAdapter : FragmentStatePagerAdapter
     {
         private readonly Context iContext;
+        private readonly Android.Support.V4.App.FragmentManager iFragmentManager;
 
         public MvxCachingFragmentStatePagerAdapter(Context aContext, Android.Support.V4.App.FragmentManager aFragmentManager, List<MvxViewPagerFragmentInfo> aFragmentsInfo)
             : base(aFragmentManager)
         {
             iContext = aContext;
+            iFragmentManager = aFragmentManager;
             FragmentsInfo = aFragmentsInfo;
         }
 
@@ -354,6 +359,13 @@ namespace MvvmCross.Droid.Support.V4
         public override int Count => FragmentsInfo.Count();
         public override Java.Lang.ICharSequence GetPageTitleFormatted(int aPosition) => new Java.Lang.String(FragmentsInfo.ElementAt(aPosition).Title);
         public override Fragment GetItem(int aPosition) => GetItem(aPosition, null);
+
+        public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition)
+        {
+            var fragment = GetItem(aPosition, null);
+            iFragmentManager.BeginTransaction().Replace(aContainer.Id, fragment, FragmentsInfo.ElementAt(aPosition).Tag).CommitNow();
+            return fragment;
+        }
 
         public virtual Fragment GetItem(int aPosition, Fragment.SavedState aFragmentSavedState = null)
         {
