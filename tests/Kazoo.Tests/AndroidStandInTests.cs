@@ -1,16 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V4.App;
+using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
+using CyreTro.Os.App;
+using Kazoo.Core;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid;
+using MvvmCross.Binding.Droid.BindingContext;
+using MvvmCross.Binding.Droid.Views;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Droid.Support.V4;
+using MvvmCross.Droid.Views;
 using Xunit;
 
 namespace Kazoo.Tests
@@ -23,6 +31,8 @@ namespace Kazoo.Tests
             public static class Layout
             {
                 public const int test_layout = 0x7f0b0001;
+                public const int test_list = 0x7f0b0002;
+                public const int test_item = 0x7f0b0003;
             }
 
             public static class Id
@@ -30,6 +40,46 @@ namespace Kazoo.Tests
                 public const int title = 0x7f080001;
                 public const int container = 0x7f080002;
                 public const int play = 0x7f080003;
+                public const int list = 0x7f080004;
+            }
+        }
+
+        public class PageViewModel : MvxViewModel
+        {
+        }
+
+        /// <summary>A tab page: shows its tag.</summary>
+        public class PageView : MvxFragment
+        {
+            public override View OnCreateView(LayoutInflater aInflater, ViewGroup aContainer, Bundle aSavedInstanceState) =>
+                new TextView(Activity) { Text = Tag };
+        }
+
+        /// <summary>Gives its pager its tabs' adapter before its content view, as 007's TabsView does.</summary>
+        public class TabsActivity : FragmentActivity
+        {
+            protected override void OnCreate(Bundle aBundle)
+            {
+                base.OnCreate(aBundle);
+                var views = new MvxViewsContainer(new[] { GetType().Assembly }, new[] { GetType().Assembly });
+                var pages = new[] { "first", "second" }.Select(t => new MvxViewPagerFragmentInfo(t, t, views.GetViewType(typeof(PageViewModel)), new PageViewModel())).ToList();
+                var pager = new ViewPager(this) { Id = 0x7f080011 };
+                pager.Adapter = new MvxCachingFragmentStatePagerAdapter(this, SupportFragmentManager, pages);
+                SetContentView(pager);
+            }
+        }
+
+        /// <summary>Pages of a snapshot, as the core's pagers: Read hands an item over when the test lets it arrive.</summary>
+        private class Pager : ISnapshotPager<PersonViewModel>
+        {
+            public readonly Dictionary<uint, Action<PersonViewModel>> Reads = new Dictionary<uint, Action<PersonViewModel>>();
+
+            public uint Total => 2;
+            public Action<Exception> ErrorCallback { set { } }
+            public void Read(uint aIndex, Action<PersonViewModel> aCallback) => Reads[aIndex] = aCallback;
+
+            public void Dispose()
+            {
             }
         }
 
@@ -96,6 +146,69 @@ namespace Kazoo.Tests
             Assert.Equal(ViewStates.Gone, activity.FindViewById<Button>(TestResource.Id.play).Visibility);
             Assert.IsType<FrameLayout>(activity.FindViewById(TestResource.Id.container));
             activity.Finish();
+        }
+
+        [Fact]
+        public void ALayoutsHeaderAttributeInflatesTheHeaderLayout()
+        {
+            ResourceIdManager.Register(typeof(KazooAndroid.Resource), Path.Combine(AppContext.BaseDirectory, "KazooAndroid"));
+
+            var view = Looper.OnUiThread(() => new MvxAndroidBindingContext(new Context(), null).BindingInflate(KazooAndroid.Resource.Layout.MyMusicTrackView, null));
+
+            var list = view.FindViewById<MvxListViewWithHeader>(KazooAndroid.Resource.Id.list);
+            Assert.IsType<Button>(list.HeaderView?.FindViewById(KazooAndroid.Resource.Id.button));
+        }
+
+        [Fact]
+        public void AListOverAVirtualListShowsItsItemsAsTheyArrive()
+        {
+            ResourceIdManager.Register(typeof(TestResource), Path.Combine(AppContext.BaseDirectory, "Android"));
+            new MvxAndroidBindingBuilder().DoRegistration();
+            var pager = new Pager();
+            using (var snapshot = new VirtualSnapshot<PersonViewModel>(new KazooAndroid.WatchableThreadAndroid(), pager, new meldaTo.Log(), e => { }))
+            {
+                var list = Looper.OnUiThread(() => (MvxListView)new MvxAndroidBindingContext(new Context(), null).BindingInflate(TestResource.Layout.test_list, null));
+                string[] Shown() => Looper.OnUiThread(() => Enumerable.Range(0, list.Count).Select(i => ((TextView)((ViewGroup)list.Adapter.GetView(i, null, list)).GetChildAt(0)).Text).ToArray());
+                Looper.OnUiThread(() => list.ItemsSource = snapshot);
+
+                Assert.Equal(new[] { "", "" }, Shown());
+                Looper.OnUiThread(() => { pager.Reads[1](new PersonViewModel { Name = "Bob" }); return true; });
+
+                Assert.Equal(new[] { "", "Bob" }, LaunchedApp.WaitFor(Shown, s => s[1] != ""));
+            }
+        }
+
+        [Fact]
+        public void ATabbedPagerShowsItsFirstPageOnceInItsWindowUnderTheTabsTagWithTheTabsViewModel()
+        {
+            var activity = (TabsActivity)Activity.Start(new Context(), new Intent(null, typeof(TabsActivity)));
+
+            var page = Looper.OnUiThread(() => activity.SupportFragmentManager.FindFragmentByTag("first"));
+            Assert.IsType<PageView>(page);
+            Assert.True(page.IsResumed);
+            Assert.IsType<PageViewModel>(((PageView)page).ViewModel);
+            Assert.Equal("first", ((TextView)((ViewGroup)activity.FindViewById(0x7f080011)).GetChildAt(0)).Text);
+            activity.Finish();
+        }
+
+        [Fact]
+        public void AnExceptionOnTheUiThreadGoesToTheAppsUnhandledExceptionHandlers()
+        {
+            var thrown = new InvalidOperationException("thrown on the UI thread");
+            object reported = null;
+            UnhandledExceptionEventHandler handler = (s, e) => reported = e.ExceptionObject == thrown ? thrown : reported;
+            AppDomain.CurrentDomain.UnhandledException += handler;
+            try
+            {
+                new Handler(Looper.MainLooper).Post(() => throw thrown);
+                Looper.OnUiThread(() => true);
+
+                Assert.Same(thrown, reported);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.UnhandledException -= handler;
+            }
         }
 
         [Fact]
