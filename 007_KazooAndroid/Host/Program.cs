@@ -1,11 +1,11 @@
 // The Android host's part, for a run without a device: it registers the app's resources with the
-// Android stand-in, points the streaming services at the stand-in web services
-// (`dotnet run --project stubs/WebServices`, http://127.0.0.1:12080/ by default, or the address
-// given as the first argument), creates the KazooAndroid application, launches MainActivity with
-// the extra Mocking = true (so the app starts its mocking server on port 12055 instead of looking
-// for players), and keeps the process running until SIGTERM or Ctrl+C. The app's other outside
-// addresses (its cloud endpoints, the news feed) go through a proxy on 127.0.0.1 that nothing
-// serves, so a run sends nothing off this machine.
+// Android stand-in, points the streaming and artist information services at the stand-in web
+// services (`dotnet run --project stubs/WebServices`, http://127.0.0.1:12080/ by default, or the
+// address given as the first argument), creates the KazooAndroid application, launches MainActivity
+// with the extra Mocking = true (so the app starts its mocking server on port 12055 instead of
+// looking for players), and keeps the process running until SIGTERM or Ctrl+C. The app's other
+// outside addresses (its cloud endpoints, the news feed) go through a proxy on 127.0.0.1 that
+// nothing serves, so a run sends nothing off this machine.
 using System;
 using System.IO;
 using System.Net;
@@ -17,6 +17,8 @@ using Android.Content;
 using Android.Runtime;
 using CyreTro.Tidal;
 using CyreTro.TuneIn;
+using Peldevio.Kazoo.Info.EchoNest;
+using Peldevio.Kazoo.Info.LastFm;
 using StreamingService;
 using StreamingService.Ralvivel;
 
@@ -33,6 +35,8 @@ namespace KazooAndroid.Host
             StreamingServiceLorvoNor.kBaseUri = services + "/lorvonor/";
             StreamingServiceLorvoNor.kBaseFavouritesUri = services + "/lorvonor/player/";
             RalvivelRestApiFactory.ProductionBaseUri = services + "/ralvivel/";
+            LastFmDataSource.BaseUrl = services + "/lastfm/2.0/";
+            EchoNestDataSource.BaseUrl = services + "/echonest/api/v4/";
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9") { BypassProxyOnLocal = true };
 
             ResourceIdManager.Register(typeof(Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));

@@ -14,6 +14,12 @@ namespace Peldevio.Kazoo.Info.EchoNest
         /// </summary>
         private const string kDefaultBaseUrl = "http://developer.echonest.com/api/v4/";
 
+        /// <summary>
+        /// The Echo Nest address that sources made without one use; a setting can point it at
+        /// another host, such as a stand-in on this machine.
+        /// </summary>
+        public static string BaseUrl = kDefaultBaseUrl;
+
         private readonly string iBaseUrl;
         private readonly string iApiKey;
         private readonly ILog iLog;
@@ -21,7 +27,7 @@ namespace Peldevio.Kazoo.Info.EchoNest
         private readonly IMockableHttpClient iHttpClient;
 
         public EchoNestDataSource(IWatchableThread aThread, ILog aLog, string aApiKey)
-            : this(aThread, aLog, aApiKey, kDefaultBaseUrl, new KazooInfoHttpClient(aThread, aLog)) { }
+            : this(aThread, aLog, aApiKey, BaseUrl, new KazooInfoHttpClient(aThread, aLog)) { }
 
         // internal for tests
         internal EchoNestDataSource(IWatchableThread aThread, ILog aLog, string aApiKey, string aBaseUrl, IMockableHttpClient aHttpClient)

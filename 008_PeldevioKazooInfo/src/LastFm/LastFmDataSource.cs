@@ -15,6 +15,12 @@ namespace Peldevio.Kazoo.Info.LastFm
         /// </summary>
         private const string kDefaultBaseUrl = "http://ws.audioscrobbler.com/2.0/";
 
+        /// <summary>
+        /// The last.fm address that sources made without one use; a setting can point it at
+        /// another host, such as a stand-in on this machine.
+        /// </summary>
+        public static string BaseUrl = kDefaultBaseUrl;
+
         private readonly string iBaseUrl;
         private readonly string iApiKey;
         private readonly ILog iLog;
@@ -29,7 +35,7 @@ namespace Peldevio.Kazoo.Info.LastFm
             : this(aThread, aLog, aApiKey, "en") { }
 
         public LastFmDataSource(IWatchableThread aThread, ILog aLog, string aApiKey, string aLang)
-            : this(aThread, aLog, aApiKey, kDefaultBaseUrl, new KazooInfoHttpClient(aThread, aLog), aLang) { }
+            : this(aThread, aLog, aApiKey, BaseUrl, new KazooInfoHttpClient(aThread, aLog), aLang) { }
 
         // internal for tests
         internal LastFmDataSource(IWatchableThread aThread, ILog aLog, string aApiKey, string aBaseUrl, IMockableHttpClient aHttpClient) 
