@@ -37,6 +37,7 @@ namespace Kazoo.Tests
                 public const int test_binding = 0x7f0b0002;
                 public const int test_item = 0x7f0b0003;
                 public const int test_list = 0x7f0b0004;
+                public const int test_person = 0x7f0b0005;
             }
 
             public static class Id
@@ -165,6 +166,7 @@ namespace Kazoo.Tests
 
             public override int Count => iTitles.Length;
             public override Java.Lang.ICharSequence GetPageTitleFormatted(int aPosition) => new Java.Lang.String(iTitles[aPosition]);
+            public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition) => null;
         }
 
         private class Owner : IMvxBindingContextOwner
