@@ -86,15 +86,14 @@ namespace KazooAndroid
         {
             iViewModel =  this.ViewModel as NowPlayingFullscreenViewModel;
             var seekbarNowplaying = this.FindViewById<SeekBarHint>(Resource.Id.seekbar_np);
-            var seekbar = this.FindViewById<SeekBar>(Resource.Id.pro_np_duration);
 
             seekbarNowplaying.Seeked += (s, e) =>
                 {
-                    // A seek is sent only when the track can be seeked. The position sent is the
-                    // bar's progress in seconds.
+                    // A seek is sent only when the track can be seeked. The position sent is where
+                    // the bar was dragged to, in seconds.
                     if (iViewModel.CanSeek)
                     {
-                        iViewModel.CommandSeekSeconds.Execute((uint)seekbar.Progress);    
+                        iViewModel.CommandSeekSeconds.Execute((uint)((ProgressEventArgs)e).Progress);
                     }
                 };
         }
@@ -181,7 +180,7 @@ namespace KazooAndroid
             // Clamped to the int range of SeekBar, as in the footer.
             var progress = (int)Math.Min((long)int.MaxValue, iViewModel.Seconds);
             var max = (int)Math.Min((long)int.MaxValue, iViewModel.Duration);
-            var seekbar = this.FindViewById<SeekBar>(Resource.Id.pro_np_duration);
+            var seekbar = this.FindViewById<SeekBar>(Resource.Id.seek_bar);
             // Posted to the UI thread, with Max set before Progress so the new position is not
             // clipped.
             seekbar.Post(() =>

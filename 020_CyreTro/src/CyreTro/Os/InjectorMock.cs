@@ -120,8 +120,9 @@ namespace CyreTro.Os
             device.Add<IProxyVolkano>(new ServiceVolkanoMock(device, "00:00:00:00:00:00", aUdn, "1.0.0", iLog));
             device.Add<IProxyVolume>(new ServiceVolumeMock(device, iLog));
             device.Add<IProxyInfo>(new ServiceInfoMock(device, iLog));
-            device.Add<IProxyTime>(new ServiceTimeMock(device, iLog));
-            var playlist = new ServicePlaylistMock(device, iLog);
+            var time = new ServiceTimeMock(device, iLog);
+            device.Add<IProxyTime>(time);
+            var playlist = new ServicePlaylistMock(device, iLog, time);
             device.Add<IProxyPlaylist>(playlist);
             device.Add<IProxyRadio>(new ServiceRadioMock(device, iLog));
             device.Add<IProxySdp>(new ServiceSdpMock(device, iLog));

@@ -10,18 +10,20 @@ namespace CyreTro.Os
     /// In-memory Playlist service. Tracks get ids from 1 up, never reused. An insert into a full
     /// list fails with PlaylistFullException; an id not in the list fails with ArgumentException.
     /// Deleting the track playing stops play. Next and previous wrap round with repeat on and
-    /// stop at either end without. The position in a track is not kept, so seeks change nothing.
-    /// Words: tracksmax &lt;n&gt;, insert &lt;uri&gt; &lt;title words&gt; (adds at the end).
+    /// stop at either end without. An absolute seek moves the device's Time service, when given
+    /// one, within the track; a relative seek changes nothing. Words: tracksmax &lt;n&gt;, insert &lt;uri&gt; &lt;title words&gt; (adds at the end).
     /// </summary>
     public class ServicePlaylistMock : ServicePlaylist
     {
         private readonly MediaPresetList iTracks;
         private readonly List<MediaPresetTrack> iList = new List<MediaPresetTrack>();
+        private readonly ServiceTimeMock iTime;
         private uint iNextId = 1;
 
-        public ServicePlaylistMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
+        public ServicePlaylistMock(IInjectorDevice aDevice, meldaTo.ILog aLog, ServiceTimeMock aTime = null)
             : base(aDevice, aLog)
         {
+            iTime = aTime;
             iTracks = new MediaPresetList(aDevice.Network);
             TracksMax = 1000;
             ProtocolInfo = "http-get:*:*:*";
@@ -47,7 +49,7 @@ namespace CyreTro.Os
         public override Task Previous() => Step(-1);
         public override Task Next() => Step(1);
         public override Task SeekId(IMediaPresetIdentifier aValue) => Start(() => PlayAt(IndexOf(aValue.Id)));
-        public override Task SeekSecondAbsolute(uint aValue) => Start(() => { });
+        public override Task SeekSecondAbsolute(uint aValue) => Start(() => iTime?.Seek(aValue));
         public override Task SeekSecondRelative(int aValue) => Start(() => { });
         public override Task SetRepeat(bool aValue) => Start(() => iRepeat.Update(aValue));
         public override Task SetShuffle(bool aValue) => Start(() => iShuffle.Update(aValue));

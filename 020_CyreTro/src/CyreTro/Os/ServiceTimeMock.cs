@@ -25,16 +25,24 @@ namespace CyreTro.Os
                     iSeconds.Update(0);
                     break;
                 case "seconds":
-                    uint seconds = uint.Parse(words[1]);
-                    if (iDuration.Value != 0 && seconds > iDuration.Value)
-                    {
-                        throw new ArgumentOutOfRangeException(nameof(aValue), "past the end of the track");
-                    }
-                    iSeconds.Update(seconds);
+                    Seek(uint.Parse(words[1]));
                     break;
                 default:
                     throw new NotSupportedException();
             }
+        }
+
+        /// <summary>
+        /// Moves the position, as the player's playing source does on a seek; not past the
+        /// duration of a track that has one.
+        /// </summary>
+        internal void Seek(uint aSeconds)
+        {
+            if (iDuration.Value != 0 && aSeconds > iDuration.Value)
+            {
+                throw new ArgumentOutOfRangeException(nameof(aSeconds), "past the end of the track");
+            }
+            iSeconds.Update(aSeconds);
         }
     }
 }

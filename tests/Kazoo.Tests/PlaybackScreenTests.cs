@@ -1,0 +1,285 @@
+using System;
+using System.Linq;
+using Android.Views;
+using Android.Widget;
+using Kazoo.Core;
+using KazooAndroid;
+using KazooAndroid.Controls;
+using Xunit;
+using static Kazoo.Tests.LaunchedApp;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// Playback from its screens in the launched app: now playing in the footer and fullscreen,
+    /// the transport and volume controls, the play queue and the radio presets. Each test makes
+    /// its own room and chooses it on the rooms screen.
+    /// </summary>
+    [Collection("Screens")]
+    public class PlaybackScreenTests
+    {
+        private readonly LaunchedApp iApp;
+
+        public PlaybackScreenTests(LaunchedApp aApp)
+        {
+            iApp = aApp;
+        }
+
+        [Fact]
+        public void TheFooterAndFullscreenShowTheTrackADragSeeksAndRepeatAndShuffleToggle()
+        {
+            iApp.Script(@"network create h3-np-1 H3NowPlaying Playlist Radio
+network h3-np-1 playlist insert http://127.0.0.1/one.flac One
+network h3-np-1 playlist insert http://127.0.0.1/two.flac Two
+network h3-np-1 info metadata One
+network h3-np-1 info metatext Morning Show
+network h3-np-1 info details 200 1411200 16 44100 true FLAC
+network h3-np-1 time duration 200
+network h3-np-1 time seconds 42");
+            ChooseRoom("H3NowPlaying");
+            Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
+            Assert.Equal("Morning Show", Text("nowplaying_subtitle"));
+            Assert.Equal("0:42", WaitFor(() => Text("nowplaying_seconds"), t => t == "0:42"));
+            Assert.Equal("3:20", Text("nowplaying_duration"));
+
+            Click("transport_play");
+            Click("footer_nowplaying");
+            WaitFor(() => Top<NowPlayingFullscreenView>(), v => v != null);
+            Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
+            Assert.Equal("Morning Show", Text("nowplaying_metatext"));
+            Assert.Equal("FLAC 44.1 kHz/16 bit 1.4 Mbps", Text("nowplaying_details"));
+            Assert.Equal("Two", WaitFor(() => Text("nowplaying_next"), t => t == "Two"));
+
+            // The bar takes the track's scale from the next position the player reports.
+            iApp.Script("network h3-np-1 time seconds 43");
+            var bar = (SeekBar)V("seek_bar");
+            Assert.Equal(200, WaitFor(() => Ui(() => bar.Max), m => m == 200));
+            Ui(() => bar.Seek(150));
+            Assert.Equal("2:30", WaitFor(() => Text("nowplaying_seconds"), t => t == "2:30"));
+
+            Click("nowplaying_repeat");
+            Assert.True(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_repeat")).Checked), c => c));
+            Click("nowplaying_shuffle");
+            Assert.True(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_shuffle")).Checked), c => c));
+            Click("nowplaying_repeat");
+            Assert.False(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_repeat")).Checked), c => !c));
+            Back();
+        }
+
+        [Fact]
+        public void TheTransportButtonsOfTheFooterAndFullscreenFollowAndDriveThePlayer()
+        {
+            iApp.Script(@"network create h3-tc-1 H3Transport Playlist Radio
+network h3-tc-1 playlist insert http://127.0.0.1/one.flac One
+network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two
+network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
+            ChooseRoom("H3Transport");
+            Assert.True(WaitFor(() => Shows("transport_play"), s => s));
+            Assert.False(Shows("transport_pause"));
+
+            Click("transport_play");
+            Assert.True(WaitFor(() => Shows("transport_pause"), s => s));
+            Assert.False(Shows("transport_play"));
+            Click("transport_pause");
+            Assert.True(WaitFor(() => Shows("transport_play"), s => s));
+            Click("transport_next");
+            Assert.True(WaitFor(() => Shows("transport_pause"), s => s));
+
+            // On the second and last track there is no next one; previous goes back to the first.
+            Click("footer_nowplaying");
+            WaitFor(() => Top<NowPlayingFullscreenView>(), v => v != null);
+            Assert.False(WaitFor(() => Shows("nowplaying_next"), s => !s));
+            Click("transport_previous");
+            Assert.Equal("Two", WaitFor(() => Text("nowplaying_next"), t => t == "Two"));
+            Click("transport_pause");
+            Assert.True(WaitFor(() => Shows("transport_play"), s => s));
+
+            // A radio stream cannot pause: stop stands in for pause, and there is no skipping.
+            iApp.Script(@"network h3-tc-1 product source 1
+network h3-tc-1 info details 0 128000 16 44100 false MP3
+network h3-tc-1 radio transportstate Playing");
+            Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
+            Assert.False(Shows("transport_pause"));
+            Assert.False(Ui(() => V("transport_next").Enabled));
+            Click("transport_stop");
+            Assert.True(WaitFor(() => Shows("transport_play"), s => s));
+            Back();
+        }
+
+        [Fact]
+        public void TheVolumeShowsInTheFooterAndThePopUpChangesItAndEachGroupedRoomsVolume()
+        {
+            iApp.Script(@"network create h3-vol-1 H3Volume Playlist Receiver
+network h3-vol-1 volume volume 30
+network create h3-vol-2 H3Listener Playlist Receiver
+network h3-vol-2 volume volume 20");
+            ChooseRoom("H3Volume");
+            Assert.Equal("30", WaitFor(() => Text("volume_value"), t => t == "30"));
+
+            Click("volume_controls");
+            Assert.Equal("30", WaitFor(() => Text("rotary_control_value"), t => t == "30"));
+            Click("rotary_up");
+            Assert.Equal("31", WaitFor(() => Text("volume_value"), t => t == "31"));
+            Click("rotary_down");
+            Click("rotary_down");
+            Assert.Equal("29", WaitFor(() => Text("rotary_control_value"), t => t == "29"));
+            // A tap in the dial's centre mutes.
+            var rotary = V("volume_rotary_control");
+            Ui(() =>
+            {
+                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, rotary.Width / 2, rotary.Height / 2, 0));
+                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, rotary.Width / 2, rotary.Height / 2, 0));
+            });
+            Assert.EndsWith("/mute", WaitFor(() => Ui(() => ((PicassoImageView)V("volume_mute")).ImageUrl), u => u.EndsWith("/mute")));
+            iApp.Script("network h3-vol-1 volume volume 50");
+            Assert.Equal("50", WaitFor(() => Text("rotary_control_value"), t => t == "50"));
+            Assert.False(Shows("volume_list"));
+            CloseDialog();
+
+            // The Listener joins the room's group: the pop-up lists the group's, the room's and the Listener's volumes.
+            GroupWith("H3Volume", "H3Listener");
+            Click("volume_controls");
+            Assert.True(WaitFor(() => Shows("volume_list"), s => s));
+            string[] rooms = WaitFor(() => Items("volume_list"), i => i.Length == 3);
+            Assert.Equal("H3Listener / 20", rooms[2]);
+            Click(V("volume_item_up", ItemView("volume_list", 2)));
+            Assert.Equal("H3Listener / 21", WaitFor(() => Items("volume_list")[2], i => i == "H3Listener / 21"));
+            ItemClick("volume_list", 2);
+            Assert.Equal("H3Listener", WaitFor(() => Text("volume_name"), t => t == "H3Listener"));
+            Click("rotary_down");
+            Assert.Equal("H3Listener / 20", WaitFor(() => Items("volume_list")[2], i => i == "H3Listener / 20"));
+            Assert.Equal("H3Volume / 50", Items("volume_list")[1]);
+            CloseDialog();
+        }
+
+        [Fact]
+        public void TheQueueShowsTheTracksByAlbumPlaysMovesDeletesAndIsSavedAsAPhonePlaylist()
+        {
+            iApp.Script(@"network create h3-pl-1 H3Queue Playlist
+network h3-pl-1 playlist insert http://127.0.0.1/1.flac One
+network h3-pl-1 playlist insert http://127.0.0.1/2.flac Two
+network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
+            ChooseRoom("H3Queue");
+            Menu(Resource.Id.menu_playlist);
+            WaitFor(() => Top<PlaylistView>(), v => v != null);
+            Assert.Equal(new[] { "", "One", "Two", "Three" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 4));
+
+            ItemClick("mymusic_playlist", 2);
+            Assert.True(WaitFor(() => Shows("playlist_item_playing", ItemView("mymusic_playlist", 2)), s => s));
+            Assert.False(Shows("playlist_item_playing", ItemView("mymusic_playlist", 1)));
+
+            // One is dropped after Three, as the list hands a drop to its reorder command.
+            var list = (DraggableListView)V("mymusic_playlist");
+            Ui(() => list.ItemReorder.Execute(new Kazoo.Core.Playlists.ReorderMap(list.Adapter.GetRawItem(3), new System.Collections.Generic.List<uint> { 0 })));
+            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Last() == "One"));
+
+            Ui(() => list.SetItemChecked(2, true));
+            Ui(() => list.SetItemChecked(3, true));
+            ActionItem(Resource.Id.playlist_remove);
+            Assert.Equal(new[] { "", "Two" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 2));
+
+            Menu(Resource.Id.action_playlistsave);
+            Assert.True(WaitFor(() => Shows("task"), s => s));
+            Type("task", "H3 Saved");
+            Ui(() => ((EditText)V("task")).OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+            Assert.Contains("H3 Saved", WaitFor(() => ShownToasts(), t => t.Contains("H3 Saved")));
+            Back();
+        }
+
+        [Fact]
+        public void TheRadioTileListsThePresetsAndATappedOnePlaysAndIsMarked()
+        {
+            iApp.Script(@"network create h3-radio-1 H3Radio Playlist Radio
+network h3-radio-1 radio preset 0 http://127.0.0.1/a.mp3 H3 Alpha
+network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
+            ChooseRoom("H3Radio");
+            ChooseTile("Radio");
+            Assert.Equal(new[] { "H3 Alpha", "H3 Beta" }, WaitFor(() => Items("radio_list"), i => i.Length == 2));
+
+            ItemClick("radio_list", 1);
+            Assert.True(WaitFor(() => Shows("radio_item_playing", ItemView("radio_list", 1)), s => s));
+            Assert.False(Shows("radio_item_playing", ItemView("radio_list", 0)));
+            Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
+        }
+
+        /// <summary>Chooses a room on the rooms screen, as the toolbar's room button opens it.</summary>
+        private static void ChooseRoom(string aRoom)
+        {
+            KazooView kazoo = Top<KazooView>();
+            Ui(() => kazoo.ViewModel.CommandRooms.Execute(null));
+            int index = Array.IndexOf(WaitFor(() => Items("roomlist").Select(i => i.Split(" / ")[0]).ToArray(), i => i.Contains(aRoom)), aRoom);
+            ItemClick("roomlist", index);
+            Assert.Equal(aRoom, WaitFor(() => Texts(V("toolbar", kazoo.Window.DecorView)).FirstOrDefault(), t => t == aRoom));
+        }
+
+        /// <summary>Chooses a tile of the home screen's drawer, as a tap on it does.</summary>
+        private static void ChooseTile(string aTitle)
+        {
+            KazooView kazoo = Top<KazooView>();
+            var tile = WaitFor(() => Ui(() => kazoo.ViewModel.Tiles.FirstOrDefault(t => t.Title == aTitle)), t => t != null);
+            Ui(() => kazoo.ViewModel.CommandSet.Execute(tile));
+            Settle();
+        }
+
+        /// <summary>Groups aListener with aRoom on the rooms and group screens, then goes back home.</summary>
+        private static void GroupWith(string aRoom, string aListener)
+        {
+            Ui(() => Top<KazooView>().ViewModel.CommandRooms.Execute(null));
+            var rooms = (RoomsViewModel)WaitFor(() => ViewModelOf(Top<RoomsView>()), v => v != null);
+            RoomItem room = WaitFor(() => Ui(() => rooms.Rooms.FirstOrDefault(r => r.Name == aRoom)), r => r != null);
+            Ui(() => room.CommandGroup.Execute(null));
+            var group = (GroupViewModel)WaitFor(() => ViewModelOf(Top<GroupView>()), v => v != null);
+            RoomItemInGroup listener = WaitFor(() => Ui(() => group.Rooms.FirstOrDefault(r => r.Room.Name == aListener)), r => r != null);
+            Ui(() => group.CommandSet.Execute(listener));
+            Assert.True(WaitFor(() => Ui(() => listener.InGroup), g => g));
+            Back();
+            Back();
+        }
+
+        /// <summary>Taps an item of the options menu.</summary>
+        private static void Menu(int aItemId)
+        {
+            Android.App.Activity top = Top();
+            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(aItemId)));
+            Settle();
+        }
+
+        /// <summary>Closes the dialog showing, as the back key does.</summary>
+        private static void CloseDialog()
+        {
+            Ui(() => Android.App.Dialog.Shown.Last(d => d.IsShowing).Cancel());
+            Settle();
+        }
+
+        /// <summary>Whether the view shows (in the top screen, or in aRoot).</summary>
+        private static bool Shows(string aName, View aRoot = null)
+        {
+            View view = V(aName, aRoot);
+            return view != null && Ui(() => view.Visibility == ViewStates.Visible);
+        }
+
+        /// <summary>The view a list shows for an item.</summary>
+        private static View ItemView(string aList, int aIndex)
+        {
+            var list = (AdapterView)V(aList);
+            return Ui(() => list.Adapter.GetView(aIndex, null, list));
+        }
+
+        /// <summary>Taps an item of the action mode a list's item checks started (TEMP).</summary>
+        private static void ActionItem(int aItemId)
+        {
+            var list = (AbsListView)V("mymusic_playlist");
+            var mode = (ActionMode)typeof(AbsListView).GetField("iChoiceActionMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
+            Ui(() => mode.Click(aItemId));
+            Settle();
+        }
+
+        private static string ShownToasts()
+        {
+            lock (Toast.Shown)
+            {
+                return string.Join("\n", Toast.Shown);
+            }
+        }
+    }
+}
