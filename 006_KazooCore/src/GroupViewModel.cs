@@ -32,6 +32,7 @@ namespace Kazoo.Core
         private IDisposable iSenderWatcher;
         private IDisposable iStandbyWatcher;
         private bool iSenderUnavailable;
+        private bool iAreAllRoomsGrouped;
 
         /**
          * Constructor.
@@ -42,6 +43,8 @@ namespace Kazoo.Core
             // The room list raises changes on the model's watchable thread, so updates must arrive
             // on that thread.
             iRooms = new TrulyObservableCollection<RoomItemInGroup>(aModel.WatchableThread);
+            // The list changes, or reports an item's change, whenever a room joins or leaves.
+            iRooms.CollectionChanged += (s, e) => AreAllRoomsGrouped = iRooms.Any() && iRooms.All(r => r.InGroup);
         }
 
         /**
@@ -139,7 +142,11 @@ namespace Kazoo.Core
         /**
          * Whether all rooms are grouped.
          */
-        public bool AreAllRoomsGrouped { get; private set; }
+        public bool AreAllRoomsGrouped
+        {
+            get { return iAreAllRoomsGrouped; }
+            private set { SetProperty(ref iAreAllRoomsGrouped, value); }
+        }
 
         /**
          * Commands on rooms.

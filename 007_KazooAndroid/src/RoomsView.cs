@@ -66,7 +66,7 @@ namespace KazooAndroid
             // update the current selection when the room list is reloaded
             iViewModel.PropertyChanged += delegate (System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
-                if (e.PropertyName == "Rooms")
+                if (e.PropertyName == "RoomCount")
                 {
                     this.SelectRoom();
                 }
@@ -75,6 +75,8 @@ namespace KazooAndroid
                     this.SelectRoom();
                 }
             };
+            // and mark the current room among those already listed
+            this.SelectRoom();
 
             // Title comes from the room count through the RoomsTitle converter.
             this.CreateBinding().For("Title").To<RoomsViewModel>(vm => vm.RoomCount).WithConversion("RoomsTitle").Apply();

@@ -349,6 +349,7 @@ namespace MvvmCross.Binding.Bindings
         {
             Unobserve();
             object value = iDataContext;
+            bool unset = false;
             foreach (var name in Path)
             {
                 if (value == null)
@@ -356,14 +357,26 @@ namespace MvvmCross.Binding.Bindings
                     break;
                 }
                 Observe(value);
-                value = value.GetType().GetProperty(name)?.GetValue(value);
+                try
+                {
+                    value = value.GetType().GetProperty(name)?.GetValue(value);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // as MvvmCross's source binding: a getter that throws leaves the value unset, so the
+                    // target gets its default, unconverted
+                    MvxBindingTrace.Trace(MvxTraceLevel.Warning, "{0} threw {1}", name, e.InnerException?.Message);
+                    value = null;
+                    unset = true;
+                    break;
+                }
             }
             if (iDescription.Mode == MvxBindingMode.OneWayToSource)
             {
                 return;
             }
             var converter = iDescription.Converter;
-            if (converter != null)
+            if (converter != null && !unset)
             {
                 value = converter.Convert(value, iTarget.TargetType, iDescription.ConverterParameter, CultureInfo.CurrentUICulture);
             }
