@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Kazoo.Core;
+using KazooAndroid;
+using KazooAndroid.Controls;
+using Xunit;
+using static Kazoo.Tests.LaunchedApp;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// The home screen's jobs, done from the launched app's screens: the drawer's tiles, the rooms
+    /// list from the toolbar (choosing, standby, rooms coming and going), grouping, inputs and the
+    /// Spotify dialog. Each test makes its own players and removes them when it ends.
+    /// </summary>
+    [Collection("Screens")]
+    public class HomeScreenTests : IDisposable
+    {
+        private const string kStandbyOff = "ic_action_standby";
+        private const string kStandbyOn = "ic_action_standby_off";
+        private readonly LaunchedApp iApp;
+        private readonly List<string> iPlayers = new List<string>();
+
+        public HomeScreenTests(LaunchedApp aApp)
+        {
+            iApp = aApp;
+        }
+
+        [Fact]
+        public void TheDrawerListsTheChosenRoomsTilesAndATileShowsItsPage()
+        {
+            Create("h2-tiles-1 H2Tiles Playlist Radio Analog");
+            ChooseRoom("H2Tiles");
+
+            string[] tiles = WaitFor(() => Names("view_drawer_list"), t => t.Contains("Analog"));
+            Assert.Subset(new HashSet<string>(tiles), new HashSet<string> { "Pins", "My Playlists", "Radio", "Analog" });
+            Assert.Equal(ViewStates.Gone, V("view_drawer_empty").Visibility);
+
+            int radio = Array.IndexOf(tiles, "Radio");
+            ItemClick("view_drawer_list", radio);
+            KazooView kazoo = Top<KazooView>();
+            Assert.IsType<RadioViewModel>(WaitFor(() => ViewModelOf(Ui(() => kazoo.SupportFragmentManager.FindFragmentById(Id("TopLevelNavigationContentLayout")))), v => v is RadioViewModel));
+            Assert.Equal(ViewStates.Visible, WaitFor(() => V("drawerListItemSelected", ItemView("view_drawer_list", radio)).Visibility, v => v == ViewStates.Visible));
+        }
+
+        [Fact]
+        public void TheToolbarsRoomOpensTheRoomsWhereOneIsChosenPutInStandbyAddedAndRemoved()
+        {
+            Create("h2-rooms-1 H2RoomsA Playlist", "h2-rooms-2 H2RoomsB Playlist");
+            ChooseRoom("H2RoomsA");
+
+            Click("toolbar_room");
+            int a = WaitForRoom("H2RoomsA");
+            int b = WaitForRoom("H2RoomsB");
+            Assert.Equal(ViewStates.Visible, V("room_selected", ItemView("roomlist", a)).Visibility);
+            Assert.Equal(ViewStates.Gone, V("room_selected", ItemView("roomlist", b)).Visibility);
+            ItemClick("roomlist", b);
+            Assert.Equal("H2RoomsB", WaitFor(() => Text("toolbar_room"), t => t == "H2RoomsB"));
+
+            // The toolbar's standby button puts the chosen room in standby and takes it out.
+            Assert.EndsWith(kStandbyOff, ImageUrl("toolbar_standby"));
+            Click("toolbar_standby");
+            Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("toolbar_standby"), u => u.EndsWith(kStandbyOn)));
+            Click("toolbar_standby");
+            Assert.EndsWith(kStandbyOff, WaitFor(() => ImageUrl("toolbar_standby"), u => u.EndsWith(kStandbyOff)));
+
+            // In the list: a room's own standby button, then Standby All.
+            Click("toolbar_room");
+            a = WaitForRoom("H2RoomsA");
+            Click(V("room_standby", ItemView("roomlist", a)));
+            Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOn)));
+            Click(V("room_standby", ItemView("roomlist", a)));
+            Assert.EndsWith(kStandbyOff, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOff)));
+            Menu("action_standbyall");
+            b = WaitForRoom("H2RoomsB");
+            Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOn)));
+            Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", b)), u => u.EndsWith(kStandbyOn)));
+
+            // A room a later script adds shows in the open list, and goes when it is removed.
+            Create("h2-rooms-3 H2RoomsC Playlist");
+            WaitForRoom("H2RoomsC");
+            Remove("h2-rooms-3");
+            Assert.DoesNotContain("H2RoomsC", WaitFor(() => Names("roomlist"), r => !r.Contains("H2RoomsC")));
+            Back();
+        }
+
+        [Fact]
+        public void ARoomsGroupButtonOpensTheGroupScreenWhereRoomsJoinAndLeave()
+        {
+            Create("h2-group-1 H2GroupKitchen Playlist", "h2-group-2 H2GroupLounge Playlist Receiver", "h2-group-3 H2GroupHall Playlist Receiver");
+            ChooseRoom("H2GroupKitchen");
+
+            // The home screen shows what changed while it was hidden when it comes back.
+            int lounge = OpenGroup("H2GroupKitchen", "H2GroupLounge");
+            Assert.False(InGroup(lounge));
+            ItemClick("group_list", lounge);
+            Assert.True(WaitFor(() => InGroup(lounge), g => g));
+            Back();
+            Back();
+            Assert.Equal("H2GroupKitchen  +1", WaitFor(() => Text("toolbar_room"), t => t.EndsWith("+1")));
+
+            lounge = OpenGroup("H2GroupKitchen", "H2GroupLounge");
+            ItemClick("group_list", lounge);
+            Assert.False(WaitFor(() => InGroup(lounge), g => !g));
+
+            // Group all takes every room that can join (and hides itself); ungroup all lets them go.
+            int hall = Array.IndexOf(Names("group_list"), "H2GroupHall");
+            Click("group_all");
+            Assert.True(WaitFor(() => InGroup(lounge) && InGroup(hall), g => g));
+            Assert.Equal(ViewStates.Gone, WaitFor(() => V("group_all").Visibility, v => v == ViewStates.Gone));
+            Click("ungroup_all");
+            Assert.False(WaitFor(() => InGroup(lounge) || InGroup(hall), g => !g));
+            Assert.Equal(ViewStates.Visible, WaitFor(() => V("group_all").Visibility, v => v == ViewStates.Visible));
+            Back();
+            Back();
+            Assert.Equal("H2GroupKitchen", WaitFor(() => Text("toolbar_room"), t => t == "H2GroupKitchen"));
+        }
+
+        /// <summary>Opens the group screen from the room's group button in the rooms list; gives the index there of a room that can join.</summary>
+        private static int OpenGroup(string aRoom, string aListener)
+        {
+            Click("toolbar_room");
+            Click(V("room_group", ItemView("roomlist", WaitForRoom(aRoom))));
+            return Array.IndexOf(WaitFor(() => Names("group_list"), r => r.Contains(aListener)), aListener);
+        }
+
+        [Fact]
+        public void TheSpotifyTileShowsItsDialogWhoseButtonsOpenTheStoreTheHelpPageAndClose()
+        {
+            Create("h2-spotify-1 H2Spotify Playlist Spotify");
+            ChooseRoom("H2Spotify");
+            int spotify = Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Spotify")), "Spotify");
+
+            // The Spotify app is not installed here, so opening it opens its store page.
+            Assert.Equal("market://details?id=com.spotify.music", Opened(spotify, "btn_spotify_learn_open"));
+            Assert.Equal("market://details?id=com.spotify.music", Opened(spotify, "btn_spotify_get"));
+            Assert.Equal("https://spotify.com/connect", Opened(spotify, "btn_spotify_learn_more"));
+            Assert.Null(Opened(spotify, "btn_spotify_close"));
+        }
+
+        /// <summary>Taps the Spotify tile, then the dialog's button; gives the link that opened, if any, once the dialog has closed.</summary>
+        private static string Opened(int aTile, string aButton)
+        {
+            int started = StartedIntents().Length;
+            ItemClick("view_drawer_list", aTile);
+            Click(aButton);
+            Assert.Null(WaitFor(() => V("btn_spotify_close"), v => v == null));
+            return StartedIntents().Skip(started).SingleOrDefault();
+        }
+
+        private static string[] StartedIntents()
+        {
+            lock (Context.StartedIntents)
+            {
+                return Context.StartedIntents.Select(i => i.DataString).ToArray();
+            }
+        }
+
+        /// <summary>Posts "network create" for each player, and removes it when the test ends.</summary>
+        private void Create(params string[] aPlayers)
+        {
+            iApp.Script(string.Join("\n", aPlayers.Select(p => "network create " + p)));
+            iPlayers.AddRange(aPlayers.Select(p => p.Split(' ')[0]));
+        }
+
+        private void Remove(string aPlayer)
+        {
+            iApp.Script("network remove " + aPlayer);
+            iPlayers.Remove(aPlayer);
+        }
+
+        /// <summary>Chooses the room from the toolbar's rooms list, as a user does.</summary>
+        private static void ChooseRoom(string aRoom)
+        {
+            WaitFor(() => Top<KazooView>(), k => k != null);
+            Click("toolbar_room");
+            ItemClick("roomlist", WaitForRoom(aRoom));
+            Assert.Equal(aRoom, WaitFor(() => Text("toolbar_room"), t => t == aRoom));
+        }
+
+        private static int WaitForRoom(string aRoom)
+        {
+            // a room with listeners is listed as "Kitchen  +1"
+            int index = Array.FindIndex(WaitFor(() => Names("roomlist"), r => r.Any(n => n.Split("  +")[0] == aRoom)), n => n.Split("  +")[0] == aRoom);
+            Assert.True(index >= 0, aRoom + " is not listed");
+            return index;
+        }
+
+        /// <summary>The first text of each item of a list: the rooms' names, the tiles' titles.</summary>
+        private static string[] Names(string aList) => Items(aList).Select(i => i.Split(" / ")[0]).ToArray();
+
+        private static bool InGroup(int aIndex) => ImageUrl("group_item_check", ItemView("group_list", aIndex)).EndsWith("ic_action_checkbox_check");
+
+        /// <summary>An item's view, as the list's adapter shows it.</summary>
+        private static View ItemView(string aList, int aIndex)
+        {
+            var list = (AdapterView)V(aList);
+            return Ui(() => list.Adapter.GetView(aIndex, null, list));
+        }
+
+        private static string ImageUrl(string aName, View aRoot = null) => Ui(() => ((PicassoImageView)V(aName, aRoot)).ImageUrl);
+
+        /// <summary>Taps an item of the top screen's options menu.</summary>
+        private static void Menu(string aItem)
+        {
+            Activity top = Top();
+            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(Id(aItem))));
+            Settle();
+        }
+
+        public void Dispose()
+        {
+            // back to the home screen, whatever a failed test left open
+            for (int i = 0; i < 5 && !(Top() is KazooView); i++)
+            {
+                Back();
+            }
+            if (iPlayers.Count > 0)
+            {
+                iApp.Script(string.Join("\n", iPlayers.Select(p => "network remove " + p)));
+            }
+        }
+    }
+}
