@@ -59,6 +59,7 @@ namespace Kazoo.Tests
             int b = WaitForRoom("H2RoomsB");
             Assert.Equal(ViewStates.Visible, V("room_selected", ItemView("roomlist", a)).Visibility);
             Assert.Equal(ViewStates.Gone, V("room_selected", ItemView("roomlist", b)).Visibility);
+            Assert.Equal(new[] { a }, CheckedItems("roomlist"));
             ItemClick("roomlist", b);
             Assert.Equal("H2RoomsB", WaitFor(() => Text("toolbar_room"), t => t == "H2RoomsB"));
 
@@ -81,11 +82,15 @@ namespace Kazoo.Tests
             Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOn)));
             Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", b)), u => u.EndsWith(kStandbyOn)));
 
-            // A room a later script adds shows in the open list, and goes when it is removed.
-            Create("h2-rooms-3 H2RoomsC Playlist");
-            WaitForRoom("H2RoomsC");
+            // A room a later script adds shows in the open list, and goes when it is removed; the
+            // chosen room stays checked as its row moves.
+            Assert.Equal(new[] { b }, CheckedItems("roomlist"));
+            Create("h2-rooms-3 H2RoomsA2 Playlist");
+            Assert.Equal(b, WaitForRoom("H2RoomsA2"));
+            Assert.Equal(new[] { b + 1 }, WaitFor(() => CheckedItems("roomlist"), c => c.SequenceEqual(new[] { b + 1 })));
             Remove("h2-rooms-3");
-            Assert.DoesNotContain("H2RoomsC", WaitFor(() => Names("roomlist"), r => !r.Contains("H2RoomsC")));
+            Assert.DoesNotContain("H2RoomsA2", WaitFor(() => Names("roomlist"), r => !r.Contains("H2RoomsA2")));
+            Assert.Equal(new[] { b }, WaitFor(() => CheckedItems("roomlist"), c => c.SequenceEqual(new[] { b })));
             Back();
         }
 
@@ -195,6 +200,12 @@ namespace Kazoo.Tests
         private static string[] Names(string aList) => Items(aList).Select(i => i.Split(" / ")[0]).ToArray();
 
         private static bool InGroup(int aIndex) => ImageUrl("group_item_check", ItemView("group_list", aIndex)).EndsWith("ic_action_checkbox_check");
+
+        private static int[] CheckedItems(string aList)
+        {
+            var list = (AbsListView)V(aList);
+            return Ui(() => Enumerable.Range(0, list.Count).Where(list.IsItemChecked).ToArray());
+        }
 
         /// <summary>An item's view, as the list's adapter shows it.</summary>
         private static View ItemView(string aList, int aIndex)
