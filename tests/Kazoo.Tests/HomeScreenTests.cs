@@ -135,6 +135,24 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void TheInputsTileListsTheRoomsHiddenInputsAndTappingOneSelectsIt()
+        {
+            Create("h2-inputs-1 H2Inputs Playlist");
+            iApp.Script("network h2-inputs-1 product sourcexml <SourceList>"
+                + "<Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
+                + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source>"
+                + "<Source><Name>Optical</Name><Type>Digital</Type><Visible>false</Visible><SystemName>Optical</SystemName></Source></SourceList>");
+            ChooseRoom("H2Inputs");
+
+            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Inputs")), "Inputs"));
+            string[] inputs = { "Phono", "Optical" };
+            Assert.Equal(inputs, WaitFor(() => Names("inputs_list"), i => i.SequenceEqual(inputs)));
+            Assert.Equal(ViewStates.Gone, V("input_playing", ItemView("inputs_list", 1)).Visibility);
+            ItemClick("inputs_list", 1);
+            Assert.Equal(ViewStates.Visible, WaitFor(() => V("input_playing", ItemView("inputs_list", 1)).Visibility, v => v == ViewStates.Visible));
+        }
+
+        [Fact]
         public void TheSpotifyTileShowsItsDialogWhoseButtonsOpenTheStoreTheHelpPageAndClose()
         {
             Create("h2-spotify-1 H2Spotify Playlist Spotify");

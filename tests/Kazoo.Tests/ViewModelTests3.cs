@@ -14,8 +14,8 @@ using static Kazoo.Tests.ViewModelTests1;
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// The source view models over the booted core in mocking mode: the queue, radio presets,
-    /// inputs and pins of the one room the script makes (the app selects it).
+    /// The source view models over the booted core in mocking mode: the queue, radio presets
+    /// and pins of the one room the script makes (the app selects it).
     /// </summary>
     [Collection("Mvx")]
     public class ViewModelTests3
@@ -54,14 +54,11 @@ network kitchen-1 playlist insert http://127.0.0.1/3.flac Three");
         }
 
         [Fact]
-        public void ARadioPresetPlaysAndAnInputIsSelected()
+        public void ARadioPresetPlays()
         {
             using (var core = new BootedCore())
             {
-                core.Run("network create kitchen-1 Kitchen Playlist Radio\nnetwork kitchen-1 radio preset 0 http://127.0.0.1/stream.mp3 Mock Radio\n"
-                    + "network kitchen-1 product sourcexml <SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
-                    + "<Source><Name>Radio</Name><Type>Radio</Type><Visible>true</Visible><SystemName>Radio</SystemName></Source>"
-                    + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>");
+                core.Run("network create kitchen-1 Kitchen Playlist Radio\nnetwork kitchen-1 radio preset 0 http://127.0.0.1/stream.mp3 Mock Radio");
                 IStandardRoom kitchen = core.Room("Kitchen");
                 Load<KazooViewModel>(core);
                 var radio = Load<RadioViewModel>(core);
@@ -70,12 +67,7 @@ network kitchen-1 playlist insert http://127.0.0.1/3.flac Three");
                 Execute(core, radio.CommandSet, preset);
                 Assert.Equal("Radio", core.WaitFor(() => kitchen.Source.Value?.Name, n => n == "Radio"));
                 Assert.True(core.WaitFor(() => radio.Items.First().Playing, p => p));
-
-                var inputs = Load<InputsViewModel>(core);
-                MediaPresetItem phono = core.WaitFor(() => inputs.Items?.FirstOrDefault(), p => p != null);
-                Execute(core, inputs.CommandSet, phono);
-                Assert.Equal("Phono", core.WaitFor(() => kitchen.Source.Value?.Name, n => n == "Phono"));
-                core.Thread.Execute(() => { radio.Dispose(); inputs.Dispose(); });
+                core.Thread.Execute(radio.Dispose);
             }
         }
 
