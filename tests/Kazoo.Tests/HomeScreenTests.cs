@@ -126,14 +126,6 @@ namespace Kazoo.Tests
             Assert.Equal("H2GroupKitchen", WaitFor(() => Text("toolbar_room"), t => t == "H2GroupKitchen"));
         }
 
-        /// <summary>Opens the group screen from the room's group button in the rooms list; gives the index there of a room that can join.</summary>
-        private static int OpenGroup(string aRoom, string aListener)
-        {
-            Click("toolbar_room");
-            Click(V("room_group", ItemView("roomlist", WaitForRoom(aRoom))));
-            return Array.IndexOf(WaitFor(() => Names("group_list"), r => r.Contains(aListener)), aListener);
-        }
-
         [Fact]
         public void TheInputsTileListsTheRoomsHiddenInputsAndTappingOneSelectsIt()
         {
@@ -216,6 +208,14 @@ namespace Kazoo.Tests
 
         /// <summary>The first text of each item of a list: the rooms' names, the tiles' titles.</summary>
         private static string[] Names(string aList) => Items(aList).Select(i => i.Split(" / ")[0]).ToArray();
+
+        /// <summary>Opens the group screen from the room's group button in the rooms list; gives the index there of a room that can join.</summary>
+        private static int OpenGroup(string aRoom, string aListener)
+        {
+            Click("toolbar_room");
+            Click(V("room_group", ItemView("roomlist", WaitForRoom(aRoom))));
+            return Array.IndexOf(WaitFor(() => Names("group_list"), r => r.Contains(aListener)), aListener);
+        }
 
         private static bool InGroup(int aIndex) => ImageUrl("group_item_check", ItemView("group_list", aIndex)).EndsWith("ic_action_checkbox_check");
 
