@@ -19,9 +19,9 @@ using MvvmCross.Binding.Droid;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Binding.Droid.Views;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform.Converters;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Droid.Views;
-using MvvmCross.Platform.Converters;
 using Xunit;
 
 namespace Kazoo.Tests
@@ -35,9 +35,9 @@ namespace Kazoo.Tests
             {
                 public const int test_layout = 0x7f0b0001;
                 public const int test_binding = 0x7f0b0002;
-                public const int test_item = 0x7f0b0003;
                 public const int test_list = 0x7f0b0004;
                 public const int test_person = 0x7f0b0005;
+                public const int test_item = 0x7f0b0003;
             }
 
             public static class Id
