@@ -548,8 +548,12 @@ namespace Android.Views
         private ICallback iCallback;
         private bool iFinished;
 
+        /// <summary>Every action mode (contextual bar) a run has shown, in order.</summary>
+        public static readonly List<ActionMode> Shown = new List<ActionMode>();
+
         public IMenu Menu { get; private set; }
         public MenuInflater MenuInflater { get; private set; }
+        public bool IsShowing => !iFinished;
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public Java.Lang.Object Tag { get; set; }
@@ -562,6 +566,10 @@ namespace Android.Views
                 return null;
             }
             aCallback.OnPrepareActionMode(mode, mode.Menu);
+            lock (Shown)
+            {
+                Shown.Add(mode);
+            }
             return mode;
         }
 
@@ -651,7 +659,7 @@ namespace Android.Views
         internal Android.Widget.FrameLayout Content { get; }
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
         public SoftInput SoftInputMode { get; private set; }
-        public IWindowManager WindowManager => null;
+        public IWindowManager WindowManager { get; } = new DisplayWindowManager();
 
         public void SetLayout(int aWidth, int aHeight)
         {
@@ -660,6 +668,12 @@ namespace Android.Views
         }
 
         public void SetSoftInputMode(SoftInput aMode) => SoftInputMode = aMode;
+
+        /// <summary>The window manager of the one display.</summary>
+        private class DisplayWindowManager : Java.Lang.Object, IWindowManager
+        {
+            public Display DefaultDisplay { get; } = new Display();
+        }
     }
 
     public enum Keycode

@@ -391,6 +391,7 @@ namespace Android.Widget
         }
 
         public IListAdapter WrappedAdapter { get; }
+        public int HeadersCount => iHeaders.Count;
         public virtual int Count => iHeaders.Count + (WrappedAdapter?.Count ?? 0) + iFooters.Count;
 
         public virtual Java.Lang.Object GetItem(int aPosition) => At(aPosition, h => h.Data, p => WrappedAdapter.GetItem(p));

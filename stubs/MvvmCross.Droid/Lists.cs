@@ -190,8 +190,12 @@ namespace MvvmCross.Binding.Droid.Views
         public new ICommand ItemClick { get; set; }
         public new ICommand ItemLongClick { get; set; }
 
-        private void Execute(ICommand aCommand, int aPosition) =>
-            MvxAdapterViewHelpers.Execute(aCommand, base.Adapter?.GetItem(aPosition) is Java.Lang.Boxed boxed ? boxed.Value : null);
+        /// <summary>As MvvmCross, a tap on an item runs the command with the adapter's raw item (a header's with its data).</summary>
+        private void Execute(ICommand aCommand, int aPosition)
+        {
+            int headers = (base.Adapter as HeaderViewListAdapter)?.HeadersCount ?? 0;
+            MvxAdapterViewHelpers.Execute(aCommand, aPosition < headers ? (base.Adapter.GetItem(aPosition) as Java.Lang.Boxed)?.Value : Adapter?.GetRawItem(aPosition - headers));
+        }
     }
 
     /// <summary>A grid of an MvxAdapter's items; ItemClick runs its command with the tapped item.</summary>

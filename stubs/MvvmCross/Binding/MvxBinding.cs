@@ -407,10 +407,12 @@ namespace MvvmCross.Binding.Bindings
         {
             Unobserve();
             object value = iDataContext;
+            bool followed = true;
             foreach (var name in Path)
             {
                 if (value == null)
                 {
+                    followed = false;
                     break;
                 }
                 Observe(value);
@@ -420,8 +422,10 @@ namespace MvvmCross.Binding.Bindings
             {
                 return;
             }
+            // a path that stops at a null on the way (no data context, say) is unset in MvvmCross: the
+            // target takes its default without the converter
             var converter = iDescription.Converter;
-            if (converter != null)
+            if (converter != null && followed)
             {
                 value = converter.Convert(value, iTarget.TargetType, iDescription.ConverterParameter, CultureInfo.CurrentUICulture);
             }
