@@ -358,7 +358,7 @@ namespace KazooAndroid
             if (iSelectedItems != null)
             {
                 // Information is offered only for exactly one track.
-                mode.Menu.FindItem(Resource.Id.my_music_action_information).SetVisible(iSelectedItems.Count == 1);
+                mode.Menu.FindItem(Resource.Id.playlist_information).SetVisible(iSelectedItems.Count == 1);
                 if (iSelectedItems.Count > 1)
                 {
                     mode.Title = string.Format(iContext.Resources.GetString(Resource.String.ActionModeSubValueTrackPluralTitle), iSelectedItems.Count);

@@ -57,12 +57,14 @@ network h3-np-1 time seconds 42");
             Ui(() => bar.Seek(150));
             Assert.Equal("2:30", WaitFor(() => Text("nowplaying_seconds"), t => t == "2:30"));
 
-            Click("nowplaying_repeat");
-            Assert.True(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_repeat")).Checked), c => c));
-            Click("nowplaying_shuffle");
-            Assert.True(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_shuffle")).Checked), c => c));
-            Click("nowplaying_repeat");
-            Assert.False(WaitFor(() => Ui(() => ((ToggleButton)V("nowplaying_repeat")).Checked), c => !c));
+            // Repeat and shuffle each show the button that turns them the other way.
+            Click("nowplaying_repeat_on");
+            Assert.True(WaitFor(() => Shows("nowplaying_repeat_off"), s => s));
+            Assert.False(Shows("nowplaying_repeat_on"));
+            Click("nowplaying_shuffle_on");
+            Assert.True(WaitFor(() => Shows("nowplaying_shuffle_off"), s => s));
+            Click("nowplaying_repeat_off");
+            Assert.True(WaitFor(() => Shows("nowplaying_repeat_on"), s => s));
             Back();
         }
 
@@ -173,10 +175,11 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
             Ui(() => list.ItemReorder.Execute(new Kazoo.Core.Playlists.ReorderMap(list.Adapter.GetRawItem(3), new System.Collections.Generic.List<uint> { 0 })));
             Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Last() == "One"));
 
-            Ui(() => list.SetItemChecked(2, true));
-            Ui(() => list.SetItemChecked(3, true));
+            // A long press selects Three and starts the selection, a tap adds One; both are removed.
+            ItemLongClick("mymusic_playlist", 2);
+            ItemClick("mymusic_playlist", 3);
             ActionItem(Resource.Id.playlist_remove);
-            Assert.Equal(new[] { "", "Two" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 2));
+            Assert.Equal(new[] { "Two" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 1));
 
             Menu(Resource.Id.action_playlistsave);
             Assert.True(WaitFor(() => Shows("task"), s => s));
@@ -247,7 +250,12 @@ network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
         /// <summary>Closes the dialog showing, as the back key does.</summary>
         private static void CloseDialog()
         {
-            Ui(() => Android.App.Dialog.Shown.Last(d => d.IsShowing).Cancel());
+            Android.App.Dialog dialog;
+            lock (Android.App.Dialog.Shown)
+            {
+                dialog = Android.App.Dialog.Shown.Last(d => d.IsShowing);
+            }
+            Ui(() => dialog.Cancel());
             Settle();
         }
 
@@ -265,11 +273,14 @@ network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
             return Ui(() => list.Adapter.GetView(aIndex, null, list));
         }
 
-        /// <summary>Taps an item of the action mode a list's item checks started (TEMP).</summary>
+        /// <summary>Taps an item of the contextual bar showing.</summary>
         private static void ActionItem(int aItemId)
         {
-            var list = (AbsListView)V("mymusic_playlist");
-            var mode = (ActionMode)typeof(AbsListView).GetField("iChoiceActionMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
+            ActionMode mode;
+            lock (ActionMode.Shown)
+            {
+                mode = ActionMode.Shown.Last(m => m.IsShowing);
+            }
             Ui(() => mode.Click(aItemId));
             Settle();
         }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using CyreTro.Os.App;
 using Kazoo.Core;
@@ -6,22 +5,21 @@ using Kazoo.Core.Pins;
 using Kazoo.Core.Pins.ViewModels;
 using Kazoo.Core.Playlists;
 using Kazoo.Core.ValueConverters;
-using MvvmCross.Platform;
-using MvvmCross.Plugins.Messenger;
 using Xunit;
 using static Kazoo.Tests.ViewModelTests1;
 
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// The source view models over the booted core in mocking mode: the queue, radio presets,
-    /// inputs and pins of the one room the script makes (the app selects it).
+    /// The source view models over the booted core in mocking mode: the queue's rule for an empty
+    /// queue, inputs and pins of the one room the script makes (the app selects it). The queue's
+    /// and radio presets' jobs run from their screens in PlaybackScreenTests.
     /// </summary>
     [Collection("Mvx")]
     public class ViewModelTests3
     {
         [Fact]
-        public void TheQueueListsMovesAndDeletesTracks()
+        public void AnEmptyQueueCannotBeEdited()
         {
             using (var core = new BootedCore())
             {
@@ -31,51 +29,26 @@ namespace Kazoo.Tests
                 Assert.True(core.WaitFor(() => queue.Room == "Kitchen" && queue.IsEmpty, e => e));
                 Assert.False(queue.CanEdit);
                 Assert.Empty(queue.PlaylistSnapshot);
-
-                core.Run(@"network kitchen-1 playlist insert http://127.0.0.1/1.flac One
-network kitchen-1 playlist insert http://127.0.0.1/2.flac Two
-network kitchen-1 playlist insert http://127.0.0.1/3.flac Three");
-                Assert.Equal("One Two Three", Titles(core, queue, "One Two Three"));
-
-                // One goes after Three.
-                IList<IPlaylistItem> tracks = Tracks(core, queue);
-                Execute(core, queue.CommandReorder, new ReorderMap(tracks[2], new List<uint> { 1 }));
-                Assert.Equal("Two Three One", Titles(core, queue, "Two Three One"));
-
-                var notices = new List<MessageNotification>();
-                using (Mvx.Resolve<IMvxMessenger>().Subscribe<MessageNotification>(notices.Add, MvxReference.Strong))
-                {
-                    Execute(core, queue.CommandDelete, new List<IPlaylistItem> { Tracks(core, queue)[1] });
-                    Assert.Equal("Two One", Titles(core, queue, "Two One"));
-                    Assert.Equal(EMessageNotification.DeleteDsTrackSuccess, core.WaitFor(() => notices.FirstOrDefault()?.Message, m => m != null));
-                }
                 core.Thread.Execute(queue.Dispose);
             }
         }
 
         [Fact]
-        public void ARadioPresetPlaysAndAnInputIsSelected()
+        public void AnInputIsSelected()
         {
             using (var core = new BootedCore())
             {
-                core.Run("network create kitchen-1 Kitchen Playlist Radio\nnetwork kitchen-1 radio preset 0 http://127.0.0.1/stream.mp3 Mock Radio\n"
+                core.Run("network create kitchen-1 Kitchen Playlist Radio\n"
                     + "network kitchen-1 product sourcexml <SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
                     + "<Source><Name>Radio</Name><Type>Radio</Type><Visible>true</Visible><SystemName>Radio</SystemName></Source>"
                     + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>");
                 IStandardRoom kitchen = core.Room("Kitchen");
                 Load<KazooViewModel>(core);
-                var radio = Load<RadioViewModel>(core);
-                PinnableMediaPresetItem preset = core.WaitFor(() => radio.Items.FirstOrDefault(), p => p != null);
-                Assert.Equal("Mock Radio", Text(new MediaPresetTitleValueConverter(), preset.MediaPreset));
-                Execute(core, radio.CommandSet, preset);
-                Assert.Equal("Radio", core.WaitFor(() => kitchen.Source.Value?.Name, n => n == "Radio"));
-                Assert.True(core.WaitFor(() => radio.Items.First().Playing, p => p));
-
                 var inputs = Load<InputsViewModel>(core);
                 MediaPresetItem phono = core.WaitFor(() => inputs.Items?.FirstOrDefault(), p => p != null);
                 Execute(core, inputs.CommandSet, phono);
                 Assert.Equal("Phono", core.WaitFor(() => kitchen.Source.Value?.Name, n => n == "Phono"));
-                core.Thread.Execute(() => { radio.Dispose(); inputs.Dispose(); });
+                core.Thread.Execute(inputs.Dispose);
             }
         }
 
@@ -104,19 +77,6 @@ network kitchen-1 pins set 1 cyretrosource playlist http://127.0.0.1/evening.fla
                 Assert.Equal(1u, core.WaitFor(() => pins.DevicePinCount, n => n == 1));
                 core.Thread.Execute(() => { pins.Dispose(); transport.Dispose(); });
             }
-        }
-
-        static IList<IPlaylistItem> Tracks(BootedCore aCore, PlaylistViewModel aQueue)
-        {
-            IList<IPlaylistItem> items = null;
-            aCore.Thread.Execute(() => items = aQueue.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum)).ToList());
-            return items;
-        }
-
-        static string Titles(BootedCore aCore, PlaylistViewModel aQueue, string aExpected)
-        {
-            return aCore.WaitFor(() => string.Join(" ", aQueue.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum))
-                .Select(i => Text(new MediaMetadataTitleValueConverter(), i.Metadata))), t => t == aExpected);
         }
     }
 }
