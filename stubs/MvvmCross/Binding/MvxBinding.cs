@@ -412,6 +412,7 @@ namespace MvvmCross.Binding.Bindings
             {
                 if (value == null)
                 {
+                    unset = true;
                     break;
                 }
                 Observe(value);
@@ -433,6 +434,8 @@ namespace MvvmCross.Binding.Bindings
             {
                 return;
             }
+            // a path that stops at a null on the way (no data context, say) is unset in MvvmCross: the
+            // target takes its default without the converter
             var converter = iDescription.Converter;
             if (converter != null && !unset)
             {
