@@ -121,6 +121,7 @@ namespace Kazoo.Tests
 
             public override int Count => iTitles.Length;
             public override Java.Lang.ICharSequence GetPageTitleFormatted(int aPosition) => new Java.Lang.String(iTitles[aPosition]);
+            public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition) => null;
         }
 
         private class Owner : IMvxBindingContextOwner
