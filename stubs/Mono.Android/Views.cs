@@ -548,6 +548,9 @@ namespace Android.Views
         private ICallback iCallback;
         private bool iFinished;
 
+        /// <summary>The action modes a run has started and not yet finished, in order (the last is on top).</summary>
+        public static readonly List<ActionMode> Shown = new List<ActionMode>();
+
         public IMenu Menu { get; private set; }
         public MenuInflater MenuInflater { get; private set; }
         public string Title { get; set; }
@@ -562,6 +565,10 @@ namespace Android.Views
                 return null;
             }
             aCallback.OnPrepareActionMode(mode, mode.Menu);
+            lock (Shown)
+            {
+                Shown.Add(mode);
+            }
             return mode;
         }
 
@@ -575,6 +582,10 @@ namespace Android.Views
             if (!iFinished)
             {
                 iFinished = true;
+                lock (Shown)
+                {
+                    Shown.Remove(this);
+                }
                 iCallback.OnDestroyActionMode(this);
             }
         }
