@@ -27,10 +27,11 @@ namespace Kazoo.Tests
             iApp.Script(BootedCore.kScript);
 
             Ui(() => kazoo.ViewModel.CommandRooms.Execute(null));
-            WaitFor(() => Items("roomlist"), i => i.Length == 2);
-            Assert.Equal(new[] { "Kitchen", "Lounge" }, Items("roomlist").Select(i => i.Split(" / ")[0]));
+            // Other screen tests' rooms may be listed too.
+            var rooms = WaitFor(() => Items("roomlist").Select(i => i.Split(" / ")[0]).ToList(), r => r.Contains("Kitchen") && r.Contains("Lounge"));
+            Assert.Equal(new[] { "Kitchen", "Lounge" }, rooms.Intersect(new[] { "Kitchen", "Lounge" }));
 
-            ItemClick("roomlist", 0);
+            ItemClick("roomlist", rooms.IndexOf("Kitchen"));
             Assert.Equal("Kitchen", WaitFor(() => Texts(V("toolbar", kazoo.Window.DecorView)).FirstOrDefault(), t => t == "Kitchen"));
         }
     }

@@ -12,8 +12,8 @@ using static Kazoo.Tests.ViewModelTests1;
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// My Music, search, phone playlists and track information over the booted core in mocking
-    /// mode: a room with a Playlist source and a mock media server holding two artists' albums.
+    /// Phone playlists filled from My Music over the booted core in mocking mode: a room with a
+    /// Playlist source and a mock media server holding two artists' albums.
     /// </summary>
     [Collection("Mvx")]
     public class MyMusicViewModelTests
@@ -23,52 +23,6 @@ network createserver server-1 Mock Server
 network server-1 mediaendpoint track Beatles Abbey http://127.0.0.1/come.flac Come Together
 network server-1 mediaendpoint track Beatles Abbey http://127.0.0.1/something.flac Something
 network server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
-
-        [Fact]
-        public void MyMusicBrowsesToAnAlbumsTracksAndPlaysOne()
-        {
-            using (var core = new BootedCore())
-            {
-                var album = Abbey(core);
-                Execute(core, album.CommandSet, Item(core, album, "Something"));
-
-                var queue = Load<PlaylistViewModel>(core);
-                Assert.Equal("Something", core.WaitFor(() => string.Join(" ", queue.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum))
-                    .Select(i => Text(new MediaMetadataTitleValueConverter(), i.Metadata))), t => t == "Something"));
-            }
-        }
-
-        [Fact]
-        public void TrackInformationListsItsTags()
-        {
-            using (var core = new BootedCore())
-            {
-                var album = Abbey(core);
-                Execute(core, album.CommandInformation, Item(core, album, "Something"));
-                var info = Show<TrackInformationViewModel>(core);
-                ITagRealmAudio audio = core.Model.TagManager.Audio;
-                Assert.Equal(new[] { "Something", "Abbey", "Beatles", "2", "http://127.0.0.1/something.flac" }, info.TrackDetails.Select(d => d.Value));
-                Assert.Equal(new[] { audio.Title, audio.AlbumTitle, audio.Artist, audio.Track, audio.Uri }, info.TrackDetails.Select(d => d.Key));
-            }
-        }
-
-        [Fact]
-        public void SearchFindsAnAlbum()
-        {
-            using (var core = new BootedCore())
-            {
-                core.Run(kScript);
-                var home = Load<KazooViewModel>(core);
-                AlbumsTab(core, home);
-                Execute(core, home.CommandSearch);
-                var search = Show<SearchViewModel>(core);
-                core.Thread.Execute(() => search.Search = "abb");
-                var results = Show<MyMusicSearchTabbedViewModel>(core);
-                var albums = core.WaitFor(() => results.Tabs.OfType<MyMusicSearchViewModel>().FirstOrDefault(t => t.Tag == core.Model.TagManager.Audio.AlbumTitle), t => t != null);
-                Assert.Equal("artist/Beatles/Abbey", Item(core, albums, "Abbey").Id);
-                Assert.Equal(1, albums.Count);
-            }
-        }
 
         [Fact]
         public void APhonePlaylistIsMadeFilledThroughAddToEditedAndDeleted()

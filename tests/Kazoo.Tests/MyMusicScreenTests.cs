@@ -1,0 +1,177 @@
+using System.Linq;
+using Android.Views;
+using Kazoo.Core;
+using Kazoo.Core.Playlists;
+using Kazoo.Core.ValueConverters;
+using KazooAndroid;
+using KazooAndroid.Controls;
+using MvvmCross.Binding.Droid.Views;
+using Xunit;
+using static Kazoo.Tests.LaunchedApp;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// My Music, search, artist biography and information, through their screens in the launched app:
+    /// a room with a Playlist source and a mock media server holding two artists' albums.
+    /// </summary>
+    [Collection("Screens")]
+    public class MyMusicScreenTests
+    {
+        const string kScript = @"network create h4-room-1 H4Room Playlist
+network createserver h4-server-1 H4 Server
+network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/giant.flac Giant Steps
+network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/naima.flac Naima
+network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
+
+        static readonly object kLock = new object();
+        static bool iScripted;
+
+        readonly KazooView iKazoo;
+
+        public MyMusicScreenTests(LaunchedApp aApp)
+        {
+            lock (kLock)
+            {
+                if (!iScripted)
+                {
+                    aApp.Script(kScript);
+                    iScripted = true;
+                }
+            }
+            iKazoo = Top<KazooView>();
+        }
+
+        [Fact]
+        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAnAlbumIsPlayedLater()
+        {
+            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
+            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
+            OpenMyMusic();
+            Assert.Equal(new[] { "Albums (2)", "Artists (2)", "Genres (0)", "Classical (0)" }, Texts(V("tabs")));
+            Tab(0);
+            Assert.Equal(new[] { "", "Giant / Coltrane", "Sticky / Stones" }, Loaded("mymusic_grid", 3));
+
+            ItemClick("mymusic_grid", 1);
+            Assert.Equal(new[] { "", "Giant Steps / Coltrane", "Naima / Coltrane" }, Loaded("mymusic_album_list", 3));
+            ItemClick("mymusic_album_list", 2);
+            Assert.Equal("Naima", Queue("Naima"));
+            Assert.Equal("Playing", WaitFor(() => ViewModelOf(Fragment(Resource.Id.TransportControlsFooter)) as TransportControlsViewModelBase, t => t?.TransportState == "Playing")?.TransportState);
+
+            Back();
+            ItemLongClick("mymusic_grid", 2);
+            ActionItem("my_music_action_play_later");
+            Assert.Equal("Naima Brown Sugar", Queue("Naima Brown Sugar"));
+        }
+
+        [Fact]
+        public void AnArtistsPageShowsItsAlbumsBiographyAndImageAndAnUnknownArtistsNone()
+        {
+            OpenMyMusic();
+            Tab(1);
+            Assert.Equal(new[] { "Coltrane / Coltrane", "Stones / Stones" }, Loaded("mymusic_list", 2));
+            ItemClick("mymusic_list", 0);
+            Assert.Equal(new[] { "Coltrane was an American jazz saxophonist and composer.", "Giant / Coltrane" }, Loaded("album_grid_view", 2));
+            Assert.EndsWith("/lastfm/images/coltrane-300.png", WaitFor(ArtistImage, u => u != null));
+            Back();
+
+            // The pager makes the tab's page again without its list until the tab is chosen again.
+            Tab(0);
+            Tab(1);
+            ItemClick("mymusic_list", WaitFor(() => Items("mymusic_list").ToList(), i => i.Contains("Stones / Stones")).IndexOf("Stones / Stones"));
+            // The stand-in knows no such artist: once it has answered, the image and the biography are empty.
+            Assert.Equal("", WaitFor(ArtistImage, u => u != null));
+            Assert.Equal(new[] { "", "Sticky / Stones" }, Loaded("album_grid_view", 2));
+            Back();
+        }
+
+        [Fact]
+        public void SearchListsTheMatchesByKindOpensOneAndShowsTheNoResultsAndNoSearchScreens()
+        {
+            OpenMyMusic();
+            Ui(() => iKazoo.OnOptionsItemSelected(iKazoo.OptionsMenu.FindItem(Resource.Id.menu_search)));
+            Type("editText", "gia");
+            Assert.Equal(new[] { "Tracks (1)", "Albums (1)" }, WaitFor(() => Texts(V("tabs")).ToArray(), t => t.Length == 2));
+            Assert.Equal(new[] { "", "Giant Steps / Coltrane" }, Loaded("list", 2));
+            Tab(1);
+            Assert.Equal(new[] { "Giant / Coltrane" }, Loaded("mymusic_list", 1));
+            ItemClick("mymusic_list", 0);
+            Assert.Equal(new[] { "", "Giant Steps / Coltrane", "Naima / Coltrane" }, Loaded("mymusic_album_list", 3));
+            Back();
+
+            Type("editText", "zzz");
+            Assert.Equal("No results found", WaitFor(() => Texts(V("BottomRightView")).FirstOrDefault(), t => t == "No results found"));
+            Type("editText", "");
+            Assert.Equal("Enter a search", WaitFor(() => Texts(V("BottomRightView")).FirstOrDefault(), t => t == "Enter a search"));
+            Back();
+        }
+
+        [Fact]
+        public void InformationListsAnAlbumsTagsAndATracksTags()
+        {
+            OpenMyMusic();
+            Tab(0);
+            Loaded("mymusic_grid", 3);
+            ItemLongClick("mymusic_grid", 1);
+            ActionItem("my_music_action_information");
+            WaitFor(() => Top<ContainerInformationView>(), v => v != null);
+            Assert.Equal(new[] { "Title: / Giant", "Album Title: / Giant", "Artist: / Coltrane", "Album: / Giant" }, Loaded("list_view", 4));
+            Back();
+
+            ItemClick("mymusic_grid", 1);
+            Loaded("mymusic_album_list", 3);
+            ItemLongClick("mymusic_album_list", 2);
+            ActionItem("my_music_action_information");
+            WaitFor(() => Top<TrackInformationView>(), v => v != null);
+            Assert.Equal(new[] { "Title: / Naima", "Album Title: / Giant", "Artist: / Coltrane", "Track: / 2", "URI: / http://127.0.0.1/naima.flac" },
+                Loaded("list_view", 5));
+            Back();
+            Back();
+        }
+
+        /// <summary>Chooses the mock server's tile, as the drawer does, and waits for its tabs.</summary>
+        void OpenMyMusic()
+        {
+            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Enabled.Value == true)), t => t != null);
+            Ui(() => iKazoo.ViewModel.CommandSet.Execute(music));
+            WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
+        }
+
+        static void Tab(int aIndex)
+        {
+            var tabs = (ViewGroup)V("tabs");
+            Click(Ui(() => tabs.GetChildAt(aIndex)));
+        }
+
+        /// <summary>A list's items once aCount of them show and none is still being read in.</summary>
+        static string[] Loaded(string aList, int aCount) => WaitFor(() => Items(aList), i => i.Length == aCount && !i.Contains("..."));
+
+        /// <summary>Taps an item of the action mode on top.</summary>
+        static void ActionItem(string aName)
+        {
+            ActionMode mode = WaitFor(() => { lock (ActionMode.Shown) { return ActionMode.Shown.LastOrDefault(); } }, m => m != null);
+            Ui(() => mode.Click(Id(aName)));
+            Settle();
+        }
+
+        static string ArtistImage()
+        {
+            var grid = (MvxGridViewWithHeader)V("album_grid_view");
+            return Ui(() => ((PicassoImageView)grid.HeaderView.FindViewById(Id("artwork"))).ImageUrl);
+        }
+
+        Android.Support.V4.App.Fragment Fragment(int aContainer) => Ui(() => iKazoo.SupportFragmentManager.FindFragmentById(aContainer));
+
+        /// <summary>The track titles of the room's queue, as the playlist screen holds them.</summary>
+        string Queue(string aExpected)
+        {
+            Ui(() => iKazoo.ViewModel.CommandPlaylist.Execute(null));
+            var queue = (PlaylistViewModel)WaitFor(() => ViewModelOf(Top<PlaylistView>()), v => v != null);
+            string titles = WaitFor(() => Ui(() => string.Join(" ", Enumerable.Range(0, queue.PlaylistSnapshot?.Count ?? 0).Select(i => queue.PlaylistSnapshot[i])
+                .Where(i => i != null && !(i is IPlaylistAlbum))
+                .Select(i => (string)new MediaMetadataTitleValueConverter().Convert(i.Metadata, typeof(string), null, null)))), t => t == aExpected);
+            Back();
+            return titles;
+        }
+    }
+}
