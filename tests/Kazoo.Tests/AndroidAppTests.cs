@@ -27,11 +27,11 @@ namespace Kazoo.Tests
             iApp.Script(BootedCore.kScript);
 
             Ui(() => kazoo.ViewModel.CommandRooms.Execute(null));
-            // Other screen tests' rooms may be listed too.
-            var rooms = WaitFor(() => Items("roomlist").Select(i => i.Split(" / ")[0]).ToList(), r => r.Contains("Kitchen") && r.Contains("Lounge"));
-            Assert.Equal(new[] { "Kitchen", "Lounge" }, rooms.Intersect(new[] { "Kitchen", "Lounge" }));
+            // other screen tests may have rooms of their own in the list
+            string[] rooms = WaitFor(() => Items("roomlist").Select(i => i.Split(" / ")[0]).ToArray(), r => r.Contains("Kitchen") && r.Contains("Lounge"));
+            Assert.Contains("Lounge", rooms);
 
-            ItemClick("roomlist", rooms.IndexOf("Kitchen"));
+            ItemClick("roomlist", System.Array.IndexOf(rooms, "Kitchen"));
             Assert.Equal("Kitchen", WaitFor(() => Texts(V("toolbar", kazoo.Window.DecorView)).FirstOrDefault(), t => t == "Kitchen"));
         }
     }
