@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.Views;
 using Kazoo.Core;
@@ -16,7 +17,7 @@ namespace Kazoo.Tests
     /// a room with a Playlist source and a mock media server holding two artists' albums.
     /// </summary>
     [Collection("Screens")]
-    public class MyMusicScreenTests
+    public class MyMusicScreenTests : IDisposable
     {
         const string kScript = @"network create h4-room-1 H4Room Playlist
 network createserver h4-server-1 H4 Server
@@ -24,29 +25,25 @@ network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/giant.fl
 network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/naima.flac Naima
 network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
 
-        static readonly object kLock = new object();
-        static bool iScripted;
-
+        readonly LaunchedApp iApp;
         readonly KazooView iKazoo;
 
         public MyMusicScreenTests(LaunchedApp aApp)
         {
-            lock (kLock)
-            {
-                if (!iScripted)
-                {
-                    aApp.Script(kScript);
-                    iScripted = true;
-                }
-            }
+            iApp = aApp;
+            iApp.Script(kScript);
             iKazoo = Top<KazooView>();
+        }
+
+        /// <summary>Takes the room and the server away again, so another test's server can be My Music's.</summary>
+        public void Dispose()
+        {
+            iApp.Script("network remove h4-room-1\nnetwork remove h4-server-1");
         }
 
         [Fact]
         public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAnAlbumIsPlayedLater()
         {
-            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
-            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
             OpenMyMusic();
             Assert.Equal(new[] { "Albums (2)", "Artists (2)", "Genres (0)", "Classical (0)" }, Texts(V("tabs")));
             Tab(0);
@@ -129,10 +126,15 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Back();
         }
 
-        /// <summary>Chooses the mock server's tile, as the drawer does, and waits for its tabs.</summary>
+        /// <summary>
+        /// Chooses the room, then the server's My Music tile, as the drawer does (choosing a server's tile
+        /// makes it My Music's server, whichever server came first), and waits for its tabs.
+        /// </summary>
         void OpenMyMusic()
         {
-            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Enabled.Value == true)), t => t != null);
+            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
+            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
+            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Endpoint?.Name == "H4 Server")), t => t != null);
             Ui(() => iKazoo.ViewModel.CommandSet.Execute(music));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
