@@ -548,7 +548,7 @@ namespace Android.Views
         private ICallback iCallback;
         private bool iFinished;
 
-        /// <summary>Every action mode (contextual bar) a run has shown, in order.</summary>
+        /// <summary>The action modes a run has started and not yet finished, in order (the last is on top).</summary>
         public static readonly List<ActionMode> Shown = new List<ActionMode>();
 
         public IMenu Menu { get; private set; }
@@ -583,6 +583,10 @@ namespace Android.Views
             if (!iFinished)
             {
                 iFinished = true;
+                lock (Shown)
+                {
+                    Shown.Remove(this);
+                }
                 iCallback.OnDestroyActionMode(this);
             }
         }
