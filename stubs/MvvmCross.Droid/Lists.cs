@@ -42,17 +42,18 @@ namespace MvvmCross.Binding.Droid.Views
         object DataContext { get; set; }
     }
 
-    /// <summary>An item's view: its template inflated with its views bound to the item.</summary>
-    public class MvxListItemView : FrameLayout, IMvxListItemView, IMvxBindingContextOwner
+    /// <summary>
+    /// An item's view: its template inflated (Content) with its views bound to the item. As in MvvmCross 5 it
+    /// is no view itself: the adapter shows its Content, whose Tag it is.
+    /// </summary>
+    public class MvxListItemView : Java.Lang.Object, IMvxListItemView, IMvxBindingContextOwner
     {
         public MvxListItemView(Context aContext, IMvxLayoutInflaterHolder aLayoutInflaterHolder, object aDataContext, ViewGroup aParent, int aTemplateId)
-            : base(aContext)
         {
             TemplateId = aTemplateId;
             var context = new MvxAndroidBindingContext(aContext, aLayoutInflaterHolder, aDataContext);
             BindingContext = context;
-            Content = context.BindingInflate(aTemplateId, this, false);
-            AddView(Content);
+            Content = context.BindingInflate(aTemplateId, aParent, false);
         }
 
         public IMvxBindingContext BindingContext { get; set; }
@@ -135,15 +136,17 @@ namespace MvvmCross.Binding.Droid.Views
         public override View GetDropDownView(int aPosition, View aConvertView, ViewGroup aParent) =>
             GetBindableView(aConvertView, GetRawItem(aPosition), aParent, DropDownItemTemplateId == 0 ? ItemTemplateId : DropDownItemTemplateId);
 
-        /// <summary>Reuses the convert view when it shows the same template, else makes a new item view.</summary>
+        /// <summary>Reuses the convert view when it shows the same template, else makes a new item view; gives its Content.</summary>
         protected virtual View GetBindableView(View aConvertView, object aDataContext, ViewGroup aParent, int aTemplateId)
         {
-            if (aConvertView is IMvxListItemView reused && reused.TemplateId == aTemplateId)
+            if (aConvertView?.Tag is IMvxListItemView reused && reused.TemplateId == aTemplateId)
             {
                 reused.DataContext = aDataContext;
                 return aConvertView;
             }
-            return CreateBindableView(aDataContext, aParent, aTemplateId) as View;
+            IMvxListItemView itemView = CreateBindableView(aDataContext, aParent, aTemplateId);
+            itemView.Content.Tag = itemView as Java.Lang.Object;
+            return itemView.Content;
         }
 
         protected virtual IMvxListItemView CreateBindableView(object aDataContext, ViewGroup aParent, int aTemplateId) =>

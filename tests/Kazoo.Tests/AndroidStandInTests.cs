@@ -231,7 +231,7 @@ namespace Kazoo.Tests
             using (var snapshot = new VirtualSnapshot<PersonViewModel>(new KazooAndroid.WatchableThreadAndroid(), pager, new meldaTo.Log(), e => { }))
             {
                 var list = Looper.OnUiThread(() => (MvxListView)new MvxAndroidBindingContext(new Context(), null).BindingInflate(TestResource.Layout.test_list, null));
-                string[] Shown() => Looper.OnUiThread(() => Enumerable.Range(0, list.Count).Select(i => ((TextView)((ViewGroup)list.Adapter.GetView(i, null, list)).GetChildAt(0)).Text).ToArray());
+                string[] Shown() => Looper.OnUiThread(() => Enumerable.Range(0, list.Count).Select(i => ((TextView)list.Adapter.GetView(i, null, list)).Text).ToArray());
                 Looper.OnUiThread(() => list.ItemsSource = snapshot);
 
                 Assert.Equal(new[] { "", "" }, Shown());

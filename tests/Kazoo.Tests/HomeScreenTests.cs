@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -189,26 +188,6 @@ namespace Kazoo.Tests
             iPlayers.Remove(aPlayer);
         }
 
-        /// <summary>Chooses the room from the toolbar's rooms list, as a user does.</summary>
-        private static void ChooseRoom(string aRoom)
-        {
-            WaitFor(() => Top<KazooView>(), k => k != null);
-            Click("toolbar_room");
-            ItemClick("roomlist", WaitForRoom(aRoom));
-            Assert.Equal(aRoom, WaitFor(() => Text("toolbar_room"), t => t == aRoom));
-        }
-
-        private static int WaitForRoom(string aRoom)
-        {
-            // a room with listeners is listed as "Kitchen  +1"
-            int index = Array.FindIndex(WaitFor(() => Names("roomlist"), r => r.Any(n => n.Split("  +")[0] == aRoom)), n => n.Split("  +")[0] == aRoom);
-            Assert.True(index >= 0, aRoom + " is not listed");
-            return index;
-        }
-
-        /// <summary>The first text of each item of a list: the rooms' names, the tiles' titles.</summary>
-        private static string[] Names(string aList) => Items(aList).Select(i => i.Split(" / ")[0]).ToArray();
-
         /// <summary>Opens the group screen from the room's group button in the rooms list; gives the index there of a room that can join.</summary>
         private static int OpenGroup(string aRoom, string aListener)
         {
@@ -225,30 +204,11 @@ namespace Kazoo.Tests
             return Ui(() => Enumerable.Range(0, list.Count).Where(list.IsItemChecked).ToArray());
         }
 
-        /// <summary>An item's view, as the list's adapter shows it.</summary>
-        private static View ItemView(string aList, int aIndex)
-        {
-            var list = (AdapterView)V(aList);
-            return Ui(() => list.Adapter.GetView(aIndex, null, list));
-        }
-
         private static string ImageUrl(string aName, View aRoot = null) => Ui(() => ((PicassoImageView)V(aName, aRoot)).ImageUrl);
-
-        /// <summary>Taps an item of the top screen's options menu.</summary>
-        private static void Menu(string aItem)
-        {
-            Activity top = Top();
-            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(Id(aItem))));
-            Settle();
-        }
 
         public void Dispose()
         {
-            // back to the home screen, whatever a failed test left open
-            for (int i = 0; i < 5 && !(Top() is KazooView); i++)
-            {
-                Back();
-            }
+            Home();
             if (iPlayers.Count > 0)
             {
                 iApp.Script(string.Join("\n", iPlayers.Select(p => "network remove " + p)));

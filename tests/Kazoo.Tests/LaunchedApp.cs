@@ -147,6 +147,60 @@ namespace Kazoo.Tests
             return Ui(() => Enumerable.Range(0, list.Count).Select(i => string.Join(" / ", Texts(list.Adapter.GetView(i, null, list)))).ToArray());
         }
 
+        /// <summary>The first text of each item of a list: the rooms' names, the tiles' titles.</summary>
+        public static string[] Names(string aList) => Items(aList).Select(i => i.Split(" / ")[0]).ToArray();
+
+        /// <summary>Chooses the room from the toolbar's rooms list, as a user does.</summary>
+        public static void ChooseRoom(string aRoom)
+        {
+            WaitFor(() => Top<KazooAndroid.KazooView>(), k => k != null);
+            Click("toolbar_room");
+            ItemClick("roomlist", WaitForRoom(aRoom));
+            Assert.Equal(aRoom, WaitFor(() => Text("toolbar_room"), t => t == aRoom));
+        }
+
+        /// <summary>The index of a room in the rooms list, once it is listed.</summary>
+        public static int WaitForRoom(string aRoom)
+        {
+            // a room with listeners is listed as "Kitchen  +1"
+            int index = Array.FindIndex(WaitFor(() => Names("roomlist"), r => r.Any(n => n.Split("  +")[0] == aRoom)), n => n.Split("  +")[0] == aRoom);
+            Assert.True(index >= 0, aRoom + " is not listed");
+            return index;
+        }
+
+        /// <summary>Back to the home screen, whatever a test left open.</summary>
+        public static void Home()
+        {
+            for (int i = 0; i < 5 && !(Top() is KazooAndroid.KazooView); i++)
+            {
+                Back();
+            }
+        }
+
+        /// <summary>The view a list's adapter shows for an item.</summary>
+        public static View ItemView(string aList, int aIndex)
+        {
+            var list = (AdapterView)V(aList);
+            return Ui(() => list.Adapter.GetView(aIndex, null, list));
+        }
+
+        /// <summary>Taps an item of the top screen's options menu.</summary>
+        public static void Menu(string aItem)
+        {
+            Activity top = Top();
+            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(Id(aItem))));
+            Settle();
+        }
+
+        /// <summary>Waits for an action mode (contextual bar) to show, then taps an item of the one on top.</summary>
+        public static void ActionItem(string aItem)
+        {
+            ActionMode mode = WaitFor(() => { lock (ActionMode.Shown) { return ActionMode.Shown.LastOrDefault(); } }, m => m != null);
+            Assert.True(mode != null, "no action mode for " + aItem);
+            Ui(() => mode.Click(Id(aItem)));
+            Settle();
+        }
+
         /// <summary>The texts a view and its children show, in order.</summary>
         public static IEnumerable<string> Texts(View aView)
         {

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using Kazoo.Core.Playlists;
+using KazooAndroid;
+using Xunit;
+using static Kazoo.Tests.LaunchedApp;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// Phone playlists, Add to and pins from their screens in the launched app. Each test makes its
+    /// own room, chooses it from the toolbar and opens its tile from the drawer.
+    /// </summary>
+    [Collection("Screens")]
+    public class PlaylistScreenTests : IDisposable
+    {
+        private readonly LaunchedApp iApp;
+        private readonly List<string> iPlayers = new List<string>();
+
+        public PlaylistScreenTests(LaunchedApp aApp)
+        {
+            iApp = aApp;
+        }
+
+        [Fact]
+        public void TheQueueSavedAsAPhonePlaylistIsListedOpenedRenamedEditedPlayedAndDeleted()
+        {
+            Create("h6-pl-1 H6Playlists Playlist", "playlist insert http://127.0.0.1/h6-1.flac One",
+                "playlist insert http://127.0.0.1/h6-2.flac Two", "playlist insert http://127.0.0.1/h6-3.flac Three");
+            ChooseRoom("H6Playlists");
+            Menu("menu_playlist");
+            WaitFor(() => Items("mymusic_playlist"), i => i.Length == 4);
+            Menu("action_playlistsave");
+            Type("task", "H6 Mix");
+            Done("task");
+            Back();
+
+            Tile("My Playlists");
+            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Mix")), "H6 Mix"));
+            Assert.Equal(new[] { "", "One", "Two", "Three" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4));
+            Assert.Equal("H6 Mix", Text("playlistNameEditText"));
+
+            Type("playlistNameEditText", "H6 Road Trip");
+            Done("playlistNameEditText");
+            Assert.Contains("H6 Road Trip", WaitFor(Toasts, t => t.Contains("H6 Road Trip")));
+
+            // One is dropped after Three, as the list hands a drop to its reorder command.
+            var list = (KazooAndroid.Controls.DraggableListView)V("editPlaylistListView");
+            Ui(() => list.ItemReorder.Execute(new ReorderMap(list.Adapter.GetRawItem(3), new List<uint> { ((IPlaylistItem)list.Adapter.GetRawItem(1)).Track })));
+            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Last() == "One"));
+
+            ItemLongClick("editPlaylistListView", 1);
+            ItemClick("editPlaylistListView", 2);
+            ActionItem("playlist_item_menu_delete");
+            Assert.Equal(new[] { "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 1));
+
+            // Back in the list, which shows the new name, the playlist is played on the room: its
+            // one track is added to the queue and plays.
+            Back();
+            int trip = Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Road Trip")), "H6 Road Trip");
+            ItemLongClick("list", trip);
+            ActionItem("my_music_action_play_now");
+            Menu("menu_playlist");
+            Assert.Equal(new[] { "", "One", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 5));
+            Assert.Equal(ViewStates.Visible, WaitFor(() => Ui(() => V("playlist_item_playing", ItemView("mymusic_playlist", 4)).Visibility), v => v == ViewStates.Visible));
+            Back();
+
+            ItemClick("list", trip);
+            WaitFor(() => Text("playlistNameEditText"), t => t == "H6 Road Trip");
+            Click("button");
+            ActionItem("actionmode_playlistdelete");
+            Assert.Contains("Playlist deleted", WaitFor(Toasts, t => t.Contains("Playlist deleted")));
+            Tile("My Playlists");
+            Assert.DoesNotContain("H6 Road Trip", WaitFor(() => Items("list"), i => !i.Contains("H6 Road Trip")));
+        }
+
+        [Fact]
+        public void AddToFromAListsActionModeMakesANamedPlaylistAndAddsToAnExistingOne()
+        {
+            Create("h6-addto-1 H6AddTo Playlist");
+            iApp.Script(@"network createserver h6-server-1 H6 Server
+network h6-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/h6-balue.flac Ba-lue Bolivar
+network h6-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/h6-pannonica.flac Pannonica
+network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.flac Waltz for Debby");
+            iPlayers.Add("h6-server-1");
+            ChooseRoom("H6AddTo");
+            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Items("view_drawer_list"), t => t.Contains("My Music / H6 Server")), "My Music / H6 Server"));
+            WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
+            Click(Ui(() => ((ViewGroup)V("tabs")).GetChildAt(0)));
+            Assert.Equal(new[] { "", "Brilliant / Monk", "Waltz / Evans" }, WaitFor(() => Items("mymusic_grid"), i => i.Length == 3 && !i.Contains("...")));
+
+            // A new playlist needs a name: Save follows it.
+            ItemLongClick("mymusic_grid", 1);
+            ActionItem("my_music_action_add_to_playlist");
+            Assert.False(WaitFor(() => V("addto_save"), v => v != null).Enabled);
+            Type("RoomText", "H6 Jazz");
+            Assert.True(Ui(() => V("addto_save").Enabled));
+            Click("addto_save");
+            Assert.Contains("Playlist H6 Jazz created with 2 tracks", WaitFor(Toasts, t => t.Contains("Playlist H6 Jazz created")));
+
+            ItemLongClick("mymusic_grid", 2);
+            ActionItem("my_music_action_add_to_playlist");
+            ItemClick("addto_list", Array.IndexOf(WaitFor(() => Items("addto_list"), i => i.Contains("H6 Jazz")), "H6 Jazz"));
+            Tile("My Playlists");
+            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Jazz")), "H6 Jazz"));
+            Assert.Equal(new[] { "Brilliant", "Ba-lue Bolivar", "Pannonica", "Waltz for Debby" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4));
+            Click("button");
+            ActionItem("actionmode_playlistdelete");
+        }
+
+        [Fact]
+        public void ThePinsTileShowsTheRoomsPinsPlaysOneEditsThemAndPinsAnInput()
+        {
+            Create("h6-pins-1 H6Pins Playlist", "product sourcexml <SourceList>"
+                + "<Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
+                + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>",
+                "pins set 0 cyretrosource upnp http://127.0.0.1/h6-morning.flac Morning",
+                "pins set 1 cyretrosource playlist http://127.0.0.1/h6-evening.flac Evening");
+            ChooseRoom("H6Pins");
+            Tile("Pins");
+            Assert.Equal(new[] { "Morning", "Evening" }, WaitFor(() => Items("devicePinsGridView"), i => i.SequenceEqual(new[] { "Morning", "Evening" })));
+            ItemClick("devicePinsGridView", 0);
+            Menu("menu_playlist");
+            Assert.Equal(new[] { "Morning" }, WaitFor(() => Items("mymusic_playlist"), i => i.SequenceEqual(new[] { "Morning" })));
+            Assert.Equal(ViewStates.Visible, WaitFor(() => Ui(() => V("playlist_item_playing", ItemView("mymusic_playlist", 0)).Visibility), v => v == ViewStates.Visible));
+            Back();
+
+            // In edit mode the list shows every slot; Morning's shuffle is turned on from its row.
+            Click("EditModeButton");
+            Assert.Equal(new[] { "1 / Morning", "2 / Evening", "3 / ...", "4 / ...", "5 / ...", "6 / ..." },
+                WaitFor(() => Items("editPinsListView"), i => i.Length == 6 && i[1] == "2 / Evening"));
+            Assert.Equal(Resource.Drawable.ic_shuffle_grey_24dp, ShuffleImage(0));
+            var list = (AbsListView)V("editPinsListView");
+            Ui(() => list.PerformItemClick(V("ShuffleButton", ItemView("editPinsListView", 0)), 0, 0));
+            Assert.Equal(Resource.Drawable.ic_shuffle_black_24dp, WaitFor(() => ShuffleImage(0), r => r == Resource.Drawable.ic_shuffle_black_24dp));
+
+            Tap("editPinsListView", 0);
+            Tap("editPinsListView", 1);
+            Click("pins_swap");
+            Assert.Equal("1 / Evening", WaitFor(() => Items("editPinsListView")[0], i => i == "1 / Evening"));
+            Assert.Equal("2 / Morning", WaitFor(() => Items("editPinsListView")[1], i => i == "2 / Morning"));
+
+            Assert.False(Ui(() => V("pins_delete").Enabled));
+            Tap("editPinsListView", 0);
+            Assert.Equal("1", Text("pins_number_to_delete"));
+            Click("pins_delete");
+            Assert.Equal("1 / ...", WaitFor(() => Items("editPinsListView")[0], i => i == "1 / ..."));
+            Click("EditModeButton");
+            Assert.Equal(new[] { "Morning" }, WaitFor(() => Items("devicePinsGridView"), i => i.SequenceEqual(new[] { "Morning" })));
+
+            // An input's pin button opens the pins selection; the first slot, empty now, takes it.
+            Tile("Inputs");
+            Click(V("input_pin", ItemView("inputs_list", WaitFor(() => Array.IndexOf(Names("inputs_list"), "Phono"), i => i >= 0))));
+            Assert.Equal(new[] { "1 / ...", "2 / Morning" }, WaitFor(() => Items("pinsSelectionListView").Take(2).ToArray(), i => i.Length == 2 && i[1] == "2 / Morning"));
+            ItemClick("pinsSelectionListView", 0);
+            Tile("Pins");
+            Assert.Equal(new[] { "Phono", "Morning" }, WaitFor(() => Items("devicePinsGridView"), i => i.SequenceEqual(new[] { "Phono", "Morning" })));
+        }
+
+        /// <summary>A player of this test's own, made by the mocking script, with the words passed to its services.</summary>
+        private void Create(string aPlayer, params string[] aWords)
+        {
+            string udn = aPlayer.Split(' ')[0];
+            iApp.Script(string.Join("\n", new[] { "network create " + aPlayer }.Concat(aWords.Select(w => "network " + udn + " " + w))));
+            iPlayers.Add(udn);
+        }
+
+        /// <summary>Opens a tile of the drawer by its title.</summary>
+        private static void Tile(string aTitle)
+        {
+            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains(aTitle)), aTitle));
+        }
+
+        /// <summary>The keyboard's Done key in a text field.</summary>
+        private static void Done(string aName)
+        {
+            var text = (EditText)V(aName);
+            Ui(() => text.OnEditorAction(ImeAction.Done));
+            Settle();
+        }
+
+        /// <summary>A tap on an item's row, as the list's own click listener takes it.</summary>
+        private static void Tap(string aList, int aIndex)
+        {
+            var list = (AdapterView)V(aList);
+            View row = ItemView(aList, aIndex);
+            Ui(() => list.PerformItemClick(row, aIndex, aIndex));
+            Settle();
+        }
+
+        /// <summary>The image a pin's shuffle button shows in the pins edit list.</summary>
+        private static int ShuffleImage(int aIndex) => Ui(() => ((ImageView)V("ShuffleButton", ItemView("editPinsListView", aIndex))).Drawable?.ResourceId ?? 0);
+
+        private static string Toasts()
+        {
+            lock (Toast.Shown)
+            {
+                return string.Join("\n", Toast.Shown);
+            }
+        }
+
+        public void Dispose()
+        {
+            Home();
+            iApp.Script(string.Join("\n", iPlayers.Select(p => "network remove " + p)));
+        }
+    }
+}
