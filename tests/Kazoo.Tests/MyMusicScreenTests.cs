@@ -42,7 +42,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         }
 
         [Fact]
-        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAnAlbumIsPlayedLater()
+        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAlbumsArePlayedNextAndLater()
         {
             OpenMyMusic();
             Assert.Equal(new[] { "Albums (2)", "Artists (2)", "Genres (0)", "Classical (0)" }, Texts(V("tabs")));
@@ -55,10 +55,15 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Assert.Equal("Naima", Queue("Naima"));
             Assert.Equal("Playing", WaitFor(() => ViewModelOf(Fragment(Resource.Id.TransportControlsFooter)) as TransportControlsViewModelBase, t => t?.TransportState == "Playing")?.TransportState);
 
+            // The album's play options (its header's action mode) and an album's long press in the list.
+            var album = (MvxListViewWithHeader)V("mymusic_album_list");
+            Click(V("play_options", Ui(() => album.HeaderView)));
+            ActionItem("actionmode_playnext");
+            Assert.Equal("Naima Giant Steps Naima", Queue("Naima Giant Steps Naima"));
             Back();
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_play_later");
-            Assert.Equal("Naima Brown Sugar", Queue("Naima Brown Sugar"));
+            Assert.Equal("Naima Giant Steps Naima Brown Sugar", Queue("Naima Giant Steps Naima Brown Sugar"));
         }
 
         [Fact]
