@@ -1,11 +1,13 @@
 // The Android host's part, for a run without a device: it registers the app's resources with the
 // Android stand-in, points the streaming services at the stand-in web services
 // (`dotnet run --project stubs/WebServices`, http://127.0.0.1:12080/ by default, or the address
-// given as the first argument), creates the KazooAndroid application, launches MainActivity with
-// the extra Mocking = true (so the app starts its mocking server on port 12055 instead of looking
-// for players), and keeps the process running until SIGTERM or Ctrl+C. The app's other outside
-// addresses (its cloud endpoints, the news feed) go through a proxy on 127.0.0.1 that nothing
-// serves, so a run sends nothing off this machine.
+// given as the first argument), has the UPnP stand-in announce the stand-in players of the file
+// given as the second argument (as the environment variable KAZOO_STANDIN_PLAYERS does), creates
+// the KazooAndroid application, launches MainActivity with the extra Mocking = true (so the app
+// starts its mocking server on port 12055 instead of looking for players), and keeps the process
+// running until SIGTERM or Ctrl+C. The app's other outside addresses (its cloud endpoints, the news
+// feed) go through a proxy on 127.0.0.1 that nothing serves, so a run sends nothing off this
+// machine.
 using System;
 using System.IO;
 using System.Net;
@@ -34,6 +36,10 @@ namespace KazooAndroid.Host
             StreamingServiceLorvoNor.kBaseFavouritesUri = services + "/lorvonor/player/";
             RalvivelRestApiFactory.ProductionBaseUri = services + "/ralvivel/";
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9") { BypassProxyOnLocal = true };
+            if (aArgs.Length > 1)
+            {
+                Environment.SetEnvironmentVariable(CyreTro.Net.Core.Library.kStandInPlayers, Path.GetFullPath(aArgs[1]));
+            }
 
             ResourceIdManager.Register(typeof(Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));
             Application.Launch(typeof(KazooAndroid));

@@ -1,8 +1,12 @@
 // Stand-in of a player on the network, for runs and tests: not part of the maker's library. It
-// answers the Volkano, Product and Update actions that 020's services call from its own state.
+// answers the Volkano, Product and Update actions that 020's services call from its own state;
+// Library announces the players of the file that KAZOO_STANDIN_PLAYERS names.
 // See the README's "Stand-ins".
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using CyreTro.Net.ControlPoint.Proxies;
 
@@ -46,6 +50,44 @@ namespace CyreTro.Net.ControlPoint
         public string SourceXml { get; set; } = "<SourceList/>";
         public bool Standby { get; private set; }
         public uint SourceIndex { get; private set; }
+
+        /// <summary>
+        /// The players a stand-in players file describes: a JSON array of objects with Room, Name,
+        /// Model, Version (the software version), Update (the version offered, or none) and Fails
+        /// (whether updating fails). The n-th player (from 1) has the UDN and product id
+        /// "standin-n" and the MAC address "00:00:00:00:00:n" (n in hex); each advertises the
+        /// Volkano, Product and Update (version 2) services.
+        /// </summary>
+        public static IList<StandInPlayer> Read(string aPath)
+        {
+            return JsonSerializer.Deserialize<List<Entry>>(File.ReadAllText(aPath)).Select((e, i) =>
+            {
+                var player = new StandInPlayer("standin-" + (i + 1), string.Format("00:00:00:00:00:{0:x2}", i + 1))
+                {
+                    ProductId = "standin-" + (i + 1),
+                    Room = e.Room ?? "",
+                    Name = e.Name ?? "",
+                    Model = e.Model ?? "",
+                    SoftwareVersion = e.Version ?? "1.0",
+                    AvailableUpdate = e.Update,
+                    UpdateFails = e.Fails
+                };
+                player.Attributes["Upnp.Service.peldevio-co-uk.Volkano"] = "1";
+                player.Attributes["Upnp.Service.av-cyretro-org.Product"] = "1";
+                player.Attributes["Upnp.Service.peldevio-co-uk.Update"] = "2";
+                return player;
+            }).ToList();
+        }
+
+        class Entry
+        {
+            public string Room { get; set; }
+            public string Name { get; set; }
+            public string Model { get; set; }
+            public string Version { get; set; }
+            public string Update { get; set; }
+            public bool Fails { get; set; }
+        }
 
         public void Announce() => CpDeviceListUpnpServiceType.Announce(this);
 

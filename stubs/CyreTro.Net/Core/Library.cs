@@ -1,13 +1,17 @@
 // Stand-in for the maker's UPnP control point library (CyreTro.Net.Core): own code written from
 // its callers (006 SupportMediaNetwork). See the README's "Stand-ins".
 using System;
+using System.Collections.Generic;
 using System.Net.NetworkInformation;
+using CyreTro.Net.ControlPoint;
 
 namespace CyreTro.Net.Core
 {
     /// <summary>
     /// The UPnP stack, built once from its InitParams. StartCp starts the control point on a
-    /// subnet; with no players on this machine's network, discovery finds none. The subnet list
+    /// subnet; with no players on this machine's network, discovery finds only the stand-in players
+    /// of the file that the environment variable KAZOO_STANDIN_PLAYERS names (see
+    /// StandInPlayer.Read), which StartCp announces and Dispose withdraws. The subnet list
     /// listener runs when the machine's addresses change and on resume, since the network may have
     /// changed while suspended. Dispose stops the stack.
     /// </summary>
@@ -23,6 +27,11 @@ namespace CyreTro.Net.Core
             None = 0
         }
 
+        /// <summary>
+        /// The environment variable naming the stand-in players file.
+        /// </summary>
+        public const string kStandInPlayers = "KAZOO_STANDIN_PLAYERS";
+
         internal static bool IncludeLoopback;
         static DebugLevel iDebugLevel;
         static DebugSeverity iDebugSeverity;
@@ -32,6 +41,7 @@ namespace CyreTro.Net.Core
         bool iSuspended;
         bool iDisposed;
         uint iSubnet;
+        IList<StandInPlayer> iPlayers;
 
         Library(InitParams aParams)
         {
@@ -65,6 +75,15 @@ namespace CyreTro.Net.Core
         {
             iSubnet = aSubnet;
             Log(string.Format("Control point started on subnet {0:X8}", aSubnet));
+            string players = Environment.GetEnvironmentVariable(kStandInPlayers);
+            if (iPlayers == null && !string.IsNullOrEmpty(players))
+            {
+                iPlayers = StandInPlayer.Read(players);
+                foreach (StandInPlayer player in iPlayers)
+                {
+                    player.Announce();
+                }
+            }
         }
 
         public void SetCurrentSubnet(NetworkAdapter aAdapter)
@@ -96,6 +115,10 @@ namespace CyreTro.Net.Core
             lock (iLock)
             {
                 iDisposed = true;
+            }
+            foreach (StandInPlayer player in iPlayers ?? new StandInPlayer[0])
+            {
+                player.Withdraw();
             }
         }
 

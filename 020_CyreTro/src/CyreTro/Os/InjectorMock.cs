@@ -116,7 +116,7 @@ namespace CyreTro.Os
             var device = new InjectorDevice(iNetwork, aUdn, string.Empty);
             string sources = new XElement("SourceList", aSourceTypes.Select(t => new XElement("Source",
                 new XElement("Name", t), new XElement("Type", t), new XElement("Visible", true), new XElement("SystemName", t)))).ToString();
-            device.Add<IProxyProduct>(new ServiceProductMock(device, aRoom, "Main", sources, "Info Time Volume Sender", "Peldevio", "Mock", aUdn, string.Empty, iLog));
+            device.Add<IProxyProduct>(new ServiceProductMock(device, aRoom, "Main", sources, "Info Time Volume Sender Cloud", "Peldevio", "Mock", aUdn, string.Empty, iLog));
             device.Add<IProxyVolkano>(new ServiceVolkanoMock(device, "00:00:00:00:00:00", aUdn, "1.0.0", iLog));
             device.Add<IProxyVolume>(new ServiceVolumeMock(device, iLog));
             device.Add<IProxyInfo>(new ServiceInfoMock(device, iLog));
