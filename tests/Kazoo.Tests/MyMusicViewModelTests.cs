@@ -136,7 +136,7 @@ network server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac B
         /// </summary>
         T Show<T>(BootedCore aCore) where T : IMvxViewModel
         {
-            AppSettingsViewModelTests.Shown(aCore, typeof(T));
+            Shown(aCore, typeof(T));
             MvxViewModelRequest[] requests;
             lock (aCore.Dispatcher.Requests)
             {

@@ -46,6 +46,12 @@ namespace Kazoo.Tests
             }
         }
 
+        /// <summary>The latest request to show a view model of that type, once there is one.</summary>
+        public static MvxViewModelRequest Shown(BootedCore aCore, System.Type aType)
+        {
+            return aCore.WaitFor(() => { lock (aCore.Dispatcher.Requests) { return aCore.Dispatcher.Requests.LastOrDefault(r => r.ViewModelType == aType); } }, r => r != null);
+        }
+
         /// <summary>What a binding through that value converter shows.</summary>
         public static string Text(IMvxValueConverter aConverter, object aValue)
         {

@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Support.Design.Widget;
+using Android.Webkit;
+using Android.Widget;
+using CyreTro.Net.ControlPoint;
+using Kazoo.Core;
+using Kazoo.Core.Models;
+using KazooAndroid;
+using MvvmCross.Binding.Droid.Views;
+using MvvmCross.Platform;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Kazoo.Tests.LaunchedApp;
+
+namespace Kazoo.Tests
+{
+    /// <summary>
+    /// Settings, firmware updates, support tickets, registration, news and app updates, done from
+    /// their screens in the launched app.
+    /// </summary>
+    [Collection("Screens")]
+    public class SettingsScreenTests
+    {
+        private readonly LaunchedApp iApp;
+
+        public SettingsScreenTests(LaunchedApp aApp)
+        {
+            iApp = aApp;
+        }
+
+        private static KazooView Home() => WaitFor(() => Top<KazooView>(), h => h != null);
+
+        /// <summary>Opens the settings page from the home screen, on its App tab.</summary>
+        private static void OpenSettings()
+        {
+            KazooView home = Home();
+            Ui(() => home.ViewModel.CommandSettings.Execute(null));
+            WaitFor(() => V("verboselogging"), v => v != null);
+        }
+
+        private static void Tab(string aTitle)
+        {
+            var tabs = (TabLayout)WaitFor(() => V("tabs"), v => v != null);
+            Click(Ui(() => Enumerable.Range(0, tabs.ChildCount).Select(tabs.GetChildAt).First(v => (v as TextView)?.Text == aTitle)));
+        }
+
+        /// <summary>The texts of every notice shown so far, one string a notice.</summary>
+        private static string[] Notices() => Ui(() => PopupWindow.Shown.Select(p => string.Join(" / ", Texts(p.ContentView))).ToArray());
+
+        /// <summary>Closes the dialog showing, as the back key does.</summary>
+        private static void CancelDialog()
+        {
+            Ui(() => Dialog.Shown.Last(d => d.IsShowing).Cancel());
+            Settle();
+        }
+
+        /// <summary>Follows a link in a web page, as a tap in it would.</summary>
+        private static void Navigate(string aWebView, string aUrl)
+        {
+            var web = (WebView)WaitFor(() => V(aWebView), v => v != null);
+            Ui(() => web.LoadUrl(aUrl));
+            Settle();
+        }
+
+        private static string Url(string aWebView) => Ui(() => (V(aWebView) as WebView)?.Url);
+
+        /// <summary>The settings file as the app last wrote it (null while it is being written).</summary>
+        private static JObject Saved(string aFile)
+        {
+            try
+            {
+                return JObject.Parse(File.ReadAllText(aFile));
+            }
+            catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonException)
+            {
+                return null;
+            }
+        }
+
+        private static IFeedOverrides FeedOverrides() => Ui(() => Mvx.Resolve<IModel>().FeedOverrides.Value);
+
+        [Fact]
+        public void AppSettingsChangeAndAreKeptAndAFeedOverrideThatIsNoAddressIsRefused()
+        {
+            string feed = iApp.Services.UriOf("feed") + "overrides.json";
+            OpenSettings();
+            Type("FeedOverride", feed);
+            Assert.StartsWith(iApp.Services.BaseUri.ToString(), WaitFor(FeedOverrides, f => f.RegistrationServiceEndpoint?.StartsWith("http://127.0.0.1") == true).RegistrationServiceEndpoint);
+            Ui(() => ((CheckBox)V("verboselogging")).Checked = true);
+            Ui(() => ((CheckBox)V("beta")).Checked = true);
+            Ui(() => ((MvxSpinner)V("autolock")).SetSelection(1));
+            Back();
+            Assert.NotNull(Top<KazooView>());
+
+            OpenSettings();
+            Assert.Equal(feed, Text("FeedOverride"));
+            Assert.True(Ui(() => ((CheckBox)V("verboselogging")).Checked && ((CheckBox)V("beta")).Checked));
+            Assert.Equal("Always", Items("autolock")[Ui(() => ((MvxSpinner)V("autolock")).SelectedItemPosition)]);
+            string settings = Directory.GetFiles(iApp.Folder, "settings.json", SearchOption.AllDirectories).Single();
+            JObject saved = WaitFor(() => Saved(settings), j => (int?)j?["AutoLock"] == (int)EAutoLock.Always);
+            Assert.Equal((feed, true, true, (int)EAutoLock.Always), ((string)saved["FeedOverride"], (bool)saved["VerboseLogging"], (bool)saved["BetaUpdates"], (int)saved["AutoLock"]));
+
+            // The code keeps the overrides it has when the address cannot be parsed, once the typing settles.
+            Type("FeedOverride", "not an address");
+            Settle(1500);
+            Assert.StartsWith(iApp.Services.BaseUri.ToString(), FeedOverrides().RegistrationServiceEndpoint);
+
+            Type("FeedOverride", "");
+            Ui(() => ((CheckBox)V("verboselogging")).Checked = false);
+            Ui(() => ((CheckBox)V("beta")).Checked = false);
+            Ui(() => ((MvxSpinner)V("autolock")).SetSelection(0));
+            Back();
+        }
+
+        [Fact]
+        public void TheFirmwareUpdatesTabUpdatesOneStandInPlayerAndTheOtherFails()
+        {
+            using (var folder = new TempFolder())
+            {
+                string file = Path.Combine(folder.Path, "players.json");
+                File.WriteAllText(file, "[{\"Room\":\"H7Hall\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\"},"
+                    + "{\"Room\":\"H7Study\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\",\"Fails\":true}]");
+                IList<StandInPlayer> players = StandInPlayer.Read(file);
+                try
+                {
+                    foreach (StandInPlayer player in players)
+                    {
+                        player.Announce();
+                    }
+                    OpenSettings();
+                    Tab("Firmware Updates");
+                    Assert.Equal(new[] { "H7Hall / Stand-in DS / 4.2.0 / More info", "H7Study / Stand-in DS / 4.2.0 / More info" },
+                        WaitFor(() => Items("device_update_list"), i => i.Length == 2));
+
+                    Click("update_all_devices");
+                    Assert.Contains("H7Hall / Stand-in DS / UpdateSuccess / More info", WaitFor(() => Items("device_update_list"), i => i.Contains("H7Hall / Stand-in DS / UpdateSuccess / More info"), 30000));
+                    string[] notices = WaitFor(Notices, n => n.Contains("Updated standin-1") && n.Contains("Failed to update standin-2"), 30000);
+                    Assert.Contains("Failed to update standin-2", notices);
+                    Assert.Equal(("4.2.0", "4.1.0"), (players[0].SoftwareVersion, players[1].SoftwareVersion));
+                    Back();
+                }
+                finally
+                {
+                    foreach (StandInPlayer player in players)
+                    {
+                        player.Withdraw();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void AProblemTicketIsRequestedFromTheAppTabAndAMockErrorShowsTheFailure()
+        {
+            iApp.Script("autoupdate currentapplicationquality eGold");
+            OpenSettings();
+            Click("action_request_ticket");
+            Click("action_create_problem_ticket");
+            Type("NameForename", "Ann");
+            Type("NameSurname", "Lee");
+            Type("NameEmail", "ann@example.com");
+            Type("NameComments", "");
+            Assert.False(Ui(() => V("action_submit_ticket").Enabled));
+
+            Type("NameComments", "No sound in the H7 room");
+            Click("action_submit_ticket");
+            iApp.Script("ticketing error Offline");
+            Assert.Equal("Offline", WaitFor(() => Texts(V("create_ticket_error_label")).SingleOrDefault(), t => t != null));
+            Assert.Equal("Retry", Text("action_submit_ticket"));
+
+            Click("action_submit_ticket");
+            iApp.Script("ticketing success 42");
+            Assert.Equal("42", WaitFor(() => Text("ticket_created"), t => t != null));
+            Click("action_submit_ticket_finished");
+            Assert.NotNull(WaitFor(() => Top<SettingsTabbedView>(), t => t != null));
+            Back();
+            iApp.Script("autoupdate currentapplicationquality ePublic");
+        }
+
+        [Fact]
+        public void RegisterShowsTheRegistrationPageAndTheTimedNoticeFollowsAndBothClose()
+        {
+            iApp.Script("network create h7-reg-1 H7Reg Playlist");
+            try
+            {
+                OpenSettings();
+                Click("action_register");
+                string nextCheckin = DateTime.UtcNow.AddSeconds(2).ToString("r");
+                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/h7/register\",\"nextCheckin\":\"" + nextCheckin + "\"}");
+                Assert.Equal("http://127.0.0.1/h7/register", WaitFor(() => Url("web_register"), u => u != null));
+                Navigate("web_register", "http://127.0.0.1/h7/register/thanks");
+                Navigate("web_register", "http://127.0.0.1/h7/register/close");
+                Assert.NotNull(WaitFor(() => Top<SettingsTabbedView>(), t => t != null));
+                Back();
+
+                // the contact the reply's nextCheckin timed
+                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/h7/notice\"}");
+                Assert.Equal("http://127.0.0.1/h7/notice", WaitFor(() => Url("WebView"), u => u != null));
+                Navigate("WebView", "http://127.0.0.1/h7/notice/maybe-later");
+                Navigate("WebView", "http://127.0.0.1/h7/notice/close");
+                Assert.Null(WaitFor(() => Url("WebView"), u => u == null));
+            }
+            finally
+            {
+                iApp.Script("network remove h7-reg-1");
+            }
+        }
+
+        [Fact]
+        public void TheNewsItemOfTheFeedShowsOnTheHomeScreenOpensItsPageAndIsDismissed()
+        {
+            OpenSettings();
+            Type("FeedOverride", iApp.Services.UriOf("feed") + "overrides.json");
+            Back();
+            KazooView home = Home();
+
+            // The app shows news from 30 s after its start.
+            Assert.True(WaitFor(() => Ui(() => home.ViewModel.NewsItemAvailable), a => a, 45000));
+            Ui(() => home.ViewModel.CommandShowNewsItem.Execute(null));
+            Assert.StartsWith("https://www.vendor.example/news/spring-desktop?dontcache=", WaitFor(() => Url("WebView"), u => u != null));
+            Click("newsitem_close");
+            Assert.False(WaitFor(() => Ui(() => home.ViewModel.NewsItemAvailable), a => !a));
+
+            OpenSettings();
+            Type("FeedOverride", "");
+            Back();
+        }
+
+        [Fact]
+        public void AnAvailableAppUpdateOpensItsDialogWithTheVersionAndItsButtonOpensTheStore()
+        {
+            iApp.Script("autoupdate available true Kazoo 9.9.9");
+            try
+            {
+                KazooView home = Home();
+                Assert.True(WaitFor(() => Ui(() => home.ViewModel.UpdateAvailable), a => a));
+                Ui(() => home.ViewModel.CommandShowUpdate.Execute(null));
+                Assert.Equal("Version 9.9.9 of the app is available.", WaitFor(() => Text("update_text"), t => t != null));
+
+                Click("UpdateButton");
+                Assert.Equal("market://details?id=uk.co.peldevio.kazoo", Ui(() => Context.StartedIntents.Last().Data.ToString()));
+                CancelDialog();
+            }
+            finally
+            {
+                iApp.Script("autoupdate available false");
+            }
+        }
+    }
+}
