@@ -35,13 +35,15 @@ namespace Kazoo.Tests
 
         private static KazooView Home() => WaitFor(() => Top<KazooView>(), h => h != null);
 
-        /// <summary>Opens the settings page from the home screen, on its App tab.</summary>
+        /// <summary>Opens the settings page from the home screen's toolbar, on its App tab.</summary>
         private static void OpenSettings()
         {
-            KazooView home = Home();
-            Ui(() => home.ViewModel.CommandSettings.Execute(null));
+            Home();
+            Click("toolbar_settings");
             WaitFor(() => V("verboselogging"), v => v != null);
         }
+
+        private static bool Showing(string aName) => Ui(() => V(aName)?.Visibility == Android.Views.ViewStates.Visible);
 
         private static void Tab(string aTitle)
         {
@@ -217,14 +219,15 @@ namespace Kazoo.Tests
             OpenSettings();
             Type("FeedOverride", iApp.Services.UriOf("feed") + "overrides.json");
             Back();
-            KazooView home = Home();
+            Home();
 
             // The app shows news from 30 s after its start.
-            Assert.True(WaitFor(() => Ui(() => home.ViewModel.NewsItemAvailable), a => a, 45000));
-            Ui(() => home.ViewModel.CommandShowNewsItem.Execute(null));
+            Assert.True(WaitFor(() => Showing("newsitem_available"), s => s, 45000));
+            Assert.Equal("The new app is out for your computer.", Text("newsitem_text"));
+            Click("newsitem_text");
             Assert.StartsWith("https://www.vendor.example/news/spring-desktop?dontcache=", WaitFor(() => Url("WebView"), u => u != null));
             Click("newsitem_close");
-            Assert.False(WaitFor(() => Ui(() => home.ViewModel.NewsItemAvailable), a => !a));
+            Assert.False(WaitFor(() => Showing("newsitem_available"), s => !s));
 
             OpenSettings();
             Type("FeedOverride", "");
@@ -237,9 +240,9 @@ namespace Kazoo.Tests
             iApp.Script("autoupdate available true Kazoo 9.9.9");
             try
             {
-                KazooView home = Home();
-                Assert.True(WaitFor(() => Ui(() => home.ViewModel.UpdateAvailable), a => a));
-                Ui(() => home.ViewModel.CommandShowUpdate.Execute(null));
+                Home();
+                Assert.True(WaitFor(() => Showing("update_available"), s => s));
+                Click("update_available");
                 Assert.Equal("Version 9.9.9 of the app is available.", WaitFor(() => Text("update_text"), t => t != null));
 
                 Click("UpdateButton");
