@@ -120,6 +120,23 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void TheServicesTabListsAMockPlayerAsNotAssociatedWithTheCloud()
+        {
+            iApp.Script("network create h7-cloud-1 H7Cloud Playlist");
+            try
+            {
+                OpenSettings();
+                Tab("Services");
+                Assert.Contains("Mock / h7-cloud-1 / NotAssociated", WaitFor(() => Items("list"), i => i.Contains("Mock / h7-cloud-1 / NotAssociated")));
+                Back();
+            }
+            finally
+            {
+                iApp.Script("network remove h7-cloud-1");
+            }
+        }
+
+        [Fact]
         public void TheFirmwareUpdatesTabUpdatesOneStandInPlayerAndTheOtherFails()
         {
             using (var folder = new TempFolder())
