@@ -132,17 +132,18 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         }
 
         /// <summary>
-        /// Chooses the room, then the server's My Music tile, as the drawer does (choosing a server's tile
-        /// makes it My Music's server, whichever server came first), and waits for its tabs.
+        /// Chooses the room, then the server's My Music tile in the drawer (choosing a server's tile makes it
+        /// My Music's server, whichever server came first), and waits for its tabs.
         /// </summary>
-        void OpenMyMusic()
+        static void OpenMyMusic()
         {
-            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
-            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
-            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Endpoint?.Name == "H4 Server")), t => t != null);
-            Ui(() => iKazoo.ViewModel.CommandSet.Execute(music));
+            Click("toolbar_room");
+            ItemClick("roomlist", Index("roomlist", "H4Room"));
+            ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / H4 Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
+
+        static int Index(string aList, string aItem) => WaitFor(() => Items(aList).ToList(), i => i.Contains(aItem)).IndexOf(aItem);
 
         static void Tab(int aIndex)
         {
