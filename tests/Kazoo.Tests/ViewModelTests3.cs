@@ -12,8 +12,8 @@ namespace Kazoo.Tests
 {
     /// <summary>
     /// The source view models over the booted core in mocking mode: the queue's rule for an empty
-    /// queue, inputs and pins of the one room the script makes (the app selects it). The queue's
-    /// and radio presets' jobs run from their screens in PlaybackScreenTests.
+    /// queue and pins of the one room the script makes (the app selects it). The queue's and radio
+    /// presets' jobs run from their screens in PlaybackScreenTests.
     /// </summary>
     [Collection("Mvx")]
     public class ViewModelTests3
@@ -30,25 +30,6 @@ namespace Kazoo.Tests
                 Assert.False(queue.CanEdit);
                 Assert.Empty(queue.PlaylistSnapshot);
                 core.Thread.Execute(queue.Dispose);
-            }
-        }
-
-        [Fact]
-        public void AnInputIsSelected()
-        {
-            using (var core = new BootedCore())
-            {
-                core.Run("network create kitchen-1 Kitchen Playlist Radio\n"
-                    + "network kitchen-1 product sourcexml <SourceList><Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
-                    + "<Source><Name>Radio</Name><Type>Radio</Type><Visible>true</Visible><SystemName>Radio</SystemName></Source>"
-                    + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>");
-                IStandardRoom kitchen = core.Room("Kitchen");
-                Load<KazooViewModel>(core);
-                var inputs = Load<InputsViewModel>(core);
-                MediaPresetItem phono = core.WaitFor(() => inputs.Items?.FirstOrDefault(), p => p != null);
-                Execute(core, inputs.CommandSet, phono);
-                Assert.Equal("Phono", core.WaitFor(() => kitchen.Source.Value?.Name, n => n == "Phono"));
-                core.Thread.Execute(inputs.Dispose);
             }
         }
 

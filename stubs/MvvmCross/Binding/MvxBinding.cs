@@ -407,25 +407,36 @@ namespace MvvmCross.Binding.Bindings
         {
             Unobserve();
             object value = iDataContext;
-            bool followed = true;
+            bool unset = false;
             foreach (var name in Path)
             {
                 if (value == null)
                 {
-                    followed = false;
+                    // as MvvmCross: a path that stops at a null on the way (no data context, say) is unset
+                    unset = true;
                     break;
                 }
                 Observe(value);
-                value = value.GetType().GetProperty(name)?.GetValue(value);
+                try
+                {
+                    value = value.GetType().GetProperty(name)?.GetValue(value);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // as MvvmCross's source binding: a getter that throws leaves the value unset, so the
+                    // target gets its default, unconverted
+                    MvxBindingTrace.Trace(MvxTraceLevel.Warning, "{0} threw {1}", name, e.InnerException?.Message);
+                    value = null;
+                    unset = true;
+                    break;
+                }
             }
             if (iDescription.Mode == MvxBindingMode.OneWayToSource)
             {
                 return;
             }
-            // a path that stops at a null on the way (no data context, say) is unset in MvvmCross: the
-            // target takes its default without the converter
             var converter = iDescription.Converter;
-            if (converter != null && followed)
+            if (converter != null && !unset)
             {
                 value = converter.Convert(value, iTarget.TargetType, iDescription.ConverterParameter, CultureInfo.CurrentUICulture);
             }
