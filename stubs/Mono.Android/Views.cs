@@ -553,6 +553,7 @@ namespace Android.Views
 
         public IMenu Menu { get; private set; }
         public MenuInflater MenuInflater { get; private set; }
+        public bool IsShowing => !iFinished;
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public Java.Lang.Object Tag { get; set; }
@@ -662,7 +663,7 @@ namespace Android.Views
         internal Android.Widget.FrameLayout Content { get; }
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
         public SoftInput SoftInputMode { get; private set; }
-        public IWindowManager WindowManager => null;
+        public IWindowManager WindowManager { get; } = new DisplayWindowManager();
 
         public void SetLayout(int aWidth, int aHeight)
         {
@@ -671,6 +672,12 @@ namespace Android.Views
         }
 
         public void SetSoftInputMode(SoftInput aMode) => SoftInputMode = aMode;
+
+        /// <summary>The window manager of the one display.</summary>
+        private class DisplayWindowManager : Java.Lang.Object, IWindowManager
+        {
+            public Display DefaultDisplay { get; } = new Display();
+        }
     }
 
     public enum Keycode

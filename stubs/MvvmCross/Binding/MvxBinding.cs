@@ -412,6 +412,8 @@ namespace MvvmCross.Binding.Bindings
             {
                 if (value == null)
                 {
+                    // as MvvmCross: a path that stops at a null on the way (no data context, say) is unset
+                    unset = true;
                     break;
                 }
                 Observe(value);
