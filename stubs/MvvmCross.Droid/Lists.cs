@@ -190,11 +190,15 @@ namespace MvvmCross.Binding.Droid.Views
         public new ICommand ItemClick { get; set; }
         public new ICommand ItemLongClick { get; set; }
 
-        /// <summary>As MvvmCross, a tap on an item runs the command with the adapter's raw item (a header's with its data).</summary>
+        /// <summary>
+        /// As MvvmCross, a tap on an item runs the command with the adapter's raw item (a header's with its data);
+        /// an adapter that holds the headers itself (007's MvxHeaderAdapter) is given the list's position.
+        /// </summary>
         private void Execute(ICommand aCommand, int aPosition)
         {
             int headers = (base.Adapter as HeaderViewListAdapter)?.HeadersCount ?? 0;
-            MvxAdapterViewHelpers.Execute(aCommand, aPosition < headers ? (base.Adapter.GetItem(aPosition) as Java.Lang.Boxed)?.Value : Adapter?.GetRawItem(aPosition - headers));
+            MvxAdapterViewHelpers.Execute(aCommand, aPosition < headers ? (base.Adapter.GetItem(aPosition) as Java.Lang.Boxed)?.Value
+                : Adapter?.GetRawItem(base.Adapter is IMvxAdapter ? aPosition : aPosition - headers));
         }
     }
 
