@@ -42,7 +42,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         }
 
         [Fact]
-        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAnAlbumIsPlayedLater()
+        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAlbumsArePlayedNextAndLater()
         {
             OpenMyMusic();
             Assert.Equal(new[] { "Albums (2)", "Artists (2)", "Genres (0)", "Classical (0)" }, Texts(V("tabs")));
@@ -55,10 +55,15 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Assert.Equal("Naima", Queue("Naima"));
             Assert.Equal("Playing", WaitFor(() => ViewModelOf(Fragment(Resource.Id.TransportControlsFooter)) as TransportControlsViewModelBase, t => t?.TransportState == "Playing")?.TransportState);
 
+            // The album's play options (its header's action mode) and an album's long press in the list.
+            var album = (MvxListViewWithHeader)V("mymusic_album_list");
+            Click(V("play_options", Ui(() => album.HeaderView)));
+            ActionItem("actionmode_playnext");
+            Assert.Equal("Naima Giant Steps Naima", Queue("Naima Giant Steps Naima"));
             Back();
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_play_later");
-            Assert.Equal("Naima Brown Sugar", Queue("Naima Brown Sugar"));
+            Assert.Equal("Naima Giant Steps Naima Brown Sugar", Queue("Naima Giant Steps Naima Brown Sugar"));
         }
 
         [Fact]
@@ -127,17 +132,18 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         }
 
         /// <summary>
-        /// Chooses the room, then the server's My Music tile, as the drawer does (choosing a server's tile
-        /// makes it My Music's server, whichever server came first), and waits for its tabs.
+        /// Chooses the room, then the server's My Music tile in the drawer (choosing a server's tile makes it
+        /// My Music's server, whichever server came first), and waits for its tabs.
         /// </summary>
-        void OpenMyMusic()
+        static void OpenMyMusic()
         {
-            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
-            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
-            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Endpoint?.Name == "H4 Server")), t => t != null);
-            Ui(() => iKazoo.ViewModel.CommandSet.Execute(music));
+            Click("toolbar_room");
+            ItemClick("roomlist", Index("roomlist", "H4Room"));
+            ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / H4 Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
+
+        static int Index(string aList, string aItem) => WaitFor(() => Items(aList).ToList(), i => i.Contains(aItem)).IndexOf(aItem);
 
         static void Tab(int aIndex)
         {

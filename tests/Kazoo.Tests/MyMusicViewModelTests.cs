@@ -55,7 +55,7 @@ namespace Kazoo.Tests
         /// </summary>
         T Show<T>(BootedCore aCore) where T : IMvxViewModel
         {
-            AppSettingsViewModelTests.Shown(aCore, typeof(T));
+            Shown(aCore, typeof(T));
             MvxViewModelRequest[] requests;
             lock (aCore.Dispatcher.Requests)
             {

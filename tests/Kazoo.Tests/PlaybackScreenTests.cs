@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Android.Views;
 using Android.Widget;
-using Kazoo.Core;
 using KazooAndroid;
 using KazooAndroid.Controls;
 using Xunit;
@@ -13,22 +14,33 @@ namespace Kazoo.Tests
     /// <summary>
     /// Playback from its screens in the launched app: now playing in the footer and fullscreen,
     /// the transport and volume controls, the play queue and the radio presets. Each test makes
-    /// its own room and chooses it on the rooms screen.
+    /// its own players, chooses its room from the toolbar's rooms list and removes the players
+    /// when it ends.
     /// </summary>
     [Collection("Screens")]
-    public class PlaybackScreenTests
+    public class PlaybackScreenTests : IDisposable
     {
         private readonly LaunchedApp iApp;
+        private readonly List<string> iPlayers = new List<string>();
 
         public PlaybackScreenTests(LaunchedApp aApp)
         {
             iApp = aApp;
         }
 
+        /// <summary>Removes the players the test made.</summary>
+        public void Dispose()
+        {
+            if (iPlayers.Count > 0)
+            {
+                iApp.Script(string.Join("\n", iPlayers.Select(p => "network remove " + p)));
+            }
+        }
+
         [Fact]
         public void TheFooterAndFullscreenShowTheTrackADragSeeksAndRepeatAndShuffleToggle()
         {
-            iApp.Script(@"network create h3-np-1 H3NowPlaying Playlist Radio
+            Script(@"network create h3-np-1 H3NowPlaying Playlist Radio
 network h3-np-1 playlist insert http://127.0.0.1/one.flac One
 network h3-np-1 playlist insert http://127.0.0.1/two.flac Two
 network h3-np-1 info metadata One
@@ -51,7 +63,7 @@ network h3-np-1 time seconds 42");
             Assert.Equal("Two", WaitFor(() => Text("nowplaying_next"), t => t == "Two"));
 
             // The bar takes the track's scale from the next position the player reports.
-            iApp.Script("network h3-np-1 time seconds 43");
+            Script("network h3-np-1 time seconds 43");
             var bar = (SeekBar)V("seek_bar");
             Assert.Equal(200, WaitFor(() => Ui(() => bar.Max), m => m == 200));
             Ui(() => bar.Seek(150));
@@ -71,7 +83,7 @@ network h3-np-1 time seconds 42");
         [Fact]
         public void TheTransportButtonsOfTheFooterAndFullscreenFollowAndDriveThePlayer()
         {
-            iApp.Script(@"network create h3-tc-1 H3Transport Playlist Radio
+            Script(@"network create h3-tc-1 H3Transport Playlist Radio
 network h3-tc-1 playlist insert http://127.0.0.1/one.flac One
 network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two
 network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
@@ -97,7 +109,7 @@ network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
 
             // A radio stream cannot pause: stop stands in for pause, and there is no skipping.
-            iApp.Script(@"network h3-tc-1 product source 1
+            Script(@"network h3-tc-1 product source 1
 network h3-tc-1 info details 0 128000 16 44100 false MP3
 network h3-tc-1 radio transportstate Playing");
             Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
@@ -111,7 +123,7 @@ network h3-tc-1 radio transportstate Playing");
         [Fact]
         public void TheVolumeShowsInTheFooterAndThePopUpChangesItAndEachGroupedRoomsVolume()
         {
-            iApp.Script(@"network create h3-vol-1 H3Volume Playlist Receiver
+            Script(@"network create h3-vol-1 H3Volume Playlist Receiver
 network h3-vol-1 volume volume 30
 network create h3-vol-2 H3Listener Playlist Receiver
 network h3-vol-2 volume volume 20");
@@ -133,7 +145,7 @@ network h3-vol-2 volume volume 20");
                 rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, rotary.Width / 2, rotary.Height / 2, 0));
             });
             Assert.EndsWith("/mute", WaitFor(() => Ui(() => ((PicassoImageView)V("volume_mute")).ImageUrl), u => u.EndsWith("/mute")));
-            iApp.Script("network h3-vol-1 volume volume 50");
+            Script("network h3-vol-1 volume volume 50");
             Assert.Equal("50", WaitFor(() => Text("rotary_control_value"), t => t == "50"));
             Assert.False(Shows("volume_list"));
             CloseDialog();
@@ -157,7 +169,7 @@ network h3-vol-2 volume volume 20");
         [Fact]
         public void TheQueueShowsTheTracksByAlbumPlaysMovesDeletesAndIsSavedAsAPhonePlaylist()
         {
-            iApp.Script(@"network create h3-pl-1 H3Queue Playlist
+            Script(@"network create h3-pl-1 H3Queue Playlist
 network h3-pl-1 playlist insert http://127.0.0.1/1.flac One
 network h3-pl-1 playlist insert http://127.0.0.1/2.flac Two
 network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
@@ -172,7 +184,7 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
 
             // One is dropped after Three, as the list hands a drop to its reorder command.
             var list = (DraggableListView)V("mymusic_playlist");
-            Ui(() => list.ItemReorder.Execute(new Kazoo.Core.Playlists.ReorderMap(list.Adapter.GetRawItem(3), new System.Collections.Generic.List<uint> { 0 })));
+            Ui(() => list.ItemReorder.Execute(new Kazoo.Core.Playlists.ReorderMap(list.Adapter.GetRawItem(3), new List<uint> { 0 })));
             Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Last() == "One"));
 
             // A long press selects Three and starts the selection, a tap adds One; both are removed.
@@ -192,7 +204,7 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
         [Fact]
         public void TheRadioTileListsThePresetsAndATappedOnePlaysAndIsMarked()
         {
-            iApp.Script(@"network create h3-radio-1 H3Radio Playlist Radio
+            Script(@"network create h3-radio-1 H3Radio Playlist Radio
 network h3-radio-1 radio preset 0 http://127.0.0.1/a.mp3 H3 Alpha
 network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
             ChooseRoom("H3Radio");
@@ -205,38 +217,43 @@ network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
             Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
         }
 
-        /// <summary>Chooses a room on the rooms screen, as the toolbar's room button opens it.</summary>
+        /// <summary>Posts a mocking script; the players it makes are removed when the test ends.</summary>
+        private void Script(string aScript)
+        {
+            iApp.Script(aScript);
+            iPlayers.AddRange(Regex.Matches(aScript, @"^network create (\S+)", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
+        }
+
+        /// <summary>Chooses a room from the toolbar's rooms list.</summary>
         private static void ChooseRoom(string aRoom)
         {
-            KazooView kazoo = Top<KazooView>();
-            Ui(() => kazoo.ViewModel.CommandRooms.Execute(null));
-            int index = Array.IndexOf(WaitFor(() => Items("roomlist").Select(i => i.Split(" / ")[0]).ToArray(), i => i.Contains(aRoom)), aRoom);
-            ItemClick("roomlist", index);
-            Assert.Equal(aRoom, WaitFor(() => Texts(V("toolbar", kazoo.Window.DecorView)).FirstOrDefault(), t => t == aRoom));
+            WaitFor(() => Top<KazooView>(), k => k != null);
+            Click("toolbar_room");
+            ItemClick("roomlist", Index("roomlist", aRoom));
+            Assert.Equal(aRoom, WaitFor(() => Text("toolbar_room"), t => t == aRoom));
         }
 
-        /// <summary>Chooses a tile of the home screen's drawer, as a tap on it does.</summary>
+        /// <summary>Chooses a tile of the home screen's drawer.</summary>
         private static void ChooseTile(string aTitle)
         {
-            KazooView kazoo = Top<KazooView>();
-            var tile = WaitFor(() => Ui(() => kazoo.ViewModel.Tiles.FirstOrDefault(t => t.Title == aTitle)), t => t != null);
-            Ui(() => kazoo.ViewModel.CommandSet.Execute(tile));
-            Settle();
+            ItemClick("view_drawer_list", Index("view_drawer_list", aTitle));
         }
 
-        /// <summary>Groups aListener with aRoom on the rooms and group screens, then goes back home.</summary>
+        /// <summary>Groups aListener with aRoom from the room's group button in the rooms list, then goes back home.</summary>
         private static void GroupWith(string aRoom, string aListener)
         {
-            Ui(() => Top<KazooView>().ViewModel.CommandRooms.Execute(null));
-            var rooms = (RoomsViewModel)WaitFor(() => ViewModelOf(Top<RoomsView>()), v => v != null);
-            RoomItem room = WaitFor(() => Ui(() => rooms.Rooms.FirstOrDefault(r => r.Name == aRoom)), r => r != null);
-            Ui(() => room.CommandGroup.Execute(null));
-            var group = (GroupViewModel)WaitFor(() => ViewModelOf(Top<GroupView>()), v => v != null);
-            RoomItemInGroup listener = WaitFor(() => Ui(() => group.Rooms.FirstOrDefault(r => r.Room.Name == aListener)), r => r != null);
-            Ui(() => group.CommandSet.Execute(listener));
-            Assert.True(WaitFor(() => Ui(() => listener.InGroup), g => g));
+            Click("toolbar_room");
+            Click(V("room_group", ItemView("roomlist", Index("roomlist", aRoom))));
+            ItemClick("group_list", Index("group_list", aListener));
             Back();
             Back();
+            Assert.Equal(aRoom + "  +1", WaitFor(() => Text("toolbar_room"), t => t.EndsWith("+1")));
+        }
+
+        /// <summary>Where a list shows the item whose first text is aName, once it does.</summary>
+        private static int Index(string aList, string aName)
+        {
+            return Array.IndexOf(WaitFor(() => Items(aList).Select(i => i.Split(" / ")[0]).ToArray(), n => n.Contains(aName)), aName);
         }
 
         /// <summary>Taps an item of the options menu.</summary>

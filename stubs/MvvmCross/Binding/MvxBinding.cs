@@ -412,6 +412,7 @@ namespace MvvmCross.Binding.Bindings
             {
                 if (value == null)
                 {
+                    // as MvvmCross: a path that stops at a null on the way (no data context, say) is unset
                     unset = true;
                     break;
                 }
@@ -434,8 +435,6 @@ namespace MvvmCross.Binding.Bindings
             {
                 return;
             }
-            // a path that stops at a null on the way (no data context, say) is unset in MvvmCross: the
-            // target takes its default without the converter
             var converter = iDescription.Converter;
             if (converter != null && !unset)
             {
