@@ -94,12 +94,10 @@ namespace Kazoo.Core
                             }
                             else
                             {
-                                // Set before clearing the password; the setter then resets it, and
-                                // the raise below reports the final value.
-                                iPasswordVerificationFailed = true;
                                 // Clearing the password through the setter resets the failure
-                                // flag, so it is set true again below.
+                                // flag, so it is set after, and the raise below reports it.
                                 Password = string.Empty;
+                                iPasswordVerificationFailed = true;
                                 RaisePropertyChanged(() => PasswordVerificationFailed);
                                 RaisePropertyChanged(() => Password);
                                 RaisePropertyChanged(() => CanLogin);

@@ -28,7 +28,7 @@ namespace KazooAndroid.Host
         {
             string services = aArgs.Length > 0 ? aArgs[0].TrimEnd('/') : "http://127.0.0.1:12080";
             TidalSessionOptions.kDefaultBaseUri = TidalSessionOptions.kDefaultAuthBaseUri = services + "/tidal/";
-            TuneInSessionOptions.kBaseUri = services + "/tunein";
+            TuneInSessionOptions.kBaseUri = services + "/tunein/";
             StreamingServiceQobuz.BaseUri = services + "/qobuz/";
             StreamingServiceLorvoNor.kBaseUri = services + "/lorvonor/";
             StreamingServiceLorvoNor.kBaseFavouritesUri = services + "/lorvonor/player/";

@@ -23,11 +23,11 @@ namespace CyreTro.Os.App
         }
 
         /// <summary>
-        /// Throws KeyNotFoundException for a tag id this manager does not know; no JSON gives null.
+        /// Throws KeyNotFoundException for a tag id this manager does not know; no JSON (null or empty) gives null.
         /// </summary>
         public static IMediaDatum DeserializeDatum(this ITagManager aTagManager, string aJson)
         {
-            return aJson == null ? null : FromJson(aTagManager, JToken.Parse(aJson));
+            return string.IsNullOrEmpty(aJson) ? null : FromJson(aTagManager, JToken.Parse(aJson));
         }
 
         public static IList<IMediaDatum> DeserializeDatums(this ITagManager aTagManager, string aJson)

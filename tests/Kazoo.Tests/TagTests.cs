@@ -39,5 +39,13 @@ namespace Kazoo.Tests
             }
             Assert.Equal(2, list.Count);
         }
+
+        [Fact]
+        public void NullOrEmptyJsonReadsAsNoDatum()
+        {
+            // navigation parameters with no datum carry an empty DatumJson (the TuneIn tile)
+            Assert.Null(iTags.DeserializeDatum(null));
+            Assert.Null(iTags.DeserializeDatum(string.Empty));
+        }
     }
 }
