@@ -567,7 +567,10 @@ namespace Android.Support.V4.App
         }
     }
 
-    /// <summary>Pages of fragments for a ViewPager: each page's fragment is made by GetItem when the pager shows it.</summary>
+    /// <summary>
+    /// Pages of fragments for a ViewPager: each page's fragment is made by GetItem when the pager shows it,
+    /// and added with no tag, as Android's adapter adds it.
+    /// </summary>
     public abstract class FragmentStatePagerAdapter : Android.Support.V4.View.PagerAdapter
     {
         private readonly FragmentManager iManager;
@@ -583,15 +586,12 @@ namespace Android.Support.V4.App
 
         public abstract Fragment GetItem(int aPosition);
 
-        internal override void ShowPage(Android.Support.V4.View.ViewPager aPager, int aPosition)
+        /// <summary>Shows the page's fragment in the pager, in place of the page shown before.</summary>
+        public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition)
         {
-            if (aPager.Id == Android.Views.View.NoId || iManager == null)
-            {
-                return;
-            }
-            var transaction = iManager.BeginTransaction();
-            transaction.Replace(aPager.Id, GetItem(aPosition));
-            transaction.CommitNow();
+            var fragment = GetItem(aPosition);
+            iManager.BeginTransaction().Replace(aContainer.Id, fragment).CommitNow();
+            return fragment;
         }
     }
 }
@@ -608,17 +608,21 @@ namespace Android.Support.V4.View
         {
         }
 
-        internal virtual void ShowPage(ViewPager aPager, int aPosition)
-        {
-        }
+        /// <summary>Makes the page at aPosition in the pager (aContainer).</summary>
+        public abstract Java.Lang.Object InstantiateItem(Android.Views.ViewGroup aContainer, int aPosition);
     }
 
-    /// <summary>Pages a run can flip: CurrentItem shows its page and tells the listeners.</summary>
+    /// <summary>
+    /// Pages a run can flip: CurrentItem shows its page and tells the listeners. As on Android, the pager
+    /// makes no page before its first layout, which the window's layout pass gives it once it is in an
+    /// activity's or dialog's window; after that a new adapter or current item shows its page at once.
+    /// </summary>
     public class ViewPager : Android.Views.ViewGroup
     {
         private readonly List<IOnPageChangeListener> iListeners = new List<IOnPageChangeListener>();
         private PagerAdapter iAdapter;
         private int iCurrentItem;
+        private bool iFirstLayout = true;
 
         public ViewPager(Context aContext) : base(aContext) { }
         public ViewPager(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
@@ -632,9 +636,13 @@ namespace Android.Support.V4.View
             {
                 iAdapter = value;
                 iCurrentItem = 0;
-                if (value?.Count > 0)
+                if (iFirstLayout)
                 {
-                    value.ShowPage(this, 0);
+                    RequestFirstLayout();
+                }
+                else
+                {
+                    Populate();
                 }
             }
         }
@@ -652,10 +660,37 @@ namespace Android.Support.V4.View
                 return;
             }
             iCurrentItem = aItem;
-            iAdapter.ShowPage(this, aItem);
+            if (!iFirstLayout)
+            {
+                Populate();
+            }
             foreach (var listener in iListeners.ToList())
             {
                 listener.OnPageSelected(aItem);
+            }
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            RequestFirstLayout();
+        }
+
+        /// <summary>The window's layout pass runs after the UI thread's current work, if the pager is in a window then.</summary>
+        private void RequestFirstLayout() => Post(() =>
+        {
+            if (iFirstLayout && IsAttachedToWindow)
+            {
+                iFirstLayout = false;
+                Populate();
+            }
+        });
+
+        private void Populate()
+        {
+            if (iAdapter?.Count > 0)
+            {
+                iAdapter.InstantiateItem(this, iCurrentItem);
             }
         }
 
@@ -836,15 +871,88 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.Design.Widget
 {
-    /// <summary>Tabs over a ViewPager: a tab per page.</summary>
+    /// <summary>
+    /// Tabs over a ViewPager. SetupWithViewPager makes a tab per page, titled by the pager's adapter, each
+    /// with a tab view (its title) as a child. Selecting a tab (Tab.Select, or a tap on its view) shows its
+    /// page in the pager, which tells the pager's listeners; a page the pager turns to selects its tab.
+    /// </summary>
     public class TabLayout : Android.Views.ViewGroup
     {
+        private readonly List<Tab> iTabs = new List<Tab>();
+        private PageListener iPageListener;
+        private Tab iSelected;
+
         public TabLayout(Context aContext) : base(aContext) { }
         public TabLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
         public Android.Support.V4.View.ViewPager ViewPager { get; private set; }
-        public int TabCount => ViewPager?.Adapter?.Count ?? 0;
+        public int TabCount => iTabs.Count;
+        public int SelectedTabPosition => iSelected?.Position ?? -1;
 
-        public void SetupWithViewPager(Android.Support.V4.View.ViewPager aViewPager) => ViewPager = aViewPager;
+        public Tab GetTabAt(int aIndex) => aIndex >= 0 && aIndex < iTabs.Count ? iTabs[aIndex] : null;
+
+        public void SetupWithViewPager(Android.Support.V4.View.ViewPager aViewPager)
+        {
+            if (aViewPager != ViewPager && aViewPager != null)
+            {
+                aViewPager.AddOnPageChangeListener(iPageListener = iPageListener ?? new PageListener(this));
+            }
+            ViewPager = aViewPager;
+            iTabs.Clear();
+            iSelected = null;
+            RemoveAllViews();
+            var adapter = aViewPager?.Adapter;
+            for (int i = 0; i < (adapter?.Count ?? 0); i++)
+            {
+                var tab = new Tab(this, i, adapter.GetPageTitleFormatted(i)?.ToString());
+                iTabs.Add(tab);
+                AddView(tab.View);
+            }
+            GetTabAt(aViewPager?.CurrentItem ?? 0)?.Select();
+        }
+
+        private void SelectTab(Tab aTab)
+        {
+            if (aTab == iSelected)
+            {
+                return;
+            }
+            iSelected = aTab;
+            iTabs.ForEach(t => t.View.Selected = t == aTab);
+            ViewPager?.SetCurrentItem(aTab.Position, true);
+        }
+
+        /// <summary>A tab: its title, its place, and its view, whose tap selects it.</summary>
+        public sealed class Tab : Java.Lang.Object
+        {
+            private readonly TabLayout iParent;
+
+            internal Tab(TabLayout aParent, int aPosition, string aText)
+            {
+                iParent = aParent;
+                Position = aPosition;
+                Text = aText;
+                View = new Android.Widget.TextView(aParent.Context) { Text = aText };
+                View.Click += (s, e) => Select();
+            }
+
+            public int Position { get; }
+            public string Text { get; }
+            internal Android.Widget.TextView View { get; }
+            public bool IsSelected => iParent.iSelected == this;
+
+            public void Select() => iParent.SelectTab(this);
+        }
+
+        private class PageListener : Java.Lang.Object, Android.Support.V4.View.ViewPager.IOnPageChangeListener
+        {
+            private readonly TabLayout iLayout;
+
+            public PageListener(TabLayout aLayout) { iLayout = aLayout; }
+
+            public void OnPageScrollStateChanged(int aState) { }
+            public void OnPageScrolled(int aPosition, float aPositionOffset, int aPositionOffsetPixels) { }
+            public void OnPageSelected(int aPosition) => iLayout.GetTabAt(aPosition)?.Select();
+        }
     }
 }
