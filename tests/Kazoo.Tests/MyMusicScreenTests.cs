@@ -137,17 +137,17 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
 
-        static void Tab(int aIndex)
+        internal static void Tab(int aIndex)
         {
             var tabs = (ViewGroup)V("tabs");
             Click(Ui(() => tabs.GetChildAt(aIndex)));
         }
 
         /// <summary>A list's items once aCount of them show and none is still being read in.</summary>
-        static string[] Loaded(string aList, int aCount) => WaitFor(() => Items(aList), i => i.Length == aCount && !i.Contains("..."));
+        internal static string[] Loaded(string aList, int aCount) => WaitFor(() => Items(aList), i => i.Length == aCount && !i.Contains("..."));
 
         /// <summary>Taps an item of the action mode on top.</summary>
-        static void ActionItem(string aName)
+        internal static void ActionItem(string aName)
         {
             ActionMode mode = WaitFor(() => { lock (ActionMode.Shown) { return ActionMode.Shown.LastOrDefault(); } }, m => m != null);
             Ui(() => mode.Click(Id(aName)));
@@ -163,9 +163,9 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         Android.Support.V4.App.Fragment Fragment(int aContainer) => Ui(() => iKazoo.SupportFragmentManager.FindFragmentById(aContainer));
 
         /// <summary>The track titles of the room's queue, as the playlist screen holds them.</summary>
-        string Queue(string aExpected)
+        internal static string Queue(string aExpected)
         {
-            Ui(() => iKazoo.ViewModel.CommandPlaylist.Execute(null));
+            Ui(() => Top<KazooView>().ViewModel.CommandPlaylist.Execute(null));
             var queue = (PlaylistViewModel)WaitFor(() => ViewModelOf(Top<PlaylistView>()), v => v != null);
             string titles = WaitFor(() => Ui(() => string.Join(" ", Enumerable.Range(0, queue.PlaylistSnapshot?.Count ?? 0).Select(i => queue.PlaylistSnapshot[i])
                 .Where(i => i != null && !(i is IPlaylistAlbum))

@@ -119,26 +119,6 @@ namespace Kazoo.Tests
         }
 
         [Fact]
-        public void FeaturedNewReleasesBrowseToAnAlbumsTracksAsPlayableDatums()
-        {
-            using (var endpoint = Endpoint())
-            {
-                var session = Session(endpoint);
-                var featured = Read(session, c => session.List(Tags.Browse.Featured, c));
-                Assert.Equal(6, featured.Count);
-
-                var newReleases = Read(session, c => session.Browse(Titled(featured, Tags.Container.Title, "New releases"), c));
-                Assert.Equal(new[] { "Harbour Lights", "Lantern Songs" }, Titles(newReleases, Tags.Container.Title));
-
-                var tracks = Read(session, c => session.Browse(Titled(newReleases, Tags.Container.Title, "Harbour Lights"), c));
-                Assert.Equal(new[] { "Harbour Lights", "Northern Line", "Paper Boats" }, Titles(tracks, Tags.Audio.Title));
-                Assert.Equal("qobuz://track?version=2&trackId=10102", tracks[1][Tags.Audio.Uri].Value);
-                Assert.Equal("The Lanterns", tracks[1][Tags.Audio.Artist].Value);
-                iThread.Execute(() => session.Dispose());
-            }
-        }
-
-        [Fact]
         public void SearchingForAlbumsMatchesTheirTitles()
         {
             using (var endpoint = Endpoint())

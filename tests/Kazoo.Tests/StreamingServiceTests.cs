@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Reactive.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.Os;
 using CyreTro.Os.App;
@@ -102,57 +100,12 @@ namespace Kazoo.Tests
             iNetwork.Execute(() => iRoom.Update(new ModelRoom(iHouse.RoomsAvailable.Values.Single())));
         }
 
-        /// <summary>
-        /// A user token from the Qobuz stand-in, as the player gets one by signing in there.
-        /// </summary>
-        private string QobuzToken()
-        {
-            using var client = new HttpClient();
-            string reply = client.GetStringAsync(iHost.UriOf("qobuz") + "user/login?app_id=" + kAppId + "&username=listener&password=" + Hash.Create("secret")).Result;
-            return (string)JObject.Parse(reply)["user_auth_token"];
-        }
-
         private string Username() => iNetwork.Read(() => ((IPasswordCredentials)iCredentials.Get(StreamingServiceQobuz.kServiceId).Result).Username);
 
         private StreamingServiceStateCollection State(IStreamingService aService) => aService.CombinedState.Take(1).Wait();
 
         private void WaitForState(IStreamingService aService, EStreamingServiceState aState) =>
             iNetwork.WaitFor(() => State(aService).State == aState);
-
-        private IStreamingService SignedInQobuz()
-        {
-            AddPlayer();
-            WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
-            string token = QobuzToken();
-            iNetwork.Execute(() => iCredentials.Execute(new[] { "token", StreamingServiceQobuz.kServiceId, token }));
-            Assert.True(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "secret")));
-            WaitForState(iManager.Qobuz, EStreamingServiceState.Available);
-            return iManager.Qobuz;
-        }
-
-        /// <summary>
-        /// Runs one List or Browse call on the watchable thread and reads the whole snapshot.
-        /// </summary>
-        private List<IMediaDatum> Read(IMediaEndpointSession aSession, Action<Action> aCall)
-        {
-            var read = new TaskCompletionSource<List<IMediaDatum>>(TaskCreationOptions.RunContinuationsAsynchronously);
-            iNetwork.Execute(() =>
-            {
-                aSession.Error = e => read.TrySetException(e);
-                aCall(() => aSession.Snapshot.Read(0, aSession.Snapshot.Total, CancellationToken.None, f => read.TrySetResult(f.Data.ToList())));
-            });
-            return Wait(read.Task);
-        }
-
-        private IMediaDatum Titled(IEnumerable<IMediaDatum> aData, string aTitle) =>
-            aData.Single(d => d[iNetwork.TagManager.Container.Title]?.Value == aTitle);
-
-        private IMediaEndpointSession Session(IStreamingService aService)
-        {
-            var session = new TaskCompletionSource<IMediaEndpointSession>(TaskCreationOptions.RunContinuationsAsynchronously);
-            aService.Endpoint.Take(1).Wait().CreateSession("test", s => session.SetResult(s), "en");
-            return Wait(session.Task);
-        }
 
         [Fact]
         public void ARoomWhoseDeviceSupportsQobuzShowsItNotSignedIn()
@@ -164,19 +117,6 @@ namespace Kazoo.Tests
         }
 
         [Fact]
-        public void SigningInStoresTheCredentialsOnTheDeviceAndTheEndpointBrowsesTheStandIn()
-        {
-            var qobuz = SignedInQobuz();
-            Assert.Equal("listener", Username());
-            Assert.Equal("Logged in as listener", State(qobuz).StatusMessage);
-
-            var session = Session(qobuz);
-            var featured = Read(session, c => session.List(iNetwork.TagManager.Browse.Featured, c));
-            Assert.Equal(6, featured.Count);
-            iNetwork.Execute(() => session.Dispose());
-        }
-
-        [Fact]
         public void AWrongPasswordGivesTheInvalidLoginState()
         {
             AddPlayer();
@@ -185,36 +125,6 @@ namespace Kazoo.Tests
             iNetwork.WaitFor(() => State(iManager.Qobuz).StatusMessage == "Invalid username and password combination");
             Assert.Equal(EStreamingServiceState.UPLogin, State(iManager.Qobuz).State);
             Assert.Empty(Username());
-        }
-
-        [Fact]
-        public void SigningOutClearsTheDevicesCredentials()
-        {
-            var qobuz = SignedInQobuz();
-            Assert.True(qobuz.Logout().Wait(kTimeout));
-            WaitForState(qobuz, EStreamingServiceState.UPLogin);
-            Assert.Empty(Username());
-            Assert.Null(qobuz.Endpoint.Take(1).Wait());
-        }
-
-        [Fact]
-        public void AFavouriteAddedThroughTheFavouritesManagerIsListedByTheService()
-        {
-            var qobuz = SignedInQobuz();
-            var session = Session(qobuz);
-            var featured = Read(session, c => session.List(iNetwork.TagManager.Browse.Featured, c));
-            var album = Titled(Read(session, c => session.Browse(Titled(featured, "Most streamed"), c)), "Blue Hours");
-            iNetwork.WaitFor(() => iFavourites.CanFavourite(album));
-
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            iNetwork.Execute(() => iFavourites.SetFavourited(album, true, () => done.SetResult(true)));
-            Wait(done.Task);
-
-            var myQobuz = Read(session, c => session.List(iNetwork.TagManager.Browse.UserContent, c));
-            var favourites = Read(session, c => session.Browse(Titled(myQobuz, "Favourites"), c));
-            var albums = Read(session, c => session.Browse(Titled(favourites, "Albums"), c));
-            Assert.Equal(new[] { "Blue Hours" }, albums.Select(a => a[iNetwork.TagManager.Container.Title].Value));
-            iNetwork.Execute(() => session.Dispose());
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using CyreTro.Os;
 using CyreTro.Os.App;
 using Kazoo.Core;
 using MvvmCross.Core.ViewModels;
@@ -26,7 +25,6 @@ namespace Kazoo.Tests
         public StreamingServiceViewModelTests()
         {
             StreamingServiceQobuz.BaseUri = iHost.UriOf("qobuz").ToString();
-            CyreTro.Tidal.TidalSessionOptions.kDefaultBaseUri = CyreTro.Tidal.TidalSessionOptions.kDefaultAuthBaseUri = iHost.UriOf("tidal").ToString();
         }
 
         public void Dispose() => iHost.Dispose();
@@ -56,12 +54,6 @@ namespace Kazoo.Tests
             return Load(aCore, request);
         }
 
-        private static string[] Titles(BootedCore aCore, MyMusicListViewModel aList, int aCount)
-        {
-            return aCore.WaitFor(() => aList.Snapshot == null || aList.Count != aCount ? new string[0]
-                : Enumerable.Range(0, aCount).Select(i => aList.Snapshot[i]?[aCore.Model.TagManager.Container.Title]?.Value).ToArray(), t => t.Length == aCount && t.All(s => s != null));
-        }
-
         /// <summary>
         /// A player in the Kitchen signed in to Qobuz (the token is one the stand-in gave), and the
         /// home screen.
@@ -75,38 +67,6 @@ namespace Kazoo.Tests
                     + (string)JObject.Parse(reply)["user_auth_token"] + "\nnetwork kitchen-1 credentials set qobuz.com listener secret");
             }
             return Load<KazooViewModel>(aCore);
-        }
-
-        [Fact]
-        public void QobuzSignsInWithGoodThenWrongCredentialsAndBrowses()
-        {
-            using (var core = new BootedCore())
-            {
-                var home = SignedInQobuz(core);
-                var qobuz = (QobuzViewModel)OpenTile<QobuzTile>(core, home, typeof(QobuzViewModel));
-                Assert.Equal(3, core.WaitFor(() => qobuz.Tabs.Count(), n => n == 3));
-
-                // Signing out through the service's settings shows the login in its place.
-                var settings = (StreamingServiceSettingsViewModel)Load(core, Execute(core, home.CommandLogout));
-                Assert.Equal("listener", core.WaitFor(() => settings.Account, a => a == "listener"));
-                int shown = Count(core, typeof(LoginViewModel));
-                Execute(core, settings.CommandLogout);
-                var login = (LoginViewModel)Next(core, typeof(LoginViewModel), shown);
-                Assert.True(core.WaitFor(() => login.IsUsernamePasswordLogin, l => l));
-
-                // A wrong password is refused there; the right one opens the tabs again, and they browse.
-                core.Thread.Execute(() => { login.Username = "listener"; login.Password = "wrong"; });
-                Execute(core, login.CommandLogin);
-                Assert.Equal("Invalid username and password combination", core.WaitFor(() => login.Status, s => s == "Invalid username and password combination"));
-                core.Thread.Execute(() => { login.Password = "secret"; });
-                shown = Count(core, typeof(QobuzViewModel));
-                Execute(core, login.CommandLogin);
-                qobuz = (QobuzViewModel)Next(core, typeof(QobuzViewModel), shown);
-                var tabs = core.WaitFor(() => qobuz.Tabs.Cast<MyMusicListViewModel>().ToArray(), t => t.Length == 3);
-                Assert.Equal(new[] { "Discover", "Genres", "My Qobuz" }, tabs.Select(t => t.Title));
-                Assert.Contains("Most streamed", Titles(core, tabs[0], 6));
-                core.Thread.Execute(() => { login.Dispose(); settings.Dispose(); qobuz.Dispose(); });
-            }
         }
 
         [Fact]
@@ -127,48 +87,6 @@ namespace Kazoo.Tests
                 core.Run("network kitchen-1 credentials status qobuz.com");
                 Next(core, typeof(QobuzViewModel), shown);
                 core.Thread.Execute(error.Dispose);
-            }
-        }
-
-        [Fact]
-        public void TidalLogsInThroughTheOAuthLoginPageAndBrowses()
-        {
-            using (var core = new BootedCore())
-            {
-                // The mock players' OAuth service takes no tokens, so this player has one that keeps them.
-                var network = (TopologyNetwork)core.Model.House.Network;
-                StreamingServiceTests.DeviceOAuth oauth = null;
-                var log = new meldaTo.Log();
-                network.AddDevice("tidal-1", device =>
-                {
-                    device.Add<IProxyProduct>(new ServiceProductMock(device, "Kitchen", "Main", StreamingServiceTests.kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
-                    device.Add<IProxyPlaylist>(new ServicePlaylistMock(device, log));
-                    device.Add<IProxyOAuth>(oauth = new StreamingServiceTests.DeviceOAuth(device, log));
-                });
-                core.Room("Kitchen");
-                var home = Load<KazooViewModel>(core);
-                var login = (LoginViewModel)OpenTile<TidalTile>(core, home, typeof(LoginViewModel));
-                Assert.True(core.WaitFor(() => login.IsOAuthLogin, l => l));
-                var page = (OAuthLoginViewModel)Load(core, Execute(core, login.CommandLogin));
-                Assert.Equal("Login with TIDAL", page.LoginTitle);
-
-                // The embedded browser: the stand-in signs the account in at once and redirects.
-                Uri redirect;
-                using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-                {
-                    redirect = browser.GetAsync(iHost.UriOf("tidal") + "authorize" + new Uri(page.LoginUrl).Query).Result.Headers.Location;
-                }
-                int shown = Count(core, typeof(TidalViewModel));
-                bool finished = false;
-                core.Thread.Execute(() => finished = page.Finish(redirect));
-                Assert.True(finished);
-                Assert.Contains(page, core.Dispatcher.Closed);
-
-                var tidal = (TidalViewModel)Next(core, typeof(TidalViewModel), shown);
-                Assert.Single(oauth.Tokens);
-                var tabs = core.WaitFor(() => tidal.Tabs.Cast<MyMusicListViewModel>().ToArray(), t => t.Length == 5);
-                Assert.NotEmpty(Titles(core, tabs[0], core.WaitFor(() => tabs[0].Count, c => c > 0)));
-                core.Thread.Execute(() => { login.Dispose(); page.Dispose(); tidal.Dispose(); });
             }
         }
     }

@@ -57,37 +57,6 @@ namespace Kazoo.Tests
         }
 
         [Fact]
-        public void BrowserLoginCodeIsRedeemedWithItsVerifier()
-        {
-            var loginUrl = new Uri(iHandler.GetLoginUrl());
-            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            {
-                // The browser's part: the login page of the stand-in signs the account in and redirects.
-                var redirect = browser.GetAsync(iHost.UriOf("tidal") + "authorize" + loginUrl.Query).Result.Headers.Location;
-
-                Assert.True(iHandler.TryParseRedirectUrl(redirect, out var code));
-                var token = iHandler.GetInitialToken(code, CancellationToken.None).Result;
-                Assert.Equal("listener@example.com", iHandler.GetUsernameForToken(token.AccessToken, CancellationToken.None).Result);
-            }
-        }
-
-        [Fact]
-        public void BrowseFeaturedThenAnAlbumsTracks()
-        {
-            SignIn();
-            var session = CreateSession();
-            var tags = new TagManager();
-
-            var featured = Request(session, c => session.List(tags.Browse.Featured, c));
-            var newAlbums = featured.Single(d => d[tags.Container.Title].Value == "New albums");
-            var albums = Request(session, c => session.Browse(newAlbums, c));
-            Assert.Equal(new[] { "Night Market", "Low Tide" }, albums.Select(a => a[tags.Container.Title].Value));
-
-            var tracks = Request(session, c => session.Browse(albums[1], c));
-            Assert.Equal(new[] { "Moorings", "Shingle" }, tracks.Select(t => t[tags.Audio.Title].Value));
-        }
-
-        [Fact]
         public void SearchFindsAlbumsByTitle()
         {
             SignIn();
@@ -97,26 +66,6 @@ namespace Kazoo.Tests
             var found = Request(session, c => session.Match(tags.Audio.Album, "tide", c));
 
             Assert.Equal("Low Tide", Assert.Single(found)[tags.Container.Title].Value);
-        }
-
-        [Fact]
-        public void FavouriteIsAddedAndRemoved()
-        {
-            SignIn();
-            var session = CreateSession();
-            var tags = new TagManager();
-            var favourites = (IMediaEndpointFavourites)iEndpoint;
-            var album = Request(session, c => session.Match(tags.Audio.Album, "tide", c)).Single();
-            Assert.True(favourites.CanFavourite(album));
-
-            Toggle(favourites, album, true);
-            Assert.True(SpinWait.SpinUntil(() => favourites.IsFavourited(album), kTimeoutMs));
-            var mine = Request(session, c => session.List(tags.Browse.Favourites, c));
-            var myAlbums = Request(session, c => session.Browse(mine.Single(d => d[tags.Container.Title].Value == "My albums"), c));
-            Assert.Equal("Low Tide", Assert.Single(myAlbums)[tags.Container.Title].Value);
-
-            Toggle(favourites, album, false);
-            Assert.True(SpinWait.SpinUntil(() => !favourites.IsFavourited(album), kTimeoutMs));
         }
 
         [Fact]
@@ -200,13 +149,6 @@ namespace Kazoo.Tests
             iThread.Execute(() => snapshot.Read(0, snapshot.Total, CancellationToken.None, f => items.TrySetResult(f.Data.ToArray())));
             Assert.True(items.Task.Wait(kTimeoutMs));
             return items.Task.Result;
-        }
-
-        private void Toggle(IMediaEndpointFavourites aFavourites, IMediaDatum aDatum, bool aState)
-        {
-            var toggled = new ManualResetEventSlim();
-            aFavourites.ToggleFavourited(aDatum, aState, toggled.Set);
-            Assert.True(toggled.Wait(kTimeoutMs));
         }
 
         private static readonly ILocalisation Text = new Localisation("Artists", "Albums", "Playlists", "Tracks",

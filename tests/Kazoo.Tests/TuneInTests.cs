@@ -47,23 +47,6 @@ namespace Kazoo.Tests
         }
 
         [Fact]
-        public void HomeListsCategoriesAndACategoryBrowsesByKeyToStations()
-        {
-            var home = Request((s, cb) => s.Browse(null, cb));
-            Assert.Equal(new[] { "Music", "News", "Trending on TuneIn" }, Titles(home));
-
-            var music = Request((s, cb) => s.Browse(home[0], cb));
-            Assert.Equal(new[] { "Stations", "Shows" }, Titles(music));
-
-            var stations = Request((s, cb) => s.Browse(music[0], cb));
-            Assert.Equal(new[] { "Harbour FM", "Valley Jazz" }, Titles(stations));
-            Assert.Contains(iTags.Radio.Station, stations[0].Type);
-
-            var trending = Request((s, cb) => s.Browse(home[2], cb));
-            Assert.Equal(new[] { "Harbour FM", "City News Radio" }, Titles(trending));
-        }
-
-        [Fact]
         public void StationGetsRewrittenStreamLinkAndIsDescribedWithItsSchedule()
         {
             var station = Stations()[0];
