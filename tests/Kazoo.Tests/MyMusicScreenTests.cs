@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.Views;
 using Kazoo.Core;
@@ -16,7 +17,7 @@ namespace Kazoo.Tests
     /// a room with a Playlist source and a mock media server holding two artists' albums.
     /// </summary>
     [Collection("Screens")]
-    public class MyMusicScreenTests
+    public class MyMusicScreenTests : IDisposable
     {
         const string kScript = @"network create h4-room-1 H4Room Playlist
 network createserver h4-server-1 H4 Server
@@ -24,29 +25,25 @@ network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/giant.fl
 network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/naima.flac Naima
 network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
 
-        static readonly object kLock = new object();
-        static bool iScripted;
-
+        readonly LaunchedApp iApp;
         readonly KazooView iKazoo;
 
         public MyMusicScreenTests(LaunchedApp aApp)
         {
-            lock (kLock)
-            {
-                if (!iScripted)
-                {
-                    aApp.Script(kScript);
-                    iScripted = true;
-                }
-            }
+            iApp = aApp;
+            iApp.Script(kScript);
             iKazoo = Top<KazooView>();
         }
 
-        [Fact]
-        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAnAlbumIsPlayedLater()
+        /// <summary>Takes the room and the server away again, so another test's server can be My Music's.</summary>
+        public void Dispose()
         {
-            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
-            ItemClick("roomlist", WaitFor(() => Items("roomlist").ToList(), i => i.Contains("H4Room")).IndexOf("H4Room"));
+            iApp.Script("network remove h4-room-1\nnetwork remove h4-server-1");
+        }
+
+        [Fact]
+        public void MyMusicTabsListAnAlbumsTracksATrackPlaysOnTheRoomAndAlbumsArePlayedNextAndLater()
+        {
             OpenMyMusic();
             Assert.Equal(new[] { "Albums (2)", "Artists (2)", "Genres (0)", "Classical (0)" }, Texts(V("tabs")));
             Tab(0);
@@ -58,10 +55,15 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Assert.Equal("Naima", Queue("Naima"));
             Assert.Equal("Playing", WaitFor(() => ViewModelOf(Fragment(Resource.Id.TransportControlsFooter)) as TransportControlsViewModelBase, t => t?.TransportState == "Playing")?.TransportState);
 
+            // The album's play options (its header's action mode) and an album's long press in the list.
+            var album = (MvxListViewWithHeader)V("mymusic_album_list");
+            Click(V("play_options", Ui(() => album.HeaderView)));
+            ActionItem("actionmode_playnext");
+            Assert.Equal("Naima Giant Steps Naima", Queue("Naima Giant Steps Naima"));
             Back();
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_play_later");
-            Assert.Equal("Naima Brown Sugar", Queue("Naima Brown Sugar"));
+            Assert.Equal("Naima Giant Steps Naima Brown Sugar", Queue("Naima Giant Steps Naima Brown Sugar"));
         }
 
         [Fact]
@@ -129,13 +131,19 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Back();
         }
 
-        /// <summary>Chooses the mock server's tile, as the drawer does, and waits for its tabs.</summary>
-        void OpenMyMusic()
+        /// <summary>
+        /// Chooses the room, then the server's My Music tile in the drawer (choosing a server's tile makes it
+        /// My Music's server, whichever server came first), and waits for its tabs.
+        /// </summary>
+        static void OpenMyMusic()
         {
-            KazooViewModel.TileItem music = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => (t.Tile as IMyMusicTile)?.Enabled.Value == true)), t => t != null);
-            Ui(() => iKazoo.ViewModel.CommandSet.Execute(music));
+            Click("toolbar_room");
+            ItemClick("roomlist", Index("roomlist", "H4Room"));
+            ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / H4 Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
+
+        static int Index(string aList, string aItem) => WaitFor(() => Items(aList).ToList(), i => i.Contains(aItem)).IndexOf(aItem);
 
         internal static void Tab(int aIndex)
         {
