@@ -20,10 +20,12 @@ namespace Kazoo.Tests
     /// room of its own, whose player's credentials service holds the sign-in.
     /// </summary>
     [Collection("Screens")]
-    public class StreamingScreenTests
+    public class StreamingScreenTests : IDisposable
     {
         private readonly LaunchedApp iApp;
         private readonly KazooView iKazoo;
+        private string iPlayer;
+        private InjectorDevice iTidalPlayer;
 
         public StreamingScreenTests(LaunchedApp aApp)
         {
@@ -31,14 +33,30 @@ namespace Kazoo.Tests
             iKazoo = Top<KazooView>();
         }
 
+        /// <summary>Takes the test's player away again, and waits for the home screen to have shown what follows.</summary>
+        public void Dispose()
+        {
+            if (iPlayer != null)
+            {
+                iApp.Script("network remove " + iPlayer);
+            }
+            if (iTidalPlayer != null)
+            {
+                ((TopologyNetwork)Mvx.Resolve<IModel>().House.Network).Remove(iTidalPlayer);
+            }
+            WaitFor(() => Texts(V("toolbar", iKazoo.Window.DecorView)).FirstOrDefault(), t => t == null || !t.StartsWith("H5"));
+            Settle(1000);
+        }
+
         [Fact]
         public void QobuzSignsOutAndInBrowsesToAnAlbumPlaysATrackAndFavouritesAnAlbumAndATrack()
         {
             string token = QobuzToken();
+            iPlayer = "h5-qobuz-1";
             iApp.Script("network create h5-qobuz-1 H5Qobuz Playlist\nnetwork h5-qobuz-1 credentials data qobuz.com QOBUZ_APP_ID\n"
                 + "network h5-qobuz-1 credentials token qobuz.com " + token + "\nnetwork h5-qobuz-1 credentials set qobuz.com listener secret");
             Room("H5Qobuz");
-            OpenTile<QobuzTile>("Discover (6)");
+            OpenTile("Qobuz", "Discover (6)");
 
             // Signing out from the settings dialog brings the login screen back.
             SignOut("listener");
@@ -76,7 +94,7 @@ namespace Kazoo.Tests
             // A mock player's OAuth service takes no tokens, so this player has one that keeps them.
             var network = (TopologyNetwork)Mvx.Resolve<IModel>().House.Network;
             var log = new meldaTo.Log();
-            network.AddDevice("h5-tidal-1", device =>
+            iTidalPlayer = network.AddDevice("h5-tidal-1", device =>
             {
                 device.Add<IProxyProduct>(new ServiceProductMock(device, "H5Tidal", "Main", StreamingServiceTests.kSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
                 device.Add<IProxyInfo>(new ServiceInfoMock(device, log));
@@ -85,7 +103,7 @@ namespace Kazoo.Tests
                 device.Add<IProxyOAuth>(new StreamingServiceTests.DeviceOAuth(device, log));
             });
             Room("H5Tidal");
-            OpenTile<TidalTile>(null);
+            OpenTile("TIDAL", null);
 
             // The login screen offers the service's page; the stand-in's page signs the account in at
             // once and sends the browser on to the app's redirect address.
@@ -129,10 +147,11 @@ namespace Kazoo.Tests
         [Fact]
         public void TuneInListsCategoriesAndStationsPlaysOneFavouritesOneWithThePasswordAndSignsOut()
         {
+            iPlayer = "h5-tunein-1";
             iApp.Script("network create h5-tunein-1 H5TuneIn Playlist Radio Single\nnetwork h5-tunein-1 credentials token tunein.com tunein\n"
                 + "network h5-tunein-1 credentials data tunein.com {\"partnerId\":\"YOUR_TUNEIN_PARTNER_ID\"}\nnetwork h5-tunein-1 credentials set tunein.com listener secret");
             Room("H5TuneIn");
-            OpenTile<TuneInTile>(null);
+            OpenTile("TuneIn", null);
 
             Assert.Equal(new[] { "", "Music", "News", "Trending on TuneIn" }, Loaded("list", 4));
             ItemClick("list", 1);
@@ -165,10 +184,11 @@ namespace Kazoo.Tests
         public void LorvoNorListsCategoriesAndFavouritesPlaysAChannelFavouritesItAndSignsOutAndIn()
         {
             string token = iApp.Services.Service<LorvoNor>().Login("listener", "secret");
+            iPlayer = "h5-lorvonor-1";
             iApp.Script("network create h5-lorvonor-1 H5LorvoNor Playlist Radio Single\nnetwork h5-lorvonor-1 credentials token lorvonor.com " + token
                 + "\nnetwork h5-lorvonor-1 credentials data lorvonor.com {\"membership\":\"active\"}\nnetwork h5-lorvonor-1 credentials set lorvonor.com listener secret");
             Room("H5LorvoNor");
-            OpenTile<LorvoNorTile>("Categories (2)");
+            OpenTile("LorvoNor", "Categories (2)");
 
             Assert.Equal(new[] { "Categories (2)", "Favourites (1)" }, Texts(V("tabs")));
             Tab(1);
@@ -190,23 +210,28 @@ namespace Kazoo.Tests
             SignIn("Categories (2)");
         }
 
-        /// <summary>Picks the room on the rooms screen.</summary>
+        /// <summary>Picks the room from the toolbar's room.</summary>
         private void Room(string aName)
         {
-            Ui(() => iKazoo.ViewModel.CommandRooms.Execute(null));
-            ItemClick("roomlist", Array.FindIndex(WaitFor(() => Items("roomlist"), i => i.Any(r => r.StartsWith(aName))), r => r.StartsWith(aName)));
+            Click("toolbar_room");
+            ItemClick("roomlist", Index("roomlist", aName));
             Assert.Equal(aName, WaitFor(() => Texts(V("toolbar", iKazoo.Window.DecorView)).FirstOrDefault(), t => t == aName));
         }
 
-        /// <summary>Chooses the service's tile, as the drawer does, and waits for its first tab (when it has tabs).</summary>
-        private void OpenTile<T>(string aFirstTab)
+        /// <summary>Chooses the service's tile in the drawer and waits for its first tab (when it has tabs).</summary>
+        private static void OpenTile(string aTitle, string aFirstTab)
         {
-            KazooViewModel.TileItem tile = WaitFor(() => Ui(() => iKazoo.ViewModel.Tiles.FirstOrDefault(t => t.Tile is T)), t => t != null);
-            Ui(() => iKazoo.ViewModel.CommandSet.Execute(tile));
+            ItemClick("view_drawer_list", Index("view_drawer_list", aTitle));
             if (aFirstTab != null)
             {
                 Assert.Equal(aFirstTab, WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == aFirstTab));
             }
+        }
+
+        /// <summary>The place of the first item of a list that starts with aText.</summary>
+        private static int Index(string aList, string aText)
+        {
+            return Array.FindIndex(WaitFor(() => Items(aList), i => i.Any(t => t.StartsWith(aText))), t => t.StartsWith(aText));
         }
 
         /// <summary>Signs out from the service's settings dialog, which names the account, and waits for the login screen.</summary>
