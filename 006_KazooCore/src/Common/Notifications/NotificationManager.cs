@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Core.Common.Notifications;
 using Kazoo.Core.Presentation;
 using MvvmCross.Platform;
@@ -38,7 +39,10 @@ namespace Kazoo.Core.Common.Notifications
                 // Add throws when the Id is already cached; showing the same Id twice fails here
                 // after the presenter has already shown it. Use UpdateNotification for a notice
                 // that is still cached.
-                notificationCache.Add(notification.Id, entity);
+                lock (notificationCache)
+                {
+                    notificationCache.Add(notification.Id, entity);
+                }
             }
         }
 
@@ -46,14 +50,19 @@ namespace Kazoo.Core.Common.Notifications
         {
             // An unknown Id is treated as a new notice, so an update that arrives after the notice
             // expired shows it again.
-            if(!notificationCache.ContainsKey(updatedNotification.Id)) {
+            Tuple<INotification, SafeTimer> notification;
+            bool cached;
+            lock (notificationCache)
+            {
+                cached = notificationCache.TryGetValue(updatedNotification.Id, out notification);
+            }
+            if(!cached) {
                 Mvx.Resolve<ILog>().With(nameof(NotificationManager), nameof(UpdateNotification)).Write("Updating a notification that is no longer in the cache. Reverting back to showing it.");
                 ShowNotification(updatedNotification);
                 return;
             }
             
             var presenter = GetNotificationPresenter();
-            var notification = notificationCache[updatedNotification.Id];
             if (presenter != null)
             {
                 // reset the existing timer
@@ -69,20 +78,28 @@ namespace Kazoo.Core.Common.Notifications
                 timer.FireIn(updatedNotification.Expiry);
 
                 var updatedEntity = new Tuple<INotification, SafeTimer>(updatedNotification, timer); 
-                notificationCache[updatedNotification.Id] = updatedEntity;
+                lock (notificationCache)
+                {
+                    notificationCache[updatedNotification.Id] = updatedEntity;
+                }
             }
         }
 
         public void DismissNotification(uint notificationId)
         {
             // A timer firing after a manual dismiss lands here, so a second dismiss only logs.
-            if (!notificationCache.ContainsKey(notificationId)) {
+            Tuple<INotification, SafeTimer> notification;
+            bool cached;
+            lock (notificationCache)
+            {
+                cached = notificationCache.TryGetValue(notificationId, out notification);
+            }
+            if (!cached) {
                 Mvx.Resolve<ILog>().With(nameof(NotificationManager), nameof(DismissNotification)).Write("Dismissing a notification that is no longer in the cache. Assuming it must have already been dismissed");
                 return;
             }
             
             var presenter = GetNotificationPresenter();
-            var notification = notificationCache[notificationId];
             if (presenter != null)
             {
                 // reset the existing timer
@@ -92,7 +109,10 @@ namespace Kazoo.Core.Common.Notifications
                 presenter.Dismiss(notification.Item1);
                 // Removal happens only with a presenter; without one the entry and its disposed
                 // timer stay cached.
-                notificationCache.Remove(notificationId);
+                lock (notificationCache)
+                {
+                    notificationCache.Remove(notificationId);
+                }
             }
         }
 
@@ -125,14 +145,19 @@ namespace Kazoo.Core.Common.Notifications
             if (disposing)
             {
                 // Timers are cancelled before the cache is cleared so none can fire and dismiss
-                // after disposal.
-                foreach (var kvp in notificationCache)
+                // after disposal; their callbacks change the cache from other threads, so it is
+                // read and changed under its lock.
+                List<Tuple<INotification, SafeTimer>> cached;
+                lock (notificationCache)
                 {
-                    var timer = kvp.Value.Item2;
-                    timer.Cancel();
-                    timer.Dispose();
+                    cached = notificationCache.Values.ToList();
+                    notificationCache.Clear();
                 }
-                notificationCache.Clear();
+                foreach (var entry in cached)
+                {
+                    entry.Item2.Cancel();
+                    entry.Item2.Dispose();
+                }
             }
         }
     }
