@@ -111,7 +111,7 @@ namespace Android.Views
         }
 
         /// <summary>A click, as a run makes it: the listener and the Click handlers run.</summary>
-        public bool PerformClick()
+        public virtual bool PerformClick()
         {
             if (!Enabled)
             {

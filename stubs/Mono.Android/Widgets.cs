@@ -135,6 +135,16 @@ namespace Android.Widget
 
         public void Toggle() => Checked = !Checked;
 
+        /// <summary>A tap toggles the button first, then runs the click listeners, as Android does.</summary>
+        public override bool PerformClick()
+        {
+            if (Enabled)
+            {
+                Toggle();
+            }
+            return base.PerformClick();
+        }
+
         public class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(bool aIsChecked) { IsChecked = aIsChecked; }

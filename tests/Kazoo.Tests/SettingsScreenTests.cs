@@ -93,8 +93,8 @@ namespace Kazoo.Tests
             OpenSettings();
             Type("FeedOverride", feed);
             Assert.StartsWith(iApp.Services.BaseUri.ToString(), WaitFor(FeedOverrides, f => f.RegistrationServiceEndpoint?.StartsWith("http://127.0.0.1") == true).RegistrationServiceEndpoint);
-            Ui(() => ((CheckBox)V("verboselogging")).Checked = true);
-            Ui(() => ((CheckBox)V("beta")).Checked = true);
+            Click("verboselogging");
+            Click("beta");
             Ui(() => ((MvxSpinner)V("autolock")).SetSelection(1));
             Back();
             Assert.NotNull(Top<KazooView>());
@@ -113,8 +113,8 @@ namespace Kazoo.Tests
             Assert.StartsWith(iApp.Services.BaseUri.ToString(), FeedOverrides().RegistrationServiceEndpoint);
 
             Type("FeedOverride", "");
-            Ui(() => ((CheckBox)V("verboselogging")).Checked = false);
-            Ui(() => ((CheckBox)V("beta")).Checked = false);
+            Click("verboselogging");
+            Click("beta");
             Ui(() => ((MvxSpinner)V("autolock")).SetSelection(0));
             Back();
         }
