@@ -7,8 +7,8 @@ using MvvmCross.Platform;
 namespace Kazoo.Core
 {
     /// <summary>
-    /// The settings page: the app settings, player updates and (when the feature is on) cloud
-    /// account tabs, each an entry under this page's id.
+    /// The settings page: the app settings, media servers, privacy, player updates and (when the
+    /// feature is on) cloud account tabs, each an entry under this page's id.
     /// </summary>
     public class SettingsTabbedViewModel : TabbedViewModelBase<NavigationParameters>
     {
@@ -28,6 +28,8 @@ namespace Kazoo.Core
             var tabs = new List<ITabViewModel>
             {
                 new SettingsAppTabViewModel(Model) { Parameters = TabParameters("App") },
+                new SettingsMediaEndpointsTabViewModel(Model) { Parameters = TabParameters("MediaEndpoints") },
+                new SettingsPrivacyTabViewModel(Model) { Parameters = TabParameters("Privacy") },
                 new DeviceUpdateViewModel(Model) { Parameters = TabParameters("DeviceUpdates") },
             };
             if (Mvx.Resolve<FeatureToggles>().PeldevioLabs)

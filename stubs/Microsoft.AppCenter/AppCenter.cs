@@ -10,12 +10,13 @@ namespace Microsoft.AppCenter
     }
 
     /// <summary>
-    /// Start marks the SDK configured. Nothing is sent anywhere.
+    /// Start marks the SDK configured, SetEnabledAsync enabled or not. Nothing is sent anywhere.
     /// </summary>
     public static class AppCenter
     {
         private static readonly object iLock = new object();
         private static bool iConfigured;
+        private static bool iEnabled = true;
 
         public static LogLevel LogLevel { get; set; }
 
@@ -39,11 +40,23 @@ namespace Microsoft.AppCenter
         }
 
         /// <summary>
-        /// Nothing is ever sent, so there is nothing to switch.
+        /// Nothing is ever sent; the SDK only keeps whether it is enabled.
         /// </summary>
         public static Task SetEnabledAsync(bool aEnabled)
         {
+            lock (iLock)
+            {
+                iEnabled = aEnabled;
+            }
             return Task.CompletedTask;
+        }
+
+        public static Task<bool> IsEnabledAsync()
+        {
+            lock (iLock)
+            {
+                return Task.FromResult(iEnabled);
+            }
         }
     }
 }

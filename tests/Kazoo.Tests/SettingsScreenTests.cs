@@ -120,6 +120,62 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void ThePrivacyTabsBoxesAreTickedAndUntickingOneIsKeptAndFollowedByTheApp()
+        {
+            OpenSettings();
+            Tab("Privacy");
+            Assert.True(WaitFor(() => Ui(() => (V("sendanonymousstatistics") as CheckBox)?.Checked == true && ((CheckBox)V("sendcrashreports")).Checked), c => c));
+            Click("sendanonymousstatistics");
+            Assert.False(WaitFor(() => Microsoft.AppCenter.AppCenter.IsEnabledAsync().Result, e => !e));
+            string settings = Directory.GetFiles(iApp.Folder, "settings.json", SearchOption.AllDirectories).Single();
+            Assert.False((bool)WaitFor(() => Saved(settings), j => (bool?)j?["SendAnonymousStatistics"] == false)["SendAnonymousStatistics"]);
+            Back();
+
+            OpenSettings();
+            Tab("Privacy");
+            Assert.False(WaitFor(() => Ui(() => (V("sendanonymousstatistics") as CheckBox)?.Checked), c => c != null));
+            Click("sendanonymousstatistics");
+            Assert.True(Microsoft.AppCenter.AppCenter.IsEnabledAsync().Result);
+            Back();
+        }
+
+        [Fact]
+        public void TheMediaServersTabChoosesTheServersMyMusicOffersAndShowsAGoneOneAsUnavailable()
+        {
+            iApp.Script("network create j1-room-1 J1Room Playlist\nnetwork createserver j1-server-1 J1 One\nnetwork createserver j1-server-2 J1 Two");
+            try
+            {
+                ChooseRoom("J1Room");
+                WaitFor(() => Names("view_drawer_list"), t => t.Contains("My Music") && Items("view_drawer_list").Contains("My Music / J1 Two"));
+                string settings = Directory.GetFiles(iApp.Folder, "settings.json", SearchOption.AllDirectories).Single();
+                foreach (bool selected in new[] { false, true })
+                {
+                    OpenSettings();
+                    Tab("Media Servers");
+                    int two = Array.IndexOf(WaitFor(() => Items("media_endpoints"), i => i.Contains("J1 One") && i.Contains("J1 Two")), "J1 Two");
+                    Assert.Equal(!selected, Ui(() => ((CheckBox)ItemView("media_endpoints", two)).Checked));
+                    ItemClick("media_endpoints", two);
+                    Assert.Equal(selected, WaitFor(() => Ui(() => ((CheckBox)ItemView("media_endpoints", two)).Checked), c => c == selected));
+                    Assert.Equal(selected, (bool)WaitFor(() => Saved(settings), j => (bool?)j?["SelectedMediaServers"]?.FirstOrDefault(m => (string)m["Id"] == "j1-server-2")?["Selected"] == selected)
+                        ["SelectedMediaServers"].First(m => (string)m["Id"] == "j1-server-2")["Selected"]);
+                    Back();
+                    Assert.Equal(selected, WaitFor(() => Items("view_drawer_list").Contains("My Music / J1 Two"), t => t == selected));
+                    Assert.Contains("My Music / J1 One", Items("view_drawer_list"));
+                }
+
+                iApp.Script("network remove j1-server-2");
+                OpenSettings();
+                Tab("Media Servers");
+                Assert.Contains("J1 Two (Media server unavailable)", WaitFor(() => Items("media_endpoints"), i => i.Contains("J1 Two (Media server unavailable)")));
+                Back();
+            }
+            finally
+            {
+                iApp.Script("network remove j1-room-1\nnetwork remove j1-server-1");
+            }
+        }
+
+        [Fact]
         public void TheServicesTabListsAMockPlayerAsNotAssociatedWithTheCloud()
         {
             iApp.Script("network create h7-cloud-1 H7Cloud Playlist");
