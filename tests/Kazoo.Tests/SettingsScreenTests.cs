@@ -157,10 +157,11 @@ namespace Kazoo.Tests
                         WaitFor(() => Items("device_update_list"), i => i.Length == 2));
 
                     Click("update_all_devices");
-                    Assert.Contains("H7Hall / Stand-in DS / UpdateSuccess / More info", WaitFor(() => Items("device_update_list"), i => i.Contains("H7Hall / Stand-in DS / UpdateSuccess / More info"), 30000));
                     string[] notices = WaitFor(Notices, n => n.Contains("Updated standin-1") && n.Contains("Failed to update standin-2"), 30000);
                     Assert.Contains("Failed to update standin-2", notices);
                     Assert.Equal(("4.2.0", "4.1.0"), (players[0].SoftwareVersion, players[1].SoftwareVersion));
+                    // The updated player offers nothing more and leaves the list; the failed one still offers its update.
+                    Assert.Equal("H7Study", WaitFor(() => Items("device_update_list"), i => i.Length == 1, 30000).Single().Split(" / ")[0]);
                     Back();
                 }
                 finally

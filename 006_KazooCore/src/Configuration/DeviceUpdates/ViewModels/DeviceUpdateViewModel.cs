@@ -381,8 +381,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
             // check status, so a device that drops off the network mid-update stays listed.
             // Otherwise the device must be available, support updating and have a check result of
             // UpdateAvailable.
-            return deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Idle
-                && deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Idle
+            return deviceState.UpdateWorkerStatus == EUpdateWorkerStatus.Updating
                 || (isAvailable && supportsUpdating && updateCheckStatusIsUpdateAvailable);
         }
 
