@@ -226,7 +226,7 @@ namespace CyreTro.Os.App
                         async () => { await Insert(task.Result, datumList.Skip(1), false); }
                     );
                 },
-                TaskContinuationOptions.OnlyOnRanToCompletion
+                TaskContinuationOptions.None
             ).Unwrap();
         }
 
@@ -261,7 +261,7 @@ namespace CyreTro.Os.App
                         async () => { await Insert(idTask.Result, datumList.Skip(1), false); }
                     );
                 },
-                TaskContinuationOptions.OnlyOnRanToCompletion
+                TaskContinuationOptions.None
             ).Unwrap();
         }
 
@@ -308,10 +308,14 @@ namespace CyreTro.Os.App
                         async () => { await Insert(task.Result, datumList.Skip(1), false); }
                     );
                 },
-                TaskContinuationOptions.OnlyOnRanToCompletion
+                TaskContinuationOptions.None
             ).Unwrap();
         }
 
+        /*
+         * Runs whatever the insert's outcome: once it has succeeded inserts the rest, and when
+         * the playlist was full makes room and tries again.
+         */
         private async Task RepeatInsert(Task<IMediaPresetIdentifier> task, List<IMediaDatum> datums,
             Func<Task> retry, Func<Task> complete)
         {

@@ -61,9 +61,11 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             ActionItem("actionmode_playnext");
             Assert.Equal("Naima Giant Steps Naima", Queue("Naima Giant Steps Naima"));
             Back();
+            // With the queue full, Play Later makes room first: the oldest track goes.
+            iApp.Script("network h4-room-1 playlist tracksmax 3");
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_play_later");
-            Assert.Equal("Naima Giant Steps Naima Brown Sugar", Queue("Naima Giant Steps Naima Brown Sugar"));
+            Assert.Equal("Giant Steps Naima Brown Sugar", Queue("Giant Steps Naima Brown Sugar"));
         }
 
         [Fact]
