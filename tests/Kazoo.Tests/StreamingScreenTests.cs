@@ -97,6 +97,7 @@ namespace Kazoo.Tests
             // A mock player's OAuth service takes no tokens, so this player has one that keeps them.
             var network = (TopologyNetwork)Mvx.Resolve<IModel>().House.Network;
             var log = new meldaTo.Log();
+            StreamingServiceTests.DeviceOAuth oauth = null;
             iTidalPlayer = network.AddDevice("h5-tidal-1", device =>
             {
                 device.Add<IProxyProduct>(new ServiceProductMock(device, "H5Tidal", "Main", kTidalPlayerSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
@@ -104,7 +105,7 @@ namespace Kazoo.Tests
                 device.Add<IProxyTime>(new ServiceTimeMock(device, log));
                 device.Add<IProxyPlaylist>(new ServicePlaylistMock(device, log));
                 device.Add<IProxyRadio>(new ServiceRadioMock(device, log));
-                device.Add<IProxyOAuth>(new StreamingServiceTests.DeviceOAuth(device, log));
+                device.Add<IProxyOAuth>(oauth = new StreamingServiceTests.DeviceOAuth(device, log));
             });
             Room("H5Tidal");
             OpenTile("TIDAL", null);
@@ -147,6 +148,7 @@ namespace Kazoo.Tests
 
             SignOut("listener@example.com");
             Assert.Equal("Log In", WaitFor(() => Text("login_oauth_button"), t => t != null));
+            Assert.Empty(WaitFor(() => oauth.Tokens, t => t.Length == 0));
             AnswerTidalRegistration();
 
             // Another tile, so that no TIDAL login screen shows again (and asks for an offer) when the player goes.

@@ -187,8 +187,9 @@ namespace Kazoo.Tests
             public KeyValuePair<string, string>[] Tokens { get { lock (iTokens) return iTokens.ToArray(); } }
             public int Sets => iSets;
 
+            /// <summary>Its status changes only when its token list does, since the app sets its token again on each status.</summary>
             public override Task SetToken(string serviceId, string tokenId, string refreshToken, bool isLongLived) =>
-                Start(() => { lock (iTokens) iTokens[tokenId] = refreshToken; iSets++; Publish(); });
+                Start(() => { bool added; lock (iTokens) { added = !iTokens.ContainsKey(tokenId); iTokens[tokenId] = refreshToken; } iSets++; if (added) Publish(); });
 
             public override Task ClearShortLivedToken(string serviceId, string tokenId) =>
                 Start(() => { lock (iTokens) iTokens.Remove(tokenId); Publish(); });

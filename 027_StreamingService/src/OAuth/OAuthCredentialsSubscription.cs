@@ -189,7 +189,8 @@ namespace StreamingService.OAuth
             // UPnP AV devices, UIs, etc. Those tokens will be delivered back via
             // SetToken() The kernel doesn't have a notion of when a token expires.
             // So we notify the kernel by calling ClearShortLivedToken when we're done
-            var tokenId = token.TokenId;
+            // (under the id that UpdateCredentials set it with)
+            var tokenId = token.TokenId + ":" + kAppId;
 
             // If a token is short lived then we need to remove it from the store
             // since we would have already removed it from the kernel so the token
