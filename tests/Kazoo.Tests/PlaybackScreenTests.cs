@@ -137,12 +137,14 @@ network h3-vol-2 volume volume 20");
             Click("rotary_down");
             Click("rotary_down");
             Assert.Equal("29", WaitFor(() => Text("rotary_control_value"), t => t == "29"));
-            // A tap in the dial's centre mutes.
+            // A tap inside the dial's ring, 15 px off its centre, mutes. The stand-in lays nothing out: the dial
+            // gets the single-room pop-up's size (400 x 300 dp, at density 1), as Android's layout pass gives it.
             var rotary = V("volume_rotary_control");
             Ui(() =>
             {
-                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, rotary.Width / 2, rotary.Height / 2, 0));
-                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, rotary.Width / 2, rotary.Height / 2, 0));
+                rotary.Layout(0, 0, 400, 300);
+                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, rotary.Width / 2 + 15, rotary.Height / 2, 0));
+                rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, rotary.Width / 2 + 15, rotary.Height / 2, 0));
             });
             Assert.EndsWith("/mute", WaitFor(() => Ui(() => ((PicassoImageView)V("volume_mute")).ImageUrl), u => u.EndsWith("/mute")));
             Script("network h3-vol-1 volume volume 50");

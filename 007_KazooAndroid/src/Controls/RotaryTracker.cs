@@ -7,13 +7,17 @@ namespace KazooAndroid.Controls
     /// Knob geometry of a RotaryControl of the given size, turning about its centre. Angles are in
     /// degrees, clockwise, as View.Rotation takes them. A drag turns the hand with the finger and
     /// reports a step up for each kStepAngle turned clockwise, a step down for each turned back.
+    /// The dial is the circle that fits the size; its ring (the bar and the ball) takes
+    /// the outer kRingShare of the radius.
     /// </summary>
     public class RotaryTracker
     {
         private const double kStepAngle = 10;
+        private const float kRingShare = 0.2f;
 
         private readonly float iCentreX;
         private readonly float iCentreY;
+        private readonly float iInnerRadius;
         private double iLastAngle;
         private double iUnreported;
         private double iRotation;
@@ -22,6 +26,7 @@ namespace KazooAndroid.Controls
         {
             iCentreX = aWidth / 2f;
             iCentreY = aHeight / 2f;
+            iInnerRadius = Math.Min(iCentreX, iCentreY) * (1 - kRingShare);
         }
 
         /// <summary>
@@ -65,11 +70,15 @@ namespace KazooAndroid.Controls
             return iRotation -= kStepAngle;
         }
 
+        /// <summary>
+        /// Whether the point is inside the dial's inner circle (within its ring), widened by aRadius.
+        /// </summary>
         public bool IsWithinRadius(float aX, float aY, int aRadius)
         {
             var dx = aX - iCentreX;
             var dy = aY - iCentreY;
-            return dx * dx + dy * dy <= (double)aRadius * aRadius;
+            var radius = (double)iInnerRadius + aRadius;
+            return dx * dx + dy * dy <= radius * radius;
         }
 
         private double AngleOf(float aX, float aY)
