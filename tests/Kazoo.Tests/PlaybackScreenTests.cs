@@ -42,19 +42,18 @@ namespace Kazoo.Tests
         {
             Script(@"network create h3-np-1 H3NowPlaying Playlist Radio
 network h3-np-1 playlist insert http://127.0.0.1/one.flac One
-network h3-np-1 playlist insert http://127.0.0.1/two.flac Two
-network h3-np-1 info metadata One
-network h3-np-1 info metatext Morning Show
+network h3-np-1 playlist insert http://127.0.0.1/two.flac Two");
+            ChooseRoom("H3NowPlaying");
+            Click("transport_play");
+            Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
+            Script(@"network h3-np-1 info metatext Morning Show
 network h3-np-1 info details 200 1411200 16 44100 true FLAC
 network h3-np-1 time duration 200
 network h3-np-1 time seconds 42");
-            ChooseRoom("H3NowPlaying");
-            Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
-            Assert.Equal("Morning Show", Text("nowplaying_subtitle"));
+            Assert.Equal("Morning Show", WaitFor(() => Text("nowplaying_subtitle"), t => t == "Morning Show"));
             Assert.Equal("0:42", WaitFor(() => Text("nowplaying_seconds"), t => t == "0:42"));
             Assert.Equal("3:20", Text("nowplaying_duration"));
 
-            Click("transport_play");
             Click("footer_nowplaying");
             WaitFor(() => Top<NowPlayingFullscreenView>(), v => v != null);
             Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
@@ -85,19 +84,22 @@ network h3-np-1 time seconds 42");
         {
             Script(@"network create h3-tc-1 H3Transport Playlist Radio
 network h3-tc-1 playlist insert http://127.0.0.1/one.flac One
-network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two
-network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
+network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two");
             ChooseRoom("H3Transport");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
             Assert.False(Shows("transport_pause"));
 
+            // The player reports the track it plays; these carry no length, so One's is scripted.
             Click("transport_play");
+            Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
+            Script("network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
             Assert.True(WaitFor(() => Shows("transport_pause"), s => s));
             Assert.False(Shows("transport_play"));
             Click("transport_pause");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
             Click("transport_next");
-            Assert.True(WaitFor(() => Shows("transport_pause"), s => s));
+            Assert.Equal("Two", WaitFor(() => Text("nowplaying_title"), t => t == "Two"));
+            Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
 
             // On the second and last track there is no next one; previous goes back to the first.
             Click("footer_nowplaying");
@@ -105,7 +107,7 @@ network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
             Assert.False(WaitFor(() => Shows("nowplaying_next"), s => !s));
             Click("transport_previous");
             Assert.Equal("Two", WaitFor(() => Text("nowplaying_next"), t => t == "Two"));
-            Click("transport_pause");
+            Click("transport_stop");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
 
             // A radio stream cannot pause: stop stands in for pause, and there is no skipping.
@@ -206,7 +208,8 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
         {
             Script(@"network create h3-radio-1 H3Radio Playlist Radio
 network h3-radio-1 radio preset 0 http://127.0.0.1/a.mp3 H3 Alpha
-network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
+network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta
+network h3-radio-1 info details 200 1411200 16 44100 true FLAC");
             ChooseRoom("H3Radio");
             ChooseTile("Radio");
             Assert.Equal(new[] { "H3 Alpha", "H3 Beta" }, WaitFor(() => Items("radio_list"), i => i.Length == 2));
@@ -214,7 +217,10 @@ network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
             ItemClick("radio_list", 1);
             Assert.True(WaitFor(() => Shows("radio_item_playing", ItemView("radio_list", 1)), s => s));
             Assert.False(Shows("radio_item_playing", ItemView("radio_list", 0)));
+            // The stream replaces the details of the track before it.
+            Assert.Equal("H3 Beta", WaitFor(() => Text("nowplaying_title"), t => t == "H3 Beta"));
             Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
+            Assert.False(Shows("transport_pause"));
         }
 
         /// <summary>Posts a mocking script; the players it makes are removed when the test ends.</summary>

@@ -119,12 +119,13 @@ namespace CyreTro.Os
             device.Add<IProxyProduct>(new ServiceProductMock(device, aRoom, "Main", sources, "Info Time Volume Sender Cloud", "Peldevio", "Mock", aUdn, string.Empty, iLog));
             device.Add<IProxyVolkano>(new ServiceVolkanoMock(device, "00:00:00:00:00:00", aUdn, "1.0.0", iLog));
             device.Add<IProxyVolume>(new ServiceVolumeMock(device, iLog));
-            device.Add<IProxyInfo>(new ServiceInfoMock(device, iLog));
             var time = new ServiceTimeMock(device, iLog);
+            var info = new ServiceInfoMock(device, iLog, time);
+            device.Add<IProxyInfo>(info);
             device.Add<IProxyTime>(time);
-            var playlist = new ServicePlaylistMock(device, iLog, time);
+            var playlist = new ServicePlaylistMock(device, iLog, time, info);
             device.Add<IProxyPlaylist>(playlist);
-            device.Add<IProxyRadio>(new ServiceRadioMock(device, iLog));
+            device.Add<IProxyRadio>(new ServiceRadioMock(device, iLog, info));
             device.Add<IProxySdp>(new ServiceSdpMock(device, iLog));
             device.Add<IProxyReceiver>(new ServiceReceiverMock(device, iLog));
             device.Add<IProxySender>(new ServiceSenderMock(device, iLog));

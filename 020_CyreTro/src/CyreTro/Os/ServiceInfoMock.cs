@@ -8,13 +8,30 @@ namespace CyreTro.Os
     /// <summary>
     /// In-memory Info service. Words: metadata [title words] (none disables it), metatext [text
     /// words] (likewise), details &lt;duration&gt; &lt;bitrate&gt; &lt;bitdepth&gt;
-    /// &lt;samplerate&gt; &lt;lossless&gt; &lt;codec&gt;.
+    /// &lt;samplerate&gt; &lt;lossless&gt; &lt;codec&gt;. The device's playlist and radio report here
+    /// what they play.
     /// </summary>
     public class ServiceInfoMock : ServiceInfo
     {
-        public ServiceInfoMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
+        private readonly ServiceTimeMock iTime;
+
+        public ServiceInfoMock(IInjectorDevice aDevice, meldaTo.ILog aLog, ServiceTimeMock aTime = null)
             : base(aDevice, aLog)
         {
+            iTime = aTime;
+        }
+
+        /// <summary>
+        /// Reports the item the device starts to play, as a player does: its metadata, and for a
+        /// track details with its length (its duration tag in seconds, 0 without one), for a stream
+        /// none; the device's Time service, when given one, starts a track of that length.
+        /// </summary>
+        internal void Play(IMediaMetadata aMetadata, bool aTrack)
+        {
+            uint.TryParse(aTrack ? aMetadata[Device.Network.TagManager.Audio.Duration]?.Value : null, out uint duration);
+            iMetadata.Update(new InfoMetadata(aMetadata));
+            iDetails.Update(aTrack ? new InfoDetails(true, duration, 0, 0, 0, false, null) : InfoDetails.Disabled);
+            iTime?.Track(duration);
         }
 
         public override void Execute(IEnumerable<string> aValue)

@@ -10,7 +10,8 @@ namespace CyreTro.Os
     /// In-memory Playlist service. Tracks get ids from 1 up, never reused. An insert into a full
     /// list fails with PlaylistFullException; an id not in the list fails with ArgumentException.
     /// Deleting the track playing stops play. Next and previous wrap round with repeat on and
-    /// stop at either end without. An absolute seek moves the device's Time service, when given
+    /// stop at either end without. A track that starts to play is reported by the device's Info
+    /// service, when given one. An absolute seek moves the device's Time service, when given
     /// one, within the track; a relative seek changes nothing. Words: tracksmax &lt;n&gt;, insert &lt;uri&gt; &lt;title words&gt; (adds at the end).
     /// </summary>
     public class ServicePlaylistMock : ServicePlaylist
@@ -18,12 +19,14 @@ namespace CyreTro.Os
         private readonly MediaPresetList iTracks;
         private readonly List<MediaPresetTrack> iList = new List<MediaPresetTrack>();
         private readonly ServiceTimeMock iTime;
+        private readonly ServiceInfoMock iInfo;
         private uint iNextId = 1;
 
-        public ServicePlaylistMock(IInjectorDevice aDevice, meldaTo.ILog aLog, ServiceTimeMock aTime = null)
+        public ServicePlaylistMock(IInjectorDevice aDevice, meldaTo.ILog aLog, ServiceTimeMock aTime = null, ServiceInfoMock aInfo = null)
             : base(aDevice, aLog)
         {
             iTime = aTime;
+            iInfo = aInfo;
             iTracks = new MediaPresetList(aDevice.Network);
             TracksMax = 1000;
             ProtocolInfo = "http-get:*:*:*";
@@ -38,7 +41,10 @@ namespace CyreTro.Os
         {
             return Start(() =>
             {
-                iId.Update(iId.Value == 0 && iList.Count > 0 ? iList[0].TrackId : iId.Value);
+                if (iId.Value == 0 && iList.Count > 0)
+                {
+                    PlayAt(0);
+                }
                 iTransportState.Update(iId.Value == 0 ? "Stopped" : "Playing");
                 Changed();
             });
@@ -144,6 +150,7 @@ namespace CyreTro.Os
             iId.Update(iList[aIndex].TrackId);
             iTransportState.Update("Playing");
             Changed();
+            iInfo?.Play(iList[aIndex], true);
         }
 
         private Task Step(int aBy)

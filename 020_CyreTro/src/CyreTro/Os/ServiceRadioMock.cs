@@ -8,7 +8,8 @@ namespace CyreTro.Os
 {
     /// <summary>
     /// In-memory Radio service with a fixed number of preset slots; a preset's id is its slot
-    /// plus one. Play needs a preset chosen; a stream has no position, so seeks change nothing.
+    /// plus one. Play needs a preset chosen; a stream has no position, so seeks change nothing. A
+    /// channel set or a preset played is reported by the device's Info service, when given one.
     /// Words: preset &lt;slot&gt; &lt;uri&gt; &lt;title words&gt; (a slot past the last fails),
     /// transportstate &lt;state&gt;.
     /// </summary>
@@ -16,11 +17,13 @@ namespace CyreTro.Os
     {
         public const uint kChannelsMax = 100;
 
+        private readonly ServiceInfoMock iInfo;
         private string iChannel;
 
-        public ServiceRadioMock(IInjectorDevice aDevice, meldaTo.ILog aLog)
+        public ServiceRadioMock(IInjectorDevice aDevice, meldaTo.ILog aLog, ServiceInfoMock aInfo = null)
             : base(aDevice, aLog)
         {
+            iInfo = aInfo;
         }
 
         public override Task Play() => Start(() => iTransportState.Update(iId.Value != 0 || iChannel != null ? "Playing" : throw new InvalidOperationException("no preset chosen")));
@@ -33,6 +36,7 @@ namespace CyreTro.Os
         {
             iId.Update(0);
             iChannel = aUri;
+            iInfo?.Play(aMetadata, false);
         });
 
         protected override Task PlayPreset(MediaPresetTrack aPreset)
@@ -41,6 +45,7 @@ namespace CyreTro.Os
             {
                 iId.Update(aPreset.TrackId);
                 iTransportState.Update("Playing");
+                iInfo?.Play(aPreset, false);
             });
         }
 

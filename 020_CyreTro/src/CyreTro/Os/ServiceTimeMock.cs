@@ -21,8 +21,7 @@ namespace CyreTro.Os
             switch (words[0].ToLowerInvariant())
             {
                 case "duration":
-                    iDuration.Update(uint.Parse(words[1]));
-                    iSeconds.Update(0);
+                    Track(uint.Parse(words[1]));
                     break;
                 case "seconds":
                     Seek(uint.Parse(words[1]));
@@ -30,6 +29,15 @@ namespace CyreTro.Os
                 default:
                     throw new NotSupportedException();
             }
+        }
+
+        /// <summary>
+        /// A new track of the given length: seconds go back to 0.
+        /// </summary>
+        internal void Track(uint aDuration)
+        {
+            iDuration.Update(aDuration);
+            iSeconds.Update(0);
         }
 
         /// <summary>
