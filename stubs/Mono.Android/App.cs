@@ -138,8 +138,26 @@ namespace Android.App
             });
         }
 
-        /// <summary>The back key, as a run presses it.</summary>
-        public void PressBack() => Looper.MainLooper.Send(OnBackPressed);
+        /// <summary>
+        /// The back key, as a run presses it: a dialog showing over this activity takes it first, and is
+        /// cancelled if it is cancelable; with none, OnBackPressed runs.
+        /// </summary>
+        public void PressBack() => Looper.MainLooper.Send(() =>
+        {
+            Dialog dialog;
+            lock (Dialog.Shown)
+            {
+                dialog = Dialog.Shown.LastOrDefault(d => d.IsShowing && d.Context == this);
+            }
+            if (dialog == null)
+            {
+                OnBackPressed();
+            }
+            else if (dialog.Cancelable)
+            {
+                dialog.Cancel();
+            }
+        });
 
         public virtual void OnBackPressed() => Finish();
 
@@ -204,6 +222,9 @@ namespace Android.App
                 OptionsMenu = menu;
             }
         }
+
+        /// <summary>A tap on an item of the options menu, as a run makes it; a hidden item does not show, so a tap on it does nothing.</summary>
+        public bool ClickOptionsItem(int aItemId) => OptionsMenu?.FindItem(aItemId) is IMenuItem item && item.IsVisible && OnOptionsItemSelected(item);
 
         public virtual void SetContentView(int aLayoutResId)
         {

@@ -796,7 +796,15 @@ namespace Android.Support.V7.App
 
         public ActionBar SupportActionBar { get; private set; }
 
-        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar aToolbar) => SupportActionBar = new ActionBar { Title = aToolbar?.Title };
+        /// <summary>Makes the toolbar the action bar: a tap on its navigation button selects the Home item, as on Android.</summary>
+        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar aToolbar)
+        {
+            SupportActionBar = new ActionBar { Title = aToolbar?.Title };
+            if (aToolbar != null)
+            {
+                aToolbar.HomeClick = () => OnOptionsItemSelected(new Android.Views.MenuItem(Android.Resource.Id.Home, aToolbar.Title));
+            }
+        }
     }
 
     /// <summary>The drawer's hamburger button: Home in the options menu toggles the drawer.</summary>
@@ -844,7 +852,10 @@ namespace Android.Support.V7.App
 
 namespace Android.Support.V7.Widget
 {
-    /// <summary>An app bar; NavigationClick is a tap on its navigation button.</summary>
+    /// <summary>
+    /// An app bar; NavigationClick is a tap on its navigation button. As on Android, a NavigationClick
+    /// handler takes the place of the action bar's listener (HomeClick), which SetSupportActionBar sets.
+    /// </summary>
     public class Toolbar : Android.Views.ViewGroup
     {
         public Toolbar(Context aContext) : base(aContext) { }
@@ -852,8 +863,19 @@ namespace Android.Support.V7.Widget
 
         public string Title { get; set; }
         public event EventHandler<NavigationClickEventArgs> NavigationClick;
+        internal Action HomeClick { get; set; }
 
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+        public void PerformNavigationClick()
+        {
+            if (NavigationClick != null)
+            {
+                NavigationClick(this, new NavigationClickEventArgs());
+            }
+            else
+            {
+                HomeClick?.Invoke();
+            }
+        }
 
         public class NavigationClickEventArgs : EventArgs
         {

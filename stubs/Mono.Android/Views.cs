@@ -573,8 +573,8 @@ namespace Android.Views
             return mode;
         }
 
-        /// <summary>A press on one of its items, as a run makes it.</summary>
-        public bool Click(int aItemId) => iCallback.OnActionItemClicked(this, Menu.FindItem(aItemId));
+        /// <summary>A press on one of its items, as a run makes it; a hidden item does not show, so a press on it does nothing.</summary>
+        public bool Click(int aItemId) => Menu.FindItem(aItemId) is IMenuItem item && item.IsVisible && iCallback.OnActionItemClicked(this, item);
 
         public void Invalidate() => iCallback.OnPrepareActionMode(this, Menu);
 

@@ -339,8 +339,8 @@ namespace MvvmCross.Droid.Support.V4
     }
 
     /// <summary>
-    /// Pages of fragments, one per MvxViewPagerFragmentInfo; GetItem makes the page's fragment, which the
-    /// pager shows under its info's tag.
+    /// Pages of fragments, one per MvxViewPagerFragmentInfo, each shown under its info's tag: the fragment
+    /// already made under that tag, with its children, or else the one GetItem makes.
     /// </summary>
     public class MvxCachingFragmentStatePagerAdapter : FragmentStatePagerAdapter
     {
@@ -362,8 +362,9 @@ namespace MvvmCross.Droid.Support.V4
 
         public override Java.Lang.Object InstantiateItem(ViewGroup aContainer, int aPosition)
         {
-            var fragment = GetItem(aPosition, null);
-            iFragmentManager.BeginTransaction().Replace(aContainer.Id, fragment, FragmentsInfo.ElementAt(aPosition).Tag).CommitNow();
+            var tag = FragmentsInfo.ElementAt(aPosition).Tag;
+            var fragment = iFragmentManager.FindFragmentByTag(tag) ?? GetItem(aPosition, null);
+            iFragmentManager.BeginTransaction().Replace(aContainer.Id, fragment, tag).CommitNow();
             return fragment;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
+using Android.Support.V4.Widget;
 using Android.Views;
 using Android.Widget;
 using Kazoo.Core;
@@ -40,8 +41,13 @@ namespace Kazoo.Tests
             Assert.Subset(new HashSet<string>(tiles), new HashSet<string> { "Pins", "My Playlists", "Radio", "Analog" });
             Assert.Equal(ViewStates.Gone, V("view_drawer_empty").Visibility);
 
+            // The toolbar's drawer button opens the drawer; a tile chosen there closes it.
+            var drawer = (DrawerLayout)V("view_drawer");
+            Navigation();
+            Assert.True(Ui(() => drawer.IsDrawerOpen(V("view_drawer_container"))));
             int radio = Array.IndexOf(tiles, "Radio");
             ItemClick("view_drawer_list", radio);
+            Assert.False(WaitFor(() => Ui(() => drawer.IsDrawerOpen(V("view_drawer_container"))), o => !o));
             KazooView kazoo = Top<KazooView>();
             Assert.IsType<RadioViewModel>(WaitFor(() => ViewModelOf(Ui(() => kazoo.SupportFragmentManager.FindFragmentById(Id("TopLevelNavigationContentLayout")))), v => v is RadioViewModel));
             Assert.Equal(ViewStates.Visible, WaitFor(() => V("drawerListItemSelected", ItemView("view_drawer_list", radio)).Visibility, v => v == ViewStates.Visible));
@@ -155,6 +161,13 @@ namespace Kazoo.Tests
             Assert.Equal("market://details?id=com.spotify.music", Opened(spotify, "btn_spotify_get"));
             Assert.Equal("https://spotify.com/connect", Opened(spotify, "btn_spotify_learn_more"));
             Assert.Null(Opened(spotify, "btn_spotify_close"));
+
+            // Back closes the dialog, and the home screen stays.
+            ItemClick("view_drawer_list", spotify);
+            Assert.NotNull(WaitFor(() => V("btn_spotify_close"), v => v != null));
+            Back();
+            Assert.Null(WaitFor(() => V("btn_spotify_close"), v => v == null));
+            Assert.IsType<KazooView>(Top());
         }
 
         /// <summary>Taps the Spotify tile, then the dialog's button; gives the link that opened, if any, once the dialog has closed.</summary>

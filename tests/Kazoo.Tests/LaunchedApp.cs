@@ -184,11 +184,21 @@ namespace Kazoo.Tests
             return Ui(() => list.Adapter.GetView(aIndex, null, list));
         }
 
-        /// <summary>Taps an item of the top screen's options menu.</summary>
+        /// <summary>Waits for an item of the top screen's options menu to show, then taps it.</summary>
         public static void Menu(string aItem)
         {
             Activity top = Top();
-            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(Id(aItem))));
+            int id = Id(aItem);
+            WaitFor(() => Ui(() => top.OptionsMenu?.FindItem(id)?.IsVisible == true), v => v);
+            Ui(() => top.ClickOptionsItem(id));
+            Settle();
+        }
+
+        /// <summary>Taps the navigation button (the drawer's, or Up) of the top screen's toolbar.</summary>
+        public static void Navigation()
+        {
+            var toolbar = (Android.Support.V7.Widget.Toolbar)WaitFor(() => V("toolbar"), v => v != null);
+            Ui(() => toolbar.PerformNavigationClick());
             Settle();
         }
 

@@ -77,10 +77,10 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Assert.EndsWith("/lastfm/images/coltrane-300.png", WaitFor(ArtistImage, u => u != null));
             Back();
 
-            // The pager makes the tab's page again without its list until the tab is chosen again.
-            Tab(0);
+            // After Back the Artists tab lists them again.
             Tab(1);
-            ItemClick("mymusic_list", WaitFor(() => Items("mymusic_list").ToList(), i => i.Contains("Stones / Stones")).IndexOf("Stones / Stones"));
+            Assert.Equal(new[] { "Coltrane / Coltrane", "Stones / Stones" }, Loaded("mymusic_list", 2));
+            ItemClick("mymusic_list", 1);
             // The stand-in knows no such artist: once it has answered, the image and the biography are empty.
             Assert.Equal("", WaitFor(ArtistImage, u => u != null));
             Assert.Equal(new[] { "", "Sticky / Stones" }, Loaded("album_grid_view", 2));
@@ -91,7 +91,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         public void SearchListsTheMatchesByKindOpensOneAndShowsTheNoResultsAndNoSearchScreens()
         {
             OpenMyMusic();
-            Ui(() => iKazoo.OnOptionsItemSelected(iKazoo.OptionsMenu.FindItem(Resource.Id.menu_search)));
+            Menu("menu_search");
             Type("editText", "gia");
             Assert.Equal(new[] { "Tracks (1)", "Albums (1)" }, WaitFor(() => Texts(V("tabs")).ToArray(), t => t.Length == 2));
             Assert.Equal(new[] { "", "Giant Steps / Coltrane" }, Loaded("list", 2));

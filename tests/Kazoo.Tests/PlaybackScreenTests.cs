@@ -148,7 +148,7 @@ network h3-vol-2 volume volume 20");
             Script("network h3-vol-1 volume volume 50");
             Assert.Equal("50", WaitFor(() => Text("rotary_control_value"), t => t == "50"));
             Assert.False(Shows("volume_list"));
-            CloseDialog();
+            Back();
 
             // The Listener joins the room's group: the pop-up lists the group's, the room's and the Listener's volumes.
             GroupWith("H3Volume", "H3Listener");
@@ -163,7 +163,7 @@ network h3-vol-2 volume volume 20");
             Click("rotary_down");
             Assert.Equal("H3Listener / 20", WaitFor(() => Items("volume_list")[2], i => i == "H3Listener / 20"));
             Assert.Equal("H3Volume / 50", Items("volume_list")[1]);
-            CloseDialog();
+            Back();
         }
 
         [Fact]
@@ -260,19 +260,7 @@ network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta");
         private static void Menu(int aItemId)
         {
             Android.App.Activity top = Top();
-            Ui(() => top.OnOptionsItemSelected(top.OptionsMenu.FindItem(aItemId)));
-            Settle();
-        }
-
-        /// <summary>Closes the dialog showing, as the back key does.</summary>
-        private static void CloseDialog()
-        {
-            Android.App.Dialog dialog;
-            lock (Android.App.Dialog.Shown)
-            {
-                dialog = Android.App.Dialog.Shown.Last(d => d.IsShowing);
-            }
-            Ui(() => dialog.Cancel());
+            Ui(() => top.ClickOptionsItem(aItemId));
             Settle();
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Android.App;
 using Kazoo.Core;
 using Kazoo.Core.ViewModels.Types;
 using KazooAndroid;
@@ -58,8 +57,7 @@ namespace Kazoo.Tests
                 Assert.True(WaitFor(() => volume.HasVolume, h => h));
                 Ui(() => volume.CommandOpen.Execute(null));
                 Assert.NotNull(WaitFor(() => V("volume_rotary_control"), v => v != null));
-                Dialog popUp = Ui(() => Dialog.Shown.Last(d => d.IsShowing));
-                Ui(() => popUp.Cancel());
+                Back();
                 Assert.Null(WaitFor(() => V("volume_rotary_control"), v => v == null));
             }
             finally

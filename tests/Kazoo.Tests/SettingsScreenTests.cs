@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Android.Support.Design.Widget;
 using Android.Webkit;
@@ -53,13 +52,6 @@ namespace Kazoo.Tests
 
         /// <summary>The texts of every notice shown so far, one string a notice.</summary>
         private static string[] Notices() => Ui(() => PopupWindow.Shown.Select(p => string.Join(" / ", Texts(p.ContentView))).ToArray());
-
-        /// <summary>Closes the dialog showing, as the back key does.</summary>
-        private static void CancelDialog()
-        {
-            Ui(() => Dialog.Shown.Last(d => d.IsShowing).Cancel());
-            Settle();
-        }
 
         /// <summary>Follows a link in a web page, as a tap in it would.</summary>
         private static void Navigate(string aWebView, string aUrl)
@@ -264,7 +256,7 @@ namespace Kazoo.Tests
 
                 Click("UpdateButton");
                 Assert.Equal("market://details?id=uk.co.peldevio.kazoo", Ui(() => Context.StartedIntents.Last().Data.ToString()));
-                CancelDialog();
+                Back();
             }
             finally
             {

@@ -75,7 +75,7 @@ namespace Kazoo.Tests
             Assert.Equal("Northern Line", Queue("Northern Line"));
             Assert.Equal("Playing", Playing());
             Click(AlbumHeaderActions());
-            ActionItem("actionmode_playlater");
+            ActionItem("actionmode_playnext");
             Assert.Equal("Northern Line Harbour Lights Northern Line Paper Boats", Queue("Northern Line Harbour Lights Northern Line Paper Boats"));
 
             // The track's and the album's (its header's) action modes favourite them and take them out again.
@@ -110,8 +110,12 @@ namespace Kazoo.Tests
             OpenTile("TIDAL", null);
             AnswerTidalRegistration();
 
-            // The login screen offers the service's page; the stand-in's page signs the account in at
-            // once and sends the browser on to the app's redirect address.
+            // The login screen offers the service's page, which Back closes; the stand-in's page signs the
+            // account in at once and sends the browser on to the app's redirect address.
+            Click("login_oauth_button");
+            Assert.Equal("Login with TIDAL", WaitFor(() => Text("oauth_login_title"), t => t != null));
+            Back();
+            Assert.Null(WaitFor(() => V("oauth_login_title"), v => v == null));
             Click("login_oauth_button");
             Assert.Equal("Login with TIDAL", WaitFor(() => Text("oauth_login_title"), t => t != null));
             var page = (Android.Webkit.WebView)V("webView");
@@ -258,7 +262,7 @@ namespace Kazoo.Tests
         /// <summary>Signs out from the service's settings dialog, which names the account, and waits for the login screen.</summary>
         private void SignOut(string aAccount)
         {
-            Ui(() => iKazoo.OnOptionsItemSelected(iKazoo.OptionsMenu.FindItem(Resource.Id.menu_logout)));
+            Menu("menu_logout");
             Assert.Equal(aAccount, WaitFor(() => Text("streaming_service_account"), a => a == aAccount));
             Click("streaming_service_logout");
             Assert.NotNull(WaitFor(() => V("login_status"), v => v != null));
