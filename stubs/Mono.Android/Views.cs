@@ -751,10 +751,14 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Turns touches into gestures: a down then up is a single tap; a move between them a scroll.</summary>
+    /// <summary>
+    /// Turns touches into gestures: a down then up is a single tap; a move between them a scroll; a down held
+    /// still is a long press, after which the touch gives no scroll or tap.
+    /// </summary>
     public class GestureDetector : Java.Lang.Object
     {
         private readonly IOnGestureListener iListener;
+        private readonly HeldTouch iHeldTouch = new HeldTouch();
         private MotionEvent iDown;
 
         public GestureDetector(Context aContext, IOnGestureListener aListener)
@@ -768,6 +772,11 @@ namespace Android.Views
 
         public bool OnTouchEvent(MotionEvent aEvent)
         {
+            iHeldTouch.OnTouchEvent(aEvent, aDown =>
+            {
+                iDown = null;
+                iListener.OnLongPress(aDown);
+            });
             switch (aEvent.ActionMasked)
             {
                 case MotionEventActions.Down:
@@ -776,7 +785,7 @@ namespace Android.Views
                 case MotionEventActions.Move:
                     return iDown != null && iListener.OnScroll(iDown, aEvent, iDown.GetX() - aEvent.GetX(), iDown.GetY() - aEvent.GetY());
                 case MotionEventActions.Up:
-                    var tap = iDown != null && Math.Abs(iDown.GetX() - aEvent.GetX()) < 8 && Math.Abs(iDown.GetY() - aEvent.GetY()) < 8;
+                    var tap = iDown != null && HeldTouch.Near(iDown, aEvent);
                     iDown = null;
                     return tap && iListener.OnSingleTapUp(aEvent);
             }
@@ -801,6 +810,49 @@ namespace Android.Views
             public virtual bool OnScroll(MotionEvent aEvent1, MotionEvent aEvent2, float aDistanceX, float aDistanceY) => false;
             public virtual void OnShowPress(MotionEvent aEvent) { }
             public virtual bool OnSingleTapUp(MotionEvent aEvent) => false;
+        }
+    }
+
+    /// <summary>
+    /// A touch held still, as Android times a long press: once the down has been held for the long-press
+    /// timeout (500 ms) without an Up, a Cancel or a move of the touch slop (8 pixels) away, the long press
+    /// runs on the UI thread with the down.
+    /// </summary>
+    internal class HeldTouch
+    {
+        private const int kLongPressTimeout = 500;
+        private const int kTouchSlop = 8;
+        private MotionEvent iDown;
+
+        public static bool Near(MotionEvent aDown, MotionEvent aEvent) =>
+            Math.Abs(aDown.GetX() - aEvent.GetX()) < kTouchSlop && Math.Abs(aDown.GetY() - aEvent.GetY()) < kTouchSlop;
+
+        public void OnTouchEvent(MotionEvent aEvent, Action<MotionEvent> aLongPress)
+        {
+            switch (aEvent.ActionMasked)
+            {
+                case MotionEventActions.Down:
+                    var down = iDown = aEvent;
+                    new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(() =>
+                    {
+                        if (iDown == down)
+                        {
+                            iDown = null;
+                            aLongPress(down);
+                        }
+                    }, kLongPressTimeout);
+                    break;
+                case MotionEventActions.Move:
+                    if (iDown != null && !Near(iDown, aEvent))
+                    {
+                        iDown = null;
+                    }
+                    break;
+                case MotionEventActions.Up:
+                case MotionEventActions.Cancel:
+                    iDown = null;
+                    break;
+            }
         }
     }
 }

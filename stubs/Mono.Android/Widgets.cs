@@ -522,12 +522,13 @@ namespace Android.Widget
     /// A list or grid: item checks and scrolling. The choice mode comes from the layout (android:choiceMode);
     /// in it a tap checks or unchecks the item as on Android (in MultipleModal mode only while the action
     /// mode is open, and then instead of an item click), and in MultipleModal mode a long press opens the
-    /// action mode through the listener and checks the item.
+    /// action mode through the listener and checks the item. A touch held on a row long-presses its item.
     /// </summary>
     public abstract class AbsListView : AdapterView
     {
         private static readonly string[] kChoiceModes = { "none", "singleChoice", "multipleChoice", "multipleChoiceModal" };
         private readonly SparseBooleanArray iChecked = new SparseBooleanArray();
+        private readonly HeldTouch iHeldTouch = new HeldTouch();
         private IMultiChoiceModeListener iMultiChoiceModeListener;
         private ActionMode iChoiceActionMode;
         private IOnScrollListener iOnScrollListener;
@@ -634,6 +635,19 @@ namespace Android.Widget
             return -1;
         }
 
+        public override bool OnTouchEvent(MotionEvent aEvent)
+        {
+            iHeldTouch.OnTouchEvent(aEvent, aDown =>
+            {
+                int position = PointToPosition((int)aDown.GetX(), (int)aDown.GetY());
+                if (position >= 0)
+                {
+                    PerformItemLongClick(GetChildAt(position - FirstVisiblePosition), position, Adapter.GetItemId(position));
+                }
+            });
+            return true;
+        }
+
         public void SmoothScrollBy(int aDistance, int aDuration)
         {
         }
@@ -675,10 +689,18 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>
+    /// A list of rows. As on Android, it shows the adapter's views of the items in view as its children, one
+    /// under another from the top at a fixed height (nothing is laid out here, so a list is as tall as the
+    /// display), and lays them out again at its next layout when the adapter's data changes, handing the
+    /// adapter the row shown before at each position to reuse.
+    /// </summary>
     public class ListView : AbsListView
     {
+        private const int kRowHeight = 64;
         private readonly List<FixedViewInfo> iHeaders = new List<FixedViewInfo>();
         private readonly List<FixedViewInfo> iFooters = new List<FixedViewInfo>();
+        private bool iLayoutRequested;
 
         public ListView(Context aContext) : base(aContext) { }
         public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
@@ -691,7 +713,54 @@ namespace Android.Widget
         public override IListAdapter Adapter
         {
             get => base.Adapter;
-            set => base.Adapter = iHeaders.Count + iFooters.Count > 0 ? new HeaderViewListAdapter(iHeaders, iFooters, value) : value;
+            set
+            {
+                if (Notifier(base.Adapter) is BaseAdapter old)
+                {
+                    old.DataSetChanged -= DataSetChanged;
+                }
+                base.Adapter = iHeaders.Count + iFooters.Count > 0 ? new HeaderViewListAdapter(iHeaders, iFooters, value) : value;
+                if (Notifier(base.Adapter) is BaseAdapter adapter)
+                {
+                    adapter.DataSetChanged += DataSetChanged;
+                }
+                DataSetChanged(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>The adapter that tells of data changes: the list's, or the one its header adapter wraps.</summary>
+        private static BaseAdapter Notifier(IListAdapter aAdapter) => aAdapter as BaseAdapter ?? (aAdapter as IWrapperListAdapter)?.WrappedAdapter as BaseAdapter;
+
+        private void DataSetChanged(object aSender, EventArgs aArgs)
+        {
+            if (!iLayoutRequested)
+            {
+                iLayoutRequested = true;
+                Post(LayoutRows);
+            }
+        }
+
+        private void LayoutRows()
+        {
+            iLayoutRequested = false;
+            var display = new Point();
+            new Display().GetSize(display);
+            int rows = Math.Min(Count, display.Y / kRowHeight);
+            for (int i = 0; i < rows; i++)
+            {
+                View old = GetChildAt(i);
+                View row = Adapter.GetView(i, old, this);
+                if (row != old)
+                {
+                    RemoveView(old);
+                    AddView(row, i);
+                }
+                row.Layout(0, i * kRowHeight, Width, (i + 1) * kRowHeight);
+            }
+            while (ChildCount > rows)
+            {
+                RemoveView(GetChildAt(rows));
+            }
         }
 
         /// <summary>A header or footer view and the data it stands for.</summary>

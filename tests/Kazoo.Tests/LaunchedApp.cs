@@ -117,6 +117,28 @@ namespace Kazoo.Tests
             Settle();
         }
 
+        /// <summary>
+        /// A finger held on a list's row until it long-presses, moved down or up onto another row (past its
+        /// middle) and lifted, each touch sent through the list's DispatchTouchEvent.
+        /// </summary>
+        public static void Drag(string aList, int aFrom, int aTo)
+        {
+            var list = (ViewGroup)WaitFor(() => V(aList), v => v != null);
+            View from = WaitFor(() => Ui(() => list.GetChildAt(aFrom)), r => r != null);
+            View to = Ui(() => list.GetChildAt(aTo));
+            int start = Ui(() => (from.Top + from.Bottom) / 2);
+            int end = Ui(() => aTo > aFrom ? to.Bottom - 1 : to.Top + 1);
+            Ui(() => list.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, start, 0)));
+            Settle(1000);
+            for (int y = start; y != end;)
+            {
+                y += Math.Sign(end - y) * Math.Min(8, Math.Abs(end - y));
+                Ui(() => list.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 0, y, 0)));
+            }
+            Ui(() => list.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, end, 0)));
+            Settle();
+        }
+
         public static void Type(string aName, string aText)
         {
             var view = (TextView)WaitFor(() => V(aName), v => v != null);

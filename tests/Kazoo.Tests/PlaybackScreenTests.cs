@@ -182,10 +182,11 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
             Assert.True(WaitFor(() => Shows("playlist_item_playing", ItemView("mymusic_playlist", 2)), s => s));
             Assert.False(Shows("playlist_item_playing", ItemView("mymusic_playlist", 1)));
 
-            // One is dropped after Three, as the list hands a drop to its reorder command.
-            var list = (DraggableListView)V("mymusic_playlist");
-            Ui(() => list.ItemReorder.Execute(new Kazoo.Core.Playlists.ReorderMap(list.Adapter.GetRawItem(3), new List<uint> { 0 })));
-            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Last() == "One"));
+            // One is dragged below Three; the queue opened again has it there.
+            Drag("mymusic_playlist", 1, 3);
+            Back();
+            Menu(Resource.Id.menu_playlist);
+            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 4 && i.Last() == "One"));
 
             // A long press selects Three and starts the selection, a tap adds One; both are removed.
             ItemLongClick("mymusic_playlist", 2);

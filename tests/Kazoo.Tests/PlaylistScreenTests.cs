@@ -4,7 +4,6 @@ using System.Linq;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Kazoo.Core.Playlists;
 using KazooAndroid;
 using Xunit;
 using static Kazoo.Tests.LaunchedApp;
@@ -48,20 +47,21 @@ namespace Kazoo.Tests
             Done("playlistNameEditText");
             Assert.Contains("H6 Road Trip", WaitFor(Toasts, t => t.Contains("H6 Road Trip")));
 
-            // One is dropped after Three, as the list hands a drop to its reorder command.
-            var list = (KazooAndroid.Controls.DraggableListView)V("editPlaylistListView");
-            Ui(() => list.ItemReorder.Execute(new ReorderMap(list.Adapter.GetRawItem(3), new List<uint> { ((IPlaylistItem)list.Adapter.GetRawItem(1)).Track })));
-            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Last() == "One"));
+            // One is dragged below Three; the playlist opened again has it there.
+            Drag("editPlaylistListView", 1, 3);
+            Back();
+            int trip = Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Road Trip")), "H6 Road Trip");
+            ItemClick("list", trip);
+            Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4 && i.Last() == "One"));
 
             ItemLongClick("editPlaylistListView", 1);
             ItemClick("editPlaylistListView", 2);
             ActionItem("playlist_item_menu_delete");
             Assert.Equal(new[] { "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 1));
 
-            // Back in the list, which shows the new name, the playlist is played on the room: its
-            // one track is added to the queue and plays.
+            // Back in the list the playlist is played on the room: its one track is added to the
+            // queue and plays.
             Back();
-            int trip = Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Road Trip")), "H6 Road Trip");
             ItemLongClick("list", trip);
             ActionItem("my_music_action_play_now");
             Menu("menu_playlist");
@@ -135,7 +135,7 @@ network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.fl
                 WaitFor(() => Items("editPinsListView"), i => i.Length == 6 && i[1] == "2 / Evening"));
             Assert.Equal(Resource.Drawable.ic_shuffle_grey_24dp, ShuffleImage(0));
             var list = (AbsListView)V("editPinsListView");
-            Ui(() => list.PerformItemClick(V("ShuffleButton", ItemView("editPinsListView", 0)), 0, 0));
+            Click(V("ShuffleButton", Ui(() => list.GetChildAt(0))));
             Assert.Equal(Resource.Drawable.ic_shuffle_black_24dp, WaitFor(() => ShuffleImage(0), r => r == Resource.Drawable.ic_shuffle_black_24dp));
 
             Tap("editPinsListView", 0);
