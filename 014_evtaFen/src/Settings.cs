@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using CyreTro.Xen;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
 using meldaTo;
@@ -68,6 +69,11 @@ namespace evtaFen
                     if (value is T)
                     {
                         return (T)value;
+                    }
+
+                    if (value is JToken)
+                    {
+                        return ((JToken)value).ToObject<T>();
                     }
 
                     try

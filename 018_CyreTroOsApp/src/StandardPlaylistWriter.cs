@@ -340,7 +340,7 @@ namespace CyreTro.Os.App
 
             if (shouldRetry)
             {
-                await playlistWriter.MakeRoomForInsert((uint) datums.Count()).ContinueWith(async t => { await retry(); });
+                await playlistWriter.MakeRoomForInsert((uint) datums.Count()).ContinueWith(async t => { await retry(); }).Unwrap();
             }
         }
 

@@ -69,6 +69,21 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         }
 
         [Fact]
+        public void PlayLaterOfAnAlbumThatTheFullQueueCannotHoldLogsTheFailedRetry()
+        {
+            OpenMyMusic();
+            Tab(0);
+            Loaded("mymusic_grid", 3);
+            // Making room for the second track takes the first, which the retry then inserts after: it fails.
+            iApp.Script("network h4-room-1 playlist tracksmax 1");
+            string log = System.IO.Directory.GetFiles(iApp.Folder, "UserLog.txt", System.IO.SearchOption.AllDirectories).Single();
+            int failures = PlayLaterFailures(log);
+            ItemLongClick("mymusic_grid", 1);
+            ActionItem("my_music_action_play_later");
+            Assert.Equal(failures + 1, WaitFor(() => PlayLaterFailures(log), n => n > failures));
+        }
+
+        [Fact]
         public void AnArtistsPageShowsItsAlbumsBiographyAndImageAndAnUnknownArtistsNone()
         {
             OpenMyMusic();
@@ -144,6 +159,9 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / H4 Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
+
+        /// <summary>How many failed Play Laters the app's user log tells of.</summary>
+        static int PlayLaterFailures(string aLog) => System.IO.File.ReadAllText(aLog).Split("PlayLater unsuccessful").Length - 1;
 
         static int Index(string aList, string aItem) => WaitFor(() => Items(aList).ToList(), i => i.Contains(aItem)).IndexOf(aItem);
 

@@ -205,6 +205,9 @@ namespace Kazoo.Tests
                         WaitFor(() => Items("device_update_list"), i => i.Length == 2));
 
                     Click("update_all_devices");
+                    // The updated player's row tells of its success until the list, refreshed at most once a second, drops it.
+                    Assert.Equal("H7Hall / Stand-in DS / Update successful! / More info",
+                        WaitFor(() => Items("device_update_list"), i => i.Length != 2 || !i[0].Contains("4.2.0"))[0]);
                     string[] notices = WaitFor(Notices, n => n.Contains("Updated standin-1") && n.Contains("Failed to update standin-2"), 30000);
                     Assert.Contains("Failed to update standin-2", notices);
                     Assert.Equal(("4.2.0", "4.1.0"), (players[0].SoftwareVersion, players[1].SoftwareVersion));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Threading;
@@ -6,6 +7,7 @@ using System.Threading.Tasks;
 using CyreTro.Os.App;
 using CyreTro.Xen.Storage;
 using evtaFen;
+using MediaServerSetting = Kazoo.Core.MediaServerSetting;
 using meldaTo;
 using Xunit;
 
@@ -59,6 +61,27 @@ namespace Kazoo.Tests
                 Assert.Equal("none", reread.GetValueOrDefault("Missing", "none"));
                 settings.Dispose();
                 reread.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SavedListsAreReadBackAsTheirTypeByANewSettings()
+        {
+            using (var temp = new TempFolder())
+            {
+                var fileSystem = new FileSystem(temp);
+                using (var settings = new Settings(fileSystem, new Log()))
+                {
+                    settings.AddOrUpdateValue("SelectedMediaServers", new List<MediaServerSetting> { new MediaServerSetting { Id = "s1", Name = "One", Selected = false } });
+                    settings.AddOrUpdateValue("AcknowledgedNewsCampaigns", new List<uint> { 7, 9 });
+                }
+
+                using (var settings = new Settings(fileSystem, new Log()))
+                {
+                    MediaServerSetting server = Assert.Single(settings.GetValueOrDefault<List<MediaServerSetting>>("SelectedMediaServers", null));
+                    Assert.Equal(("s1", "One", false), (server.Id, server.Name, server.Selected));
+                    Assert.Equal(new uint[] { 7, 9 }, settings.GetValueOrDefault<List<uint>>("AcknowledgedNewsCampaigns", null));
+                }
             }
         }
 
