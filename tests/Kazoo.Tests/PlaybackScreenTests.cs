@@ -76,6 +76,11 @@ network h3-np-1 time seconds 42");
             Assert.True(WaitFor(() => Shows("nowplaying_shuffle_off"), s => s));
             Click("nowplaying_repeat_off");
             Assert.True(WaitFor(() => Shows("nowplaying_repeat_on"), s => s));
+
+            // The next track replaces the metatext of the one before; it has none.
+            Click("transport_next");
+            Assert.Equal("Two", WaitFor(() => Text("nowplaying_title"), t => t == "Two"));
+            Assert.Equal("", WaitFor(() => Text("nowplaying_metatext"), t => t == ""));
             Back();
         }
 
@@ -203,7 +208,11 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
             Type("task", "H3 Saved");
             Ui(() => ((EditText)V("task")).OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
             Assert.Contains("H3 Saved", WaitFor(() => ShownToasts(), t => t.Contains("H3 Saved")));
+
+            // Cleared, the queue leaves no track playing: the footer shows none.
+            Menu(Resource.Id.action_playlistclear);
             Back();
+            Assert.Equal("", WaitFor(() => Text("nowplaying_title"), t => t == ""));
         }
 
         [Fact]

@@ -159,6 +159,11 @@ network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.fl
             ItemClick("pinsSelectionListView", 0);
             Tile("Pins");
             Assert.Equal(new[] { "Phono", "Morning" }, WaitFor(() => Items("devicePinsGridView"), i => i.SequenceEqual(new[] { "Phono", "Morning" })));
+
+            // Morning, its shuffle on, plays with the player's shuffle on: the queue offers to turn it off.
+            ItemClick("devicePinsGridView", 1);
+            Menu("menu_playlist");
+            Assert.Equal("Shuffle off", WaitFor(() => Ui(() => Top().OptionsMenu?.FindItem(Id("action_playlistshuffle"))?.TitleFormatted), t => t == "Shuffle off"));
         }
 
         /// <summary>A player of this test's own, made by the mocking script, with the words passed to its services.</summary>

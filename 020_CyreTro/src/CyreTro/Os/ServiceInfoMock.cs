@@ -22,14 +22,16 @@ namespace CyreTro.Os
         }
 
         /// <summary>
-        /// Reports the item the device starts to play, as a player does: its metadata, and for a
-        /// track details with its length (its duration tag in seconds, 0 without one), for a stream
-        /// none; the device's Time service, when given one, starts a track of that length.
+        /// Reports the item the device starts to play (null for none), as a player does: its
+        /// metadata, no metatext, and for a track details with its length (its duration tag in
+        /// seconds, 0 without one), for a stream none; the device's Time service, when given one,
+        /// starts a track of that length.
         /// </summary>
         internal void Play(IMediaMetadata aMetadata, bool aTrack)
         {
             uint.TryParse(aTrack ? aMetadata[Device.Network.TagManager.Audio.Duration]?.Value : null, out uint duration);
             iMetadata.Update(new InfoMetadata(aMetadata));
+            iMetatext.Update(new InfoMetatext(null));
             iDetails.Update(aTrack ? new InfoDetails(true, duration, 0, 0, 0, false, null) : InfoDetails.Disabled);
             iTime?.Track(duration);
         }

@@ -10,7 +10,7 @@ namespace CyreTro.Os
     /// In-memory Pins service with DeviceMax device slots and no account slots. Setting a slot puts
     /// a new pin there, with ids from 1 up, never reused; deleting takes a pin away by id, and
     /// swapping exchanges two slots. Invoking a pin puts its uri, titled after the pin, in place of
-    /// the device's playlist and plays it. A slot out of range fails with
+    /// the device's playlist and plays it with the pin's shuffle. A slot out of range fails with
     /// ArgumentOutOfRangeException, an id not held with ArgumentException. Words: set &lt;index&gt;
     /// &lt;mode&gt; &lt;type&gt; &lt;uri&gt; &lt;title words&gt;, clear &lt;index&gt;.
     /// </summary>
@@ -84,6 +84,7 @@ namespace CyreTro.Os
             metadata.Add(Device.Network.TagManager.Audio.Title, aPin.Title);
             iPlaylist.DeleteAll();
             iPlaylist.InsertEnd(aPin.Uri.AbsoluteUri, metadata);
+            iPlaylist.SetShuffle(aPin.Shuffle);
             iPlaylist.Play();
         }
 
