@@ -10,6 +10,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
+using Android.Widget;
 
 namespace Android.App
 {
@@ -139,23 +140,45 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The back key, as a run presses it: a dialog showing over this activity takes it first, and is
-        /// cancelled if it is cancelable; with none, OnBackPressed runs.
+        /// The back key, as a run presses it, handed out as Android does: a dialog showing over this activity
+        /// takes it first, and is cancelled if it is cancelable; else a focusable popup showing over it is
+        /// dismissed; else its action mode is finished; with none, OnBackPressed runs.
         /// </summary>
         public void PressBack() => Looper.MainLooper.Send(() =>
         {
             Dialog dialog;
+            PopupWindow popup;
+            ActionMode mode;
             lock (Dialog.Shown)
             {
                 dialog = Dialog.Shown.LastOrDefault(d => d.IsShowing && d.Context == this);
             }
-            if (dialog == null)
+            lock (PopupWindow.Shown)
+            {
+                popup = PopupWindow.Shown.LastOrDefault(p => p.IsShowing && p.Focusable && p.Parent.Context == this);
+            }
+            lock (ActionMode.Shown)
+            {
+                mode = ActionMode.Shown.LastOrDefault(m => m.Context == this);
+            }
+            if (dialog != null)
+            {
+                if (dialog.Cancelable)
+                {
+                    dialog.Cancel();
+                }
+            }
+            else if (popup != null)
+            {
+                popup.Dismiss();
+            }
+            else if (mode != null)
+            {
+                mode.Finish();
+            }
+            else
             {
                 OnBackPressed();
-            }
-            else if (dialog.Cancelable)
-            {
-                dialog.Cancel();
             }
         });
 

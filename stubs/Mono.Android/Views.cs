@@ -553,6 +553,7 @@ namespace Android.Views
 
         public IMenu Menu { get; private set; }
         public MenuInflater MenuInflater { get; private set; }
+        internal Context Context { get; private set; }
         public bool IsShowing => !iFinished;
         public string Title { get; set; }
         public string Subtitle { get; set; }
@@ -560,7 +561,7 @@ namespace Android.Views
 
         internal static ActionMode Start(Context aContext, ICallback aCallback)
         {
-            var mode = new ActionMode { iCallback = aCallback, Menu = new Menu(aContext), MenuInflater = new MenuInflater(aContext) };
+            var mode = new ActionMode { iCallback = aCallback, Context = aContext, Menu = new Menu(aContext), MenuInflater = new MenuInflater(aContext) };
             if (!aCallback.OnCreateActionMode(mode, mode.Menu))
             {
                 return null;

@@ -3,6 +3,7 @@
 // that record what they show.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -523,9 +524,14 @@ namespace Android.Widget
     /// in it a tap checks or unchecks the item as on Android (in MultipleModal mode only while the action
     /// mode is open, and then instead of an item click), and in MultipleModal mode a long press opens the
     /// action mode through the listener and checks the item. A touch held on a row long-presses its item.
+    /// As on Android, it shows the adapter's views of the items in view as its children, one under another
+    /// from the top at a fixed height (nothing is laid out here, so a list is as tall as the display), and
+    /// lays them out again at its next layout when the adapter's data changes, handing the adapter the
+    /// view shown before at each position to reuse.
     /// </summary>
     public abstract class AbsListView : AdapterView
     {
+        private const int kRowHeight = 64;
         private static readonly string[] kChoiceModes = { "none", "singleChoice", "multipleChoice", "multipleChoiceModal" };
         private readonly SparseBooleanArray iChecked = new SparseBooleanArray();
         private readonly HeldTouch iHeldTouch = new HeldTouch();
@@ -533,11 +539,65 @@ namespace Android.Widget
         private ActionMode iChoiceActionMode;
         private IOnScrollListener iOnScrollListener;
         private ChoiceMode iChoiceMode;
+        private bool iLayoutRequested;
 
         protected AbsListView(Context aContext) : base(aContext) { }
         protected AbsListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { iChoiceMode = ChoiceModeOf(aAttrs); }
         protected AbsListView(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { iChoiceMode = ChoiceModeOf(aAttrs); }
         protected AbsListView(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer) { }
+
+        public override IListAdapter Adapter
+        {
+            get => base.Adapter;
+            set
+            {
+                foreach (var old in Notifiers(base.Adapter))
+                {
+                    old.DataSetChanged -= DataSetChanged;
+                }
+                base.Adapter = value;
+                foreach (var adapter in Notifiers(value))
+                {
+                    adapter.DataSetChanged += DataSetChanged;
+                }
+                DataSetChanged(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>The adapters that tell of data changes: the view's, and the one it wraps (a header adapter passes the view's observer on to it).</summary>
+        private static IEnumerable<BaseAdapter> Notifiers(IListAdapter aAdapter) => new[] { aAdapter, (aAdapter as IWrapperListAdapter)?.WrappedAdapter }.OfType<BaseAdapter>();
+
+        private void DataSetChanged(object aSender, EventArgs aArgs)
+        {
+            if (!iLayoutRequested)
+            {
+                iLayoutRequested = true;
+                Post(LayoutRows);
+            }
+        }
+
+        private void LayoutRows()
+        {
+            iLayoutRequested = false;
+            var display = new Point();
+            new Display().GetSize(display);
+            int rows = Math.Min(Count, display.Y / kRowHeight);
+            for (int i = 0; i < rows; i++)
+            {
+                View old = GetChildAt(i);
+                View row = Adapter.GetView(i, old, this);
+                if (row != old)
+                {
+                    RemoveView(old);
+                    AddView(row, i);
+                }
+                row.Layout(0, i * kRowHeight, Width, (i + 1) * kRowHeight);
+            }
+            while (ChildCount > rows)
+            {
+                RemoveView(GetChildAt(rows));
+            }
+        }
 
         /// <summary>Setting it (even to itself) ends an open action mode; MultipleModal also clears the checks.</summary>
         public ChoiceMode ChoiceMode
@@ -689,18 +749,11 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>
-    /// A list of rows. As on Android, it shows the adapter's views of the items in view as its children, one
-    /// under another from the top at a fixed height (nothing is laid out here, so a list is as tall as the
-    /// display), and lays them out again at its next layout when the adapter's data changes, handing the
-    /// adapter the row shown before at each position to reuse.
-    /// </summary>
+    /// <summary>A list of rows, laid out as AbsListView lays out its items, after its header views and before its footer views.</summary>
     public class ListView : AbsListView
     {
-        private const int kRowHeight = 64;
         private readonly List<FixedViewInfo> iHeaders = new List<FixedViewInfo>();
         private readonly List<FixedViewInfo> iFooters = new List<FixedViewInfo>();
-        private bool iLayoutRequested;
 
         public ListView(Context aContext) : base(aContext) { }
         public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
@@ -713,54 +766,7 @@ namespace Android.Widget
         public override IListAdapter Adapter
         {
             get => base.Adapter;
-            set
-            {
-                if (Notifier(base.Adapter) is BaseAdapter old)
-                {
-                    old.DataSetChanged -= DataSetChanged;
-                }
-                base.Adapter = iHeaders.Count + iFooters.Count > 0 ? new HeaderViewListAdapter(iHeaders, iFooters, value) : value;
-                if (Notifier(base.Adapter) is BaseAdapter adapter)
-                {
-                    adapter.DataSetChanged += DataSetChanged;
-                }
-                DataSetChanged(this, EventArgs.Empty);
-            }
-        }
-
-        /// <summary>The adapter that tells of data changes: the list's, or the one its header adapter wraps.</summary>
-        private static BaseAdapter Notifier(IListAdapter aAdapter) => aAdapter as BaseAdapter ?? (aAdapter as IWrapperListAdapter)?.WrappedAdapter as BaseAdapter;
-
-        private void DataSetChanged(object aSender, EventArgs aArgs)
-        {
-            if (!iLayoutRequested)
-            {
-                iLayoutRequested = true;
-                Post(LayoutRows);
-            }
-        }
-
-        private void LayoutRows()
-        {
-            iLayoutRequested = false;
-            var display = new Point();
-            new Display().GetSize(display);
-            int rows = Math.Min(Count, display.Y / kRowHeight);
-            for (int i = 0; i < rows; i++)
-            {
-                View old = GetChildAt(i);
-                View row = Adapter.GetView(i, old, this);
-                if (row != old)
-                {
-                    RemoveView(old);
-                    AddView(row, i);
-                }
-                row.Layout(0, i * kRowHeight, Width, (i + 1) * kRowHeight);
-            }
-            while (ChildCount > rows)
-            {
-                RemoveView(GetChildAt(rows));
-            }
+            set => base.Adapter = iHeaders.Count + iFooters.Count > 0 ? new HeaderViewListAdapter(iHeaders, iFooters, value) : value;
         }
 
         /// <summary>A header or footer view and the data it stands for.</summary>
@@ -776,6 +782,7 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>A grid of items, laid out as AbsListView lays out its items (nothing sets its columns here, so an item a row).</summary>
     public class GridView : AbsListView
     {
         public GridView(Context aContext) : base(aContext) { }
@@ -830,7 +837,7 @@ namespace Android.Widget
         private void DataSetChanged(object aSender, EventArgs aArgs) => SetSelection(Count == 0 ? -1 : Math.Min(Math.Max(SelectedItemPosition, 0), Count - 1));
     }
 
-    /// <summary>A popup over an activity; records its content and whether it is showing.</summary>
+    /// <summary>A popup over an activity; records its content, the view it shows over and whether it is showing.</summary>
     public class PopupWindow : Java.Lang.Object
     {
         public static readonly List<PopupWindow> Shown = new List<PopupWindow>();
@@ -848,11 +855,13 @@ namespace Android.Widget
         public int Height { get; set; }
         public bool Focusable { get; set; }
         public bool IsShowing { get; private set; }
+        internal View Parent { get; private set; }
         public event EventHandler DismissEvent;
 
         public void ShowAtLocation(View aParent, GravityFlags aGravity, int aX, int aY)
         {
             IsShowing = true;
+            Parent = aParent;
             lock (Shown)
             {
                 Shown.Add(this);

@@ -116,7 +116,13 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             OpenMyMusic();
             Tab(0);
             Loaded("mymusic_grid", 3);
-            ItemLongClick("mymusic_grid", 1);
+            // A touch held on the album long-presses it; Back closes only its contextual bar, and My Music stays.
+            Drag("mymusic_grid", 1, 1);
+            ActionMode bar = WaitFor(() => Ui(() => ActionMode.Shown.LastOrDefault()), m => m != null);
+            Back();
+            Assert.False(bar.IsShowing);
+            Assert.Equal("Albums (2)", Texts(V("tabs")).FirstOrDefault());
+            Drag("mymusic_grid", 1, 1);
             ActionItem("my_music_action_information");
             WaitFor(() => Top<ContainerInformationView>(), v => v != null);
             Assert.Equal(new[] { "Title: / Giant", "Album Title: / Giant", "Artist: / Coltrane", "Album: / Giant" }, Loaded("list_view", 4));

@@ -207,10 +207,15 @@ namespace Kazoo.Tests
                     Click("update_all_devices");
                     string[] notices = WaitFor(Notices, n => n.Contains("Updated standin-1") && n.Contains("Failed to update standin-2"), 30000);
                     Assert.Contains("Failed to update standin-2", notices);
+                    // Back dismisses the notice showing on top, over the tab, which stays.
+                    PopupWindow notice = Ui(() => PopupWindow.Shown.Last(p => p.IsShowing));
+                    Back();
+                    Assert.False(notice.IsShowing);
                     Assert.Equal(("4.2.0", "4.1.0"), (players[0].SoftwareVersion, players[1].SoftwareVersion));
                     // The updated player offers nothing more and leaves the list; the failed one still offers its update.
                     Assert.Equal("H7Study", WaitFor(() => Items("device_update_list"), i => i.Length == 1, 30000).Single().Split(" / ")[0]);
-                    Back();
+                    // Back dismisses any notice still showing, then leaves the settings.
+                    LaunchedApp.Home();
                 }
                 finally
                 {
