@@ -118,7 +118,9 @@ namespace KazooAndroid
                     }
 
                     // Current state is recorded only after a successful show, so a later
-                    // DismissIfCurrent can find this popup.
+                    // DismissIfCurrent can find this popup; one still showing is replaced, as Show
+                    // may have read current before the earlier show recorded it.
+                    this.popupWindow?.Dismiss();
                     this.popupWindow = popupWindow;
                     this.current = notification;
 
