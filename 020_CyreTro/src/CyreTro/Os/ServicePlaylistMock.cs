@@ -11,8 +11,9 @@ namespace CyreTro.Os
     /// list fails with PlaylistFullException; an id not in the list fails with ArgumentException.
     /// Deleting the track playing stops play. Next and previous wrap round with repeat on and
     /// stop at either end without. A track that starts to play is reported by the device's Info
-    /// service, when given one, and no item once that track is deleted. An absolute seek moves the device's Time service, when given
-    /// one, within the track; a relative seek changes nothing. Words: tracksmax &lt;n&gt;, insert &lt;uri&gt; &lt;title words&gt; (adds at the end).
+    /// service, when given one, and no item once that track is deleted. An absolute seek moves the
+    /// device's Time service, when given one, within the track; a relative seek changes nothing.
+    /// Words: tracksmax &lt;n&gt;, insert &lt;uri&gt; &lt;title words&gt; (adds at the end).
     /// </summary>
     public class ServicePlaylistMock : ServicePlaylist
     {
