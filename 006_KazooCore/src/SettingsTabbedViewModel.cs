@@ -10,7 +10,7 @@ namespace Kazoo.Core
     /// The settings page: the app settings, media servers, privacy, player updates and (when the
     /// feature is on) cloud account tabs, each an entry under this page's id.
     /// </summary>
-    public class SettingsTabbedViewModel : TabbedViewModelBase<NavigationParameters>
+    public class SettingsTabbedViewModel : TabbedViewModelBase<NavigationParameters>, IModalViewModel
     {
         public SettingsTabbedViewModel(IModel aModel)
             : base(aModel)

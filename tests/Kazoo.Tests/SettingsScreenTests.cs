@@ -82,6 +82,11 @@ namespace Kazoo.Tests
         public void AppSettingsChangeAndAreKeptAndAFeedOverrideThatIsNoAddressIsRefused()
         {
             string feed = iApp.Services.UriOf("feed") + "overrides.json";
+            // Settings open over a tile's page, which shows again after them.
+            iApp.Script("network create s1-tile-1 S1Tile Playlist Radio\nnetwork s1-tile-1 radio preset 0 http://127.0.0.1/a.mp3 S1 Alpha");
+            ChooseRoom("S1Tile");
+            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Radio")), "Radio"));
+            WaitFor(() => Items("radio_list"), i => i.Length == 1);
             OpenSettings();
             Type("FeedOverride", feed);
             Assert.StartsWith(iApp.Services.BaseUri.ToString(), WaitFor(FeedOverrides, f => f.RegistrationServiceEndpoint?.StartsWith("http://127.0.0.1") == true).RegistrationServiceEndpoint);
@@ -90,6 +95,9 @@ namespace Kazoo.Tests
             Ui(() => ((MvxSpinner)V("autolock")).SetSelection(1));
             Back();
             Assert.NotNull(Top<KazooView>());
+            Assert.IsType<RadioViewModel>(Ui(() => ViewModelOf(Top<KazooView>().SupportFragmentManager.FindFragmentById(Id("TopLevelNavigationContentLayout")))));
+            Assert.Equal(new[] { "S1 Alpha" }, Items("radio_list"));
+            iApp.Script("network remove s1-tile-1");
 
             OpenSettings();
             Assert.Equal(feed, Text("FeedOverride"));
