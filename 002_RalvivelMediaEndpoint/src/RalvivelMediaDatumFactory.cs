@@ -123,7 +123,7 @@ namespace Ralvivel.MediaEndpoint
             bm.AddImageUrls(this.tagManager.Container.Artwork, program.Images, kMinArtworkSizeCutoff);
             bm.AddFavouritingInformation(this.tagManager, program.Actions);
             // The URI is added even when Url is empty. In that case it carries an empty mix value.
-            bm.Add(this.tagManager.Audio.Uri, CreateMixUrlV1(serviceId: program.ServiceId, mixUrl: program.Url, deviceId: this.deviceId));
+            bm.Add(this.tagManager.Audio.Uri, CreateMixUrlV1(serviceId: program.ServiceId, mixUrl: program.Url ?? string.Empty, deviceId: this.deviceId));
 
             if(!string.IsNullOrEmpty(program.Url))
             {
@@ -361,7 +361,7 @@ namespace Ralvivel.MediaEndpoint
         private static string CreateMixUrlV1(string serviceId, string mixUrl, string deviceId)
         {
             // The mix URL is Base64 encoded, so its own separators cannot break this query string.
-            // A null mixUrl would throw here.
+            // A null mixUrl would throw here, so a missing URL is passed as an empty string.
             var encodedMixUrl = Convert.ToBase64String(Encoding.UTF8.GetBytes(mixUrl));
             return $"play?source={serviceId}&mix={encodedMixUrl}&deviceId={deviceId}";
         }
