@@ -175,9 +175,12 @@ namespace Core.Common.Configuration.DeviceUpdates
 
                 // Removed before dispatching so a store listener reacting to the final status can
                 // start a new update.
-                this.updatingDevices.Remove(macAddress);
-                this.store.Dispatch(new UpdatableDeviceSetUpdateWorkerStatus(macAddress, finalStatus));
-                this.notificationManager.ShowNotification(notificationBuilder.Build());
+                this.thread.Schedule(() =>
+                {
+                    this.updatingDevices.Remove(macAddress);
+                    this.store.Dispatch(new UpdatableDeviceSetUpdateWorkerStatus(macAddress, finalStatus));
+                    this.notificationManager.ShowNotification(notificationBuilder.Build());
+                });
             });
         }
 
