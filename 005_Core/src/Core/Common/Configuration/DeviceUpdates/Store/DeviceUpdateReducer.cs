@@ -75,7 +75,13 @@ namespace Core.Common.Configuration.DeviceUpdates.Store
         private DeviceUpdateState SetAvailability(DeviceUpdateState previousState, UpdatableDeviceSetAvailablity action)
         {
             var newDevices = previousState.Devices.MutableCopy();
-            // The indexer throws for a missing MAC address, so availability must follow the add.
+            // Unknown devices are ignored, so availability before the add or after removal changes
+            // nothing.
+            if (!newDevices.ContainsKey(action.MacAddress))
+            {
+                return new DeviceUpdateState(newDevices);
+            }
+
             var device = newDevices[action.MacAddress];
             var newDeviceState = new DeviceState(device.ProductInformation, device.SupportsUpdating, action.IsAvailable, device.UpdateCheckStatus, device.PendingUpdateState, device.UpdateWorkerStatus);
 
