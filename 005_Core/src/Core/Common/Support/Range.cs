@@ -19,13 +19,12 @@ namespace Core.Common.Support
         /// </summary>
         public int CompareTo(Range other)
         {
-            if (this.Contains(other))
+            if (this.Contains(other) || other.Contains(this))
             {
                 return 0;
             }
 
-            // With neither containing the other, the range whose Maximum is larger sorts after;
-            // equal maxima with different starts give -1.
+            // With neither containing the other, the range whose Maximum is larger sorts after.
             if (other.Maximum < this.Maximum)
             {
                 return 1;
@@ -68,7 +67,7 @@ namespace Core.Common.Support
         /// </summary>
         public static IEnumerable<Range> FromIndices(IEnumerable<int> indices)
         {
-            if ((!indices?.Any()) == true)
+            if (indices?.Any() != true)
             {
                 yield break;
             }
