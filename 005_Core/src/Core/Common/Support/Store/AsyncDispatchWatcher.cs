@@ -55,7 +55,7 @@ namespace Core.Common.Support.Store
                 this.actionQueue.Enqueue(action);
 
                 // Only one drain task runs at a time; new actions join the queue and a new task
-                // starts only once the old one has finished.
+                // starts only once the old one has found the queue empty or has finished.
                 if (this.dispatchTask == null || this.dispatchTask.IsCompleted)
                 {
                     this.dispatchTask = Task.Run(
@@ -95,6 +95,10 @@ namespace Core.Common.Support.Store
                     if (this.actionQueue.Count > 0)
                     {
                         action = this.actionQueue.Dequeue();
+                    }
+                    else if (this.dispatchTask != null && this.dispatchTask.Id == Task.CurrentId)
+                    {
+                        this.dispatchTask = null;
                     }
                 }
 
