@@ -271,8 +271,8 @@ namespace Kazoo.Core
 
             var task = collector.Collect(this.iMediaEndpoint, this.iDatums, this.cancellationTokenSource.Token, new[] { this.iLocalisedTextProvider.Language });
             // This continuation runs whatever the outcome of the collection task; t.Result
-            // rethrows if the task faulted or was cancelled, which skips the callback, the Saving
-            // reset and Close, so the view stays busy.
+            // rethrows if the task faulted or was cancelled, in which case Saving is cleared and
+            // an error is shown instead of running the callback.
             task.ContinueWith(t =>
             {
                 try
@@ -295,6 +295,13 @@ namespace Kazoo.Core
                     // Close is called from the continuation, which is not marshalled back to the
                     // UI thread here.
                     Close(this);
+                }
+                catch (Exception e)
+                {
+                    this.iSaving = false;
+                    this.RaisePropertyChanged(() => this.Saving);
+                    this.RaisePropertyChanged(() => this.CanSave);
+                    Mvx.Resolve<IMvxMessenger>().Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.CreatePlaylistFailed, e.GetBaseException().Message));
                 }
                 finally
                 {
