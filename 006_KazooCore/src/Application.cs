@@ -101,7 +101,7 @@ namespace Kazoo.Core
                                             iLogger.AppLog,          // logger
                                             () => iLogger.AppLogText,   // log text
                                             aInitParams.AssemblyInfo.ReleaseQuality, aInitParams.NetworkInfo, aInitParams.SystemInfo, aInitParams.FileSystem, aInitParams.ExceptionFormatter, aInitParams.CryptographyUtilities, aInitParams.FrameworkRuntime);
-            iCrashReport.AddPeldevioService(iInitParams.HttpClientFactory, "http://appreporting.vendor.example/api/report");
+            iCrashReport.AddPeldevioService(iInitParams.HttpClientFactory, "https://appreporting.vendor.example/api/report");
             // Evaluated when a report is built, so it captures the logs and view state at crash
             // time rather than at startup.
             iCrashReport.AdditionalLogs = () => new Dictionary<string, string>()
