@@ -335,10 +335,12 @@ namespace Kazoo.Core.Common.ViewModels.Actions
         /// </summary>
         private void UpdateCanPin()
         {
-            // These fields change without a property-changed notification, so bound views see the
-            // new CanPinTo values only when availability changes.
+            // These fields are recomputed for the current media and the CanPinTo properties are
+            // raised so bound views see the new values.
             canPinToDevice = pinsController.CanPinToDevice(MediaToPin);
             canPinToAccount = pinsController.CanPinToAccount(MediaToPin);
+            RaisePropertyChanged("CanPinToDevice");
+            RaisePropertyChanged("CanPinToAccount");
         }
 
         /// <inheritdoc/>
