@@ -228,9 +228,9 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
                         {
                             // An unparseable or missing firmware version is logged and treated as
                             // not flagged, so one bad device cannot fail the whole update.
-                            if (Version.TryParse(d.Value.ProductInformation.CurrentFirmwareVersion, out var version) == false)
+                            if (Version.TryParse(d.Value.ProductInformation?.CurrentFirmwareVersion, out var version) == false)
                             {
-                                log.Write($"Failed to parse firmware version for device with udn: {d.Value.ProductInformation.Udn}");
+                                log.Write($"Failed to parse firmware version for device with udn: {d.Value.ProductInformation?.Udn}");
                                 return false;
                             }
 
