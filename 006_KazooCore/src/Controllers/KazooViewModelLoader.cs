@@ -34,12 +34,20 @@ namespace Kazoo.Core.Controllers
             }
 
             /// <summary>
-            /// The parameter is ignored; loading goes through the same reuse lookup as the
-            /// non-generic overload.
+            /// Loading goes through the same reuse lookup as the non-generic overload; a newly
+            /// loaded view model is prepared with the parameter.
             /// </summary>
             public IMvxViewModel LoadViewModel<TParameter>(MvxViewModelRequest request, TParameter param, IMvxBundle savedState)
             {
-                return LoadViewModel(request, savedState);
+                IMvxViewModel vm = iNavigationController.FindViewModel(request);
+                var found = vm != null;
+                if (vm == null)
+                {
+                    vm = iBaseLoader.LoadViewModel(request, param, savedState);
+                }
+
+                iNavigationController.ViewModelLoaded(vm, found);
+                return vm;
             }
 
             /// <summary>
@@ -52,7 +60,7 @@ namespace Kazoo.Core.Controllers
 
             public IMvxViewModel ReloadViewModel<TParameter>(IMvxViewModel<TParameter> viewModel, TParameter param, MvxViewModelRequest request, IMvxBundle savedState)
             {
-                return ReloadViewModel(viewModel, request, savedState);
+                return iBaseLoader.ReloadViewModel(viewModel, param, request, savedState);
             }
         }
 }

@@ -6,5 +6,7 @@ namespace MvvmCross.Core.ViewModels
     {
         IMvxViewModel LoadViewModel(MvxViewModelRequest aRequest, IMvxBundle aSavedState);
         IMvxViewModel ReloadViewModel(IMvxViewModel aViewModel, MvxViewModelRequest aRequest, IMvxBundle aSavedState);
+        IMvxViewModel LoadViewModel<TParameter>(MvxViewModelRequest aRequest, TParameter aParameter, IMvxBundle aSavedState);
+        IMvxViewModel ReloadViewModel<TParameter>(IMvxViewModel<TParameter> aViewModel, TParameter aParameter, MvxViewModelRequest aRequest, IMvxBundle aSavedState);
     }
 }

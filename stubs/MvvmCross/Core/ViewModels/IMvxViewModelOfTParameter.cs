@@ -1,8 +1,9 @@
 // Stand-in for MvvmCross.Core.ViewModels.IMvxViewModel<TParameter> (MvvmCross 5).
 namespace MvvmCross.Core.ViewModels
 {
-    /// <summary>A view model that takes a typed parameter (named by the loaders' reload overloads).</summary>
+    /// <summary>A view model that takes a typed parameter, handed to Prepare when it is loaded.</summary>
     public interface IMvxViewModel<TParameter> : IMvxViewModel
     {
+        void Prepare(TParameter aParameter);
     }
 }
