@@ -297,6 +297,7 @@ namespace Kazoo.Core.Controllers
                 parent = iModelViewState.Find(aParameters.ParentId);
                 if (parent == null) {
                     // If the parent is not in the tree, nothing is shown or recorded.
+                    SetLoading(false, aParameters);
                     return;
                 }
 
