@@ -299,9 +299,9 @@ namespace Kazoo.Core
 
             iEnabledTilesWatcher = iModel.Tiles.EnabledTiles.CreateWatcher(tiles =>
             {
-                // The SortedSet uses tileComparer, so two library tiles whose subtitles compare
-                // equal count as duplicates and only the first one is kept.
-                SortedSet<ITile> musicTiles = new SortedSet<ITile>(tileComparer);
+                // Library tiles are ordered with tileComparer. The sort is stable, so tiles whose
+                // subtitles compare equal keep the order EnabledTiles gave them.
+                List<ITile> musicTiles = new List<ITile>();
                 List<ITile> inputTiles = new List<ITile>();
 
                 foreach (var tile in tiles)
@@ -317,7 +317,7 @@ namespace Kazoo.Core
                     }
                 }
 
-                var enumerable = musicTiles.Concat(inputTiles);
+                var enumerable = musicTiles.OrderBy(t => t, tileComparer).ToList().Concat(inputTiles);
                 var list = new List<ITile>();
                 foreach (var tile in enumerable)
                 {
@@ -1662,6 +1662,11 @@ namespace Kazoo.Core
 
             private void PresetTile_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
+                if (e.PropertyName == nameof(Playing))
+                {
+                    Playing = presetTile.Playing;
+                    return;
+                }
                 RaisePropertyChanged(e.PropertyName);
             }
 

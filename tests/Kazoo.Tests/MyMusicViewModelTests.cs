@@ -13,7 +13,8 @@ namespace Kazoo.Tests
 {
     /// <summary>
     /// A phone playlist's rule over the booted core in mocking mode, opened from My Playlists as the
-    /// app opens it (its jobs run from their screens in PlaylistScreenTests).
+    /// app opens it (its jobs run from their screens in PlaylistScreenTests), and the home screen's
+    /// My Music tiles.
     /// </summary>
     [Collection("Mvx")]
     public class MyMusicViewModelTests
@@ -40,6 +41,17 @@ namespace Kazoo.Tests
                 IMediaDatum stored = core.WaitFor(() => core.Model.PlaylistManager.WatchablePlaylists.Value.Single().MediaDatum, d => d[tags.Playlist.Title].Value == "Road Trip");
                 Assert.Equal("1", stored[tags.Audio.Tracks].Value);
                 Assert.Equal("Road Trip", core.WaitFor(() => Text(new MediaMetadataTitleValueConverter(), edit.Metadata), t => t == "Road Trip"));
+            }
+        }
+
+        [Fact]
+        public void TwoMediaServersOfOneNameEachHaveTheirMyMusicTile()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist\nnetwork createserver nas-1 Music\nnetwork createserver nas-2 Music");
+                var home = Load<KazooViewModel>(core);
+                Assert.Equal(2, core.WaitFor(() => home.Tiles.Count(t => t.Tile is MyMusicTile), n => n == 2));
             }
         }
 
