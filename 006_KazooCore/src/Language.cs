@@ -30,7 +30,7 @@ namespace Kazoo.Core
         {
             // Null counts as length zero, so a null tag is invalid.
             var length = (tag ?? "").Length;
-            return length == kLengthExtendedTag;
+            return length == kLengthExtendedTag && tag.ToCharArray().All(c => char.IsLetter(c));
         }
 
         private static bool ValidPrimaryTag(string tag)
