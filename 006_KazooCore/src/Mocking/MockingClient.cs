@@ -84,7 +84,7 @@ namespace Kazoo.Core.Mocking
                 return new MockingResult { Success = false, Message = "Mocking Server Timeout" };
             }
 
-            return DoPost(aScript);
+            return DoPost(aScript, aTimeoutMilliseconds);
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace Kazoo.Core.Mocking
                     do
                     {
                         // Keep on polling endpoint until mocking server is ready or time out occurs
-                        var result = DoPost("empty");
+                        var result = DoPost("empty", aTimeoutMilliseconds);
                         if (result.Success)
                         {
                             iStarted = true; //signal that heartbeating test doesn't need to be performed
@@ -120,9 +120,9 @@ namespace Kazoo.Core.Mocking
 
         /// <summary>
         /// Turns the callback-based Post into a blocking call. Both callbacks set the handle, so
-        /// WaitOne always returns once Post reports.
+        /// WaitOne returns once Post reports, or fails once the timeout runs out.
         /// </summary>
-        private MockingResult DoPost(String aScript)
+        private MockingResult DoPost(String aScript, uint aTimeoutMilliseconds)
         {
             using (var waitHandle = new ManualResetEvent(false))
             {
@@ -130,17 +130,32 @@ namespace Kazoo.Core.Mocking
                 Post(iUri, aScript, (String success) =>
                 {
                     result = MockingResult.ParseJson(success);
-                    waitHandle.Set();
+                    SignalQuietly(waitHandle);
                 }, (Exception failure) =>
                 {
 
                     iLog.Write("MockingClient script failed to run: " + failure.Message);
                     result = new MockingResult { Success = false, Message = failure.Message };
-                    waitHandle.Set();
+                    SignalQuietly(waitHandle);
                 });
-                waitHandle.WaitOne();
+                if (!waitHandle.WaitOne((int)aTimeoutMilliseconds))
+                {
+                    iLog.Write("MockingClient timed out");
+                    return new MockingResult { Success = false, Message = "Mocking Server Timeout" };
+                }
 
                 return result;
+            }
+        }
+
+        private static void SignalQuietly(ManualResetEvent aHandle)
+        {
+            try
+            {
+                aHandle.Set();
+            }
+            catch (ObjectDisposedException)
+            {
             }
         }
 
