@@ -48,7 +48,8 @@ namespace Kazoo.Core.Models
                                            || feedOverrides.CloudAssociationsEndpoint != v.CloudAssociationsEndpoint
                                            || feedOverrides.CloudClientId != v.CloudClientId
                                            || feedOverrides.CloudUserInfoEndpoint != v.CloudUserInfoEndpoint
-                                           || feedOverrides.CloudAuthenticationRedirectUrl != v.CloudAuthenticationRedirectUrl;
+                                           || feedOverrides.CloudAuthenticationRedirectUrl != v.CloudAuthenticationRedirectUrl
+                                           || feedOverrides.CloudApiEndpointBase != v.CloudApiEndpointBase;
                     }
 
                     feedOverrides = v;
