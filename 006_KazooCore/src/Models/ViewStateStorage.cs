@@ -70,7 +70,7 @@ namespace Kazoo.Core.Models
                 {
                     lock (iFile)
                     {
-                        iFile.WriteAllTextAsync(stateString);
+                        iFile.WriteAllTextAsync(stateString).Wait();
                     }
                 });
             }
