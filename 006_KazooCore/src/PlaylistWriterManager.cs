@@ -166,6 +166,7 @@ namespace Kazoo.Core
                                 insertAvailable.Update(true);
                         }
                     });
+                    t.GetAwaiter().GetResult();
                 });
             }
 
