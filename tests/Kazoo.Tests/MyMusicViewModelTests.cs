@@ -55,6 +55,31 @@ namespace Kazoo.Tests
             }
         }
 
+        [Fact]
+        public void DeletingEveryTrackLeavesTheEditorNotBusy()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist");
+                ITagManager tags = core.Model.TagManager;
+                var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
+                core.Thread.Execute(() => core.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
+                var home = Load<KazooViewModel>(core);
+                Execute(core, home.CommandSet, core.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
+                var playlists = Show<MyPlaylistsListViewModel>(core);
+                Execute(core, playlists.CommandSet, Item(core, playlists, "Mix"));
+                var edit = Show<EditPlaylistViewModel>(core);
+                var all = core.WaitFor(() => edit.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum)).ToList(), l => l.Count == 2);
+                // The list reads the snapshot on each change, as the editor's list binding does.
+                var shown = new List<int>();
+                edit.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(edit.PlaylistSnapshot)) lock (shown) shown.Add(edit.PlaylistSnapshot.Count); };
+
+                Execute(core, edit.CommandTrackDelete, all);
+                Assert.Equal(0, core.WaitFor(() => { lock (shown) return shown.LastOrDefault(-1); }, c => c == 0));
+                Assert.False(edit.IsBusy);
+            }
+        }
+
         static string Tracks(BootedCore aCore, string aExpected)
         {
             return aCore.WaitFor(() => string.Join(" ", aCore.Model.PlaylistManager.WatchablePlaylists.Value.Single().Tracks.OrderBy(t => t.Position)

@@ -69,7 +69,7 @@ namespace Kazoo.Core.Playlists
         public ICommand CommandReorder => new MvxCommand<ReorderMap>(aReorderPreset =>
         {
             // IsBusy is raised only when something is selected and is cleared when Snapshot is
-            // next rebuilt, so an empty selection never leaves the screen busy.
+            // next rebuilt or the move fails, so an empty selection never leaves the screen busy.
             if(aReorderPreset.Selected.Count > 0)
             {
                 IsBusy = true;
@@ -117,6 +117,8 @@ namespace Kazoo.Core.Playlists
                 {
                     var messenger = MvvmCross.Platform.Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.ReorderPlaylistTrackFailed));
+                    IsBusy = false;
+                    RaisePropertyChanged(() => IsBusy);
                 });
 
             Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Reorder" } });
@@ -192,6 +194,8 @@ namespace Kazoo.Core.Playlists
                     iGroupHeaders = null;
                     iIndexByGroup = null;
                     iGroupByIndex = null;
+                    IsBusy = false;
+                    RaisePropertyChanged(() => IsBusy);
                     return new List<IPlaylistItem>();
                 }
 
@@ -243,7 +247,7 @@ namespace Kazoo.Core.Playlists
                 iGroupHeaders = grouping.AlbumNames.ToList();
                 iGroupByIndex = grouping.GroupByIndex.ToList();
 
-                // IsBusy is cleared here rather than in the command callbacks, because the edit is
+                // IsBusy is cleared here rather than in the success callbacks, because the edit is
                 // only visible once the refreshed snapshot has been regrouped.
                 IsBusy = false;
                 RaisePropertyChanged(() => IsBusy);
@@ -269,6 +273,8 @@ namespace Kazoo.Core.Playlists
                 {
                     var messenger = MvvmCross.Platform.Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
                     messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.DeletePlaylistFailed));
+                    IsBusy = false;
+                    RaisePropertyChanged(() => IsBusy);
                 }));
 
             Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "PlaylistDelete" } });
@@ -356,6 +362,8 @@ namespace Kazoo.Core.Playlists
                     {
                         messenger.Publish(new MessageNotification(this, EMessageNotificationType.Error, EMessageNotification.DeleteDsTrackFailed));
                     }
+                    IsBusy = false;
+                    RaisePropertyChanged(() => IsBusy);
                 }));
 
                 Model.Track("EditPlaylistAction", new Dictionary<string, string> { {"Action", "Delete" } });
