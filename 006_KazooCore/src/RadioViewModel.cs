@@ -203,6 +203,10 @@ namespace Kazoo.Core
                                 {
                                     diffs.Add(i);
                                 }
+                                else
+                                {
+                                    update.Dispose();
+                                }
                             }
 
                             foreach (var i in diffs)
