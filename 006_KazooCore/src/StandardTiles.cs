@@ -298,6 +298,8 @@ namespace Kazoo.Core
             Do.Assert(!iDisposed);
             iDisposed = true;
 
+            iModelMedia.SelectedMusicEndpoints.RemoveWatcher(this);
+
             // The Spotify tile is removed while the ordered collection is still alive. The
             // collection itself is disposed near the end, after every tile has left it.
             RemoveSpotifyTile();
