@@ -198,6 +198,7 @@ namespace Kazoo.Core
 
                     // Reset first, so an empty list reports false.
                     this.iIsMultiroom = false;
+                    this.iActiveVolumeController = null;
                     if (volumes.Any())
                     {
                         int count = volumes.Count();
@@ -684,9 +685,9 @@ namespace Kazoo.Core
             {
                 args = new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
                     System.Collections.Specialized.NotifyCollectionChangedAction.Replace,
-                    Enumerable.Range(args.NewStartingIndex, args.NewItems.Count).Select(i => this[i]).ToList(),
-                    Enumerable.Range(args.OldStartingIndex, args.OldItems.Count).Select(i => default(TDest)).ToList(),
-                    args.NewStartingIndex);
+                    Enumerable.Range(args.NewStartingIndex + this.iDefaultList.Length, args.NewItems.Count).Select(i => this[i]).ToList(),
+                    Enumerable.Range(args.OldStartingIndex + this.iDefaultList.Length, args.OldItems.Count).Select(i => default(TDest)).ToList(),
+                    args.NewStartingIndex + this.iDefaultList.Length);
             }
 
             if (this.CollectionChanged != null)
