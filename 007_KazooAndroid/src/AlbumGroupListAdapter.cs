@@ -58,11 +58,10 @@ namespace KazooAndroid
                 // The source is copied, so swaps during a drag change only this adapter's list and
                 // not the view model's.
                 Items = (aList as IList<IPlaylistItem>).ToList<object>();
-                // Each stored selection value is used as a row index here; a value at or past the
-                // new list's length throws.
-                foreach (uint i in Selected)
+                // Each row whose track value is in the stored selection is marked selected.
+                foreach (IPlaylistItem item in Items.Cast<IPlaylistItem>().Where(x => Selected.Contains(x.Track)))
                 {
-                    ((IPlaylistItem) Items[(int) i]).Selected = true;
+                    item.Selected = true;
                 }
             }
             base.SetItemsSource(Items);
