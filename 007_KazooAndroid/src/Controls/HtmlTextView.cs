@@ -40,12 +40,12 @@ namespace KazooAndroid.Controls
             // same parsing on newer versions.
             if ((int)Build.VERSION.SdkInt < 24)
             {
-                // Text must not be null, because ToString is called on it.
-                formattedText = Html.FromHtml(text.ToString());
+                // Null text is treated as empty text.
+                formattedText = Html.FromHtml(text?.ToString() ?? string.Empty);
             }
             else
             {
-                formattedText = Html.FromHtml(text.ToString(), FromHtmlOptions.ModeLegacy);
+                formattedText = Html.FromHtml(text?.ToString() ?? string.Empty, FromHtmlOptions.ModeLegacy);
             }
             base.SetText(formattedText, type);
             LinksClickable = true;
