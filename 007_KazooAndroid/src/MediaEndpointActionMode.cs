@@ -136,8 +136,8 @@ namespace KazooAndroid
 
         private void ShowAvailableActions(IMenu menu)
         {
-            // Availability is asked for the view model's own metadata, not for iMediaDatum.
-            var available = iMediaEndpointViewModel.AvailableActions(new List<IMediaDatum> { iMediaEndpointViewModel.Metadata }).ToList();
+            // Availability is asked for iMediaDatum, or for the view model's own metadata when it is null.
+            var available = iMediaEndpointViewModel.AvailableActions(new List<IMediaDatum> { iMediaDatum ?? iMediaEndpointViewModel.Metadata }).ToList();
             var top = TopLevelActions();
 
             // hide the stuff that goes on the top level first
