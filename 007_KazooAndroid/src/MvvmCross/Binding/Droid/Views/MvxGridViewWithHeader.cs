@@ -69,20 +69,20 @@ namespace MvvmCross.Binding.Droid.Views
         }
 
         /// <summary>
-        /// Inflates the header and footer ids a second time, so these are separate view instances
-        /// from the ones held in _headerViewInfos.
+        /// Inflates the header and footer ids only when the constructor did not already build them
+        /// into _headerViewInfos and _footerViewInfos.
         /// </summary>
         protected override void OnFinishInflate()
         {
             base.OnFinishInflate();
 
-            View header = GetBoundView(_headerId);
+            View header = _headerViewInfos == null ? GetBoundView(_headerId) : null;
             if (header != null)
             {
                 AddHeaderView(header);
             }
 
-            View footer = GetBoundView(_footerId);
+            View footer = _footerViewInfos == null ? GetBoundView(_footerId) : null;
             if (footer != null)
             {
                 AddFooterView(footer);
@@ -150,9 +150,11 @@ namespace MvvmCross.Binding.Droid.Views
                     isSelectable = true
                 };
 
-                // Set by both header and footer builds, and GetFooters runs last, so with a footer
-                // HeaderView returns the footer view.
-                iHeaderView = view;
+                // Set only by the header build, so HeaderView returns the header view.
+                if (id == _headerId)
+                {
+                    iHeaderView = view;
+                }
 
                 viewInfos.Add(headerInfo);
             }
