@@ -119,6 +119,7 @@ namespace KazooAndroid
         /// </summary>
         private readonly IWatchableThread iThread;
         private SnapshotItemsFetcher iCheckedStateItemsFetcher;
+        private System.ComponentModel.PropertyChangedEventHandler iPropertyChangedHandler;
 
         protected MultiChoiceModeListener(Context aContext, IMediaEndpointViewModel aViewModel, string aTitleSingle, string aTitleMulti)
         {
@@ -218,13 +219,14 @@ namespace KazooAndroid
             mode.MenuInflater.Inflate(Resource.Menu.my_music_contextual_menu, menu);
 
             // Menu visibility is refreshed whenever insert availability changes on the model.
-            iViewModel.PropertyChanged += delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+            iPropertyChangedHandler = delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == "InsertAvailable")
                 {
                     ShowAvailableActions(mode);
                 }
             };
+            iViewModel.PropertyChanged += iPropertyChangedHandler;
             // A fresh ID list is created for each action mode.
             iSelectedIds = new List<long>();
             return true;
@@ -232,6 +234,12 @@ namespace KazooAndroid
 
         public void OnDestroyActionMode(ActionMode mode)
         {
+            if (iPropertyChangedHandler != null)
+            {
+                iViewModel.PropertyChanged -= iPropertyChangedHandler;
+                iPropertyChangedHandler = null;
+            }
+
             if (iCheckedStateItemsFetcher != null)
             {
                 iCheckedStateItemsFetcher.Dispose();
@@ -392,10 +400,9 @@ namespace KazooAndroid
                     if (iSelectedItems.Any())
                     {
                         iViewModel.CommandTrackInformation.Execute(iAdapter.Items[iSelectedItems.First()] as IPlaylistItem);
+                        // First is called only inside the Any check.
+                        this.iListView.SetItemChecked(iSelectedItems.First(), false);
                     }
-                    // Throws when nothing is selected, because First is called outside the Any
-                    // check.
-                    this.iListView.SetItemChecked(iSelectedItems.First(), false);
                     mode.Finish();
                     return true;
             }
