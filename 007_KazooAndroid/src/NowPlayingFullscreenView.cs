@@ -103,9 +103,10 @@ namespace KazooAndroid
             this.MenuInflater.Inflate(Resource.Menu.module_favourite, menu);
             iMenu = menu;
 
-            // Both favourite items start hidden until CanFavourite reports.
-            menu.FindItem(Resource.Id.action_favourite).SetVisible(false);
-            menu.FindItem(Resource.Id.action_removefavourite).SetVisible(false);
+            // Both favourite items start from the current CanFavourite and IsFavourited state.
+            iCanFavourite = iViewModel.CanFavourite;
+            menu.FindItem(Resource.Id.action_favourite).SetVisible(iCanFavourite && !iViewModel.IsFavourited);
+            menu.FindItem(Resource.Id.action_removefavourite).SetVisible(iCanFavourite && iViewModel.IsFavourited);
 
             // This handler is never removed, and it captures the menu. Each menu creation adds
             // another handler.
