@@ -91,10 +91,10 @@ namespace KazooAndroid
 		void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// A new snapshot replaces the list contents, so stale checked positions are cleared.
-			// This assumes the edit list exists whenever snapshots change.
+			// Layouts without the edit list have nothing to clear.
 			if(e.PropertyName == nameof(PinsViewModel.Snapshot))
 			{
-				EditPinsListView.ClearChoices();
+				EditPinsListView?.ClearChoices();
 			}
 		}
 
