@@ -83,9 +83,15 @@ namespace KazooAndroid
             // NewTask is needed because the context may not be an Activity.
             launchIntent.AddFlags(ActivityFlags.NewTask);
             launchIntent.SetData(Uri.Parse(aUri));
-            iContext.StartActivity(launchIntent);
-            // Always true; a missing handler throws from StartActivity rather than returning
-            // false.
+            try
+            {
+                iContext.StartActivity(launchIntent);
+            }
+            catch (ActivityNotFoundException)
+            {
+                // No installed app can handle the link.
+                return false;
+            }
             return true;
         }
     }
