@@ -30,6 +30,7 @@ namespace KazooAndroid
         /// move the list under the user.
         /// </summary>
         private bool iSelectedPosition;
+        private System.ComponentModel.PropertyChangedEventHandler iPropertyChangedHandler;
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
@@ -39,8 +40,12 @@ namespace KazooAndroid
 
             var vm = this.ViewModel as PlaylistViewModel;
 
-            // The handler is attached each time the options menu is created and never removed.
-            vm.PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs e)
+            // The handler is attached each time the options menu is created, replacing the previous one.
+            if (iPropertyChangedHandler != null)
+            {
+                vm.PropertyChanged -= iPropertyChangedHandler;
+            }
+            iPropertyChangedHandler = delegate (object s, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 switch (e.PropertyName)
                 {
@@ -77,6 +82,7 @@ namespace KazooAndroid
                         break;
                 }
             };
+            vm.PropertyChanged += iPropertyChangedHandler;
 
             // Apply current state now, since the handler only reacts to later changes.
             this.SetMenuPlayModeState(menu, vm.Room != null);
@@ -217,6 +223,17 @@ namespace KazooAndroid
 
             // Title follows the current room through the PlaylistTitle converter.
             this.CreateBinding().For("Title").To<PlaylistViewModel>(v => v.Room).WithConversion("PlaylistTitle").Apply();
+        }
+
+        protected override void OnDestroy()
+        {
+            var vm = this.ViewModel as PlaylistViewModel;
+            if (vm != null && iPropertyChangedHandler != null)
+            {
+                vm.PropertyChanged -= iPropertyChangedHandler;
+            }
+            iPropertyChangedHandler = null;
+            base.OnDestroy();
         }
 
         private void HideKeyboard()
