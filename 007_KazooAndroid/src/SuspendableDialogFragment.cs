@@ -81,6 +81,11 @@ namespace KazooAndroid
                 Presenter.DialogDismissed(this);
             }
 
+            if (IsResumed)
+            {
+                OnSuspendViewModel();
+            }
+
             // Once this is cleared, any later suspend or resume does nothing, because null never
             // matches ISuspendableViewModel.
             ViewModel = null;

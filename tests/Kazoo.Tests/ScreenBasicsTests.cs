@@ -57,8 +57,12 @@ namespace Kazoo.Tests
                 Assert.True(WaitFor(() => volume.HasVolume, h => h));
                 Ui(() => volume.CommandOpen.Execute(null));
                 Assert.NotNull(WaitFor(() => V("volume_rotary_control"), v => v != null));
+                var popUp = (ISuspendableViewModel)ViewModelOf(Ui(() => kazoo.SupportFragmentManager.Fragments.OfType<VolumeView>().Single()));
+                Assert.False(WaitFor(() => popUp.IsSuspended, s => !s));
                 Back();
                 Assert.Null(WaitFor(() => V("volume_rotary_control"), v => v == null));
+                // Dismissed, the pop-up leaves its view model suspended.
+                Assert.True(WaitFor(() => popUp.IsSuspended, s => s));
             }
             finally
             {
