@@ -72,12 +72,17 @@ namespace KazooAndroid
         }
 
         /// <summary>
-        /// The parameter is ignored, so a wrapper or the inner loader never gets typed parameters
-        /// through this overload.
+        /// The parameter is ignored for wrapper requests; every other request passes it on to the
+        /// inner loader.
         /// </summary>
         public IMvxViewModel LoadViewModel<TParameter>(MvxViewModelRequest request, TParameter param, IMvxBundle savedState)
         {
-            return LoadViewModel(request, savedState);
+            if (kWrappedTypes.Values.Any(t => t.Item1 == request.ViewModelType))
+            {
+                return LoadViewModel(request, savedState);
+            }
+
+            return iLoader.LoadViewModel(request, param, savedState);
         }
 
         public IMvxViewModel ReloadViewModel<TParameter>(IMvxViewModel<TParameter> viewModel, TParameter param, MvxViewModelRequest request, IMvxBundle savedState)
