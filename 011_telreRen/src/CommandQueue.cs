@@ -116,7 +116,7 @@ namespace telreRen
                 Task prev = null;
                 foreach (var a in aActions)
                 {
-                    if (a == aActions.First())
+                    if (prev == null)
                     {
                         // Only the first task is created unstarted; Start starts it and the
                         // continuations follow.
