@@ -49,7 +49,7 @@ namespace telreRen
             iCommandQueue = new CommandQueue(GetCommandAction);
             // Stays false until the first load completes, then goes true; Dispose sets it back to
             // false.
-            iAvailable = new Watchable<bool>(iWatchablePlaylists, "LocalPlaylistsStorageProvier.Available", false);
+            iAvailable = new Watchable<bool>(iWatchableThread, "LocalPlaylistsStorageProvier.Available", false);
             
             // Update the cache when the storage changes
             iStorage.Changed += (s, e) => Reload();
@@ -204,7 +204,7 @@ namespace telreRen
                             }
                             // Set on every completed load, even when nothing changed, so the first
                             // load always marks the store available.
-                            iWatchableThread.Schedule(() => iAvailable.Update(true));
+                            iWatchableThread.Schedule(() => { if (!iDisposed) { iAvailable.Update(true); } });
                         }
                     }
                 ,   token
