@@ -87,8 +87,8 @@ namespace telreRen
                     aCancellationToken: token,
                     aChanged: (p1, p2) =>
                     {
-                        // Rebuild only when this playlist's UpdateId changes or it disappears. If
-                        // it is absent from both lists, nothing changes.
+                        // Rebuild only when this playlist's UpdateId changes or it appears or
+                        // disappears. If it is absent from both lists, nothing changes.
                         var pp1 = p1.SingleOrDefault(p => p.Id == itemId);
                         var pp2 = p2.SingleOrDefault(p => p.Id == itemId);
 
@@ -98,7 +98,7 @@ namespace telreRen
                         }
                         else
                         {
-                            return pp1.UpdateId != pp2.UpdateId;
+                            return pp1 == null || pp1.UpdateId != pp2.UpdateId;
                         }
                     },
                     aCallback: CreateSnapshotCallback(aCallback)
