@@ -123,11 +123,12 @@ namespace teldaBex.DeviceUpdates.Components
             // Stays Timeout unless the progress callback sets it. The watchdog elapsing reports
             // Timeout through that callback.
             EUpdateStatus result = EUpdateStatus.Timeout;
+            CancellationToken cancellationToken = cancellationTokenSource.Token;
             ManualResetEventSlim waitHandleResult = new ManualResetEventSlim(false);
             IWatchdog watchdog = watchdogFactory();
 
             UpdateProgressWatcher progressWatcher = null;
-            ProxyWatcher proxyWatcher = new ProxyWatcher(watchdog, proxyUpdateWatcher, cancellationTokenSource.Token);
+            ProxyWatcher proxyWatcher = new ProxyWatcher(watchdog, proxyUpdateWatcher, cancellationToken);
 
             // Started before the proxy is awaited, so a player that never offers a proxy times out
             // instead of waiting forever.
@@ -154,19 +155,19 @@ namespace teldaBex.DeviceUpdates.Components
                 {
                     // Blocks a thread until a result arrives or the worker is disposed. The wait
                     // has no timeout of its own and relies on the watchdog to end it.
-                    waitHandleResult.Wait(cancellationTokenSource.Token);                
+                    waitHandleResult.Wait(cancellationToken);                
                 }
                 catch (OperationCanceledException)
                 {
                     // ignore, will throw below
                 }                
 
-                if (cancellationTokenSource.Token.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     log.With("UpdateWorker", "Working").Write($"Cancelled on dispose.");
                     // Disposal surfaces to the caller as OperationCanceledException, not as a
                     // status.
-                    cancellationTokenSource.Token.ThrowIfCancellationRequested();                
+                    cancellationToken.ThrowIfCancellationRequested();                
                 }
 
                 return result;
@@ -253,8 +254,20 @@ namespace teldaBex.DeviceUpdates.Components
 
             proxyWatcher.WaitForProxy().ContinueWith(t =>
             {
-                // t.Result rethrows if the wait for the proxy was cancelled or faulted. That
-                // happens inside this continuation, so tcs is never completed in that case.
+                // A faulted wait completes tcs with its base exception; a cancelled wait counts
+                // as no proxy obtained.
+                if (t.IsFaulted)
+                {
+                    tcs.SetException(t.Exception.GetBaseException());
+                    return;
+                }
+
+                if (t.IsCanceled)
+                {
+                    tcs.SetResult(new Tuple<bool, int>(false, UpdateWorker.kNoJobId));
+                    return;
+                }
+
                 IProxyUpdate proxyUpdate = t.Result;
                 if (proxyUpdate == null)
                 {
