@@ -157,9 +157,11 @@ namespace garviZo
             ITopologyNetwork.Schedule(() =>
             {
                 // With no products there is nothing to register, so the call is skipped unless it
-                // is forced. The callback is then never invoked.
+                // is forced. The timer is then rearmed and the callback reports false.
                 if (iRegistration.Count() == 0 && !aForceContact)
                 {
+                    SetNextContact(iNextContact.Value);
+                    aCallback(false);
                     return;
                 }
 
@@ -198,6 +200,7 @@ namespace garviZo
                         }
                         catch (AggregateException e)
                         {
+                            ITopologyNetwork.Schedule(() => SetNextContact(iNextContact.Value));
                             aCallback(false);
                             // Only network and argument failures are logged and swallowed. Any
                             // other inner exception is rethrown from Handle, after the callback

@@ -116,5 +116,24 @@ namespace Kazoo.Tests
                 Assert.Equal(next, iNetwork.Read(() => registration.NextContact.Value));
             }
         }
+
+        [Fact]
+        public void AFailedContactIsTriedAgainAndPostsTheProductsOnceTheServiceAnswers()
+        {
+            Uri stopped;
+            using (WebServicesHost host = WebServicesHost.Start())
+            {
+                stopped = host.UriOf("registration");
+            }
+            using (Registration registration = Start(stopped))
+            {
+                Assert.False(Refresh(registration));
+                using (WebServicesHost host = WebServicesHost.Start(stopped.Port))
+                {
+                    iNetwork.WaitFor(() => registration.Action.Value.Url != null);
+                    Assert.Equal(new[] { "SN-udn-1", "SN-udn-2" }, host.Service<ProductRegistration>().Products(kInstallId).OrderBy(s => s));
+                }
+            }
+        }
     }
 }
