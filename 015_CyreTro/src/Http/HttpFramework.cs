@@ -113,7 +113,9 @@ namespace CyreTro.Http {
 		private static IPAddress GetIpAddress(string aValue) {
 			IPAddress address = IPAddress.Any;
 			if (!string.IsNullOrEmpty(aValue)) {
-            	IPAddress.TryParse(aValue, out address);
+            	if (!IPAddress.TryParse(aValue, out address)) {
+					address = IPAddress.Any;
+				}
 			}
 			return address;
 		}
@@ -346,7 +348,6 @@ namespace CyreTro.Http {
 
         /// <summary>
         /// Get the resource address on the server with URI path as below. URI will be of the form http://address:port/path.
-        /// The URI will be null if no valid address is set.
         /// </summary>
         /// <param name="aPath">Iterator specifying URI path to the requested resource.</param>
         /// <returns>String specifying URI path on the server.</returns>
