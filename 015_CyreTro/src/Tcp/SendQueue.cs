@@ -100,7 +100,7 @@ namespace CyreTro.Tcp
 
                     int count = iCount + aBuffer.Length;
 
-                    if (count > iMaxBytes)
+                    if (count > iMaxBytes && iCount > 0)
                     {
                         full = true;
 
@@ -232,7 +232,7 @@ namespace CyreTro.Tcp
                 {
                     if (iSending || iCount > 0)
                     {
-                        iFlushCallback = aCallback;
+                        iFlushCallback += aCallback;
                         return;
                     }
                 }
