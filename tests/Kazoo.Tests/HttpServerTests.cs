@@ -53,6 +53,18 @@ namespace Kazoo.Tests
             });
         }
 
+        [Fact]
+        public void BytesLeftByOneClientDoNotReachTheNext()
+        {
+            // One session: the second request of the first client is left unread when its first
+            // asks to close, and the next client must get its own answer.
+            RunFramework(1, EchoHandler, port =>
+            {
+                Assert.EndsWith("echo:one", Exchange(port, Post("one") + Post("two")));
+                Assert.EndsWith("echo:three", Exchange(port, Post("three")));
+            });
+        }
+
         private static Task EchoHandler(IDictionary<string, object> aEnvironment)
         {
             return Task.Factory.StartNew(() =>

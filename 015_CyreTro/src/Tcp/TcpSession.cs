@@ -122,6 +122,7 @@ namespace CyreTro.Tcp
             lock (iReceiveQueue)
             {
                 iClosed = true;
+                iReceiveQueue.Clear();
             }
 
             // The socket is taken out under the lock and disposed outside it, so that Close and
@@ -498,7 +499,7 @@ namespace CyreTro.Tcp
             // Null or empty strings write nothing, not even the line terminator.
             if (aValue != null && aValue.Length > 0)
             {
-                iSendQueue.Write(aEncoding.GetBytes(aValue));
+                Write(aEncoding.GetBytes(aValue));
                 iSendQueue.Write(new byte[] { kCarriageReturn, kNewline });
             }
         }
@@ -507,7 +508,7 @@ namespace CyreTro.Tcp
         {
             if (aValue != null && aValue.Length > 0)
             {
-                iSendQueue.Write(aEncoding.GetBytes(aValue));
+                Write(aEncoding.GetBytes(aValue));
                 iSendQueue.Write(new byte[] { kNewline });
             }
         }
