@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace meldaTo
 {
@@ -25,9 +26,9 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                // The loop casts each entry to LogAppender, so an ILogAppender that is not a
-                // LogAppender raises InvalidCastException here, outside the per-appender try.
-                foreach (LogAppender ap in iAppenderList)
+                // The loop takes only the entries that are LogAppenders, so an ILogAppender that is
+                // not one is passed over and the others still receive the message.
+                foreach (LogAppender ap in iAppenderList.OfType<LogAppender>())
                 {
                     // A failure in one appender is swallowed so the remaining appenders still
                     // receive the message.
@@ -52,7 +53,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender ap in iAppenderList)
+                foreach (LogAppender ap in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
@@ -72,7 +73,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender ap in iAppenderList)
+                foreach (LogAppender ap in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
@@ -92,7 +93,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender ap in iAppenderList)
+                foreach (LogAppender ap in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
