@@ -53,6 +53,20 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void RollingFileAppenderWritesItsBufferedRecordsWhenDisposed()
+        {
+            using (var temp = new TempFolder())
+            {
+                string logDirectory = Path.Combine(temp.Path, "Logs");
+                var appender = new LogRollingFileAppender(logDirectory, TimeSpan.FromHours(1), 4096, 7);
+                new Log(appender).Write("buffered");
+                appender.Dispose();
+
+                Assert.Contains("buffered", File.ReadAllText(Path.Combine(logDirectory, DateTime.Now.ToString("yyyy-MM-dd"))));
+            }
+        }
+
+        [Fact]
         public void SingleFileAppenderOverFileSystemReadsBackWhatTheLogWrote()
         {
             using (var temp = new TempFolder())

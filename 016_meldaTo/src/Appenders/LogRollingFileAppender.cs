@@ -301,10 +301,22 @@ namespace meldaTo.Appenders
 
         public override void Dispose()
         {
+            // The first pass waits for any running flush, the second writes what is still buffered.
+            for (int i = 0; i < 2; i++)
+            {
+                try
+                {
+                    FlushTask().Wait();
+                }
+                catch (Exception)
+                {
+                    // Ignore write issues on dispose
+                }
+            }
+
             lock(lockObj)
             {
-                // Once set, new flushes are refused, and text still in the buffer is not written
-                // to the file.
+                // Once set, new flushes are refused.
                 disposed = true;
             }
 
