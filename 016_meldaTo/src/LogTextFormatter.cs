@@ -53,8 +53,8 @@ namespace meldaTo
             }
             else
             {
-                // A record without an exception produces only the separator, i.e. a blank line.
-                return String.Empty;
+                // A record without an exception produces only the time and message.
+                return (String.Format("{0}: {1}", aLogRecordException.CreatedAt, aLogRecordException.Message));
             }
 
         }

@@ -103,6 +103,15 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void TextFormatterKeepsTheMessageOfARecordWithoutException()
+        {
+            var appender = new LogMemoryAppender();
+            new Log(appender).Write("no exception", (Exception)null);
+
+            Assert.Contains(": no exception", appender.LogText);
+        }
+
+        [Fact]
         public void MemoryAppenderKeepsOnlyTheNewestCharactersUpToItsSizeAndClearResetsTheCount()
         {
             var appender = new LogMemoryAppender(10) { Format = null };
