@@ -70,7 +70,12 @@ namespace CyreTro.MediaEndpoint.Support
                             // task, so setting a result here would throw.
                             if (!aCancellationToken.IsCancellationRequested)
                             {
-                                if (!t.IsFaulted)
+                                if (t.IsCanceled)
+                                {
+                                    tokenWatcher.Dispose();
+                                    tcs.SetCanceled();
+                                }
+                                else if (!t.IsFaulted)
                                 {
                                     result.LoginResult = t.Result;
                                     tokenWatcher.Dispose();
@@ -84,7 +89,7 @@ namespace CyreTro.MediaEndpoint.Support
                                     tcs.SetException(t.Exception.InnerException);
                                 }
                             }
-                        }, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+                        }, aCancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
                     }
                 }
             });
@@ -112,8 +117,12 @@ namespace CyreTro.MediaEndpoint.Support
                             {
                                 error = t.Exception.InnerException;
                             }
+                            else if (t.IsCanceled)
+                            {
+                                error = new TaskCanceledException();
+                            }
                             waitHandle.Set();
-                        }, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+                        }, aCancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
                     }
                 });
 

@@ -150,6 +150,19 @@ namespace Kazoo.Tests
             }
         }
 
+        [Fact]
+        public void CredentialsLoginAndLogoutEndWhenTheServiceCallIsCancelled()
+        {
+            using (var thread = new TestWatchableThread())
+            {
+                // A service call that times out ends cancelled, as HttpClient's do.
+                var authenticator = new CredentialsSubscriptionAuthenticator(thread, new CancelledCredentials(thread));
+
+                Assert.True(((IAsyncResult)authenticator.Login(CancellationToken.None)).AsyncWaitHandle.WaitOne(kTimeoutMs), "Login hung");
+                Assert.True(((IAsyncResult)authenticator.Logout(null, CancellationToken.None)).AsyncWaitHandle.WaitOne(kTimeoutMs), "Logout hung");
+            }
+        }
+
         private static IWatchableFragment<IMediaDatum> ReadPage(IWatchableSnapshot<IMediaDatum> aSnapshot, uint aIndex, uint aCount)
         {
             var done = new TaskCompletionSource<IWatchableFragment<IMediaDatum>>();
@@ -163,6 +176,28 @@ namespace Kazoo.Tests
             Assert.True(((IAsyncResult)aTask).AsyncWaitHandle.WaitOne(kTimeoutMs));
             Assert.True(aTask.IsFaulted);
             return aTask.Exception;
+        }
+
+        /// <summary>
+        /// Password credentials whose login and clear both end cancelled.
+        /// </summary>
+        private sealed class CancelledCredentials : ICredentialsServiceSubscription
+        {
+            public CancelledCredentials(IWatchableThread aThread)
+            {
+                Credentials = new Watchable<CyreTro.Os.App.ICredentials>(aThread, "credentials", new CyreTro.Os.Credentials(true, "listener", true, true, "Ok", "token"));
+            }
+
+            public ECredentialsType Type => ECredentialsType.eUsernamePassword;
+            public IWatchable<CyreTro.Os.App.ICredentials> Credentials { get; }
+            public Task<string> Login() => Task.FromCanceled<string>(new CancellationToken(true));
+            public Task<string> ReLogin() => Login();
+            public Task Clear() => Task.FromCanceled(new CancellationToken(true));
+            public Task Set(string aUsername, string aPassword) => Task.CompletedTask;
+            public Task SetEnabled(bool aEnabled) => Task.CompletedTask;
+            public void Dispose()
+            {
+            }
         }
 
         /// <summary>
