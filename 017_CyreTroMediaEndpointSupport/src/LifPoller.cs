@@ -52,7 +52,10 @@ namespace CyreTro.MediaEndpoint.Support
 
             // Reached only after Dispose cancels the source, so this throws and the null return
             // below is not reached in that case.
-            this.cancellationTokenSource.Token.ThrowIfCancellationRequested();
+            if (this.cancellationTokenSource.IsCancellationRequested)
+            {
+                throw new OperationCanceledException();
+            }
 
             return null;
         }
