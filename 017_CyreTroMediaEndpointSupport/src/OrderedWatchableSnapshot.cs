@@ -27,7 +27,7 @@ namespace CyreTro.MediaEndpoint.Support
                 }
                 else
                 {
-                    snapshot.Read(0, snapshot.Total, (IWatchableFragment<IMediaDatum> aFragment) =>
+                    snapshot.Read(0, snapshot.Total, cancellationToken, (IWatchableFragment<IMediaDatum> aFragment) =>
                     {
                         // A fragment arriving after cancellation is ignored, since the constructor
                         // may already have returned.
