@@ -40,6 +40,13 @@ namespace CyreTro.Os.App
                 // without holding it.
                 Task<IEnumerable<IDiagnosticsOutput>>[] tasks = iTests.Values.Select(t => t.Run(aCancellationToken)).ToArray();
 
+                if (tasks.Length == 0)
+                {
+                    TaskCompletionSource<IEnumerable<IDiagnosticsOutput>> empty = new TaskCompletionSource<IEnumerable<IDiagnosticsOutput>>();
+                    empty.SetResult(new List<IDiagnosticsOutput>());
+                    return empty.Task;
+                }
+
                 return Task.Factory.ContinueWhenAll<IEnumerable<IDiagnosticsOutput>, IEnumerable<IDiagnosticsOutput>>(tasks, (antecedants) => {
                     List<IDiagnosticsOutput> list = new List<IDiagnosticsOutput>();
                     foreach (Task<IEnumerable<IDiagnosticsOutput>> antecedant in antecedants)
