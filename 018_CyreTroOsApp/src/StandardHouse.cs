@@ -49,6 +49,14 @@ namespace CyreTro.Os.App
                 if (this.senderWatcher != null)
                 {
                     this.senderWatcher.Dispose();
+                    this.senderWatcher = null;
+                }
+
+                IDevice oldDevice = this.senderDevice;
+                if (oldDevice != null)
+                {
+                    this.senderDevice = null;
+                    this.TryRemoveStaticZoneReceiver(oldDevice);
                 }
 
                 if (src.Group.Attributes.Contains("ZoneReceiver"))
