@@ -10,7 +10,7 @@ namespace CyreTro.Os.App
     internal class TagRealmAudio : TagRealmBase, ITagRealmAudio
     {
         /// <summary>
-        /// Every field must be registered here; a field that only has a property (episodes) can be
+        /// Every field must be registered here; a field that only has a property can be
         /// read but is never added to the manager's id lookup.
         /// </summary>
         public TagRealmAudio(ITagManagerInitialiser aInitialiser, ITagRealmGlobal aGlobal)
@@ -61,6 +61,7 @@ namespace CyreTro.Os.App
             Add(podcast, aInitialiser);
             Add(book, aInitialiser);
             Add(episode, aInitialiser);
+            Add(episodes, aInitialiser);
             Add(provider, aInitialiser);
             Add(discs, aInitialiser);
             Add(work, aInitialiser);
@@ -599,11 +600,11 @@ namespace CyreTro.Os.App
         private static readonly ITag tracks = Tag.CreateTagNumeric(120, TagRealm.Audio, "tracks");
         private static readonly ITag year = Tag.CreateTagNumeric(121, TagRealm.Audio, "year");
         /// <summary>
-        /// Artwork and uri are created as numeric tags, unlike the text-based album artwork tags at
+        /// Artwork and uri are created as text tags, like the text-based album artwork tags at
         /// 203 and 204.
         /// </summary>
-        private static readonly ITag artwork = Tag.CreateTagNumeric(122, TagRealm.Audio, "artwork");
-        private static readonly ITag uri = Tag.CreateTagNumeric(123, TagRealm.Audio, "uri");
+        private static readonly ITag artwork = Tag.CreateTagText(122, TagRealm.Audio, "artwork");
+        private static readonly ITag uri = Tag.CreateTagText(123, TagRealm.Audio, "uri");
         private static readonly ITag weight = Tag.CreateTagText(124, TagRealm.Audio, "weight");
         private static readonly ITag availability = Tag.CreateTagText(125, TagRealm.Audio, "availability");
         private static readonly ITag favourited = Tag.CreateTagText(126, TagRealm.Audio, "favourited");
@@ -643,7 +644,7 @@ namespace CyreTro.Os.App
         /// </summary>
         private static readonly ITag episode = Tag.CreateTagText(211, TagRealm.Audio, "Episode");
         /// <summary>
-        /// This tag is never passed to Add in the constructor, so the manager cannot find id 212 by
+        /// This tag is passed to Add in the constructor, so the manager can find id 212 by
         /// number.
         /// </summary>
         private static readonly ITag episodes = Tag.CreateTagText(212, TagRealm.Audio, "episodes");

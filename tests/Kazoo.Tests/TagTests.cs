@@ -41,6 +41,14 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void AStoredDatumWithAnEpisodeCountReadsBack()
+        {
+            IMediaDatum datum = iTags.DeserializeDatum("{\"Id\":\"p\",\"Type\":null,\"Metadata\":[{\"Tag\":212,\"Values\":[\"12\"]}]}");
+
+            Assert.Equal("12", datum[iTags[TagRealm.Audio]["audio.episodes"]].Value);
+        }
+
+        [Fact]
         public void NullOrEmptyJsonReadsAsNoDatum()
         {
             // navigation parameters with no datum carry an empty DatumJson (the TuneIn tile)
