@@ -150,8 +150,15 @@ namespace CyreTro.Os.App {
                 // callback replaces it with a link to a fresh reset source.
                 var linked = CancellationTokenSource.CreateLinkedTokenSource(new[] { token });
                 var setCancellationToken = false;
+                // Once the children are read, the walk has moved on and both sources are disposed,
+                // so a later callback (the container updating) is ignored.
+                var childrenRead = false;
 
                 session.Browse(first, () => {
+                    if (childrenRead) {
+                        return;
+                    }
+
                     if (linked.Token.IsCancellationRequested) {
                         if (token.IsCancellationRequested) {
                             // Several callbacks can observe the same cancellation. The flag keeps
@@ -184,6 +191,7 @@ namespace CyreTro.Os.App {
                             return;
                         }
 
+                        childrenRead = true;
                         cts.Dispose();
                         linked?.Dispose();
 
@@ -280,7 +288,7 @@ namespace CyreTro.Os.App {
                         .ToArray();
 
                     thread.Schedule(() => callback(new WatchableFragment<IMediaDatum>(0, contents)));
-                }, token);
+                });
         }
     }
 }

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using CyreTro.Os.App;
 using CyreTro.Os.App.Pins;
 using CyreTro.Os.App.Support.Extensions;
@@ -84,6 +87,68 @@ namespace Kazoo.Tests
             expected[3] = 1;
             expected[27] = 1;
             Assert.Equal(expected, map);
+        }
+
+        [Fact]
+        public void CollectingEndsCancelledWhenTheCallerCancelsWhileAnAlbumIsRead()
+        {
+            var track = new MediaDatum("track");
+            track.Add(iTags.Audio.Uri, "http://127.0.0.1/1");
+            var endpoint = new HeldEndpoint(track);
+            var cancel = new CancellationTokenSource();
+            using (var thread = new TestWatchableThread())
+            using (var collector = new TrackCollector(thread, new StandardTrackCollectorPolicy(iTags, 10)))
+            {
+                Task<IEnumerable<IMediaDatum>> task = collector.Collect(endpoint, new MediaDatum("album", iTags.Audio.AlbumTitle), cancel.Token, new string[0]);
+                Assert.True(endpoint.Reading.Wait(5000));
+
+                cancel.Cancel();
+                endpoint.Answer();
+
+                Assert.True(((IAsyncResult)task).AsyncWaitHandle.WaitOne(5000));
+                Assert.True(task.IsCanceled);
+            }
+        }
+
+        /// <summary>
+        /// An endpoint whose every browse holds one track, which a read gives only on Answer.
+        /// </summary>
+        private class HeldEndpoint : IProxyMediaEndpoint, IMediaEndpointSession, IWatchableSnapshot<IMediaDatum>
+        {
+            private readonly IMediaDatum iTrack;
+            private Action iAnswer;
+            public readonly ManualResetEventSlim Reading = new ManualResetEventSlim();
+
+            public HeldEndpoint(IMediaDatum aTrack)
+            {
+                iTrack = aTrack;
+            }
+
+            public void Answer() => iAnswer();
+
+            public string Id => "held";
+            public string Name => "Held";
+            public IEnumerable<string> Attributes => new string[0];
+            public string ManufacturerName => null;
+            public IWatchableSnapshot<IMediaDatum> Snapshot => this;
+            public Action<Exception> Error { set { } }
+            public uint Total => 1;
+            public IEnumerable<uint> Alpha => null;
+
+            public void CreateSession(string aId, Action<IMediaEndpointSession> aCallback, params string[] aLocale) => aCallback(this);
+            public void FetchTabs(Action<IEnumerable<string>> aCallback, params string[] aLocale) { }
+            public void Browse(IMediaDatum aDatum, Action aCallback) => aCallback();
+            public void List(ITag aTag, Action aCallback) { }
+            public void Link(ITag aTag, string aValue, Action aCallback) { }
+            public void Match(ITag aTag, string aValue, Action aCallback) { }
+            public void Search(string aValue, Action aCallback) { }
+            public void Dispose() { }
+
+            public void Read(uint aIndex, uint aCount, CancellationToken aCancellationToken, Action<IWatchableFragment<IMediaDatum>> aCallback)
+            {
+                iAnswer = () => aCallback(new WatchableFragment<IMediaDatum>(aIndex, new[] { iTrack }));
+                Reading.Set();
+            }
         }
     }
 }
