@@ -116,8 +116,8 @@ namespace CyreTro.Os.App
                 iProxyInfo = info;
                 iInfoDetailsWatcher = iProxyInfo.Details.CreateWatcher((state) =>
                     {
-                    iState.CanPause.Update(state.Duration != 0);
-                    iState.CanSeek.Update(state.Duration != 0);
+                    iState.CanPause.Update(state.Duration != 0 && !(this is TransportControllerReceiver));
+                    iState.CanSeek.Update(state.Duration != 0 && !(this is TransportControllerReceiver));
                     });
                 }, cancellationTokenSource.Token);
         }
@@ -540,8 +540,7 @@ namespace CyreTro.Os.App
                 });
 
                 // Receivers turn off pause and seek here. The duration watcher in the base class
-                // can still turn them back on when it reports a nonzero duration, while the
-                // commands themselves always throw.
+                // leaves them off for receivers, since the commands themselves always throw.
                 iState.CanPause.Update(false);
                 iState.CanSeek.Update(false);
                 iState.CanNext.Update(false);

@@ -51,9 +51,9 @@ namespace Kazoo.Tests
                     ["playlist"] = Add<IProxyPlaylist>(device, new ServicePlaylistMock(device, iLog)),
                     ["sender"] = Add<IProxySender>(device, new ServiceSenderMock(device, iLog)),
                     ["receiver"] = Add<IProxyReceiver>(device, new ServiceReceiverMock(device, iLog)),
+                    ["product"] = Add<IProxyProduct>(device, new ServiceProductMock(device, aRoom, "Main", kSources, "Info Time", "Peldevio", "Model", "P" + aUdn, string.Empty, iLog)),
+                    ["info"] = Add<IProxyInfo>(device, new ServiceInfoMock(device, iLog)),
                 };
-                Add<IProxyProduct>(device, new ServiceProductMock(device, aRoom, "Main", kSources, "Info Time", "Peldevio", "Model", "P" + aUdn, string.Empty, iLog));
-                Add<IProxyInfo>(device, new ServiceInfoMock(device, iLog));
                 foreach (var entry in services)
                 {
                     aMocks?.Add(entry.Key, entry.Value);
@@ -132,6 +132,24 @@ namespace Kazoo.Tests
             iNetwork.WaitFor(() => controller.TransportState.Value == "Paused");
             iNetwork.Execute(() => controller.Next());
             iNetwork.WaitFor(() => controller.TransportState.Value == "Playing" && !controller.HasInfoNext.Value);
+            iNetwork.Execute(() => { controller.Dispose(); info.Dispose(); });
+        }
+
+        [Fact]
+        public void TheReceiverOffersNoPauseOrSeekWhenItsTrackHasALength()
+        {
+            var mocks = new Dictionary<string, IMockable>();
+            AddPlayer("udn-1", "Kitchen", mocks);
+            iNetwork.WaitFor(() => Room("Kitchen")?.Source.Value != null);
+            Words(mocks["product"], "source 1");
+            iNetwork.WaitFor(() => Room("Kitchen").Source.Value.Type == "Receiver");
+            IStandardRoomController controller = iNetwork.Read(() => Room("Kitchen").CreateController());
+            IStandardRoomInfo info = iNetwork.Read(() => Room("Kitchen").CreateInfoController());
+            iNetwork.WaitFor(() => controller.Active.Value && controller.HasSourceControl.Value);
+
+            Words(mocks["info"], "details 200 1411 16 44100 true FLAC");
+            iNetwork.WaitFor(() => info.Details.Value.Duration == 200);
+            Assert.False(iNetwork.Read(() => controller.CanPause.Value || controller.CanSeek.Value));
             iNetwork.Execute(() => { controller.Dispose(); info.Dispose(); });
         }
 
