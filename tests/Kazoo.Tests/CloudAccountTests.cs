@@ -152,6 +152,28 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void ConnectionStopsListeningOnceTheServerDropsIt()
+        {
+            string cloud = iHost.UriOf("cloud").ToString().TrimEnd('/');
+            SocketSessionsConnectResponse session = new SocketSessionsEndpoint(iLog, iHttpClientFactory)
+                .Connect(new Uri(cloud + "/ws/sessions"), Cloud.SignIn("ann"), CancellationToken.None).Result;
+            var hello = new SemaphoreSlim(0);
+            int errors = 0;
+            using (var connection = new WebSocketClientConnection(new ClientWebSocketFactory(), false, iLog))
+            {
+                connection.Connect(new Uri("ws" + cloud.Substring(4) + session.Endpoints.Single(e => e.Relation == "connect").Endpoint), CancellationToken.None).Wait();
+                connection.Listen(m => hello.Release(), e => Interlocked.Increment(ref errors));
+                Assert.True(hello.Wait(10000));
+
+                Cloud.DropSockets();
+
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref errors) > 0, 10000));
+                Thread.Sleep(500);
+                Assert.Equal(1, Volatile.Read(ref errors));
+            }
+        }
+
+        [Fact]
         public void RefusedTokenGivesInvalidTokenException()
         {
             string cloud = iHost.UriOf("cloud").ToString();

@@ -134,8 +134,8 @@ namespace CyreTro.Os.App.WebSockets
         }
 
         /// <summary>
-        /// Call this only after a successful Connect. The loop ends only on cancellation, and
-        /// receive errors go to errorHandler while the loop continues.
+        /// Call this only after a successful Connect. The loop ends on cancellation or after a
+        /// failed receive; errors go to errorHandler, and handler errors let the loop continue.
         /// </summary>
         public void Listen(Action<WebSocketMessage> handler, Action<Exception> errorHandler)
         {
@@ -154,14 +154,20 @@ namespace CyreTro.Os.App.WebSockets
             {
                 while (!token.IsCancellationRequested)
                 {
+                    var received = false;
                     try
                     {
                         var response = await this.Receive(s, token);
+                        received = true;
                         handler(response);
                     }
                     catch (Exception ex)
                     {
                         errorHandler(ex);
+                        if (!received)
+                        {
+                            break;
+                        }
                     }
                 }
             });
