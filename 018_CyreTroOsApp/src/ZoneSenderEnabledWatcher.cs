@@ -11,6 +11,7 @@ namespace CyreTro.Os.App
         private IWatchable<IZoneSender> sender;
         private Action<IZoneSender> enabled;
         private Action<IZoneSender> disabled;
+        private IZoneSender current;
 
         public ZoneSenderEnabledWatcher(IWatchable<IZoneSender> sender, Action<IZoneSender> enabled, Action<IZoneSender> disabled)
         {
@@ -22,6 +23,7 @@ namespace CyreTro.Os.App
 
         public void ItemOpen(string aId, IZoneSender aValue)
         {
+            current = aValue;
             aValue.CanAddListeners.AddWatcher(this);
         }
 
@@ -30,6 +32,7 @@ namespace CyreTro.Os.App
             // The watcher moves to the new sender's flag; its open and close calls then report the
             // transition.
             aPrevious.CanAddListeners.RemoveWatcher(this);
+            current = aValue;
             aValue.CanAddListeners.AddWatcher(this);
         }
 
@@ -64,7 +67,7 @@ namespace CyreTro.Os.App
         {
             if (aValue)
             {
-                disabled(sender.Value);
+                disabled(current);
             }
         }
 
