@@ -170,6 +170,16 @@ namespace CyreTro.Os.App
         /// </summary>
         void UpdateWhenHasListeners()
         {
+            // drop controllers left from a previous sender or a repeated notification
+            this.ClearListenerVolumeControllers();
+
+            if (this.masterVolumeController != null)
+            {
+                this.watchableVolumeControllers.Remove(this.masterVolumeController);
+
+                this.masterVolumeController.Dispose();
+            }
+
             // make a new master volume controller, with listener for if the room is zone leader
             this.masterVolumeController = this.sender.CreateVolumeController();
 
