@@ -458,7 +458,7 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
                             {
                                 thread.Schedule(() =>
                                 {
-                                    // If disposed in between, tcs is never completed.
+                                    // If disposed in between, the task ends as cancelled.
                                     if (!disposed)
                                     {
                                         if (associated)
@@ -493,6 +493,10 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
 
                                         tcs.SetResult(true);
                                     }
+                                    else
+                                    {
+                                        tcs.SetCanceled();
+                                    }
 
                                 });
                             }
@@ -519,6 +523,10 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
                                         this.AssociatedDevice = null;
                                         UpdateState();
                                         tcs.SetResult(true);
+                                    }
+                                    else
+                                    {
+                                        tcs.SetCanceled();
                                     }
                                 });
                             }
