@@ -98,10 +98,10 @@ namespace CyreTro.Os.JalleNex.Socket
                 
                 // The queued lambda reads socketClient when it runs, which is after the new client
                 // has been assigned.
-                var messageTask = new Task(() => this.socketClient.Send(message, token));
+                var messageTask = new Task<Task>(() => this.socketClient.Send(message, token));
                 this.pendingMessages.Add(messageTask);
                 
-                t = messageTask;
+                t = messageTask.Unwrap();
             }
             
             return t;
@@ -168,7 +168,7 @@ namespace CyreTro.Os.JalleNex.Socket
             
             currentClient?.Dispose();
 
-            if (!string.IsNullOrEmpty(this.sessionEndpoint))
+            if (!string.IsNullOrEmpty(endpoint))
             {
                 // Creating a new token cancels any connect attempt still in flight, so the latest
                 // endpoint wins.
@@ -186,54 +186,61 @@ namespace CyreTro.Os.JalleNex.Socket
                     {
                         lock (lockObject)
                         {
-                            this.socketClient = client;
-                            // Listening starts before the state becomes Connected. Messages that
-                            // arrive early are still forwarded.
-                            this.socketClient.Listen(
-                                (m) =>
-                                    {
-                                        if (m.MessageType == EWebSocketMessageType.Close)
+                            // A cancelled token means a disconnect, dispose or newer endpoint
+                            // replaced this attempt, so its socket is not installed.
+                            success = !token.IsCancellationRequested;
+                            if (success)
+                            {
+                                this.socketClient?.Dispose();
+                                this.socketClient = client;
+                                // Listening starts before the state becomes Connected. Messages that
+                                // arrive early are still forwarded.
+                                this.socketClient.Listen(
+                                    (m) =>
                                         {
-                                            // A cancelled token means the local side closed on
-                                            // purpose, so no reconnect follows.
+                                            if (m.MessageType == EWebSocketMessageType.Close)
+                                            {
+                                                // A cancelled token means the local side closed on
+                                                // purpose, so no reconnect follows.
+                                                if (!token.IsCancellationRequested)
+                                                {
+                                                    // Remote didn't close the socket deliberately. Act as if error.
+                                                    this.log.Write("Socket received unexpected close message.  Reconnecting.");
+                                                    this.OnDisconnected();                                                    
+                                                }
+                                            }
+                                            else
+                                            {                                                
+                                                this.messageHandler(m);
+                                            }
+                                        },
+                                    (e) =>
+                                        {
+                                            // Swallow error, and reconnect, if error wasn't triggered by cancellation.
                                             if (!token.IsCancellationRequested)
                                             {
-                                                // Remote didn't close the socket deliberately. Act as if error.
-                                                this.log.Write("Socket received unexpected close message.  Reconnecting.");
-                                                this.OnDisconnected();                                                    
+                                                this.log.Write($"Socket listen threw unexpected error.  Attempt reconnect. Error: {e}");
+                                                this.OnDisconnected();
                                             }
-                                        }
-                                        else
-                                        {                                                
-                                            this.messageHandler(m);
-                                        }
-                                    },
-                                (e) =>
-                                    {
-                                        // Swallow error, and reconnect, if error wasn't triggered by cancellation.
-                                        if (!token.IsCancellationRequested)
-                                        {
-                                            this.log.Write($"Socket listen threw unexpected error.  Attempt reconnect. Error: {e}");
-                                            this.OnDisconnected();
-                                        }
-                                    });
+                                        });
                             
-                            // This runs under the lock, so no new Send can queue between the flush
-                            // and the switch to Connected.
-                            if (this.pendingMessages.Any())
-                            {
-                                foreach (Task task in this.pendingMessages)
+                                // This runs under the lock, so no new Send can queue between the flush
+                                // and the switch to Connected.
+                                if (this.pendingMessages.Any())
                                 {
-                                    task.Start();
+                                    foreach (Task task in this.pendingMessages)
+                                    {
+                                        task.Start();
+                                    }
+                            
+                                    this.pendingMessages.Clear();
                                 }
                             
-                                this.pendingMessages.Clear();
+                                this.state = EConnectionState.Connected;
                             }
-                            
-                            this.state = EConnectionState.Connected;
                         }
                     }
-                    else
+                    else if (!token.IsCancellationRequested)
                     {
                         lock (this.lockObject)
                         {
