@@ -247,6 +247,11 @@ namespace CyreTro.Os.JalleNex.Socket
             }
             catch (Exception e)
             {
+                if (cancelToken.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 this.log.Write($"Failed to renew session: {e}");
 
                 // A rejected token starts a token refresh. The new token arrives through the
@@ -262,12 +267,12 @@ namespace CyreTro.Os.JalleNex.Socket
         
         private void Disconnect(EConnectionState state)
         {
-            this.connectTokenSource?.Cancel();
-            this.connectTokenSource?.Dispose();
-            this.connectTokenSource = null;
-
             lock (this.lockObject)
             {
+                this.connectTokenSource?.Cancel();
+                this.connectTokenSource?.Dispose();
+                this.connectTokenSource = null;
+
                 this.state = state;
                 this.renewUri = string.Empty;
             }
