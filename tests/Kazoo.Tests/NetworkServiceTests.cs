@@ -94,6 +94,20 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void PinsNetworkSparseSnapshotHoldsOnlyTheFilledSlots()
+        {
+            var cp = new CpProxyAvCyretroOrgPins1(null);
+            cp.ReportEvent("DeviceMax", 5u);
+            ProxyPins proxy = Subscribe<ProxyPins>(d => new ServicePinsNetwork(d, cp, iLog));
+
+            cp.ReportEvent("IdArray", "[4,0,7,9,0]");
+
+            WaitFor(() => proxy.Snapshot.Value.Total != 0 && proxy.SnapshotSparse.Value.Total != 0);
+            Assert.Equal(5u, Read(() => proxy.Snapshot.Value.Total));
+            Assert.Equal(3u, Read(() => proxy.SnapshotSparse.Value.Total));
+        }
+
+        [Fact]
         public void PinsNetworkSetsADeviceSlotBelowDeviceMaxAndAnAccountSlotAbove()
         {
             var cp = new CpProxyAvCyretroOrgPins1(null);

@@ -77,8 +77,8 @@ namespace CyreTro.Os
             cacheSession = Device.Network.PinCache.CreateSession(string.Format(kCacheIdFormat, Device.Udn), ReadList);
             // Both supervisors start from an empty id list until the first IdArray event supplies
             // real ids.
-            this.mediaSupervisor = new MediaSupervisor<IMediaPreset>(Device.Network, new PinsSnapshot(this, Device.Network, cacheSession, new List<uint>(), this, false, AddTask));
-            this.mediaSupervisorSparse = new MediaSupervisor<IMediaPreset>(Device.Network, new PinsSnapshot(this, Device.Network, cacheSession, new List<uint>(), this, true, AddTask));
+            this.mediaSupervisor = new MediaSupervisor<IMediaPreset>(Device.Network, new PinsSnapshot(this, Device.Network, cacheSession, new List<uint>(), this, true, AddTask));
+            this.mediaSupervisorSparse = new MediaSupervisor<IMediaPreset>(Device.Network, new PinsSnapshot(this, Device.Network, cacheSession, new List<uint>(), this, false, AddTask));
             // Subscribe only after the session and supervisors exist, because HandleIdArrayChanged
             // uses them.
             service.Subscribe();
