@@ -140,6 +140,10 @@ namespace CyreTro.Qobuz
                     a.Handle(e => true);
                     aErrorCallback(task.Exception.InnerException);
                 }
+                catch (Exception e)
+                {
+                    aErrorCallback(e);
+                }
             }, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
