@@ -117,10 +117,16 @@ namespace CyreTro.Qobuz
             {
                 // Blocks until login completes while holding the lock; a failed login throws from
                 // Result out of the retry path.
-                iCredentials = reauthenticateTask.Result;
-                if (iReauthenticateTask == reauthenticateTask)
+                try
                 {
-                    iReauthenticateTask = null;
+                    iCredentials = reauthenticateTask.Result;
+                }
+                finally
+                {
+                    if (iReauthenticateTask == reauthenticateTask)
+                    {
+                        iReauthenticateTask = null;
+                    }
                 }
             }
         }

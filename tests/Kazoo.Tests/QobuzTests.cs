@@ -198,6 +198,25 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void AFailedReLoginIsNotReusedByTheNextCall()
+        {
+            var device = Device();
+            var (options, restApi, authenticator) = Parts(device);
+            var credentials = Wait(authenticator.Login(CancellationToken.None));
+            using (var session = new QobuzSession(restApi, options.ApplicationToken, credentials, authenticator))
+            {
+                var albums = new CyreTro.Qobuz.Client.QobuzClientFactory(session).AlbumClient;
+                iHost.Service<Qobuz>().ExpireTokens("listener");
+                device.FailReLogin = true;
+                Assert.Throws<AggregateException>(() => albums.GetFeaturedAlbums("best-sellers", CancellationToken.None).Wait(kTimeout));
+
+                device.FailReLogin = false;
+                Assert.Equal(1u, Wait(albums.GetFeaturedAlbums("best-sellers", CancellationToken.None)).Total);
+                Assert.Equal(2, device.ReLogins);
+            }
+        }
+
+        [Fact]
         public void TheVerifierAcceptsTheRightPasswordOnly()
         {
             using (var verifier = new QobuzCredentialsVerifier(iHttp, kAppId, new Log(), BaseUri))
@@ -235,6 +254,7 @@ namespace Kazoo.Tests
 
             public int Logins;
             public int ReLogins;
+            public bool FailReLogin;
 
             public ECredentialsType Type => ECredentialsType.eUsernamePassword;
             public IWatchable<ICredentials> Credentials { get; }
@@ -248,7 +268,7 @@ namespace Kazoo.Tests
             public Task<string> ReLogin()
             {
                 Interlocked.Increment(ref ReLogins);
-                return Token();
+                return FailReLogin ? Task.FromException<string>(new HttpRequestException("offline")) : Token();
             }
 
             private async Task<string> Token()
