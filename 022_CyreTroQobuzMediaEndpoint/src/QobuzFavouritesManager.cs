@@ -251,16 +251,16 @@ namespace CyreTro.Qobuz.MediaEndpoint
                     {
                         return;
                     }
-                    // A fault is logged but not returned; reading Result below then rethrows from
-                    // any failed task, so the change list is never raised.
+                    // A fault is logged; only refreshes that ran to completion are read below, so
+                    // their changes are still raised.
                     if (t.IsFaulted)
                     {
                         log.With(nameof(QobuzFavouritesManager), nameof(RefreshFavourites)).Write("Failed to refresh user favourite albums", t.Exception.GetBaseException());
                     }
-                    var trackUpdated = trackUpdate.Result;
-                    var albumUpdated = albumUpdate.Result;
-                    var artistUpdated = artistUpdate.Result;
-                    var playlistUpdated = playlistUpdate.Result;
+                    var trackUpdated = trackUpdate.Status == TaskStatus.RanToCompletion && trackUpdate.Result;
+                    var albumUpdated = albumUpdate.Status == TaskStatus.RanToCompletion && albumUpdate.Result;
+                    var artistUpdated = artistUpdate.Status == TaskStatus.RanToCompletion && artistUpdate.Result;
+                    var playlistUpdated = playlistUpdate.Status == TaskStatus.RanToCompletion && playlistUpdate.Result;
 
                     // Types are added in track, album, artist, playlist order, into the list
                     // supplied by the base class.
