@@ -85,7 +85,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 // this gives "X, Composer - Y, ".
                 var performersSubstring = performersString.Substring(0, indexOfMainArtistString);
 
-                var indexOfSeperator = performersSubstring.IndexOf(" - ");
+                var indexOfSeperator = performersSubstring.LastIndexOf(" - ");
                 // Skip past the last role group only if one exists. 3 is the length of " - ", so
                 // "X, Composer - Y, " continues from "Y, ". Without a separator the whole prefix
                 // is used.
