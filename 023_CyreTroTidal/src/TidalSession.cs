@@ -110,17 +110,27 @@ namespace CyreTro.Tidal
                 }
                 task = iReauthenticateTask;
             }
-            // The lock is taken again after reading the task so the task is cleared once it has
-            // been consumed, letting a later expiry start a fresh login.
-            lock (iLock)
+            // The login is awaited outside the lock; the lock is then taken again so the task is
+            // cleared once it has finished, letting a later expiry start a fresh login.
+            try
             {
-                if (iReauthenticateTask == task)
-                {
-                    iReauthenticateTask = null;
-                }
-                // Result blocks until the login finishes and rethrows its failure, which then
+                // Wait blocks until the login finishes and rethrows its failure, which then
                 // faults the retrying Execute.
-                iCredentials = task.Result;
+                task.Wait();
+            }
+            finally
+            {
+                lock (iLock)
+                {
+                    if (iReauthenticateTask == task)
+                    {
+                        iReauthenticateTask = null;
+                    }
+                    if (task.Status == TaskStatus.RanToCompletion)
+                    {
+                        iCredentials = task.Result;
+                    }
+                }
             }
         }
 
