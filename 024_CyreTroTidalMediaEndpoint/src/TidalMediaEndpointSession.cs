@@ -684,6 +684,12 @@ namespace CyreTro.Tidal.MediaEndpoint
             Action<IWatchableSnapshot<IMediaDatum>> sortedCallback = aSnapshot => {
                 Task<IWatchableSnapshot<IMediaDatum>> sortedSnapshotTask = aSnapshot.Sort(aComparer, aCancellationToken);
                 sortedSnapshotTask.ContinueWith((task) => {
+                    if (task.IsFaulted) {
+                        if (!aCancellationToken.IsCancellationRequested) {
+                            OnError(task.Exception.InnerException);
+                        }
+                        return;
+                    }
                     iWatchableThread.Schedule(() => {
                         if (!aCancellationToken.IsCancellationRequested) {
                             aCallback(task.Result);
