@@ -68,13 +68,13 @@ namespace CyreTro.TuneIn
             // Programmes without topics never call the service and get a placeholder list.
             if(hasTopics == true) return Client.GetProgramTopics(Id, Client.CancellationToken).ContinueWith((t) =>
               {
-                  ISnapshot<ITopic> snap = t.Result;
+                  ISnapshot<ITopic> snap = t.GetAwaiter().GetResult();
 
                   // An empty reply becomes the same single placeholder, so callers always get at
                   // least one item.
                   if(snap.Total == 0) return CreateNoTopicsSnapshot();
                   else return snap;
-              }, Client.CancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+              }, Client.CancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
             else return Task.FromResult(CreateNoTopicsSnapshot());
         }
 
