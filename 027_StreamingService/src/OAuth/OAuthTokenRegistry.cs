@@ -252,14 +252,17 @@ namespace StreamingService.OAuth
             }
 
             /// <summary>
-            /// Saves and publishes the same snapshot array. This runs outside the lock, and the
+            /// Saves and publishes the same snapshot array. This runs under the lock, and the
             /// store is saved even when the set is empty.
             /// </summary>
             private void OnTokensUpdated()
             {
-                var allTokens = this.tokenWatchers.Values.Select(tw => new OAuthTokenDetails(tw.Token)).ToArray();
-                this.storage.SetTokens(this.serviceId, allTokens);
-                this.availableTokens.OnNext(allTokens);
+                lock(this.tokenWatchers)
+                {
+                    var allTokens = this.tokenWatchers.Values.Select(tw => new OAuthTokenDetails(tw.Token)).ToArray();
+                    this.storage.SetTokens(this.serviceId, allTokens);
+                    this.availableTokens.OnNext(allTokens);
+                }
             }
 
             private void OnRefreshTokenRenewed(IOAuthToken token)
