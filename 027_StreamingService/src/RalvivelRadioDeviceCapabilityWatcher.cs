@@ -273,6 +273,12 @@ namespace StreamingService
                     {
                         (bool keyPresent, string keyValue) = await proxyConfigApp.TryGetValue(kFallbackConfigAppKey);
 
+                        if (token.IsCancellationRequested)
+                        {
+                            cancelled = true;
+                            break;
+                        }
+
                         if (!keyPresent)
                         {
                             log.With(nameof(RalvivelRadioDeviceCapabilityWatcher), nameof(PollForDeviceIdToBePresent))
@@ -303,7 +309,8 @@ namespace StreamingService
                         log.With(nameof(RalvivelRadioDeviceCapabilityWatcher), nameof(PollForDeviceIdToBePresent))
                             .Write("Failed to poll for value.", ex);
                         // Any other failure stops polling and falls through to NotAssociated
-                        // below.
+                        // below, unless a newer state has cancelled the token.
+                        cancelled = token.IsCancellationRequested;
                         break;
                     }
 
