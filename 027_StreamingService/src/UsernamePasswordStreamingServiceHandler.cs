@@ -434,6 +434,9 @@ namespace StreamingService
 
         private Task<bool> OnInvalidCredentialsVerified()
         {
+            this.setUsername = string.Empty;
+            this.setPassword = string.Empty;
+
             this.observableState.OnNext(EUsernamePasswordLoginState.InvalidDetails);
             return Task.FromResult(false);
         }

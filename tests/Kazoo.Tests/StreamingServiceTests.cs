@@ -128,6 +128,19 @@ namespace Kazoo.Tests
         }
 
         [Fact]
+        public void RefusedDetailsAreNotReplayedWhenTheDeviceHoldsNone()
+        {
+            AddPlayer();
+            WaitForState(iManager.Qobuz, EStreamingServiceState.UPLogin);
+            Assert.False(Wait(iManager.Qobuz.UsernamePasswordHandler.Login("listener", "wrong")));
+            iNetwork.WaitFor(() => State(iManager.Qobuz).StatusMessage == "Invalid username and password combination");
+
+            iNetwork.Execute(() => iCredentials.Execute(new[] { "data", StreamingServiceQobuz.kServiceId, "other" }));
+            iNetwork.WaitFor(() => State(iManager.Qobuz).StatusMessage == "Requires login");
+            Assert.Empty(Username());
+        }
+
+        [Fact]
         public void TidalDeviceCodeLoginHandsTheTokenToTheDeviceAndARefreshReplacesIt()
         {
             AddPlayer();
