@@ -62,8 +62,12 @@ namespace Core.Common.Configuration.DeviceUpdates.Store
         private DeviceUpdateState SetSupportsUpdate(DeviceUpdateState previousState, UpdatableDeviceSetSupportsUpdate action)
         {
             var newDevices = previousState.Devices.MutableCopy();
-            // The indexer throws for a missing MAC address, unlike the handlers below that skip
-            // unknown devices.
+            // Unknown devices are ignored, as in the handlers below.
+            if (!newDevices.ContainsKey(action.MacAddress))
+            {
+                return new DeviceUpdateState(newDevices);
+            }
+
             var device = newDevices[action.MacAddress];
             var newDeviceState = new DeviceState(device.ProductInformation, action.SupportsUpdate, device.IsAvailable, device.UpdateCheckStatus, device.PendingUpdateState, device.UpdateWorkerStatus);
 
