@@ -102,7 +102,7 @@ namespace Core.Common.Support
         /// </summary>
         public static IEnumerable<Range> FromRanges(IEnumerable<Range> ranges)
         {
-            if ((!ranges?.Any()) == true)
+            if (ranges?.Any() != true)
             {
                 yield break;
             }
