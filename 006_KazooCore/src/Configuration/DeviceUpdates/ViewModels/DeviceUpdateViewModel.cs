@@ -216,7 +216,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
 
                     // A device whose room name equals its key is left out, so entries with no real
                     // product information are not counted as legacy.
-                    var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation.RoomName != d.Key);
+                    var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation?.RoomName != d.Key);
                     this.hasLegacyDevices = legacyDevices.Any();
 
                     // Count() runs the filter again over the current state. This is true only when
