@@ -87,7 +87,7 @@ namespace KazooAndroid
 
         public IMvxViewModel ReloadViewModel<TParameter>(IMvxViewModel<TParameter> viewModel, TParameter param, MvxViewModelRequest request, IMvxBundle savedState)
         {
-            return ReloadViewModel(viewModel, request, savedState);
+            return iLoader.ReloadViewModel(viewModel, param, request, savedState);
         }
 
         private readonly IMvxViewModelLoader iLoader;
