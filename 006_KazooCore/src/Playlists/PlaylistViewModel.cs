@@ -424,8 +424,8 @@ namespace Kazoo.Core.Playlists
                 {
                     if (aReorderPreset.Selected.Count > 0)
                     {
-                        // IsBusy is set here and is cleared only by the next moderated snapshot
-                        // update, so a reorder that produces no snapshot change leaves it set.
+                        // IsBusy is set here and is cleared by the next moderated snapshot
+                        // update, or when the reorder fails.
                         this.IsBusy = true;
                         this.RaisePropertyChanged(() => IsBusy);
 
@@ -487,7 +487,14 @@ namespace Kazoo.Core.Playlists
                     insertAfter = editMediaPresets[insertAfterItem.Track];
 
                 // Reorder presets
-                this.iPlaylistWriter.Reorder(insertAfter, moveList);
+                this.iPlaylistWriter.Reorder(insertAfter, moveList).ContinueWith(t =>
+                {
+                    if (t.IsFaulted || t.IsCanceled)
+                    {
+                        this.IsBusy = false;
+                        this.RaisePropertyChanged(() => IsBusy);
+                    }
+                });
             });
 
 
@@ -541,10 +548,15 @@ namespace Kazoo.Core.Playlists
                         {
                             var messenger = Mvx.Resolve<IMvxMessenger>();
 
-                            // Only success is announced; a faulted DeleteAll publishes nothing.
-                            // IsBusy is cleared later, when the next snapshot update arrives.
+                            // Only success is announced; a faulted DeleteAll publishes nothing
+                            // and clears IsBusy, which success leaves to the next snapshot update.
                             if (!t.IsFaulted)
                                 messenger.Publish(new MessageNotification(this, EMessageNotificationType.Success, EMessageNotification.DeleteAllDsTracksSuccess));
+                            else
+                            {
+                                this.IsBusy = false;
+                                this.RaisePropertyChanged(() => IsBusy);
+                            }
                         });
 
                         // Log delete all action.
@@ -587,7 +599,14 @@ namespace Kazoo.Core.Playlists
                     {
                         // Only the delete of the last item in the list publishes the notification,
                         // and deletes run independently, so it can appear before the earlier
-                        // deletes finish. The failure of any other delete is not reported.
+                        // deletes finish. The failure of any other delete is not reported, but
+                        // any failed delete clears IsBusy.
+                        if (t.IsFaulted || t.IsCanceled)
+                        {
+                            this.IsBusy = false;
+                            this.RaisePropertyChanged(() => IsBusy);
+                        }
+
                         if (itm == aList.LastOrDefault())
                         {
                             var messenger = Mvx.Resolve<IMvxMessenger>();
