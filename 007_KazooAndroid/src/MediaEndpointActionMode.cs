@@ -28,6 +28,7 @@ namespace KazooAndroid
         protected IMediaEndpointViewModel iMediaEndpointViewModel;
         private Action iOnFinish;
         private IMediaDatum iMediaDatum;
+        private System.ComponentModel.PropertyChangedEventHandler iPropertyChangedHandler;
 
         public MediaEndpointActionMode(IMediaEndpointViewModel aMediaEndpointViewModel, IMediaDatum aMediaDatum, Action aOnFinish)
         {
@@ -97,14 +98,15 @@ namespace KazooAndroid
             mode.Title = string.Format(Application.Context.Resources.GetString(Resource.String.action_more), string.Empty);
 
             // Visibility is rebuilt when insert availability changes while the mode is open; the
-            // handler is never removed, so it keeps the menu referenced after the mode ends.
-            iMediaEndpointViewModel.PropertyChanged += delegate (System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
+            // handler is removed when the mode ends.
+            iPropertyChangedHandler = delegate (System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == "InsertAvailable")
                 {
                     this.ShowAvailableActions(menu);
                 }
             };
+            iMediaEndpointViewModel.PropertyChanged += iPropertyChangedHandler;
 
             this.ShowAvailableActions(menu);
 
@@ -113,6 +115,7 @@ namespace KazooAndroid
 
         public void OnDestroyActionMode(ActionMode mode)
         {
+            iMediaEndpointViewModel.PropertyChanged -= iPropertyChangedHandler;
             // Runs on every close, whether from a command, back or code, so owners can drop their
             // reference.
             iOnFinish();
