@@ -33,6 +33,7 @@ namespace KazooAndroid
         private readonly AlbumGroupListAdapter iAdapter;
         private List<long> iSelectedItems;
         private MvxListView iListView;
+        private System.ComponentModel.PropertyChangedEventHandler iPropertyChangedHandler;
 
         public EditPlaylistMultiChoiceModeListener(Context aContext, EditPlaylistViewModel aViewModel, AlbumGroupListAdapter aAdapter, MvxListView aListView)
         {
@@ -164,13 +165,13 @@ namespace KazooAndroid
         {
             mode.MenuInflater.Inflate (Resource.Menu.playlist_item_action_items, menu);
 
-            // This handler is added on every action mode creation and is never removed. It
-            // captures that mode, so it keeps refreshing menus of modes that have already
-            // finished.
-            iViewModel.PropertyChanged += (sender, e) => {
+            // This handler is added on every action mode creation and removed when that mode
+            // ends.
+            iPropertyChangedHandler = (sender, e) => {
                 if (e.PropertyName == "InsertAvailable")
                     ShowAvailableActions(mode);
             };
+            iViewModel.PropertyChanged += iPropertyChangedHandler;
 
             // The list is created here and not in the constructor, so a new selection starts empty
             // each time the action bar opens.
@@ -180,6 +181,7 @@ namespace KazooAndroid
 
         public void OnDestroyActionMode (ActionMode mode)
         {
+            iViewModel.PropertyChanged -= iPropertyChangedHandler;
             iSelectedItems = null;
             // Clears adapter highlighting so rows don't stay marked after the action bar closes.
             iAdapter.Selected.Clear();
