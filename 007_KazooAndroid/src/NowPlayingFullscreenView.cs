@@ -22,6 +22,7 @@ namespace KazooAndroid
         NowPlayingFullscreenViewModel iViewModel;
         bool iCanFavourite;
         IMenu iMenu;
+        System.ComponentModel.PropertyChangedEventHandler iMenuPropertyChangedHandler;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -108,9 +109,9 @@ namespace KazooAndroid
             menu.FindItem(Resource.Id.action_favourite).SetVisible(iCanFavourite && !iViewModel.IsFavourited);
             menu.FindItem(Resource.Id.action_removefavourite).SetVisible(iCanFavourite && iViewModel.IsFavourited);
 
-            // This handler is never removed, and it captures the menu. Each menu creation adds
-            // another handler.
-            iViewModel.PropertyChanged += (sender, e) =>
+            // The handler captures the menu, so each menu creation replaces the previous one.
+            iViewModel.PropertyChanged -= iMenuPropertyChangedHandler;
+            iMenuPropertyChangedHandler = (sender, e) =>
                 {
                     if (e.PropertyName == "IsFavourited")
                     {
@@ -130,8 +131,18 @@ namespace KazooAndroid
                         menu.FindItem(Resource.Id.action_removefavourite).SetVisible(iViewModel.CanFavourite && iViewModel.IsFavourited);
                     }
                 };
+            iViewModel.PropertyChanged += iMenuPropertyChangedHandler;
 
             return base.OnCreateOptionsMenu(menu);
+        }
+
+        protected override void OnDestroy()
+        {
+            if (iViewModel != null)
+            {
+                iViewModel.PropertyChanged -= iMenuPropertyChangedHandler;
+            }
+            base.OnDestroy();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
