@@ -41,7 +41,14 @@ namespace KazooAndroid
                 var intent = new Intent(Intent.ActionView);
                 var globals = Mvx.Resolve<MvvmCross.Platform.Droid.IMvxAndroidGlobals>();
                 intent.SetData(Android.Net.Uri.Parse(string.Format(url, globals.ApplicationContext.PackageName)));
-                StartActivity(intent);
+                try
+                {
+                    StartActivity(intent);
+                }
+                catch (ActivityNotFoundException)
+                {
+                    // No installed store app can handle the link.
+                }
             };
                         
             return builder.Create();
