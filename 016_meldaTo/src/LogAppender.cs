@@ -113,9 +113,9 @@ namespace meldaTo
                 throw new ObjectDisposedException("LogAppender");
             }
 
-            // With no formatter only the exception's message is kept; aException must not be null
-            // on that path.
-            String output = aException.Message;
+            // With no formatter only the exception's message is kept, or the message when there is
+            // no exception.
+            String output = aException?.Message ?? aMessage;
 
             if (iLogFormatter != null)
             {
