@@ -266,13 +266,13 @@ namespace CyreTro.Os.JalleNex.Socket
         /// </summary>
         private void Disconnect()
         {
-            this.connectTokenSource?.Cancel();
-            this.connectTokenSource?.Dispose();
-            this.connectTokenSource = null;
-            
             WebSocketClientConnection currentClient;
             lock (this.lockObject)
             {
+                this.connectTokenSource?.Cancel();
+                this.connectTokenSource?.Dispose();
+                this.connectTokenSource = null;
+
                 currentClient = this.socketClient;
                 this.socketClient = null;
                 this.state = EConnectionState.Disconnected;
