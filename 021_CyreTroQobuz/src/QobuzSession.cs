@@ -113,19 +113,24 @@ namespace CyreTro.Qobuz
                 reauthenticateTask = iReauthenticateTask;
             }
 
-            lock (iLock)
+            // Waits for the login outside the lock, so other session calls are not held up and
+            // callers failing meanwhile share it; a failed login throws from Wait out of the retry
+            // path.
+            try
             {
-                // Blocks until login completes while holding the lock; a failed login throws from
-                // Result out of the retry path.
-                try
-                {
-                    iCredentials = reauthenticateTask.Result;
-                }
-                finally
+                reauthenticateTask.Wait();
+            }
+            finally
+            {
+                lock (iLock)
                 {
                     if (iReauthenticateTask == reauthenticateTask)
                     {
                         iReauthenticateTask = null;
+                    }
+                    if (reauthenticateTask.Status == TaskStatus.RanToCompletion)
+                    {
+                        iCredentials = reauthenticateTask.Result;
                     }
                 }
             }
