@@ -347,7 +347,7 @@ namespace CyreTro.TuneIn
 						}
 
 						return (ISnapshot<TDest>)new ListSnapshot<TSource, TDest>(list, aCastFn);
-					}, aCancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+					}, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		Task<ISnapshot<IBody>> GetHomeSnapshot(

@@ -166,7 +166,8 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 }
                 if (t.Status != TaskStatus.RanToCompletion)
                 {
-                    // The client's snapshot calls end cancelled, not faulted, when the request fails.
+                    // The client's home, search and key browse calls end cancelled, not faulted,
+                    // when the request fails.
                     error?.Invoke(t.Exception?.GetBaseException() ?? new TaskCanceledException(t));
                     return;
                 }
