@@ -22,6 +22,7 @@ namespace KazooAndroid
         NowPlayingFullscreenViewModel iViewModel;
         bool iCanFavourite;
         IMenu iMenu;
+        System.ComponentModel.PropertyChangedEventHandler iMenuPropertyChangedHandler;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -103,13 +104,14 @@ namespace KazooAndroid
             this.MenuInflater.Inflate(Resource.Menu.module_favourite, menu);
             iMenu = menu;
 
-            // Both favourite items start hidden until CanFavourite reports.
-            menu.FindItem(Resource.Id.action_favourite).SetVisible(false);
-            menu.FindItem(Resource.Id.action_removefavourite).SetVisible(false);
+            // Both favourite items start from the current CanFavourite and IsFavourited state.
+            iCanFavourite = iViewModel.CanFavourite;
+            menu.FindItem(Resource.Id.action_favourite).SetVisible(iCanFavourite && !iViewModel.IsFavourited);
+            menu.FindItem(Resource.Id.action_removefavourite).SetVisible(iCanFavourite && iViewModel.IsFavourited);
 
-            // This handler is never removed, and it captures the menu. Each menu creation adds
-            // another handler.
-            iViewModel.PropertyChanged += (sender, e) =>
+            // The handler captures the menu, so each menu creation replaces the previous one.
+            iViewModel.PropertyChanged -= iMenuPropertyChangedHandler;
+            iMenuPropertyChangedHandler = (sender, e) =>
                 {
                     if (e.PropertyName == "IsFavourited")
                     {
@@ -129,8 +131,18 @@ namespace KazooAndroid
                         menu.FindItem(Resource.Id.action_removefavourite).SetVisible(iViewModel.CanFavourite && iViewModel.IsFavourited);
                     }
                 };
+            iViewModel.PropertyChanged += iMenuPropertyChangedHandler;
 
             return base.OnCreateOptionsMenu(menu);
+        }
+
+        protected override void OnDestroy()
+        {
+            if (iViewModel != null)
+            {
+                iViewModel.PropertyChanged -= iMenuPropertyChangedHandler;
+            }
+            base.OnDestroy();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

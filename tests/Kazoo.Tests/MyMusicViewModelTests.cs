@@ -13,7 +13,8 @@ namespace Kazoo.Tests
 {
     /// <summary>
     /// A phone playlist's rule over the booted core in mocking mode, opened from My Playlists as the
-    /// app opens it (its jobs run from their screens in PlaylistScreenTests).
+    /// app opens it (its jobs run from their screens in PlaylistScreenTests), and the home screen's
+    /// My Music tiles.
     /// </summary>
     [Collection("Mvx")]
     public class MyMusicViewModelTests
@@ -40,6 +41,42 @@ namespace Kazoo.Tests
                 IMediaDatum stored = core.WaitFor(() => core.Model.PlaylistManager.WatchablePlaylists.Value.Single().MediaDatum, d => d[tags.Playlist.Title].Value == "Road Trip");
                 Assert.Equal("1", stored[tags.Audio.Tracks].Value);
                 Assert.Equal("Road Trip", core.WaitFor(() => Text(new MediaMetadataTitleValueConverter(), edit.Metadata), t => t == "Road Trip"));
+            }
+        }
+
+        [Fact]
+        public void TwoMediaServersOfOneNameEachHaveTheirMyMusicTile()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist\nnetwork createserver nas-1 Music\nnetwork createserver nas-2 Music");
+                var home = Load<KazooViewModel>(core);
+                Assert.Equal(2, core.WaitFor(() => home.Tiles.Count(t => t.Tile is MyMusicTile), n => n == 2));
+            }
+        }
+
+        [Fact]
+        public void DeletingEveryTrackLeavesTheEditorNotBusy()
+        {
+            using (var core = new BootedCore())
+            {
+                core.Run("network create kitchen-1 Kitchen Playlist");
+                ITagManager tags = core.Model.TagManager;
+                var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
+                core.Thread.Execute(() => core.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
+                var home = Load<KazooViewModel>(core);
+                Execute(core, home.CommandSet, core.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
+                var playlists = Show<MyPlaylistsListViewModel>(core);
+                Execute(core, playlists.CommandSet, Item(core, playlists, "Mix"));
+                var edit = Show<EditPlaylistViewModel>(core);
+                var all = core.WaitFor(() => edit.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum)).ToList(), l => l.Count == 2);
+                // The list reads the snapshot on each change, as the editor's list binding does.
+                var shown = new List<int>();
+                edit.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(edit.PlaylistSnapshot)) lock (shown) shown.Add(edit.PlaylistSnapshot.Count); };
+
+                Execute(core, edit.CommandTrackDelete, all);
+                Assert.Equal(0, core.WaitFor(() => { lock (shown) return shown.LastOrDefault(-1); }, c => c == 0));
+                Assert.False(edit.IsBusy);
             }
         }
 

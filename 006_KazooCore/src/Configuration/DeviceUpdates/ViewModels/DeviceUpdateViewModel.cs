@@ -216,7 +216,7 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
 
                     // A device whose room name equals its key is left out, so entries with no real
                     // product information are not counted as legacy.
-                    var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation.RoomName != d.Key);
+                    var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation?.RoomName != d.Key);
                     this.hasLegacyDevices = legacyDevices.Any();
 
                     // Count() runs the filter again over the current state. This is true only when
@@ -228,9 +228,9 @@ namespace Kazoo.Core.Configuration.DeviceUpdates.ViewModels
                         {
                             // An unparseable or missing firmware version is logged and treated as
                             // not flagged, so one bad device cannot fail the whole update.
-                            if (Version.TryParse(d.Value.ProductInformation.CurrentFirmwareVersion, out var version) == false)
+                            if (Version.TryParse(d.Value.ProductInformation?.CurrentFirmwareVersion, out var version) == false)
                             {
-                                log.Write($"Failed to parse firmware version for device with udn: {d.Value.ProductInformation.Udn}");
+                                log.Write($"Failed to parse firmware version for device with udn: {d.Value.ProductInformation?.Udn}");
                                 return false;
                             }
 

@@ -62,8 +62,12 @@ namespace Core.Common.Configuration.DeviceUpdates.Store
         private DeviceUpdateState SetSupportsUpdate(DeviceUpdateState previousState, UpdatableDeviceSetSupportsUpdate action)
         {
             var newDevices = previousState.Devices.MutableCopy();
-            // The indexer throws for a missing MAC address, unlike the handlers below that skip
-            // unknown devices.
+            // Unknown devices are ignored, as in the handlers below.
+            if (!newDevices.ContainsKey(action.MacAddress))
+            {
+                return new DeviceUpdateState(newDevices);
+            }
+
             var device = newDevices[action.MacAddress];
             var newDeviceState = new DeviceState(device.ProductInformation, action.SupportsUpdate, device.IsAvailable, device.UpdateCheckStatus, device.PendingUpdateState, device.UpdateWorkerStatus);
 
@@ -75,7 +79,13 @@ namespace Core.Common.Configuration.DeviceUpdates.Store
         private DeviceUpdateState SetAvailability(DeviceUpdateState previousState, UpdatableDeviceSetAvailablity action)
         {
             var newDevices = previousState.Devices.MutableCopy();
-            // The indexer throws for a missing MAC address, so availability must follow the add.
+            // Unknown devices are ignored, so availability before the add or after removal changes
+            // nothing.
+            if (!newDevices.ContainsKey(action.MacAddress))
+            {
+                return new DeviceUpdateState(newDevices);
+            }
+
             var device = newDevices[action.MacAddress];
             var newDeviceState = new DeviceState(device.ProductInformation, device.SupportsUpdating, action.IsAvailable, device.UpdateCheckStatus, device.PendingUpdateState, device.UpdateWorkerStatus);
 
