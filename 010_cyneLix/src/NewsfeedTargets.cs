@@ -183,11 +183,11 @@ namespace cyneLix
             {
                 return kUnknown;
             }
-            var famiy = aModel.Split(' ').FirstOrDefault();
+            var family = aModel.Split(' ').FirstOrDefault();
 
-            iLog.Write("Discovered product family {0} from model {1}", famiy, aModel);
+            iLog.Write("Discovered product family {0} from model {1}", family, aModel);
 
-            return famiy;
+            return family;
         }
     }
 
