@@ -264,20 +264,20 @@ namespace quariNia
             Int32 taskOffset = 0;
             // Sized to the number of services before the moderation check, so services must not be
             // added while a report is being processed.
-            Task[] taskStask = new Task[reportingServices.Count];
+            Task[] tasks = new Task[reportingServices.Count];
 
             if (ShouldSend(crashReport))
             {
                 foreach (var service in reportingServices)
                 {
-                    taskStask[taskOffset++] = Task.Run(() => service.OnException(cause, crashReport), cancellationTokenSource.Token);
+                    tasks[taskOffset++] = Task.Run(() => service.OnException(cause, crashReport), cancellationTokenSource.Token);
                 }
 
                 try
                 {
                     // WaitAll throws an AggregateException if any service throws; the failure is
                     // logged and never passed to the caller.
-                    Task.WaitAll(taskStask);
+                    Task.WaitAll(tasks);
                 }
                 catch (Exception e)
                 {
