@@ -15,7 +15,7 @@ namespace Peldevio.Kazoo.Info
     /// </summary>
     public abstract class BaseQuery<T>
     {
-        protected const HttpStatusCode kTooManyRequests = (HttpStatusCode)429;
+        protected const HttpStatusCode kTooManyRequests = HttpStatusCode.TooManyRequests;
         protected readonly ILog iLog;
         private readonly IMockableHttpClient iHttpClient;
         private readonly XmlSerializer iSerializer = new XmlSerializer(typeof(T));
