@@ -21,10 +21,10 @@ namespace Ralvivel.Objects {
         /// <summary>
         /// Private constructor, so networks are only created through FromJson.
         /// </summary>
-        private Network(Id itemId,
+        private Network(Id id,
                         string name,
                         string description,
-                        IReadOnlyList<IImage> images) : base(itemId) {
+                        IReadOnlyList<IImage> images) : base(id) {
             Name = name;
             Description = description;
             Images = images;
@@ -40,12 +40,12 @@ namespace Ralvivel.Objects {
         /// Returns null for a null token. Missing text fields become null, and images come from
         /// ParseArrayOf.
         /// </summary>
-        public static INetwork FromJson(Id itemId, JToken json) {
+        public static INetwork FromJson(Id id, JToken json) {
             if (json == null) {
                 return null;
             }
 
-            return new Network(itemId,
+            return new Network(id,
                                json.Value<string>(Fields.Title),
                                json.Value<string>(Fields.Description),
                                json.ParseArrayOf(Fields.Images, Image.FromJson)
