@@ -71,19 +71,17 @@ namespace cyneLix
 
             iGroupsWatcher = Room.Groups.CreateWatcher(groups =>
             {
-                // Despite the names, addedGroups holds groups no longer in the room and
-                // removedGroups holds new ones; the loops below use them accordingly.
                 var remainingGroups = iGroupModelWatchers.Select(w => w.Group);
 
-                var addedGroups = remainingGroups.Except(groups).ToList();
-                var removedGroups = groups.Except(remainingGroups).ToList();
+                var removedGroups = remainingGroups.Except(groups).ToList();
+                var addedGroups = groups.Except(remainingGroups).ToList();
 
-                foreach (var added in removedGroups)
+                foreach (var added in addedGroups)
                 {
                     iGroupModelWatchers.Add(new GroupModelWatcher(iWatchableThread, added, aModelCallback));
                 }
 
-                foreach (var removed in addedGroups)
+                foreach (var removed in removedGroups)
                 {
                     // Single relies on at most one watcher per group, which holds because a group
                     // is only added when absent.
@@ -129,17 +127,15 @@ namespace cyneLix
             {
                 var remainingRooms = iRoomModelWatchers.Select(w => w.Room);
 
-                // As in RoomModelWatcher, addedRooms are rooms that left and removedRooms are
-                // rooms that arrived.
-                var addedRooms = remainingRooms.Except(rooms).ToList();
-                var removedRooms = rooms.Except(remainingRooms).ToList();
+                var removedRooms = remainingRooms.Except(rooms).ToList();
+                var addedRooms = rooms.Except(remainingRooms).ToList();
 
-                foreach (var added in removedRooms)
+                foreach (var added in addedRooms)
                 {
                     iRoomModelWatchers.Add(new RoomModelWatcher(iWatchableThread, added, aModelCallback));
                 }
 
-                foreach (var removed in addedRooms)
+                foreach (var removed in removedRooms)
                 {
                     var watcher = iRoomModelWatchers.Where(r => r.Room == removed).Single();
                     watcher.Dispose();
