@@ -211,9 +211,9 @@ namespace Ralvivel.MediaEndpoint
                     resultingItems.AddRange(fetchTasks[i].Result);
 
                 // Callback with the pages we retrieved (limiting to the total that was requested).
-                callback(new Fragment<IMediaDatum>(index, resultingItems.Take((int)count).Select((x, ct) =>
+                callback(new Fragment<IMediaDatum>(index, resultingItems.Take((int)count).Select((x, i) =>
                 {
-                    var globalizedIndex = ct + index;
+                    var globalizedIndex = i + index;
                     return itemFactory(x, (int)globalizedIndex);
                 })));
             }
