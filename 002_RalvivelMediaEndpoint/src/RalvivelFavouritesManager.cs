@@ -116,10 +116,9 @@ namespace Ralvivel.MediaEndpoint
                     mediaDatum.Add(tagManager.Audio.Favourited, shouldFavourite.ToString(), isMultipleAllowed: false);
 
                     // patch the favourite endpoint
-                    string endpoint = favouriteEndpoint;
                     // If the endpoint holds neither path word, this returns null once the assert
                     // is not enforced. That null is then stored as the endpoint.
-                    string patchedEndpoint = PatchRalvivelFavouriteEndpoint(endpoint);
+                    string patchedEndpoint = PatchRalvivelFavouriteEndpoint(favouriteEndpoint);
 
                     // change the favourite endpoint
                     mediaDatum.Add(tagManager.Browse.Favourites, patchedEndpoint, isMultipleAllowed: false);
