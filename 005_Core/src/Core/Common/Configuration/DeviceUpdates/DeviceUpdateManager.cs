@@ -192,10 +192,10 @@ namespace Core.Common.Configuration.DeviceUpdates
             {
                 if (!this.disposed)
                 {
-                    var updatableDevices = this.updatableDeviceWatcher.Devices.Values.Any(d =>
+                    var anyUpdateAvailable = this.updatableDeviceWatcher.Devices.Values.Any(d =>
                         d.SupportsUpdating.Value && d.UpdateCheckStatus.Value == EUpdateCheckStatus.UpdateAvailable);
 
-                    if (updatableDevices)
+                    if (anyUpdateAvailable)
                     {
                         var builder = new NotificationBuilder(
                             this,
