@@ -75,11 +75,9 @@ namespace Core.Common.Support.Store
 
         private CancellationToken GetCancellationToken()
         {
-            var token = this.cancellationTokenSource != null && !this.cancellationTokenSource.IsCancellationRequested
+            return this.cancellationTokenSource != null && !this.cancellationTokenSource.IsCancellationRequested
                 ? this.cancellationTokenSource.Token
                 : new CancellationToken(true);
-
-            return token;
         }
 
         private void ProcessActionQueue()
