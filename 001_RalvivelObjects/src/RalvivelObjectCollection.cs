@@ -14,10 +14,7 @@ namespace Ralvivel.Objects
         {
             public const string Entries = "entries";
             public const string CollectionDetails = "collection";
-            /// <summary>
-            /// The constant name is spelled this way, but the JSON key it holds is "pagination".
-            /// </summary>
-            public const string Pagingation = "pagination";
+            public const string Pagination = "pagination";
         }
 
 
@@ -55,7 +52,7 @@ namespace Ralvivel.Objects
 
             // Details and pagination are optional and may be null.
             var details = Ralvivel.Objects.CollectionDetails.FromJson(json[Fields.CollectionDetails]);
-            var pagination = Ralvivel.Objects.Pagination.FromJson(json[Fields.Pagingation]);
+            var pagination = Ralvivel.Objects.Pagination.FromJson(json[Fields.Pagination]);
 
             return new RalvivelObjectCollection(entries, details, pagination);
         }
