@@ -34,9 +34,9 @@ namespace Kazoo.Core
             this.iMediaEndpointManager = aMediaEndpointManager;
             this.iMedia = aMedia;
             this.iEndpoints = new List<IProxyMediaEndpoint>();
-            this.iMusicEndpointWatcher = (IDisposable) iMedia.MusicEndpoint.CreateWatcher(new Action<IMusicEndpoint>(this.SetMusicEndpoint));
+            this.iMusicEndpointWatcher = iMedia.MusicEndpoint.CreateWatcher(new Action<IMusicEndpoint>(this.SetMusicEndpoint));
             this.iWatchableSelectedMusicEndpoints = new WatchableUnordered<Watchable<IMusicEndpoint>>(this.iThread);
-            this.iWatchableSelectedMusicEndpointsLookup = (IDictionary<string, Watchable<IMusicEndpoint>>) new Dictionary<string, Watchable<IMusicEndpoint>>();
+            this.iWatchableSelectedMusicEndpointsLookup = new Dictionary<string, Watchable<IMusicEndpoint>>();
 
             // The saved selection list is loaded only when a single selected server was also
             // saved. Otherwise the list starts empty and OrderedAdd rebuilds it from the servers
@@ -47,14 +47,14 @@ namespace Kazoo.Core
             }
             else
             {
-                this.iSelectedEndpoints = (IList<MediaServerSetting>) new List<MediaServerSetting>();
+                this.iSelectedEndpoints = new List<MediaServerSetting>();
             }
 
 
-            this.iMessageTokenServer = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<MessageRequestMediaServer>((Action<MessageRequestMediaServer>) (message => this.SetLocal(message.Server)), MvxReference.Weak, (string) null);
+            this.iMessageTokenServer = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<MessageRequestMediaServer>(message => this.SetLocal(message.Server), MvxReference.Weak, null);
             // Adding this watcher is scheduled onto the watchable thread, so the OrderedAdd
             // callbacks run on that thread and not inside the constructor.
-            this.iThread.Schedule((Action) (() => iMedia.MusicEndpoints.AddWatcher(this)));
+            this.iThread.Schedule(() => iMedia.MusicEndpoints.AddWatcher(this));
         }
 
         public void SetMusicEndpoint(string aId)
@@ -172,7 +172,7 @@ namespace Kazoo.Core
             if(!this.iWatchableSelectedMusicEndpointsLookup.ContainsKey(aEndpoint.Id))
             {
                 this.iSelectedEndpoints.First(x=> x.Id == aEndpoint.Id).Selected = true;
-                Watchable<IMusicEndpoint> watchable = new Watchable<IMusicEndpoint>(this.iThread, "MusicEndpoint", (IMusicEndpoint) new MusicEndpoint(aEndpoint));
+                Watchable<IMusicEndpoint> watchable = new Watchable<IMusicEndpoint>(this.iThread, "MusicEndpoint", new MusicEndpoint(aEndpoint));
                 this.iWatchableSelectedMusicEndpoints.Add(watchable);
                 this.iWatchableSelectedMusicEndpointsLookup.Add(aEndpoint.Id, watchable);
             }
@@ -204,7 +204,7 @@ namespace Kazoo.Core
         {
             // Execute is used rather than Schedule, so removing the watcher finishes on the
             // watchable thread before the other resources are disposed.
-            this.iThread.Execute((Action)(() => this.iMedia.MusicEndpoints.RemoveWatcher(this)));
+            this.iThread.Execute(() => this.iMedia.MusicEndpoints.RemoveWatcher(this));
             this.iMusicEndpointWatcher.Dispose();
             this.iMessageTokenServer.Dispose();
             foreach(KeyValuePair<string, Watchable<IMusicEndpoint>> w in this.iWatchableSelectedMusicEndpointsLookup)
