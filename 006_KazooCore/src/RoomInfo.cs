@@ -31,7 +31,7 @@ namespace Kazoo.Core
             this.iDetailsChanged = aDetailsChanged;
             // The four info watchers exist only while Active is true and are torn down when it
             // turns false. Each new watcher calls its callback at once with the current value.
-            this.iWatcherInfoActive = aInfo.Active.CreateWatcher((Action<bool>)(active =>
+            this.iWatcherInfoActive = aInfo.Active.CreateWatcher(active =>
                                                                                  {
                                                                                      if (active)
                                                                                      {
@@ -39,32 +39,32 @@ namespace Kazoo.Core
                                                                                          // any earlier ones. This relies on Active
                                                                                          // alternating, so a true always follows a false that
                                                                                          // has already cleared them.
-                                                                                         this.iWatcherInfoChannel = aInfo.Channel.CreateWatcher((Action<IInfoChannel>)(channel =>
+                                                                                         this.iWatcherInfoChannel = aInfo.Channel.CreateWatcher(channel =>
                                                                                                                                                                        {
                                                                                                                                                                            this.iChannel = channel;
                                                                                                                                                                            this.iChannelChanged();
-                                                                                                                                                                       }));
-                                                                                         this.iWatcherInfoMetadata = aInfo.Metadata.CreateWatcher((Action<IInfoMetadata>)(metadata =>
+                                                                                                                                                                       });
+                                                                                         this.iWatcherInfoMetadata = aInfo.Metadata.CreateWatcher(metadata =>
                                                                                                                                                                           {
                                                                                                                                                                               this.iMetadata = metadata;
                                                                                                                                                                               this.iMetadataChanged();
-                                                                                                                                                                          }));
-                                                                                         this.iWatcherInfoMetatext = aInfo.Metatext.CreateWatcher((Action<IInfoMetatext>)(metatext =>
+                                                                                                                                                                          });
+                                                                                         this.iWatcherInfoMetatext = aInfo.Metatext.CreateWatcher(metatext =>
                                                                                                                                                                           {
                                                                                                                                                                               this.iMetatext = metatext;
                                                                                                                                                                               this.iMetatextChanged();
-                                                                                                                                                                          }));
-                                                                                         this.iWatcherInfoDetails = aInfo.Details.CreateWatcher((Action<IInfoDetails>)(details =>
+                                                                                                                                                                          });
+                                                                                         this.iWatcherInfoDetails = aInfo.Details.CreateWatcher(details =>
                                                                                                                                                                        {
                                                                                                                                                                            this.iDetails = details;
                                                                                                                                                                            this.iDetailsChanged();
-                                                                                                                                                                       }));
+                                                                                                                                                                       });
                                                                                      }
                                                                                      else
                                                                                      {
                                                                                          this.DisposeExistingInfoWatchers();
                                                                                      }
-                                                                                 }));
+                                                                                 });
         }
 
         /// <summary>
@@ -90,36 +90,36 @@ namespace Kazoo.Core
             // Each value is cleared and its callback fired before its watcher is disposed.
             // Listeners therefore see null even when no watcher existed, for example on the first
             // inactive notification.
-            this.iChannel = (IInfoChannel)null;
+            this.iChannel = null;
             this.iChannelChanged();
             if (this.iWatcherInfoChannel != null)
             {
                 this.iWatcherInfoChannel.Dispose();
-                this.iWatcherInfoChannel = (IDisposable)null;
+                this.iWatcherInfoChannel = null;
             }
 
-            this.iMetadata = (IInfoMetadata)null;
+            this.iMetadata = null;
             this.iMetadataChanged();
             if (this.iWatcherInfoMetadata != null)
             {
                 this.iWatcherInfoMetadata.Dispose();
-                this.iWatcherInfoMetadata = (IDisposable)null;
+                this.iWatcherInfoMetadata = null;
             }
 
-            this.iMetatext = (IInfoMetatext)null;
+            this.iMetatext = null;
             this.iMetatextChanged();
             if (this.iWatcherInfoMetatext != null)
             {
                 this.iWatcherInfoMetatext.Dispose();
-                this.iWatcherInfoMetatext = (IDisposable)null;
+                this.iWatcherInfoMetatext = null;
             }
 
-            this.iDetails = (IInfoDetails)null;
+            this.iDetails = null;
             this.iDetailsChanged();
             if (this.iWatcherInfoDetails != null)
             {
                 this.iWatcherInfoDetails.Dispose();
-                this.iWatcherInfoDetails = (IDisposable)null;
+                this.iWatcherInfoDetails = null;
             }
         }
     }
