@@ -156,7 +156,7 @@ namespace Kazoo.Core.Helpers
                         || searchModel.Tag == model.TagManager.Radio.Station
                         || searchModel.Tag == model.TagManager.Radio.Show
                         || (searchModel.Tag == model.TagManager.Audio.Artist 
-                            && ((  (INavigableViewModel)searchModel ).Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.TuneIn))
+                            && (searchModel.Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.TuneIn))
                     {
 
                         viewModelType = typeof(MyMusicTrackViewModel);
@@ -179,16 +179,16 @@ namespace Kazoo.Core.Helpers
                 || mediaEndpointTabModel.Tag == model.TagManager.Audio.Podcast
                     || mediaEndpointTabModel.Tag == model.TagManager.Audio.Book
                     || (mediaEndpointTabModel.Tag == model.TagManager.Browse.New
-                       && (((INavigableViewModel) mediaEndpointTabModel).Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.KazooServer))
+                       && (mediaEndpointTabModel.Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.KazooServer))
                     {
                         viewModelType = typeof(MyMusicViewModel);
                     }
                     else if(mediaEndpointTabModel.Tag == model.TagManager.Audio.Tracks
                     || mediaEndpointTabModel.Tag == model.TagManager.Audio.Playlist
                         || (mediaEndpointTabModel.Tag == model.TagManager.Browse.Favourites
-                            && (((INavigableViewModel)mediaEndpointTabModel).Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.LorvoNor)
+                            && (mediaEndpointTabModel.Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.LorvoNor)
                         || (mediaEndpointTabModel.Tag == model.TagManager.Browse.Rising
-                            && (((INavigableViewModel) mediaEndpointTabModel).Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.KazooServer))
+                            && (mediaEndpointTabModel.Parameters as IMediaEndpointNavigationParameters).MediaEndpointType == MediaEndpointType.KazooServer))
                     {
                         viewModelType = typeof(MyMusicTrackViewModel);
                     }
