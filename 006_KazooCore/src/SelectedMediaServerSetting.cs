@@ -10,14 +10,10 @@ namespace Kazoo.Core
         {
         }
 
-        /// <summary>
-        /// The endpoint must also implement IProxyMediaEndpointV1, otherwise the cast throws
-        /// InvalidCastException.
-        /// </summary>
         public SelectedMediaServerSetting(IProxyMediaEndpoint aEndpoint)
         {
-            Id = ((IProxyMediaEndpointV1)aEndpoint).Id;
-            Name = ((IProxyMediaEndpointV1)aEndpoint).Name;
+            Id = aEndpoint.Id;
+            Name = aEndpoint.Name;
         }
 
         public string Id { get; set; }
