@@ -962,7 +962,7 @@ namespace Kazoo.Core
                         });
                         break;
                     case ETileType.EMyMusic:
-                        ShowMusicEndpointViewModel(((IMediaEndpointTile)(aTile as IMyMusicTile)).MediaEndpointType, aEnabled);
+                        ShowMusicEndpointViewModel((aTile as IMyMusicTile).MediaEndpointType, aEnabled);
                         break;
                     case ETileType.EMyPlaylists:
                         this.ShowViewModel<MyPlaylistsListViewModel, MediaEndpointTabbedNavigationParameters>(new MediaEndpointTabbedNavigationParameters

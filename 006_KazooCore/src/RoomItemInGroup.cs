@@ -72,7 +72,7 @@ namespace Kazoo.Core
             iSenderWatcher.Dispose();
             iStandbyWatcher.Dispose();
             iInfoWatcher.Dispose();
-            ((IDisposable)iInfo).Dispose();
+            iInfo.Dispose();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -111,7 +111,7 @@ namespace Kazoo.Core
 
                     if (iBiography != null)
                     {
-                        ((IDisposable)iBiography).Dispose();
+                        iBiography.Dispose();
                         iBiography = null;
                     }
                 }

@@ -24,7 +24,7 @@ namespace Kazoo.Core.ValueConverters
                 {
                     // The tag is in bits per second, rounded to whole kbps: 320000 becomes "320
                     // kbps" and 1411200 becomes "1411 kbps".
-                    return string.Format("{0} kbps", Math.Round((float)result / 1000.0f));
+                    return string.Format("{0} kbps", Math.Round(result / 1000.0f));
                 }
             }
 

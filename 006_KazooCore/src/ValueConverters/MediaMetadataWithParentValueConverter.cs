@@ -49,12 +49,12 @@ namespace Kazoo.Core.ValueConverters
 
         public IEnumerator<KeyValuePair<ITag, IMediaValue>> GetEnumerator()
         {
-            return ((IEnumerable<KeyValuePair<ITag, IMediaValue>>)iMediaDatum).GetEnumerator();
+            return iMediaDatum.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return ((IEnumerable<KeyValuePair<ITag, IMediaValue>>)iMediaDatum).GetEnumerator();
+            return iMediaDatum.GetEnumerator();
         }
     }
 }
