@@ -162,11 +162,11 @@ namespace Kazoo.Core
             ItemLookup<T> lookupItem = Find(aItem);
             Do.Assert(lookupItem != null);
 
-            var llisti = iLookup.IndexOf(lookupItem);
+            var lookupIndex = iLookup.IndexOf(lookupItem);
             // The enabled position equals the number of enabled items that come before this item
             // in the full order. Example: full order [A*,B,C*,D] with * enabled, so enabling D
             // gives index 2. This needs the item's lookup entry already in place.
-            int index = iLookup.Count(t => t.Enabled && iLookup.IndexOf(t) < llisti);
+            int index = iLookup.Count(t => t.Enabled && iLookup.IndexOf(t) < lookupIndex);
 
             return index;
         }
