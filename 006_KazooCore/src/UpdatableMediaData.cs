@@ -533,7 +533,7 @@ namespace Kazoo.Core
 
             // The flag is only ever set, never reset; once any new search is issued, this view
             // model builds no more tabs and stops clearing the searching state.
-            iWhenSearchChangesSubscription = Model.Search.WhenSearchChanges.Subscribe(_ => iSearcHasChanged = true);
+            iWhenSearchChangesSubscription = Model.Search.WhenSearchChanges.Subscribe(_ => iSearchHasChanged = true);
         }
 
         protected override void OnLoadCompleted()
@@ -543,7 +543,7 @@ namespace Kazoo.Core
             //kazoo only: if a new search has been issued then loading has been abandoned
             //because we either load complete here or on search change we must ensure
             //that results are empty
-            if(!iSearcHasChanged)
+            if(!iSearchHasChanged)
             {
                 if(!Tabs.Any())
                 {
@@ -568,7 +568,7 @@ namespace Kazoo.Core
 
             if (iCurrentSearchProfile != null
                 && iCurrentSearchProfile.Available
-                && !iSearcHasChanged)
+                && !iSearchHasChanged)
             {
                 tabParams =
                     iCurrentSearchProfile.Tabs.Select(t => 
@@ -642,7 +642,7 @@ namespace Kazoo.Core
         private IDisposable iWhenSearchChangesSubscription;
         private bool iLoaded;
         //kazoo ui only
-        private bool iSearcHasChanged = false;
+        private bool iSearchHasChanged = false;
 
         private bool disposed;
     }
