@@ -7,7 +7,7 @@ namespace Kazoo.Core
 {
 	public class SnapshotReader<T> : ISnapshotReader<T>
 	{
-        private readonly int kCachSize = 20;
+        private readonly int kCacheSize = 20;
         private readonly Action<VirtualSnapshot<T>, IEnumerable<uint>> iAction;
         private readonly SessionModel<T> iSessionModel;
 
@@ -34,7 +34,7 @@ namespace Kazoo.Core
 
 				if (s.Value != null)
 				{
-					iPager = new SnapshotPager<T>(aThread, s.Value, aPageSize, kCachSize, aCreateMissingItem, aActionCleanup);
+					iPager = new SnapshotPager<T>(aThread, s.Value, aPageSize, kCacheSize, aCreateMissingItem, aActionCleanup);
 					iSnapshot = new VirtualSnapshot<T>(aThread, iPager, aLog, errorCallback);
 					// Alpha from the source snapshot is passed on to the action together with the
 					// paged virtual snapshot that wraps it.
