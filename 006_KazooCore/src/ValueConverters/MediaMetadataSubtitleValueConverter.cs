@@ -20,12 +20,12 @@ namespace Kazoo.Core.ValueConverters
 			if( value[tm.Audio.Availability] != null )
 			{   
 				var m = new MomentValueConverter();
-                long xVal;
+                long ticks;
 				// A value that does not parse falls through to the artist chain.
-				if (long.TryParse(value[tm.Audio.Availability].Value, out xVal ))
+				if (long.TryParse(value[tm.Audio.Availability].Value, out ticks ))
 				{
-                    var zTuneInStartTime = new DateTime(xVal);
-					return m.FormatMoment(DateTime.Now, zTuneInStartTime);
+                    var tuneInStartTime = new DateTime(ticks);
+					return m.FormatMoment(DateTime.Now, tuneInStartTime);
 				}
 			}
 
