@@ -379,16 +379,16 @@ namespace Kazoo.Core
 		{
 			var doc = XDocument.Parse(aSetting);
 			var list = doc.Element("List");
-			var list2 = list.Elements("Entry");
+			var entries = list.Elements("Entry");
 
 			// Expects exactly two entries, the server id followed by its name. Any other count
 			// keeps the current setting.
-			if (list2.Count() == 2)
+			if (entries.Count() == 2)
 			{
 				return new SelectedMediaServerSetting
 				{
-					Id = list2.ElementAt(0).Value,
-					Name = list2.ElementAt(1).Value
+					Id = entries.ElementAt(0).Value,
+					Name = entries.ElementAt(1).Value
 				};
 			}
 			else
