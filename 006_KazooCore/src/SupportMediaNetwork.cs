@@ -152,7 +152,7 @@ namespace Kazoo.Core
 			List<NetworkAdapter> oldAdapters = new List<NetworkAdapter>(iAdapters);
 			iAdapters = new List<NetworkAdapter>();
 			List<Subnet> regular = new List<Subnet>();
-			List<Subnet> confisticated = new List<Subnet>();
+			List<Subnet> privateSubnets = new List<Subnet>();
 			StringBuilder sb = new StringBuilder(1024);
 			sb.AppendLine("> Subnet List Update...");
 			using (SubnetList subnetList = new SubnetList())
@@ -181,7 +181,7 @@ namespace Kazoo.Core
 					Subnet subnet = CreateSubnet(adapter, pref);
 					if (adapter.Subnet() == kPrivateSubnet)
 					{
-						confisticated.Add(subnet);
+						privateSubnets.Add(subnet);
 					}
 					else
 					{
@@ -203,8 +203,8 @@ namespace Kazoo.Core
 
 			iLog.Write(sb.ToString());
 
-			// add both lists together with regulars first then confisticated ones afterwards
-			var result = regular.Concat(confisticated).ToList();
+			// add both lists together with regulars first then private-subnet ones afterwards
+			var result = regular.Concat(privateSubnets).ToList();
 
 			sb = new StringBuilder(1024);
 			sb.AppendLine("> Final subnet list contains...");
