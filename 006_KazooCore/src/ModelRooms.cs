@@ -87,9 +87,9 @@ namespace Kazoo.Core
                     {
                         // UpdateRoom overwrites iSettings.Room with the sender's name; restoring
                         // it keeps the user's own room as the saved choice.
-                        var tmp = iSettings.Room;
+                        var savedRoom = iSettings.Room;
                         UpdateRoom(FindSenderRoom(iRoom.Value.Room, iRoom.Value.Room));
-                        iSettings.Room = tmp;
+                        iSettings.Room = savedRoom;
                     }
                     else
                     {
