@@ -71,8 +71,7 @@ namespace Kazoo.Core
         {
             // The notification's Publisher becomes the message sender.
             EMessageNotificationType type = MapCommonNotificationPriorityToKazoo(notification.Priority);
-            var mn = new MessageNotification(notification.Publisher, type, notification.Message, notification.Options, notification.Expiry, notification.OnInteraction);
-            return mn;
+            return new MessageNotification(notification.Publisher, type, notification.Message, notification.Options, notification.Expiry, notification.OnInteraction);
         }
 
         public string CustomMessage { get; private set; }
