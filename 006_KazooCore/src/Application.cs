@@ -202,7 +202,7 @@ namespace Kazoo.Core
             IModelAutoUpdate autoUpdate = null;
             if (iEnableMocking)
             {
-                var mockServer = new Mocking.MockingServer(iThread, topologyNetwork, iInitParams.HttpFrameworkFactory, iLogger.AppLog, 12055);
+                var mockServer = new Mocking.MockingServer(iThread, topologyNetwork, iInitParams.HttpFrameworkFactory, iLogger.AppLog, Mocking.MockingServer.kDefaultPort);
                 autoUpdate = mockServer.AutoUpdate;
                 ticketFactory = mockServer.TicketFactory;
 
