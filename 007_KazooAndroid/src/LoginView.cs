@@ -19,22 +19,22 @@ namespace KazooAndroid
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            var ignored = this.BindingInflate(Resource.Layout.login_view, null);
+            var view = this.BindingInflate(Resource.Layout.login_view, null);
 
             // Assumes a LoginViewModel is bound; the message lines below dereference it directly.
             LoginViewModel vm = ViewModel as LoginViewModel;
 
-            var LoginMessageTextView = ignored.FindViewById<TextView>(Resource.Id.login_message_tv);
+            var LoginMessageTextView = view.FindViewById<TextView>(Resource.Id.login_message_tv);
             // Each message string carries a {0} slot for the service name.
             LoginMessageTextView.Text = string.Format(Resources.GetString(Resource.String.LoginEnterPasswordMsg), vm.ServiceName);
 
-            var CreateAccountMessageTextView = ignored.FindViewById<TextView>(Resource.Id.login_create_account_tv);
+            var CreateAccountMessageTextView = view.FindViewById<TextView>(Resource.Id.login_create_account_tv);
             CreateAccountMessageTextView.Text = string.Format(Resources.GetString(Resource.String.LoginCreateAccount), vm.ServiceName);
 
-            var ForgotPasswordMessageTextView = ignored.FindViewById<TextView>(Resource.Id.login_forgot_password_tv);
+            var ForgotPasswordMessageTextView = view.FindViewById<TextView>(Resource.Id.login_forgot_password_tv);
             ForgotPasswordMessageTextView.Text = string.Format(Resources.GetString(Resource.String.ForgotPassword), vm.ServiceName);
 
-            var PasswordTextView = ignored.FindViewById<TextView>(Resource.Id.login_password);
+            var PasswordTextView = view.FindViewById<TextView>(Resource.Id.login_password);
             PasswordTextView.EditorAction += (object sender, TextView.EditorActionEventArgs e) => 
             {
                 // Only the Done key submits: the keyboard is hidden first, then login runs. Other
@@ -52,7 +52,7 @@ namespace KazooAndroid
                 }
             };
 
-            return ignored;
+            return view;
         }
     }
 }
