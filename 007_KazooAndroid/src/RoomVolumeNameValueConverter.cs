@@ -13,7 +13,7 @@ namespace KazooAndroid
 			// The master volume shows a fixed localised string instead of its own name.
 			if (aRoomVolumeName.IsMaster)
 			{
-				return Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext.Resources.GetString(2131492901);
+				return Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext.Resources.GetString(Resource.String.MasterVolume);
 			}
             return aRoomVolumeName.Name;
         }
