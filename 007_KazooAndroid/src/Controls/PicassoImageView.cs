@@ -89,7 +89,7 @@ namespace KazooAndroid.Controls
         {
             get 
             {
-                return 2131165277;
+                return Resource.Drawable.artwork_folder;
             }
         }
 
