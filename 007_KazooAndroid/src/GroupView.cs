@@ -16,7 +16,7 @@ namespace KazooAndroid
         protected override void OnCreate(Android.OS.Bundle bundle)
         {
             this.OnCreateWithToolBar(bundle, Resource.Layout.activity_group);
-            ((this.ViewModel as GroupViewModel) as MvxNotifyPropertyChanged).PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs e)
+            (this.ViewModel as GroupViewModel).PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 // The room name is refreshed whenever Room changes, and once after layout.
                 if(e.PropertyName == "Room")
