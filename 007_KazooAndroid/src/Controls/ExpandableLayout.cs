@@ -95,8 +95,8 @@ namespace KazooAndroid.Controls
                 iIsCollapsed = !iIsCollapsed;
                 UpdateToggleIcon();
                 // Expanding sizes the container to its first child's current height.
-                int aHeight = iIsCollapsed ? iCollapsedHeight : iContainer.GetChildAt(0).Height;
-                iContainer.LayoutParameters = new FrameLayout.LayoutParams(Width, aHeight);
+                int height = iIsCollapsed ? iCollapsedHeight : iContainer.GetChildAt(0).Height;
+                iContainer.LayoutParameters = new FrameLayout.LayoutParams(Width, height);
                 if (Toggled != null) { Toggled(this, new EventArgs()); }
             }
         }
