@@ -237,13 +237,13 @@ namespace KazooAndroid
         {
             var fragments = new List<Fragment>();
 
-            var parent = SupportFragmentManager?.Fragments ?? Enumerable.Empty<Fragment>();
+            var parents = SupportFragmentManager?.Fragments ?? Enumerable.Empty<Fragment>();
 
-            fragments.AddRange(parent);
+            fragments.AddRange(parents);
 
-            foreach (var aParent in parent)
+            foreach (var parent in parents)
             {
-                fragments.AddRange(GetChildFragments(aParent));
+                fragments.AddRange(GetChildFragments(parent));
             }
 
             return fragments.Where(f => f != null);
