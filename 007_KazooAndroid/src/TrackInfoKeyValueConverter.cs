@@ -32,153 +32,153 @@ namespace KazooAndroid
             ITagRealmPlaylist tagPlaylist = model.TagManager.Playlist;
             string name = string.Empty;
 
-            var aGlobals = Mvx.Resolve<IMvxAndroidGlobals>();
+            var globals = Mvx.Resolve<IMvxAndroidGlobals>();
 
             // The first matching branch wins, so the order matters only where two realm properties
             // return the same tag object.
             if (value == tagAudio.Title)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
             }
             else if (value == tagContainer.Title)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
             }
             else if (value == tagPlaylist.Title)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTitle);
             }
             else if (value == tagPlaylist.PlaylistTitle)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kPlaylistTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kPlaylistTitle);
             }
             else if (value == tagAudio.AlbumTitle)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumTitle);
             }
             else if (value == tagAudio.Artist)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kArtist);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kArtist);
             }
             else if (value == tagAudio.AlbumArtistName)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtistName);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtistName);
             }
             else if (value == tagAudio.Album)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbum);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbum);
             }
             else if (value == tagAudio.Genre)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kGenre);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kGenre);
             }
             else if (value == tagAudio.AlbumGenre)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumGenre);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumGenre);
             }
             else if (value == tagAudio.Year)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kYear);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kYear);
             }
             else if (value == tagAudio.Composer)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kComposer);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kComposer);
             }
             else if (value == tagAudio.Conductor)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kConductor);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kConductor);
             }
             else if (value == tagAudio.Track)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTrack);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTrack);
             }
             else if (value == tagAudio.Tracks)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTracks);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kTracks);
             }
             else if (value == tagAudio.AlbumArtworkFilename)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtworkFilename);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtworkFilename);
             }
             else if (value == tagAudio.AlbumArtworkCodec)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtworkCodec);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumArtworkCodec);
             }
             else if (value == tagAudio.AlbumDiscs)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumDiscs);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumDiscs);
             }
             else if (value == tagAudio.AlbumYear)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumYear);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAlbumYear);
             }
             else if (value == tagAudio.Type)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kType);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kType);
             }
             else if (value == tagAudio.Description)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kPlaylistTitle);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kPlaylistTitle);
             }
             else if (value == tagAudio.Channels)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kChannels);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kChannels);
             }
             else if (value == tagAudio.Bitdepth)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBitdepth);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBitdepth);
             }
             else if (value == tagAudio.Samplerate)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kSamplerate);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kSamplerate);
             }
             else if (value == tagAudio.Bitrate)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBitrate);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBitrate);
             }
             else if (value == tagAudio.Duration)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kDuration);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kDuration);
             }
             else if (value == tagAudio.Codec)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kCodec);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kCodec);
             }
             else if (value == tagAudio.Bpm)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBpm);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kBpm);
             }
             else if (value == tagAudio.Disc)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kDisc);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kDisc);
             }
             else if (value == tagAudio.Grouping)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kGrouping);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kGrouping);
             }
             else if (value == tagAudio.Weight)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kWeight);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kWeight);
             }
             else if (value == tagAudio.Artwork)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kArtwork);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kArtwork);
             }
             else if (value == tagAudio.Uri)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kUri);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kUri);
             }
             else if (value == tagAudio.Lyrics)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kLyrics);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kLyrics);
             }
             else if (value == model.TagManager.Audio.Availability)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAvailability);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kAvailability);
             }
             else if (value == model.TagManager.Image.Type)
             {
-                name = aGlobals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kImageType);
+                name = globals.ApplicationContext.Resources.GetString(Resource.String.MediaDetailTag_kImageType);
             }
             else
             {
