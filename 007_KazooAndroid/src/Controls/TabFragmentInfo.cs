@@ -24,9 +24,9 @@ namespace KazooAndroid.Controls
         /// </summary>
         private static string TabName(ITabViewModel aTab)
         {
-            if (aTab is IMediaEndpointTabViewModel mmt)
+            if (aTab is IMediaEndpointTabViewModel endpointTab)
             {
-                return $"{aTab.Title} ({mmt.Count})";
+                return $"{aTab.Title} ({endpointTab.Count})";
             }
             else
             {
