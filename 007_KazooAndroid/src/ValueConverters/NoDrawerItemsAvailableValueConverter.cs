@@ -14,12 +14,12 @@ namespace KazooAndroid.ValueConverters
     {
         protected override string Convert(IStandardRoom value, Type targetType, object parameter, CultureInfo culture)
         {
-            int str = Resource.String.kBusyStateSyncing;
+            int textId = Resource.String.kBusyStateSyncing;
             if (value != null)
             {
-                str = Resource.String.kBusyStateNoDrawerItemsAvailable;
+                textId = Resource.String.kBusyStateNoDrawerItemsAvailable;
             }
-            return String.Format(Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext.Resources.GetString(str));
+            return String.Format(Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext.Resources.GetString(textId));
         }
 
     }
