@@ -108,9 +108,8 @@ namespace KazooAndroid
             }
             if (aViewModel is IWrappedMediaEndpointViewModel)
             {
-                // Assumes the wrapped inner view model is navigable; otherwise the cast throws.
                 // The suffix must match the one appended when building wrapped requests.
-                return ((INavigableViewModel)((IWrappedMediaEndpointViewModel)aViewModel).ViewModel).Parameters.Id
+                return ((IWrappedMediaEndpointViewModel)aViewModel).ViewModel.Parameters.Id
                     + WrappedTopLevelViewModelLoader.kWrappedParametersSuffix;
             }
 
