@@ -189,20 +189,20 @@ namespace KazooAndroid
 					{
 						shuffleImageButton.Click += (sender, args) =>
 						{
-							var row = (ListView)parent;
+							var list = (ListView)parent;
 							// The position is looked up at click time because a recycled row may
 							// show a different item than when the handler was attached.
-							var rowPosition = row.GetPositionForView(sender as View);
+							var rowPosition = list.GetPositionForView(sender as View);
 							if (rowPosition < 0)
 							{
 								return;
 							}
-							var wasSelected = row.IsItemChecked(rowPosition);
+							var wasSelected = list.IsItemChecked(rowPosition);
 							// PerformItemClick routes through OnItemClick with the button as the
 							// view, which triggers the shuffle toggle. It also flips the checked
 							// state, so the state is restored on the next line.
-							row.PerformItemClick(sender as View, rowPosition, 0);
-							row.SetItemChecked(rowPosition, wasSelected);
+							list.PerformItemClick(sender as View, rowPosition, 0);
+							list.SetItemChecked(rowPosition, wasSelected);
 						};
 					}
 				}
