@@ -220,14 +220,14 @@ namespace KazooAndroid
             iShowSearch = kvm.SearchAvailable;
             iShowLogout = kvm.HasLogout;
 
-            iMessageNotificationToken = messenger.SubscribeOnMainThread<MessageNotification>(text =>
+            iMessageNotificationToken = messenger.SubscribeOnMainThread<MessageNotification>(notification =>
             {
-                Toast.MakeText(Android.App.Application.Context, Messages.Get(text.Message, text.Params), ToastLength.Short).Show();
+                Toast.MakeText(Android.App.Application.Context, Messages.Get(notification.Message, notification.Params), ToastLength.Short).Show();
             });
 
-            iCloudMessageNotificationToken = messenger.SubscribeOnMainThread<CloudMessageNotification>(text =>
+            iCloudMessageNotificationToken = messenger.SubscribeOnMainThread<CloudMessageNotification>(notification =>
             {
-                Toast.MakeText(Android.App.Application.Context, Messages.Get(text.Message, text.Params), ToastLength.Short).Show();
+                Toast.MakeText(Android.App.Application.Context, Messages.Get(notification.Message, notification.Params), ToastLength.Short).Show();
             });
 
             Title = string.Empty;
