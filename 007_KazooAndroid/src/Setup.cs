@@ -76,11 +76,11 @@ namespace KazooAndroid
         /// </summary>
         protected override IMvxViewModelLoader CreateViewModelLoader(IMvxViewModelLocatorCollection collection)
         {
-            var kazooViewModelLoader = base.CreateViewModelLoader(collection);
+            var baseViewModelLoader = base.CreateViewModelLoader(collection);
             // Requires IModel to be registered already, which happens during iApp.Init in
             // CreateApp.
             var navigationController = Mvx.Resolve<IModel>().NavigationController;
-            var viewModelLoader = new WrappedTopLevelViewModelLoader(new KazooViewModelLoader(kazooViewModelLoader, navigationController), navigationController);
+            var viewModelLoader = new WrappedTopLevelViewModelLoader(new KazooViewModelLoader(baseViewModelLoader, navigationController), navigationController);
             Mvx.RegisterSingleton<IMvxViewModelLoader>(viewModelLoader);
             return viewModelLoader;
         }
