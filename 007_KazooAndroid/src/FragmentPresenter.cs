@@ -277,9 +277,9 @@ namespace KazooAndroid
 
         protected override void CloseFragment(IMvxViewModel aViewModel)
         {
-            var lParams = aViewModel as INavigableViewModel;
+            var lNavigable = aViewModel as INavigableViewModel;
 
-            iModel.Log.Write("FragmentPresenter.Close - FragmentTag: "+GetFragmentTag(aViewModel)+", Id:"+(lParams != null ? lParams.Parameters.Id : null) + ", ParentId:" + (lParams != null ? lParams.Parameters.ParentId : null) + ", Type:"+aViewModel.GetType());
+            iModel.Log.Write("FragmentPresenter.Close - FragmentTag: "+GetFragmentTag(aViewModel)+", Id:"+(lNavigable != null ? lNavigable.Parameters.Id : null) + ", ParentId:" + (lNavigable != null ? lNavigable.Parameters.ParentId : null) + ", Type:"+aViewModel.GetType());
 
             // Each close path runs only when the previous one did not handle the view model,
             // mirroring the show order.
