@@ -238,7 +238,7 @@ namespace evtaFen
         public void Dispose()
         {
             Flush();
-            ((IDisposable)iModerator).Dispose();
+            iModerator.Dispose();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace meldaTo
                 // Flush text writer before dispose appender
                 if (iFlushModerator != null)
                 {
-                    ((IDisposable)iFlushModerator).Dispose();
+                    iFlushModerator.Dispose();
                     iFlushModerator = null;
                 }
 
