@@ -17,7 +17,7 @@ namespace CyreTro.MediaEndpoint.Support
         private readonly CancellationTokenSource cancellationTokenSource;
         private readonly int initialRate;
 
-        public LifPoller(IOAuthLoginHandler handler, int initialRate = 1000)
+        public LifPoller(IOAuthLoginHandler handler, int initialRate = kInitialRateMilliseconds)
         {
             this.handler = handler;
             this.cancellationTokenSource = new CancellationTokenSource();
