@@ -35,7 +35,7 @@ namespace teldaBex.DeviceUpdates.Components
 
             // A job id of -1 (UpdateWorker.kNoJobId) means the action gave no job id, so only
             // executor status can be followed.
-            string version = (this.jobId == -1 ? "v1" : "v2");
+            string version = (this.jobId == UpdateWorker.kNoJobId ? "v1" : "v2");
             this.log.With("UpdateProgressWatcher", "ctr").Write($"Job Id: {this.jobId} (Version: {version}");            
 
             this.watchdog.Elapsed += WatchdogElapsed;
@@ -97,7 +97,7 @@ namespace teldaBex.DeviceUpdates.Components
             int proxyVersion = proxyUpdateWatcher.ProxyVersion;
             // Job tracking needs both a real job id and a proxy version above 1. Otherwise
             // executor status is used even when a job id exists.
-            if (jobId != -1 && proxyVersion > 1) // v2 is better supported on versions greater than 1, [v1 = 1].
+            if (jobId != UpdateWorker.kNoJobId && proxyVersion > 1) // v2 is better supported on versions greater than 1, [v1 = 1].
             {
                 // v2
                 var theJob = jobStatus?.Jobs.SingleOrDefault(j => ((long)j.Id) == jobId);
