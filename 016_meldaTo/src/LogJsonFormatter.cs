@@ -31,20 +31,17 @@ namespace meldaTo
 
         public override String DoFormat(ILogRecord aLogRecord)
         {
-            String json = JsonConvert.SerializeObject(aLogRecord);
-            return json;
+            return JsonConvert.SerializeObject(aLogRecord);
         }
 
         public override String DoFormatParams(ILogRecordParams aLogRecordParams)
         {
-            String json = JsonConvert.SerializeObject(aLogRecordParams);
-            return json;
+            return JsonConvert.SerializeObject(aLogRecordParams);
         }
 
         public override String DoFormatException(ILogRecordException aLogRecordException)
         {
-            String json = JsonConvert.SerializeObject(aLogRecordException);
-            return json;
+            return JsonConvert.SerializeObject(aLogRecordException);
         }
     }
 }

@@ -28,8 +28,7 @@ namespace meldaTo
         public override String DoFormat(ILogRecord aLogRecord)
         {
             // With no properties the output still has the space, e.g. "time: msg".
-            var output = String.Format("{0}:{1} {2}", aLogRecord.CreatedAt, DoFormatProperties(aLogRecord.Properties), aLogRecord.Message);
-            return output;
+            return String.Format("{0}:{1} {2}", aLogRecord.CreatedAt, DoFormatProperties(aLogRecord.Properties), aLogRecord.Message);
         }
 
         public override String DoFormatParams(ILogRecordParams aLogRecordParams)
