@@ -79,9 +79,7 @@ namespace telreRen
                             }
                         }
 
-                        var task = Task.Factory.StartNew<ISnapshot<IMediaDatum>>(() => new ListSnapshot<IMediaDatum>(sorted), token);
-
-                        return task;
+                        return Task.Factory.StartNew<ISnapshot<IMediaDatum>>(() => new ListSnapshot<IMediaDatum>(sorted), token);
                     },
                     aFactoryFn: aDatum2 => aDatum2,
                     aCancellationToken: token,
@@ -259,9 +257,7 @@ namespace telreRen
                             sorted.Add(iMediaDatumFactory.Create(p));
                         }
 
-                        var task = Task.Factory.StartNew<ISnapshot<IMediaDatum>>(() => new ListSnapshot<IMediaDatum>(sorted), token);
-
-                        return task;
+                        return Task.Factory.StartNew<ISnapshot<IMediaDatum>>(() => new ListSnapshot<IMediaDatum>(sorted), token);
                     },
                     aFactoryFn: aDatum2 => aDatum2,
                     aCancellationToken: token,
