@@ -410,9 +410,7 @@ namespace CyreTro.MediaEndpoint.Support
                 queryFragments.Add(param.Id + "=" + Uri.EscapeDataString(param.Value.ToString()));
             }
 
-            var queryString = string.Join("&", queryFragments);
-
-            return queryString;
+            return string.Join("&", queryFragments);
         }
 
         private void OnJsonSerializerError(object sender, Newtonsoft.Json.Serialization.ErrorEventArgs e)
