@@ -21,9 +21,9 @@ namespace CyreTro.Os.Exakt
 
             // The output has no XML declaration, so it can be embedded as a fragment.
             var serialisationSettings = new XmlWriterSettings { OmitXmlDeclaration = true };
-            using (var xmlWriterz = XmlWriter.Create(serialisationOutput, serialisationSettings))
+            using (var xmlWriter = XmlWriter.Create(serialisationOutput, serialisationSettings))
             {
-                serialiser.Serialize(xmlWriterz, aObj, outputNamespace);
+                serialiser.Serialize(xmlWriter, aObj, outputNamespace);
                 return serialisationOutput.ToString();
             }
         }
