@@ -75,11 +75,11 @@ namespace CyreTro.Os.App
                 return null;
             }
             string lastString = null;
-            String fudge = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-            for (int i = 0; i < fudge.Length; i++)
+            String alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            for (int i = 0; i < alphabet.Length; i++)
             {
-                char fudgeChar = fudge[i];
-                string value = new string(fudgeChar, 1);
+                char letter = alphabet[i];
+                string value = new string(letter, 1);
                 // Each item is counted into the current bucket until one is found at or after this
                 // letter. For sorted input ["apple", "Bee"] with IgnoreCase this gives bucket1=1
                 // and bucket2=1.
