@@ -19,7 +19,7 @@ namespace CyreTro.Os.App.Support.Extensions
         /// </summary>
         public static void AddSampleRateTag(this MediaDatum datum, double samplerate) => datum.Add(tagManager.Audio.Samplerate, $"{samplerate}kHz", false);
         public static void AddResTag(this MediaDatum datum, string res) => datum.Add(tagManager.Audio.Weight, res, false);
-        public static void AddPurchasedAtTag(this MediaDatum datum, uint res) => datum.Add(tagManager.Audio.PurchasedAt, res.ToString(), false);
+        public static void AddPurchasedAtTag(this MediaDatum datum, uint purchasedAt) => datum.Add(tagManager.Audio.PurchasedAt, purchasedAt.ToString(), false);
         public static void AddTrackCountTag(this MediaDatum datum, uint trackCount) => datum.Add(tagManager.Audio.Tracks, trackCount.ToString(), false);
         public static void AddContainerIdTag(this MediaDatum datum, string id) => datum.Add(tagManager.Container.Id, id, false);
         public static void AddContainerTitleTag(this MediaDatum datum, string containerTitle) => datum.Add(tagManager.Container.Title, containerTitle, false);
@@ -88,9 +88,9 @@ namespace CyreTro.Os.App.Support.Extensions
         public static void AddAlbumGenreTag(this MediaDatum datum, string albumGenre) => datum.Add(tagManager.Audio.AlbumGenre, albumGenre, false);
         public static void AddAlbumYearTag(this MediaDatum datum, DateTimeOffset releasedAt) => datum.Add(tagManager.Audio.AlbumYear, releasedAt.ToString(), false);
         public static void AddAlbumArtistNameTag(this MediaDatum datum, string artistName) => datum.Add(tagManager.Audio.AlbumArtistName, artistName, false);
-        public static void AddRecordLabelTags(this MediaDatum datum, string recordLableName, uint? id = null)
+        public static void AddRecordLabelTags(this MediaDatum datum, string recordLabelName, uint? id = null)
         {
-            datum.Add(tagManager.Audio.RecordLabelName, recordLableName, false);
+            datum.Add(tagManager.Audio.RecordLabelName, recordLabelName, false);
             if (id.HasValue)
             {
                 datum.Add(tagManager.Audio.RecordLabelId, id.ToString(), false);
