@@ -18,7 +18,7 @@ namespace CyreTro.Os.App
             Add(artwork, aInitialiser);
         }
 
-        #region ITagRealmContaner
+        #region ITagRealmContainer
 
         public ITag Id
         {
