@@ -140,7 +140,7 @@ namespace CyreTro.Os
                 });
 
                 // Fetch ServiceStatus
-                var ss = GetServiceStatus()
+                GetServiceStatus()
                     .ContinueWith(
                         t =>
                         {
