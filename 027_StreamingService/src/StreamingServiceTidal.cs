@@ -123,7 +123,7 @@ namespace StreamingService
             var auth = new TidalOAuthAuthenticator(restapi, subscription);
             var factory = new TidalMediaEndpointFactory(auth, new TagManager(), thread, tidalLocalisation, log, restapi, tidalSessionOptions);
             factory.Create(cancellationToken,
-                delegate (IStreamingServiceMediaEndpoint ep) { successCallback((IProxyMediaEndpoint)ep); }, failureCallback);
+                delegate (IStreamingServiceMediaEndpoint ep) { successCallback(ep); }, failureCallback);
         }
 
         /// <summary>
