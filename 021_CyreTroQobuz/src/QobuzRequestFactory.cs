@@ -304,8 +304,7 @@ namespace CyreTro.Qobuz
         /// </summary>
         string AppendToBaseUrl(string service, string method)
         {
-            var url = service + "/" + method;
-            return url;
+            return service + "/" + method;
         }
     }
 }
