@@ -629,8 +629,7 @@ namespace CyreTro.Tidal
                     .ContinueWith(
                         aTask =>
                         {
-                            var data = aTask.Result.Data;
-                            return data;
+                            return aTask.Result.Data;
                         }, cancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 
             return task;
