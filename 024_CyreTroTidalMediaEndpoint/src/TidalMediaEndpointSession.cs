@@ -648,8 +648,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
         private string GetArtworkUri(IBrowseRoot aRoot)
         {
-            var artwork = aRoot.ArtworkUri(EArtworkResolution.Low);
-            return artwork;
+            return aRoot.ArtworkUri(EArtworkResolution.Low);
         }
 
         /// <summary>
