@@ -135,8 +135,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 .WithUrl("logout")
                 .AddHeader("Authorization", string.Format("Bearer {0}", tidalCredentials.AccessToken));
 
-            var authTask = restApi.Execute(request, cancellationToken, true);
-            return authTask;
+            return restApi.Execute(request, cancellationToken, true);
         }
 
         #endregion
