@@ -56,6 +56,6 @@ namespace CyreTro.TuneIn
         /// <summary>
         /// Adds the media item to the folder that has the given id.
         /// </summary>
-        void AddTo(string aFolderId, IMediaDatum aDataumID);
+        void AddTo(string aFolderId, IMediaDatum aMediaDatum);
     }
 }
