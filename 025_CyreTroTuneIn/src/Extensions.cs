@@ -14,10 +14,10 @@ namespace CyreTro.TuneIn
          /// Id prefixes accepted by IsValid; "u" and "t" are absent, so ids that IsStation or
          /// IsEpisode accept can still fail IsValid.
          /// </summary>
-         static List<string> aValues = new List<string>() { "s", "p", "r", "c", "f", "g" };
+         static List<string> kValidIdPrefixes = new List<string>() { "s", "p", "r", "c", "f", "g" };
 
         /// <summary>
-        /// True only for a non-empty id whose first character is one of aValues; this check is
+        /// True only for a non-empty id whose first character is one of kValidIdPrefixes; this check is
         /// case-sensitive, unlike the Is* checks below.
         /// </summary>
         public static bool IsValid(this IBody aBody)
@@ -27,10 +27,10 @@ namespace CyreTro.TuneIn
             {
                 bool found = false;
 
-                foreach (string cid in aValues)
+                foreach (string prefix in kValidIdPrefixes)
                 {
                     // Keeps looping after a match; the result is only whether any prefix matched.
-                    found |= aBody.Id.StartsWith(cid);
+                    found |= aBody.Id.StartsWith(prefix);
                 }
 
                 return found;
