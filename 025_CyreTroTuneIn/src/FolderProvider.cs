@@ -45,8 +45,7 @@ namespace CyreTro.TuneIn
         /// </summary>
         public void Update()
         {
-            Task<ISnapshot<IFolder>> ret = iClient.UserFolders(iClient.CancellationToken);
-            ISnapshot<IFolder> snap = ret.Result;
+            ISnapshot<IFolder> snap = iClient.UserFolders(iClient.CancellationToken).Result;
 
             // Every fragment replaces the whole list, so with several fragments only the last one
             // remains.
@@ -70,9 +69,7 @@ namespace CyreTro.TuneIn
             Action action = () =>
             {
                 // The preset id is taken from the datum's browse-id tag.
-                Task<bool> boolRes = iClient.AddUserPreset(aFolderId, aMediaDatum[iTagManager.Browse.Id].Value, iClient.CancellationToken);
-
-                boolRes.Wait();
+                iClient.AddUserPreset(aFolderId, aMediaDatum[iTagManager.Browse.Id].Value, iClient.CancellationToken).Wait();
             };
 
             iWatchableThread.Schedule(action);
