@@ -63,8 +63,7 @@ namespace CyreTro.Tidal.MediaEndpoint
         {
             var datum = browseTreeSupport.CreateTrack(parentDatum, track.Id.ToString());
 
-            var title = track.Title;
-            datum.Add(tagManager.Audio.Title, title);
+            datum.Add(tagManager.Audio.Title, track.Title);
             datum.Add(tagManager.Audio.Artist, track.ArtistName);
             datum.AddAlbumArtistFromParentDatum(parentDatum);
             datum.Add(tagManager.Audio.Album, track.AlbumName);
