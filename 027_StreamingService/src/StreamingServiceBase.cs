@@ -74,8 +74,7 @@ namespace StreamingService
                 Log.With("StreamingService", nameof(MoveToState)).Write("Service {0} - update state : {1}, {2}", ServiceId, newState, statusMessage);
             }
             
-            var c = new StreamingServiceStateCollection(newState, statusMessage);
-            observableCombinedState.OnNext(c);
+            observableCombinedState.OnNext(new StreamingServiceStateCollection(newState, statusMessage));
         }
 
         /// <summary>
