@@ -122,9 +122,7 @@ namespace StreamingService.OAuth
     {
         public static void PopulateWithServices(this IOAuthFactory credentialsSubscriptionFactory, CyreTro.Os.App.HttpClients.IHttpClientFactory httpClientFactory, ILog log)
         {
-            var tidal_handler = StreamingServiceTidal.GetOAuthHandler(httpClientFactory, log);
-
-            credentialsSubscriptionFactory.AddService("tidalhifi.com", tidal_handler);
+            credentialsSubscriptionFactory.AddService("tidalhifi.com", StreamingServiceTidal.GetOAuthHandler(httpClientFactory, log));
         }
     }
 }
