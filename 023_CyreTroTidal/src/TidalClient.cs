@@ -1156,8 +1156,7 @@ namespace CyreTro.Tidal
             // Each request gets its own linked source so either the caller's token or disposing
             // the client cancels it. The source holds registrations on both tokens and has to be
             // disposed after the request.
-            var tokenSource = CancellationTokenSource.CreateLinkedTokenSource(tokenForLinking, providedToken);
-            return tokenSource;
+            return CancellationTokenSource.CreateLinkedTokenSource(tokenForLinking, providedToken);
         }
 
         public void Dispose()
