@@ -57,8 +57,8 @@ namespace CyreTro.TuneIn
             // 0 h stays 0, 12 h becomes 12, 13 h becomes 1; for example 13:05 gives "01:05PM UTC",
             // and midnight gives "00:..AM".
             int hour = dTime.TimeOfDay.Hours >= 12 ? (dTime.TimeOfDay.Hours - 12 == 0 ? 12 : dTime.TimeOfDay.Hours - 12) : dTime.TimeOfDay.Hours;
-            string pm = dTime.TimeOfDay.Hours >= 12 ? "PM" : "AM";
-            string ConvertedTime = string.Format("{0}:{1}{2} UTC", hour.ToString("00"), dTime.TimeOfDay.Minutes.ToString("00"), pm);
+            string ampm = dTime.TimeOfDay.Hours >= 12 ? "PM" : "AM";
+            string ConvertedTime = string.Format("{0}:{1}{2} UTC", hour.ToString("00"), dTime.TimeOfDay.Minutes.ToString("00"), ampm);
 
             return String.Format("{0} - {1}<br>", ConvertedTime, Title);
             
