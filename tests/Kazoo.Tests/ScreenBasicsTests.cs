@@ -12,15 +12,15 @@ using FragmentManager = Android.Support.V4.App.FragmentManager;
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// What stands under every screen (issue H1): from the host example's start, a tabbed screen opens
+    /// What stands under every screen: from the host example's start, a tabbed screen opens
     /// with its first tab page showing, and a pop-up opens.
     /// </summary>
     [Collection("Screens")]
     public class ScreenBasicsTests
     {
-        private const string kScript = "network create h1-room-1 H1Room Playlist Radio\n"
-            + "network createserver h1-server-1 H1Server\n"
-            + "network h1-server-1 mediaendpoint track H1Artist H1Album http://127.0.0.1/h1-one.flac H1 One";
+        private const string kScript = "network create den-1 Den Playlist Radio\n"
+            + "network createserver den-server-1 Den Server\n"
+            + "network den-server-1 mediaendpoint track Artist Album http://127.0.0.1/den-one.flac One";
 
         private readonly LaunchedApp iApp;
 
@@ -38,7 +38,7 @@ namespace Kazoo.Tests
             try
             {
                 Ui(() => home.CommandRooms.Execute(null));
-                ItemClick("roomlist", Array.FindIndex(WaitFor(() => Items("roomlist"), i => i.Any(r => r.StartsWith("H1Room"))), r => r.StartsWith("H1Room")));
+                ItemClick("roomlist", Array.FindIndex(WaitFor(() => Items("roomlist"), i => i.Any(r => r.StartsWith("Den"))), r => r.StartsWith("Den")));
                 Assert.Same(kazoo, WaitFor(() => Top(), a => a == kazoo));
 
                 Ui(() => home.CommandSettings.Execute(null));
@@ -66,7 +66,7 @@ namespace Kazoo.Tests
             }
             finally
             {
-                iApp.Script("network remove h1-room-1\nnetwork remove h1-server-1");
+                iApp.Script("network remove den-1\nnetwork remove den-server-1");
             }
         }
 
