@@ -34,8 +34,8 @@ namespace Kazoo.Tests
         [Fact]
         public void TheDrawerListsTheChosenRoomsTilesAndATileShowsItsPage()
         {
-            Create("h2-tiles-1 H2Tiles Playlist Radio Analog");
-            ChooseRoom("H2Tiles");
+            Create("tiles-1 TilesRoom Playlist Radio Analog");
+            ChooseRoom("TilesRoom");
 
             string[] tiles = WaitFor(() => Names("view_drawer_list"), t => t.Contains("Analog"));
             Assert.Subset(new HashSet<string>(tiles), new HashSet<string> { "Pins", "My Playlists", "Radio", "Analog" });
@@ -56,17 +56,17 @@ namespace Kazoo.Tests
         [Fact]
         public void TheToolbarsRoomOpensTheRoomsWhereOneIsChosenPutInStandbyAddedAndRemoved()
         {
-            Create("h2-rooms-1 H2RoomsA Playlist", "h2-rooms-2 H2RoomsB Playlist");
-            ChooseRoom("H2RoomsA");
+            Create("rooms-1 RoomA Playlist", "rooms-2 RoomB Playlist");
+            ChooseRoom("RoomA");
 
             Click("toolbar_room");
-            int a = WaitForRoom("H2RoomsA");
-            int b = WaitForRoom("H2RoomsB");
+            int a = WaitForRoom("RoomA");
+            int b = WaitForRoom("RoomB");
             Assert.Equal(ViewStates.Visible, V("room_selected", ItemView("roomlist", a)).Visibility);
             Assert.Equal(ViewStates.Gone, V("room_selected", ItemView("roomlist", b)).Visibility);
             Assert.Equal(new[] { a }, CheckedItems("roomlist"));
             ItemClick("roomlist", b);
-            Assert.Equal("H2RoomsB", WaitFor(() => Text("toolbar_room"), t => t == "H2RoomsB"));
+            Assert.Equal("RoomB", WaitFor(() => Text("toolbar_room"), t => t == "RoomB"));
 
             // The toolbar's standby button puts the chosen room in standby and takes it out.
             Assert.EndsWith(kStandbyOff, ImageUrl("toolbar_standby"));
@@ -77,24 +77,24 @@ namespace Kazoo.Tests
 
             // In the list: a room's own standby button, then Standby All.
             Click("toolbar_room");
-            a = WaitForRoom("H2RoomsA");
+            a = WaitForRoom("RoomA");
             Click(V("room_standby", ItemView("roomlist", a)));
             Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOn)));
             Click(V("room_standby", ItemView("roomlist", a)));
             Assert.EndsWith(kStandbyOff, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOff)));
             Menu("action_standbyall");
-            b = WaitForRoom("H2RoomsB");
+            b = WaitForRoom("RoomB");
             Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", a)), u => u.EndsWith(kStandbyOn)));
             Assert.EndsWith(kStandbyOn, WaitFor(() => ImageUrl("room_standby", ItemView("roomlist", b)), u => u.EndsWith(kStandbyOn)));
 
             // A room a later script adds shows in the open list, and goes when it is removed; the
             // chosen room stays checked as its row moves.
             Assert.Equal(new[] { b }, CheckedItems("roomlist"));
-            Create("h2-rooms-3 H2RoomsA2 Playlist");
-            Assert.Equal(b, WaitForRoom("H2RoomsA2"));
+            Create("rooms-3 RoomA2 Playlist");
+            Assert.Equal(b, WaitForRoom("RoomA2"));
             Assert.Equal(new[] { b + 1 }, WaitFor(() => CheckedItems("roomlist"), c => c.SequenceEqual(new[] { b + 1 })));
-            Remove("h2-rooms-3");
-            Assert.DoesNotContain("H2RoomsA2", WaitFor(() => Names("roomlist"), r => !r.Contains("H2RoomsA2")));
+            Remove("rooms-3");
+            Assert.DoesNotContain("RoomA2", WaitFor(() => Names("roomlist"), r => !r.Contains("RoomA2")));
             Assert.Equal(new[] { b }, WaitFor(() => CheckedItems("roomlist"), c => c.SequenceEqual(new[] { b })));
             Back();
         }
@@ -102,24 +102,24 @@ namespace Kazoo.Tests
         [Fact]
         public void ARoomsGroupButtonOpensTheGroupScreenWhereRoomsJoinAndLeave()
         {
-            Create("h2-group-1 H2GroupKitchen Playlist", "h2-group-2 H2GroupLounge Playlist Receiver", "h2-group-3 H2GroupHall Playlist Receiver");
-            ChooseRoom("H2GroupKitchen");
+            Create("group-1 GroupKitchen Playlist", "group-2 GroupLounge Playlist Receiver", "group-3 GroupHall Playlist Receiver");
+            ChooseRoom("GroupKitchen");
 
             // The home screen shows what changed while it was hidden when it comes back.
-            int lounge = OpenGroup("H2GroupKitchen", "H2GroupLounge");
+            int lounge = OpenGroup("GroupKitchen", "GroupLounge");
             Assert.False(InGroup(lounge));
             ItemClick("group_list", lounge);
             Assert.True(WaitFor(() => InGroup(lounge), g => g));
             Back();
             Back();
-            Assert.Equal("H2GroupKitchen  +1", WaitFor(() => Text("toolbar_room"), t => t.EndsWith("+1")));
+            Assert.Equal("GroupKitchen  +1", WaitFor(() => Text("toolbar_room"), t => t.EndsWith("+1")));
 
-            lounge = OpenGroup("H2GroupKitchen", "H2GroupLounge");
+            lounge = OpenGroup("GroupKitchen", "GroupLounge");
             ItemClick("group_list", lounge);
             Assert.False(WaitFor(() => InGroup(lounge), g => !g));
 
             // Group all takes every room that can join (and hides itself); ungroup all lets them go.
-            int hall = Array.IndexOf(Names("group_list"), "H2GroupHall");
+            int hall = Array.IndexOf(Names("group_list"), "GroupHall");
             Click("group_all");
             Assert.True(WaitFor(() => InGroup(lounge) && InGroup(hall), g => g));
             Assert.Equal(ViewStates.Gone, WaitFor(() => V("group_all").Visibility, v => v == ViewStates.Gone));
@@ -128,18 +128,18 @@ namespace Kazoo.Tests
             Assert.Equal(ViewStates.Visible, WaitFor(() => V("group_all").Visibility, v => v == ViewStates.Visible));
             Back();
             Back();
-            Assert.Equal("H2GroupKitchen", WaitFor(() => Text("toolbar_room"), t => t == "H2GroupKitchen"));
+            Assert.Equal("GroupKitchen", WaitFor(() => Text("toolbar_room"), t => t == "GroupKitchen"));
         }
 
         [Fact]
         public void TheInputsTileListsTheRoomsHiddenInputsAndTappingOneSelectsIt()
         {
-            Create("h2-inputs-1 H2Inputs Playlist");
-            iApp.Script("network h2-inputs-1 product sourcexml <SourceList>"
+            Create("inputs-1 InputsRoom Playlist");
+            iApp.Script("network inputs-1 product sourcexml <SourceList>"
                 + "<Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
                 + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source>"
                 + "<Source><Name>Optical</Name><Type>Digital</Type><Visible>false</Visible><SystemName>Optical</SystemName></Source></SourceList>");
-            ChooseRoom("H2Inputs");
+            ChooseRoom("InputsRoom");
 
             ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Inputs")), "Inputs"));
             string[] inputs = { "Phono", "Optical" };
@@ -152,8 +152,8 @@ namespace Kazoo.Tests
         [Fact]
         public void TheSpotifyTileShowsItsDialogWhoseButtonsOpenTheStoreTheHelpPageAndClose()
         {
-            Create("h2-spotify-1 H2Spotify Playlist Spotify");
-            ChooseRoom("H2Spotify");
+            Create("spotify-1 SpotifyRoom Playlist Spotify");
+            ChooseRoom("SpotifyRoom");
             int spotify = Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Spotify")), "Spotify");
 
             // The Spotify app is not installed here, so opening it opens its store page.
