@@ -40,16 +40,16 @@ namespace Kazoo.Tests
         [Fact]
         public void TheFooterAndFullscreenShowTheTrackADragSeeksAndRepeatAndShuffleToggle()
         {
-            Script(@"network create h3-np-1 H3NowPlaying Playlist Radio
-network h3-np-1 playlist insert http://127.0.0.1/one.flac One
-network h3-np-1 playlist insert http://127.0.0.1/two.flac Two");
-            ChooseRoom("H3NowPlaying");
+            Script(@"network create nowplaying-1 NowPlaying Playlist Radio
+network nowplaying-1 playlist insert http://127.0.0.1/one.flac One
+network nowplaying-1 playlist insert http://127.0.0.1/two.flac Two");
+            ChooseRoom("NowPlaying");
             Click("transport_play");
             Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
-            Script(@"network h3-np-1 info metatext Morning Show
-network h3-np-1 info details 200 1411200 16 44100 true FLAC
-network h3-np-1 time duration 200
-network h3-np-1 time seconds 42");
+            Script(@"network nowplaying-1 info metatext Morning Show
+network nowplaying-1 info details 200 1411200 16 44100 true FLAC
+network nowplaying-1 time duration 200
+network nowplaying-1 time seconds 42");
             Assert.Equal("Morning Show", WaitFor(() => Text("nowplaying_subtitle"), t => t == "Morning Show"));
             Assert.Equal("0:42", WaitFor(() => Text("nowplaying_seconds"), t => t == "0:42"));
             Assert.Equal("3:20", Text("nowplaying_duration"));
@@ -62,7 +62,7 @@ network h3-np-1 time seconds 42");
             Assert.Equal("Two", WaitFor(() => Text("nowplaying_next"), t => t == "Two"));
 
             // The bar takes the track's scale from the next position the player reports.
-            Script("network h3-np-1 time seconds 43");
+            Script("network nowplaying-1 time seconds 43");
             var bar = (SeekBar)V("seek_bar");
             Assert.Equal(200, WaitFor(() => Ui(() => bar.Max), m => m == 200));
             Ui(() => bar.Seek(150));
@@ -87,17 +87,17 @@ network h3-np-1 time seconds 42");
         [Fact]
         public void TheTransportButtonsOfTheFooterAndFullscreenFollowAndDriveThePlayer()
         {
-            Script(@"network create h3-tc-1 H3Transport Playlist Radio
-network h3-tc-1 playlist insert http://127.0.0.1/one.flac One
-network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two");
-            ChooseRoom("H3Transport");
+            Script(@"network create transport-1 Transport Playlist Radio
+network transport-1 playlist insert http://127.0.0.1/one.flac One
+network transport-1 playlist insert http://127.0.0.1/two.flac Two");
+            ChooseRoom("Transport");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
             Assert.False(Shows("transport_pause"));
 
             // The player reports the track it plays; these carry no length, so One's is scripted.
             Click("transport_play");
             Assert.Equal("One", WaitFor(() => Text("nowplaying_title"), t => t == "One"));
-            Script("network h3-tc-1 info details 200 1411200 16 44100 true FLAC");
+            Script("network transport-1 info details 200 1411200 16 44100 true FLAC");
             Assert.True(WaitFor(() => Shows("transport_pause"), s => s));
             Assert.False(Shows("transport_play"));
             Click("transport_pause");
@@ -116,9 +116,9 @@ network h3-tc-1 playlist insert http://127.0.0.1/two.flac Two");
             Assert.True(WaitFor(() => Shows("transport_play"), s => s));
 
             // A radio stream cannot pause: stop stands in for pause, and there is no skipping.
-            Script(@"network h3-tc-1 product source 1
-network h3-tc-1 info details 0 128000 16 44100 false MP3
-network h3-tc-1 radio transportstate Playing");
+            Script(@"network transport-1 product source 1
+network transport-1 info details 0 128000 16 44100 false MP3
+network transport-1 radio transportstate Playing");
             Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
             Assert.False(Shows("transport_pause"));
             Assert.False(Ui(() => V("transport_next").Enabled));
@@ -130,11 +130,11 @@ network h3-tc-1 radio transportstate Playing");
         [Fact]
         public void TheVolumeShowsInTheFooterAndThePopUpChangesItAndEachGroupedRoomsVolume()
         {
-            Script(@"network create h3-vol-1 H3Volume Playlist Receiver
-network h3-vol-1 volume volume 30
-network create h3-vol-2 H3Listener Playlist Receiver
-network h3-vol-2 volume volume 20");
-            ChooseRoom("H3Volume");
+            Script(@"network create volume-1 Volume Playlist Receiver
+network volume-1 volume volume 30
+network create volume-2 Listener Playlist Receiver
+network volume-2 volume volume 20");
+            ChooseRoom("Volume");
             Assert.Equal("30", WaitFor(() => Text("volume_value"), t => t == "30"));
 
             Click("volume_controls");
@@ -154,35 +154,35 @@ network h3-vol-2 volume volume 20");
                 rotary.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, rotary.Width / 2 + 15, rotary.Height / 2, 0));
             });
             Assert.EndsWith("/mute", WaitFor(() => Ui(() => ((PicassoImageView)V("volume_mute")).ImageUrl), u => u.EndsWith("/mute")));
-            Script("network h3-vol-1 volume volume 50");
+            Script("network volume-1 volume volume 50");
             Assert.Equal("50", WaitFor(() => Text("rotary_control_value"), t => t == "50"));
             Assert.False(Shows("volume_list"));
             Back();
 
             // The Listener joins the room's group: the pop-up lists the group's, the room's and the Listener's volumes.
-            GroupWith("H3Volume", "H3Listener");
+            GroupWith("Volume", "Listener");
             Click("volume_controls");
             Assert.True(WaitFor(() => Shows("volume_list"), s => s));
             string[] rooms = WaitFor(() => Items("volume_list"), i => i.Length == 3);
-            Assert.Equal("H3Listener / 20", rooms[2]);
+            Assert.Equal("Listener / 20", rooms[2]);
             Click(V("volume_item_up", ItemView("volume_list", 2)));
-            Assert.Equal("H3Listener / 21", WaitFor(() => Items("volume_list")[2], i => i == "H3Listener / 21"));
+            Assert.Equal("Listener / 21", WaitFor(() => Items("volume_list")[2], i => i == "Listener / 21"));
             ItemClick("volume_list", 2);
-            Assert.Equal("H3Listener", WaitFor(() => Text("volume_name"), t => t == "H3Listener"));
+            Assert.Equal("Listener", WaitFor(() => Text("volume_name"), t => t == "Listener"));
             Click("rotary_down");
-            Assert.Equal("H3Listener / 20", WaitFor(() => Items("volume_list")[2], i => i == "H3Listener / 20"));
-            Assert.Equal("H3Volume / 50", Items("volume_list")[1]);
+            Assert.Equal("Listener / 20", WaitFor(() => Items("volume_list")[2], i => i == "Listener / 20"));
+            Assert.Equal("Volume / 50", Items("volume_list")[1]);
             Back();
         }
 
         [Fact]
         public void TheQueueShowsTheTracksByAlbumPlaysMovesDeletesAndIsSavedAsAPhonePlaylist()
         {
-            Script(@"network create h3-pl-1 H3Queue Playlist
-network h3-pl-1 playlist insert http://127.0.0.1/1.flac One
-network h3-pl-1 playlist insert http://127.0.0.1/2.flac Two
-network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
-            ChooseRoom("H3Queue");
+            Script(@"network create queue-1 Queue Playlist
+network queue-1 playlist insert http://127.0.0.1/1.flac One
+network queue-1 playlist insert http://127.0.0.1/2.flac Two
+network queue-1 playlist insert http://127.0.0.1/3.flac Three");
+            ChooseRoom("Queue");
             Menu(Resource.Id.menu_playlist);
             WaitFor(() => Top<PlaylistView>(), v => v != null);
             Assert.Equal(new[] { "", "One", "Two", "Three" }, WaitFor(() => Items("mymusic_playlist"), i => i.Length == 4));
@@ -205,9 +205,9 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
 
             Menu(Resource.Id.action_playlistsave);
             Assert.True(WaitFor(() => Shows("task"), s => s));
-            Type("task", "H3 Saved");
+            Type("task", "Saved Queue");
             Ui(() => ((EditText)V("task")).OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
-            Assert.Contains("H3 Saved", WaitFor(() => ShownToasts(), t => t.Contains("H3 Saved")));
+            Assert.Contains("Saved Queue", WaitFor(() => ShownToasts(), t => t.Contains("Saved Queue")));
 
             // Cleared, the queue leaves no track playing: the footer shows none.
             Menu(Resource.Id.action_playlistclear);
@@ -218,19 +218,19 @@ network h3-pl-1 playlist insert http://127.0.0.1/3.flac Three");
         [Fact]
         public void TheRadioTileListsThePresetsAndATappedOnePlaysAndIsMarked()
         {
-            Script(@"network create h3-radio-1 H3Radio Playlist Radio
-network h3-radio-1 radio preset 0 http://127.0.0.1/a.mp3 H3 Alpha
-network h3-radio-1 radio preset 1 http://127.0.0.1/b.mp3 H3 Beta
-network h3-radio-1 info details 200 1411200 16 44100 true FLAC");
-            ChooseRoom("H3Radio");
+            Script(@"network create radio-1 RadioRoom Playlist Radio
+network radio-1 radio preset 0 http://127.0.0.1/a.mp3 Alpha
+network radio-1 radio preset 1 http://127.0.0.1/b.mp3 Beta
+network radio-1 info details 200 1411200 16 44100 true FLAC");
+            ChooseRoom("RadioRoom");
             ChooseTile("Radio");
-            Assert.Equal(new[] { "H3 Alpha", "H3 Beta" }, WaitFor(() => Items("radio_list"), i => i.Length == 2));
+            Assert.Equal(new[] { "Alpha", "Beta" }, WaitFor(() => Items("radio_list"), i => i.Length == 2));
 
             ItemClick("radio_list", 1);
             Assert.True(WaitFor(() => Shows("radio_item_playing", ItemView("radio_list", 1)), s => s));
             Assert.False(Shows("radio_item_playing", ItemView("radio_list", 0)));
             // The stream replaces the details of the track before it.
-            Assert.Equal("H3 Beta", WaitFor(() => Text("nowplaying_title"), t => t == "H3 Beta"));
+            Assert.Equal("Beta", WaitFor(() => Text("nowplaying_title"), t => t == "Beta"));
             Assert.True(WaitFor(() => Shows("transport_stop"), s => s));
             Assert.False(Shows("transport_pause"));
         }
