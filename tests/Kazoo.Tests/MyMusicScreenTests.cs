@@ -19,11 +19,11 @@ namespace Kazoo.Tests
     [Collection("Screens")]
     public class MyMusicScreenTests : IDisposable
     {
-        const string kScript = @"network create h4-room-1 H4Room Playlist
-network createserver h4-server-1 H4 Server
-network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/giant.flac Giant Steps
-network h4-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/naima.flac Naima
-network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
+        const string kScript = @"network create music-room-1 MusicRoom Playlist
+network createserver library-server-1 Library Server
+network library-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/giant.flac Giant Steps
+network library-server-1 mediaendpoint track Coltrane Giant http://127.0.0.1/naima.flac Naima
+network library-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.flac Brown Sugar";
 
         readonly LaunchedApp iApp;
         readonly KazooView iKazoo;
@@ -38,7 +38,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         /// <summary>Takes the room and the server away again, so another test's server can be My Music's.</summary>
         public void Dispose()
         {
-            iApp.Script("network remove h4-room-1\nnetwork remove h4-server-1");
+            iApp.Script("network remove music-room-1\nnetwork remove library-server-1");
         }
 
         [Fact]
@@ -62,7 +62,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Assert.Equal("Naima Giant Steps Naima", Queue("Naima Giant Steps Naima"));
             Back();
             // With the queue full, Play Later makes room first: the oldest track goes.
-            iApp.Script("network h4-room-1 playlist tracksmax 3");
+            iApp.Script("network music-room-1 playlist tracksmax 3");
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_play_later");
             Assert.Equal("Giant Steps Naima Brown Sugar", Queue("Giant Steps Naima Brown Sugar"));
@@ -75,7 +75,7 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
             Tab(0);
             Loaded("mymusic_grid", 3);
             // Making room for the second track takes the first, which the retry then inserts after: it fails.
-            iApp.Script("network h4-room-1 playlist tracksmax 1");
+            iApp.Script("network music-room-1 playlist tracksmax 1");
             string log = System.IO.Directory.GetFiles(iApp.Folder, "UserLog.txt", System.IO.SearchOption.AllDirectories).Single();
             int failures = PlayLaterFailures(log);
             ItemLongClick("mymusic_grid", 1);
@@ -161,8 +161,8 @@ network h4-server-1 mediaendpoint track Stones Sticky http://127.0.0.1/brown.fla
         static void OpenMyMusic()
         {
             Click("toolbar_room");
-            ItemClick("roomlist", Index("roomlist", "H4Room"));
-            ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / H4 Server"));
+            ItemClick("roomlist", Index("roomlist", "MusicRoom"));
+            ItemClick("view_drawer_list", Index("view_drawer_list", "My Music / Library Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
         }
 
