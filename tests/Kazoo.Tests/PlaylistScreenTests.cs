@@ -28,29 +28,29 @@ namespace Kazoo.Tests
         [Fact]
         public void TheQueueSavedAsAPhonePlaylistIsListedOpenedRenamedEditedPlayedAndDeleted()
         {
-            Create("h6-pl-1 H6Playlists Playlist", "playlist insert http://127.0.0.1/h6-1.flac One",
-                "playlist insert http://127.0.0.1/h6-2.flac Two", "playlist insert http://127.0.0.1/h6-3.flac Three");
-            ChooseRoom("H6Playlists");
+            Create("playlists-1 PlaylistsRoom Playlist", "playlist insert http://127.0.0.1/mix-1.flac One",
+                "playlist insert http://127.0.0.1/mix-2.flac Two", "playlist insert http://127.0.0.1/mix-3.flac Three");
+            ChooseRoom("PlaylistsRoom");
             Menu("menu_playlist");
             WaitFor(() => Items("mymusic_playlist"), i => i.Length == 4);
             Menu("action_playlistsave");
-            Type("task", "H6 Mix");
+            Type("task", "Mix");
             Done("task");
             Back();
 
             Tile("My Playlists");
-            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Mix")), "H6 Mix"));
+            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("Mix")), "Mix"));
             Assert.Equal(new[] { "", "One", "Two", "Three" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4));
-            Assert.Equal("H6 Mix", Text("playlistNameEditText"));
+            Assert.Equal("Mix", Text("playlistNameEditText"));
 
-            Type("playlistNameEditText", "H6 Road Trip");
+            Type("playlistNameEditText", "Road Trip");
             Done("playlistNameEditText");
-            Assert.Contains("H6 Road Trip", WaitFor(Toasts, t => t.Contains("H6 Road Trip")));
+            Assert.Contains("Road Trip", WaitFor(Toasts, t => t.Contains("Road Trip")));
 
             // One is dragged below Three; the playlist opened again has it there.
             Drag("editPlaylistListView", 1, 3);
             Back();
-            int trip = Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Road Trip")), "H6 Road Trip");
+            int trip = Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("Road Trip")), "Road Trip");
             ItemClick("list", trip);
             Assert.Equal(new[] { "", "Two", "Three", "One" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4 && i.Last() == "One"));
 
@@ -70,25 +70,25 @@ namespace Kazoo.Tests
             Back();
 
             ItemClick("list", trip);
-            WaitFor(() => Text("playlistNameEditText"), t => t == "H6 Road Trip");
+            WaitFor(() => Text("playlistNameEditText"), t => t == "Road Trip");
             Click("button");
             ActionItem("actionmode_playlistdelete");
             Assert.Contains("Playlist deleted", WaitFor(Toasts, t => t.Contains("Playlist deleted")));
             Tile("My Playlists");
-            Assert.DoesNotContain("H6 Road Trip", WaitFor(() => Items("list"), i => !i.Contains("H6 Road Trip")));
+            Assert.DoesNotContain("Road Trip", WaitFor(() => Items("list"), i => !i.Contains("Road Trip")));
         }
 
         [Fact]
         public void AddToFromAListsActionModeMakesANamedPlaylistAndAddsToAnExistingOne()
         {
-            Create("h6-addto-1 H6AddTo Playlist");
-            iApp.Script(@"network createserver h6-server-1 H6 Server
-network h6-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/h6-balue.flac Ba-lue Bolivar
-network h6-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/h6-pannonica.flac Pannonica
-network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.flac Waltz for Debby");
-            iPlayers.Add("h6-server-1");
-            ChooseRoom("H6AddTo");
-            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Items("view_drawer_list"), t => t.Contains("My Music / H6 Server")), "My Music / H6 Server"));
+            Create("addto-1 AddToRoom Playlist");
+            iApp.Script(@"network createserver jazz-server-1 Jazz Server
+network jazz-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/balue.flac Ba-lue Bolivar
+network jazz-server-1 mediaendpoint track Monk Brilliant http://127.0.0.1/pannonica.flac Pannonica
+network jazz-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/waltz.flac Waltz for Debby");
+            iPlayers.Add("jazz-server-1");
+            ChooseRoom("AddToRoom");
+            ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Items("view_drawer_list"), t => t.Contains("My Music / Jazz Server")), "My Music / Jazz Server"));
             WaitFor(() => Texts(V("tabs")).FirstOrDefault(), t => t == "Albums (2)");
             Click(Ui(() => ((ViewGroup)V("tabs")).GetChildAt(0)));
             Assert.Equal(new[] { "", "Brilliant / Monk", "Waltz / Evans" }, WaitFor(() => Items("mymusic_grid"), i => i.Length == 3 && !i.Contains("...")));
@@ -97,16 +97,16 @@ network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.fl
             ItemLongClick("mymusic_grid", 1);
             ActionItem("my_music_action_add_to_playlist");
             Assert.False(WaitFor(() => V("addto_save"), v => v != null).Enabled);
-            Type("RoomText", "H6 Jazz");
+            Type("RoomText", "Jazz");
             Assert.True(Ui(() => V("addto_save").Enabled));
             Click("addto_save");
-            Assert.Contains("Playlist H6 Jazz created with 2 tracks", WaitFor(Toasts, t => t.Contains("Playlist H6 Jazz created")));
+            Assert.Contains("Playlist Jazz created with 2 tracks", WaitFor(Toasts, t => t.Contains("Playlist Jazz created")));
 
             ItemLongClick("mymusic_grid", 2);
             ActionItem("my_music_action_add_to_playlist");
-            ItemClick("addto_list", Array.IndexOf(WaitFor(() => Items("addto_list"), i => i.Contains("H6 Jazz")), "H6 Jazz"));
+            ItemClick("addto_list", Array.IndexOf(WaitFor(() => Items("addto_list"), i => i.Contains("Jazz")), "Jazz"));
             Tile("My Playlists");
-            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("H6 Jazz")), "H6 Jazz"));
+            ItemClick("list", Array.IndexOf(WaitFor(() => Items("list"), i => i.Contains("Jazz")), "Jazz"));
             Assert.Equal(new[] { "Brilliant", "Ba-lue Bolivar", "Pannonica", "Waltz for Debby" }, WaitFor(() => Items("editPlaylistListView"), i => i.Length == 4));
             Click("button");
             ActionItem("actionmode_playlistdelete");
@@ -115,12 +115,12 @@ network h6-server-1 mediaendpoint track Evans Waltz http://127.0.0.1/h6-waltz.fl
         [Fact]
         public void ThePinsTileShowsTheRoomsPinsPlaysOneEditsThemAndPinsAnInput()
         {
-            Create("h6-pins-1 H6Pins Playlist", "product sourcexml <SourceList>"
+            Create("pins-1 PinsRoom Playlist", "product sourcexml <SourceList>"
                 + "<Source><Name>Playlist</Name><Type>Playlist</Type><Visible>true</Visible><SystemName>Playlist</SystemName></Source>"
                 + "<Source><Name>Phono</Name><Type>Analog</Type><Visible>false</Visible><SystemName>Phono</SystemName></Source></SourceList>",
-                "pins set 0 cyretrosource upnp http://127.0.0.1/h6-morning.flac Morning",
-                "pins set 1 cyretrosource playlist http://127.0.0.1/h6-evening.flac Evening");
-            ChooseRoom("H6Pins");
+                "pins set 0 cyretrosource upnp http://127.0.0.1/morning.flac Morning",
+                "pins set 1 cyretrosource playlist http://127.0.0.1/evening.flac Evening");
+            ChooseRoom("PinsRoom");
             Tile("Pins");
             Assert.Equal(new[] { "Morning", "Evening" }, WaitFor(() => Items("devicePinsGridView"), i => i.SequenceEqual(new[] { "Morning", "Evening" })));
             ItemClick("devicePinsGridView", 0);
