@@ -83,8 +83,8 @@ namespace Kazoo.Tests
         {
             string feed = iApp.Services.UriOf("feed") + "overrides.json";
             // Settings open over a tile's page, which shows again after them.
-            iApp.Script("network create s1-tile-1 S1Tile Playlist Radio\nnetwork s1-tile-1 radio preset 0 http://127.0.0.1/a.mp3 S1 Alpha");
-            ChooseRoom("S1Tile");
+            iApp.Script("network create settings-room-1 SettingsRoom Playlist Radio\nnetwork settings-room-1 radio preset 0 http://127.0.0.1/a.mp3 Station");
+            ChooseRoom("SettingsRoom");
             ItemClick("view_drawer_list", Array.IndexOf(WaitFor(() => Names("view_drawer_list"), t => t.Contains("Radio")), "Radio"));
             WaitFor(() => Items("radio_list"), i => i.Length == 1);
             OpenSettings();
@@ -96,8 +96,8 @@ namespace Kazoo.Tests
             Back();
             Assert.NotNull(Top<KazooView>());
             Assert.IsType<RadioViewModel>(Ui(() => ViewModelOf(Top<KazooView>().SupportFragmentManager.FindFragmentById(Id("TopLevelNavigationContentLayout")))));
-            Assert.Equal(new[] { "S1 Alpha" }, Items("radio_list"));
-            iApp.Script("network remove s1-tile-1");
+            Assert.Equal(new[] { "Station" }, Items("radio_list"));
+            iApp.Script("network remove settings-room-1");
 
             OpenSettings();
             Assert.Equal(feed, Text("FeedOverride"));
@@ -142,53 +142,53 @@ namespace Kazoo.Tests
         [Fact]
         public void TheMediaServersTabChoosesTheServersMyMusicOffersAndShowsAGoneOneAsUnavailable()
         {
-            iApp.Script("network create j1-room-1 J1Room Playlist\nnetwork createserver j1-server-1 J1 One\nnetwork createserver j1-server-2 J1 Two");
+            iApp.Script("network create servers-room-1 ServersRoom Playlist\nnetwork createserver media-server-1 Server One\nnetwork createserver media-server-2 Server Two");
             try
             {
-                ChooseRoom("J1Room");
-                WaitFor(() => Names("view_drawer_list"), t => t.Contains("My Music") && Items("view_drawer_list").Contains("My Music / J1 Two"));
+                ChooseRoom("ServersRoom");
+                WaitFor(() => Names("view_drawer_list"), t => t.Contains("My Music") && Items("view_drawer_list").Contains("My Music / Server Two"));
                 string settings = Directory.GetFiles(iApp.Folder, "settings.json", SearchOption.AllDirectories).Single();
                 foreach (bool selected in new[] { false, true })
                 {
                     OpenSettings();
                     Tab("Media Servers");
-                    int two = Array.IndexOf(WaitFor(() => Items("media_endpoints"), i => i.Contains("J1 One") && i.Contains("J1 Two")), "J1 Two");
+                    int two = Array.IndexOf(WaitFor(() => Items("media_endpoints"), i => i.Contains("Server One") && i.Contains("Server Two")), "Server Two");
                     Assert.Equal(!selected, Ui(() => ((CheckBox)ItemView("media_endpoints", two)).Checked));
                     ItemClick("media_endpoints", two);
                     Assert.Equal(selected, WaitFor(() => Ui(() => ((CheckBox)ItemView("media_endpoints", two)).Checked), c => c == selected));
-                    Assert.Equal(selected, (bool)WaitFor(() => Saved(settings), j => (bool?)j?["SelectedMediaServers"]?.FirstOrDefault(m => (string)m["Id"] == "j1-server-2")?["Selected"] == selected)
-                        ["SelectedMediaServers"].First(m => (string)m["Id"] == "j1-server-2")["Selected"]);
+                    Assert.Equal(selected, (bool)WaitFor(() => Saved(settings), j => (bool?)j?["SelectedMediaServers"]?.FirstOrDefault(m => (string)m["Id"] == "media-server-2")?["Selected"] == selected)
+                        ["SelectedMediaServers"].First(m => (string)m["Id"] == "media-server-2")["Selected"]);
                     Back();
-                    Assert.Equal(selected, WaitFor(() => Items("view_drawer_list").Contains("My Music / J1 Two"), t => t == selected));
-                    Assert.Contains("My Music / J1 One", Items("view_drawer_list"));
+                    Assert.Equal(selected, WaitFor(() => Items("view_drawer_list").Contains("My Music / Server Two"), t => t == selected));
+                    Assert.Contains("My Music / Server One", Items("view_drawer_list"));
                 }
 
-                iApp.Script("network remove j1-server-2");
+                iApp.Script("network remove media-server-2");
                 OpenSettings();
                 Tab("Media Servers");
-                Assert.Contains("J1 Two (Media server unavailable)", WaitFor(() => Items("media_endpoints"), i => i.Contains("J1 Two (Media server unavailable)")));
+                Assert.Contains("Server Two (Media server unavailable)", WaitFor(() => Items("media_endpoints"), i => i.Contains("Server Two (Media server unavailable)")));
                 Back();
             }
             finally
             {
-                iApp.Script("network remove j1-room-1\nnetwork remove j1-server-1");
+                iApp.Script("network remove servers-room-1\nnetwork remove media-server-1");
             }
         }
 
         [Fact]
         public void TheServicesTabListsAMockPlayerAsNotAssociatedWithTheCloud()
         {
-            iApp.Script("network create h7-cloud-1 H7Cloud Playlist");
+            iApp.Script("network create cloud-1 CloudRoom Playlist");
             try
             {
                 OpenSettings();
                 Tab("Services");
-                Assert.Contains("Mock / h7-cloud-1 / NotAssociated", WaitFor(() => Items("list"), i => i.Contains("Mock / h7-cloud-1 / NotAssociated")));
+                Assert.Contains("Mock / cloud-1 / NotAssociated", WaitFor(() => Items("list"), i => i.Contains("Mock / cloud-1 / NotAssociated")));
                 Back();
             }
             finally
             {
-                iApp.Script("network remove h7-cloud-1");
+                iApp.Script("network remove cloud-1");
             }
         }
 
@@ -198,8 +198,8 @@ namespace Kazoo.Tests
             using (var folder = new TempFolder())
             {
                 string file = Path.Combine(folder.Path, "players.json");
-                File.WriteAllText(file, "[{\"Room\":\"H7Hall\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\"},"
-                    + "{\"Room\":\"H7Study\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\",\"Fails\":true}]");
+                File.WriteAllText(file, "[{\"Room\":\"Hall\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\"},"
+                    + "{\"Room\":\"Study\",\"Name\":\"Main\",\"Model\":\"Stand-in DS\",\"Version\":\"4.1.0\",\"Update\":\"4.2.0\",\"Fails\":true}]");
                 IList<StandInPlayer> players = StandInPlayer.Read(file);
                 try
                 {
@@ -209,12 +209,12 @@ namespace Kazoo.Tests
                     }
                     OpenSettings();
                     Tab("Firmware Updates");
-                    Assert.Equal(new[] { "H7Hall / Stand-in DS / 4.2.0 / More info", "H7Study / Stand-in DS / 4.2.0 / More info" },
+                    Assert.Equal(new[] { "Hall / Stand-in DS / 4.2.0 / More info", "Study / Stand-in DS / 4.2.0 / More info" },
                         WaitFor(() => Items("device_update_list"), i => i.Length == 2));
 
                     Click("update_all_devices");
                     // The updated player's row tells of its success until the list, refreshed at most once a second, drops it.
-                    Assert.Equal("H7Hall / Stand-in DS / Update successful! / More info",
+                    Assert.Equal("Hall / Stand-in DS / Update successful! / More info",
                         WaitFor(() => Items("device_update_list"), i => i.Length != 2 || !i[0].Contains("4.2.0"))[0]);
                     string[] notices = WaitFor(Notices, n => n.Contains("Updated standin-1") && n.Contains("Failed to update standin-2"), 30000);
                     Assert.Contains("Failed to update standin-2", notices);
@@ -224,7 +224,7 @@ namespace Kazoo.Tests
                     Assert.False(notice.IsShowing);
                     Assert.Equal(("4.2.0", "4.1.0"), (players[0].SoftwareVersion, players[1].SoftwareVersion));
                     // The updated player offers nothing more and leaves the list; the failed one still offers its update.
-                    Assert.Equal("H7Study", WaitFor(() => Items("device_update_list"), i => i.Length == 1, 30000).Single().Split(" / ")[0]);
+                    Assert.Equal("Study", WaitFor(() => Items("device_update_list"), i => i.Length == 1, 30000).Single().Split(" / ")[0]);
                     // Back dismisses any notice still showing, then leaves the settings.
                     LaunchedApp.Home();
                 }
@@ -251,7 +251,7 @@ namespace Kazoo.Tests
             Type("NameComments", "");
             Assert.False(Ui(() => V("action_submit_ticket").Enabled));
 
-            Type("NameComments", "No sound in the H7 room");
+            Type("NameComments", "No sound in the hall");
             Click("action_submit_ticket");
             iApp.Script("ticketing error Offline");
             Assert.Equal("Offline", WaitFor(() => Texts(V("create_ticket_error_label")).SingleOrDefault(), t => t != null));
@@ -269,29 +269,29 @@ namespace Kazoo.Tests
         [Fact]
         public void RegisterShowsTheRegistrationPageAndTheTimedNoticeFollowsAndBothClose()
         {
-            iApp.Script("network create h7-reg-1 H7Reg Playlist");
+            iApp.Script("network create register-1 RegisterRoom Playlist");
             try
             {
                 OpenSettings();
                 Click("action_register");
                 string nextCheckin = DateTime.UtcNow.AddSeconds(2).ToString("r");
-                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/h7/register\",\"nextCheckin\":\"" + nextCheckin + "\"}");
-                Assert.Equal("http://127.0.0.1/h7/register", WaitFor(() => Url("web_register"), u => u != null));
-                Navigate("web_register", "http://127.0.0.1/h7/register/thanks");
-                Navigate("web_register", "http://127.0.0.1/h7/register/close");
+                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/register\",\"nextCheckin\":\"" + nextCheckin + "\"}");
+                Assert.Equal("http://127.0.0.1/register", WaitFor(() => Url("web_register"), u => u != null));
+                Navigate("web_register", "http://127.0.0.1/register/thanks");
+                Navigate("web_register", "http://127.0.0.1/register/close");
                 Assert.NotNull(WaitFor(() => Top<SettingsTabbedView>(), t => t != null));
                 Back();
 
                 // the contact the reply's nextCheckin timed
-                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/h7/notice\"}");
-                Assert.Equal("http://127.0.0.1/h7/notice", WaitFor(() => Url("WebView"), u => u != null));
-                Navigate("WebView", "http://127.0.0.1/h7/notice/maybe-later");
-                Navigate("WebView", "http://127.0.0.1/h7/notice/close");
+                iApp.Script("registration post {\"callback\":\"http://127.0.0.1/notice\"}");
+                Assert.Equal("http://127.0.0.1/notice", WaitFor(() => Url("WebView"), u => u != null));
+                Navigate("WebView", "http://127.0.0.1/notice/maybe-later");
+                Navigate("WebView", "http://127.0.0.1/notice/close");
                 Assert.Null(WaitFor(() => Url("WebView"), u => u == null));
             }
             finally
             {
-                iApp.Script("network remove h7-reg-1");
+                iApp.Script("network remove register-1");
             }
         }
 
