@@ -15,7 +15,7 @@ using static Kazoo.Tests.MyMusicScreenTests;
 namespace Kazoo.Tests
 {
     /// <summary>
-    /// The streaming services through their screens in the launched app (issue H5): sign in and out,
+    /// The streaming services through their screens in the launched app: sign in and out,
     /// browse, play on the room and favourites, against the stand-in web services. Each test has a
     /// room of its own, whose player's credentials service holds the sign-in.
     /// </summary>
@@ -47,7 +47,7 @@ namespace Kazoo.Tests
             {
                 ((TopologyNetwork)Mvx.Resolve<IModel>().House.Network).Remove(iTidalPlayer);
             }
-            WaitFor(() => Texts(V("toolbar", iKazoo.Window.DecorView)).FirstOrDefault(), t => t == null || !t.StartsWith("H5"));
+            WaitFor(() => Texts(V("toolbar", iKazoo.Window.DecorView)).FirstOrDefault(), t => t == null || !t.StartsWith("Streaming"));
             Settle(1000);
         }
 
@@ -55,10 +55,10 @@ namespace Kazoo.Tests
         public void QobuzSignsOutAndInBrowsesToAnAlbumPlaysATrackAndFavouritesAnAlbumAndATrack()
         {
             string token = QobuzToken();
-            iPlayer = "h5-qobuz-1";
-            iApp.Script("network create h5-qobuz-1 H5Qobuz Playlist\nnetwork h5-qobuz-1 credentials data qobuz.com QOBUZ_APP_ID\n"
-                + "network h5-qobuz-1 credentials token qobuz.com " + token + "\nnetwork h5-qobuz-1 credentials set qobuz.com listener secret");
-            Room("H5Qobuz");
+            iPlayer = "streaming-qobuz-1";
+            iApp.Script("network create streaming-qobuz-1 StreamingQobuz Playlist\nnetwork streaming-qobuz-1 credentials data qobuz.com QOBUZ_APP_ID\n"
+                + "network streaming-qobuz-1 credentials token qobuz.com " + token + "\nnetwork streaming-qobuz-1 credentials set qobuz.com listener secret");
+            Room("StreamingQobuz");
             OpenTile("Qobuz", "Discover (6)");
 
             // Signing out from the settings dialog brings the login screen back.
@@ -98,16 +98,16 @@ namespace Kazoo.Tests
             var network = (TopologyNetwork)Mvx.Resolve<IModel>().House.Network;
             var log = new meldaTo.Log();
             StreamingServiceTests.DeviceOAuth oauth = null;
-            iTidalPlayer = network.AddDevice("h5-tidal-1", device =>
+            iTidalPlayer = network.AddDevice("streaming-tidal-1", device =>
             {
-                device.Add<IProxyProduct>(new ServiceProductMock(device, "H5Tidal", "Main", kTidalPlayerSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
+                device.Add<IProxyProduct>(new ServiceProductMock(device, "StreamingTidal", "Main", kTidalPlayerSources, "Info Time", "Peldevio", "Model", "P1", string.Empty, log));
                 device.Add<IProxyInfo>(new ServiceInfoMock(device, log));
                 device.Add<IProxyTime>(new ServiceTimeMock(device, log));
                 device.Add<IProxyPlaylist>(new ServicePlaylistMock(device, log));
                 device.Add<IProxyRadio>(new ServiceRadioMock(device, log));
                 device.Add<IProxyOAuth>(oauth = new StreamingServiceTests.DeviceOAuth(device, log));
             });
-            Room("H5Tidal");
+            Room("StreamingTidal");
             OpenTile("TIDAL", null);
             AnswerTidalRegistration();
 
@@ -163,10 +163,10 @@ namespace Kazoo.Tests
         [Fact]
         public void TuneInListsCategoriesAndStationsPlaysOneFavouritesOneWithThePasswordAndSignsOut()
         {
-            iPlayer = "h5-tunein-1";
-            iApp.Script("network create h5-tunein-1 H5TuneIn Playlist Radio Single\nnetwork h5-tunein-1 credentials token tunein.com tunein\n"
-                + "network h5-tunein-1 credentials data tunein.com {\"partnerId\":\"YOUR_TUNEIN_PARTNER_ID\"}\nnetwork h5-tunein-1 credentials set tunein.com listener secret");
-            Room("H5TuneIn");
+            iPlayer = "streaming-tunein-1";
+            iApp.Script("network create streaming-tunein-1 StreamingTuneIn Playlist Radio Single\nnetwork streaming-tunein-1 credentials token tunein.com tunein\n"
+                + "network streaming-tunein-1 credentials data tunein.com {\"partnerId\":\"YOUR_TUNEIN_PARTNER_ID\"}\nnetwork streaming-tunein-1 credentials set tunein.com listener secret");
+            Room("StreamingTuneIn");
             OpenTile("TuneIn", null);
 
             Assert.Equal(new[] { "", "Music", "News", "Trending on TuneIn" }, Loaded("list", 4));
@@ -200,10 +200,10 @@ namespace Kazoo.Tests
         public void LorvoNorListsCategoriesAndFavouritesPlaysAChannelFavouritesItAndSignsOutAndIn()
         {
             string token = iApp.Services.Service<LorvoNor>().Login("listener", "secret");
-            iPlayer = "h5-lorvonor-1";
-            iApp.Script("network create h5-lorvonor-1 H5LorvoNor Playlist Radio Single\nnetwork h5-lorvonor-1 credentials token lorvonor.com " + token
-                + "\nnetwork h5-lorvonor-1 credentials data lorvonor.com {\"membership\":\"active\"}\nnetwork h5-lorvonor-1 credentials set lorvonor.com listener secret");
-            Room("H5LorvoNor");
+            iPlayer = "streaming-lorvonor-1";
+            iApp.Script("network create streaming-lorvonor-1 StreamingLorvoNor Playlist Radio Single\nnetwork streaming-lorvonor-1 credentials token lorvonor.com " + token
+                + "\nnetwork streaming-lorvonor-1 credentials data lorvonor.com {\"membership\":\"active\"}\nnetwork streaming-lorvonor-1 credentials set lorvonor.com listener secret");
+            Room("StreamingLorvoNor");
             OpenTile("LorvoNor", "Categories (2)");
 
             Assert.Equal(new[] { "Categories (2)", "Favourites (1)" }, Texts(V("tabs")));
@@ -250,9 +250,9 @@ namespace Kazoo.Tests
         /// </summary>
         private void AnswerTidalRegistration()
         {
-            iApp.Script("registration post {\"callback\":\"http://127.0.0.1/h5/offer\",\"banner\":\"http://127.0.0.1/h5/banner.png\"}");
-            Assert.Equal("http://127.0.0.1/h5/banner.png", WaitFor(() => (ViewModelOf(Ui(() => iKazoo.SupportFragmentManager.FindFragmentById(Resource.Id.TopLevelNavigationContentLayout))) as LoginViewModel)?.BannerUrl,
-                b => b == "http://127.0.0.1/h5/banner.png"));
+            iApp.Script("registration post {\"callback\":\"http://127.0.0.1/offer\",\"banner\":\"http://127.0.0.1/banner.png\"}");
+            Assert.Equal("http://127.0.0.1/banner.png", WaitFor(() => (ViewModelOf(Ui(() => iKazoo.SupportFragmentManager.FindFragmentById(Resource.Id.TopLevelNavigationContentLayout))) as LoginViewModel)?.BannerUrl,
+                b => b == "http://127.0.0.1/banner.png"));
         }
 
         /// <summary>The place of the first item of a list that starts with aText.</summary>
