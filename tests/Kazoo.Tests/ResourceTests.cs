@@ -67,21 +67,21 @@ namespace Kazoo.Tests
         [Fact]
         public void GroupingShowsTheRoomsNameInItsLabel()
         {
-            iApp.Script("network create h1r-room-1 H1rRoom Playlist");
+            iApp.Script("network create landing-1 Landing Playlist");
             try
             {
                 KazooView kazoo = Top<KazooView>();
                 Ui(() => kazoo.ViewModel.CommandRooms.Execute(null));
-                var rooms = WaitFor(() => ViewModelOf(Top<RoomsView>()) as RoomsViewModel, r => r?.Rooms.Any(i => i.Room.Name == "H1rRoom") == true);
-                Ui(() => rooms.Rooms.First(i => i.Room.Name == "H1rRoom").CommandGroup.Execute(null));
+                var rooms = WaitFor(() => ViewModelOf(Top<RoomsView>()) as RoomsViewModel, r => r?.Rooms.Any(i => i.Room.Name == "Landing") == true);
+                Ui(() => rooms.Rooms.First(i => i.Room.Name == "Landing").CommandGroup.Execute(null));
 
-                Assert.Equal("Room: H1rRoom", WaitFor(() => Top<GroupView>() == null ? null : Text("lbl_roomname"), t => t == "Room: H1rRoom"));
+                Assert.Equal("Room: Landing", WaitFor(() => Top<GroupView>() == null ? null : Text("lbl_roomname"), t => t == "Room: Landing"));
                 Back();
                 Back();
             }
             finally
             {
-                iApp.Script("network remove h1r-room-1");
+                iApp.Script("network remove landing-1");
             }
         }
 
