@@ -80,9 +80,6 @@ namespace Android.Content
     /// <summary>Thrown where no app takes an intent; the recording StartActivity here never throws it.</summary>
     public class ActivityNotFoundException : Java.Lang.Exception
     {
-        public ActivityNotFoundException(string aMessage) : base(aMessage)
-        {
-        }
     }
 
     [Flags]

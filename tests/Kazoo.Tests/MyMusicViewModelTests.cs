@@ -24,15 +24,8 @@ namespace Kazoo.Tests
         {
             using (var core = new BootedCore())
             {
-                core.Run("network create kitchen-1 Kitchen Playlist");
                 ITagManager tags = core.Model.TagManager;
-                var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
-                core.Thread.Execute(() => core.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
-                var home = Load<KazooViewModel>(core);
-                Execute(core, home.CommandSet, core.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
-                var playlists = Show<MyPlaylistsListViewModel>(core);
-                Execute(core, playlists.CommandSet, Item(core, playlists, "Mix"));
-                var edit = Show<EditPlaylistViewModel>(core);
+                var edit = OpenMix(core);
                 IPlaylistItem one = core.WaitFor(() => edit.PlaylistSnapshot.FirstOrDefault(i => !(i is IPlaylistAlbum)), i => i != null);
 
                 Execute(core, edit.CommandTrackDelete, new List<IPlaylistItem> { one });
@@ -60,15 +53,7 @@ namespace Kazoo.Tests
         {
             using (var core = new BootedCore())
             {
-                core.Run("network create kitchen-1 Kitchen Playlist");
-                ITagManager tags = core.Model.TagManager;
-                var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
-                core.Thread.Execute(() => core.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
-                var home = Load<KazooViewModel>(core);
-                Execute(core, home.CommandSet, core.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
-                var playlists = Show<MyPlaylistsListViewModel>(core);
-                Execute(core, playlists.CommandSet, Item(core, playlists, "Mix"));
-                var edit = Show<EditPlaylistViewModel>(core);
+                var edit = OpenMix(core);
                 var all = core.WaitFor(() => edit.PlaylistSnapshot.Where(i => !(i is IPlaylistAlbum)).ToList(), l => l.Count == 2);
                 // The list reads the snapshot on each change, as the editor's list binding does.
                 var shown = new List<int>();
@@ -78,6 +63,23 @@ namespace Kazoo.Tests
                 Assert.Equal(0, core.WaitFor(() => { lock (shown) return shown.LastOrDefault(-1); }, c => c == 0));
                 Assert.False(edit.IsBusy);
             }
+        }
+
+        /// <summary>
+        /// Makes the phone playlist "Mix" of the tracks One and Two, and opens it from My Playlists
+        /// in its editor.
+        /// </summary>
+        EditPlaylistViewModel OpenMix(BootedCore aCore)
+        {
+            aCore.Run("network create kitchen-1 Kitchen Playlist");
+            ITagManager tags = aCore.Model.TagManager;
+            var tracks = new[] { "One", "Two" }.Select(t => { var d = new MediaDatum(t); d.Add(tags.Audio.Title, t, false); return d; }).ToList();
+            aCore.Thread.Execute(() => aCore.Model.PlaylistManager.CreatePlaylist(tracks, "Mix", p => { }, e => { }));
+            var home = Load<KazooViewModel>(aCore);
+            Execute(aCore, home.CommandSet, aCore.WaitFor(() => home.Tiles.FirstOrDefault(t => t.Tile.SettingsId == "My Playlists"), t => t != null));
+            var playlists = Show<MyPlaylistsListViewModel>(aCore);
+            Execute(aCore, playlists.CommandSet, Item(aCore, playlists, "Mix"));
+            return Show<EditPlaylistViewModel>(aCore);
         }
 
         static string Tracks(BootedCore aCore, string aExpected)
