@@ -80,10 +80,9 @@ namespace CyreTro.Os.App
                 }
                 catch (Exception e)
                 {
+                    // The exception is logged and the loop goes on, so actions queued after it
+                    // still run.
                     iLog.With("TaskQueue", "TaskQueue").Write($"Unhandled exception: {e}");
-                    // The exception is logged and then rethrown, which ends the loop, so actions
-                    // queued after it do not run and Dispose's Wait rethrows it.
-                    throw;
                 }
             }
         }

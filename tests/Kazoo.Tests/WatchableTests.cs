@@ -185,11 +185,16 @@ namespace Kazoo.Tests
         public void TaskQueueRunsActionsInOrderAndDrainsOnDispose()
         {
             var ran = new List<int>();
-            var queue = new TaskQueue(null);
+            var queue = new TaskQueue(new meldaTo.Log());
             for (int i = 0; i < 50; i++)
             {
                 int n = i;
                 queue.Enqueue(() => ran.Add(n));
+                if (n == 25)
+                {
+                    // A throwing action is logged; the ones after it still run.
+                    queue.Enqueue(() => throw new InvalidOperationException());
+                }
             }
             queue.Dispose();
             queue.Enqueue(() => ran.Add(-1));
