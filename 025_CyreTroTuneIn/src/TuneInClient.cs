@@ -382,7 +382,7 @@ namespace CyreTro.TuneIn
 							r.Deserialize(this);
 						}
 						return (ISnapshot<IBody>)new ListSnapshot<Body, IBody>(result, aCastFn);
-					}, aCancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+					}, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		Task<ISnapshot<IBody>> GetSearchSnapshot(
@@ -414,7 +414,7 @@ namespace CyreTro.TuneIn
 
 						return (ISnapshot<IBody>)new ListSnapshot<Body, IBody>(list, aCastFn);
 
-					}, aCancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+					}, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		Task<ISnapshot<IChild>> GetSnapshotWithKey(
@@ -448,7 +448,7 @@ namespace CyreTro.TuneIn
 						}
 
 						return (ISnapshot<IChild>)new ListSnapshot<Child, IChild>(new List<Child>(), aCastFn);
-					}, aCancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+					}, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 
@@ -492,6 +492,10 @@ namespace CyreTro.TuneIn
 
 			aSnapshotTask.ContinueWith(task =>
 			{
+				if (task.IsCanceled) {
+					tcs.TrySetCanceled();
+					return;
+				}
 				if (task.IsFaulted) {
 					tcs.TrySetException(task.Exception.InnerExceptions);
 					return;
@@ -541,7 +545,7 @@ namespace CyreTro.TuneIn
 					aEx => tcs.SetException(aEx),
 					null);
 
-			}, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+			}, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
 
 			return tcs.Task;
 		}

@@ -166,8 +166,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 }
                 if (t.Status != TaskStatus.RanToCompletion)
                 {
-                    // The client's home, search and key browse calls end cancelled, not faulted,
-                    // when the request fails.
+                    // A call that ends cancelled has no exception to pass on.
                     error?.Invoke(t.Exception?.GetBaseException() ?? new TaskCanceledException(t));
                     return;
                 }

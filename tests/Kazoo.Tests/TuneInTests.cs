@@ -79,6 +79,12 @@ namespace Kazoo.Tests
             Assert.Equal(new[] { "Valley Jazz" }, Titles(Request((s, cb) => s.Search("jazz", cb))));
             Assert.Equal(new[] { "Jazz Hour" }, Titles(Request((s, cb) => s.Match(iTags.Radio.Show, "jazz", cb))));
             Assert.Equal(new[] { "Harbour FM" }, Titles(Request((s, cb) => s.Match(iTags.Audio.Artist, "gulls", cb))));
+
+            // A search cancelled before its reply ends cancelled.
+            var client = new TuneInClient(new TuneInSession(new RestApi(iOptions.BaseUri, new Log(), "TuneIn", iHttp.CreateClient()), string.Empty, Credentials()), iOptions);
+            var cancelled = client.SearchStations("jazz", new CancellationToken(true));
+            Assert.True(((IAsyncResult)cancelled).AsyncWaitHandle.WaitOne(kTimeoutMs));
+            Assert.True(cancelled.IsCanceled);
         }
 
         [Fact]
