@@ -12,6 +12,7 @@ using meldaTo;
 using Newtonsoft.Json.Linq;
 using Ralvivel;
 using StreamingService;
+using StreamingService.OAuth;
 using StreamingService.Ralvivel;
 using WebServices;
 using Xunit;
@@ -38,6 +39,7 @@ namespace Kazoo.Tests
         private readonly StandardHouse iHouse;
         private readonly Watchable<IModelRoom> iRoom;
         private readonly MediaEndpointFavouritesManager iFavourites = new MediaEndpointFavouritesManager();
+        private readonly TokenSettings iTokenSettings = new TokenSettings();
         private StreamingServiceManager iManager;
         private ServiceCredentialsMock iCredentials;
         private DeviceOAuth iOAuth;
@@ -61,13 +63,13 @@ namespace Kazoo.Tests
             iNetwork.Execute(() => iManager = new StreamingServiceManager(iLog, iNetwork, null, http, false, iRoom,
                 (id, endpoint) => iNetwork.Schedule(() => iFavourites.Register(endpoint)),
                 (id, endpoint) => iFavourites.UnRegister(endpoint),
-                new StreamingServiceCredentials(iNetwork, new WriteableSettings()), new TokenSettings(),
+                new StreamingServiceCredentials(iNetwork, new WriteableSettings()), iTokenSettings,
                 new RalvivelDeviceDescription("install", "Kazoo", "1.0.0", new[] { "en" })));
         }
 
         public void Dispose()
         {
-            iNetwork.Execute(() => iManager.Dispose());
+            iNetwork.Execute(() => iManager?.Dispose());
             iHouse.Dispose();
             iLayers.ForEach(l => l.Dispose());
             iNetwork.Dispose();
@@ -157,6 +159,13 @@ namespace Kazoo.Tests
             Assert.True(tidal.OAuthHandler.ForceRefreshToken().Wait(kTimeout));
             iNetwork.WaitFor(() => iOAuth.Sets > 1);
             Assert.Equal(token.Key, iOAuth.Tokens.Single().Key);
+
+            // Shutting down keeps the saved sign-in for the next start.
+            iNetwork.Execute(() => iManager.Dispose());
+            iManager = null;
+            var saved = new OAuthTokenSecureStorage(iTokenSettings).GetTokens(StreamingServiceTidal.kServiceId).Single();
+            Assert.Equal("listener@example.com", saved.Username);
+            Assert.StartsWith("rt-", saved.RefreshToken);
         }
 
         private sealed class ModelRoom : IModelRoom

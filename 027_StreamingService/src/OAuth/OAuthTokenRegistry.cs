@@ -273,8 +273,8 @@ namespace StreamingService.OAuth
             #region IDisposable
 
             /// <summary>
-            /// Disposing goes through RemoveAll, which clears every token, saves an empty set for
-            /// the service and publishes it.
+            /// Disposing disposes every token without clearing it, so the saved set stays for the
+            /// next start.
             /// </summary>
             public void Dispose()
             {
@@ -286,7 +286,13 @@ namespace StreamingService.OAuth
             {
                 if (disposing)
                 {
-                    this.RemoveAll();
+                    lock(this.tokenWatchers)
+                    {
+                        foreach (var watcher in this.tokenWatchers.Values)
+                        {
+                            watcher.Token.Dispose();
+                        }
+                    }
                 }
             }
 
