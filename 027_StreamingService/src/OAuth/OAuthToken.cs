@@ -246,18 +246,18 @@ namespace StreamingService.OAuth
             lock (lockObject)
             {
                 // A second caller receives the refresh task that is already running, and no new
-                // request is sent.
+                // request is sent. The task is set under the same lock as the flag.
                 if (FetchInProgress)
                     return currentFetchTask; 
 
                 FetchInProgress = true;
+
+                var getAccess = loginHandler.FetchAccessToken(
+                    RefreshToken,
+                    cancellationTokenSource.Token);
+
+                return GetNewToken(getAccess);
             }
-
-            var getAccess = loginHandler.FetchAccessToken(
-                RefreshToken,
-                cancellationTokenSource.Token);
-
-            return GetNewToken(getAccess);
         }
 
         private Task GetNewToken(Task<CyreTro.MediaEndpoint.Support.OAuthToken> fetchTask)
