@@ -169,7 +169,7 @@ namespace Ralvivel.MediaEndpoint
 
         /// <summary>
         /// Fetches every page touched by the range, concatenates them in request order, then trims
-        /// the result to count.
+        /// the result to the range.
         /// </summary>
         private async void ReadFromPages(uint index, uint count, CancellationToken cancellationToken, Action<IFragment<IMediaDatum>> callback, Action<Exception> errorCallback, Action modifiedCallback)
         {
@@ -179,11 +179,12 @@ namespace Ralvivel.MediaEndpoint
 
             var requestedPageNumbers = new HashSet<uint>();
 
-            var startIndex = index;
+            // Steps by page size from the start of index's page, so a range that starts partway
+            // through a page also gets its last page, e.g. index 20, count 10, size 25 yields pages
+            // 1 and 2.
+            var startIndex = index - index % RalvivelPageSize;
             var stopIndex = index + count;
 
-            // Steps by page size from index, so a range that starts partway through a page can
-            // miss its last page, e.g. index 20, count 10, size 25 yields only page 1.
             while (startIndex < stopIndex)
             {
                 // Page numbers are 1-based: with size 25, index 30 maps to page 2.
@@ -211,7 +212,7 @@ namespace Ralvivel.MediaEndpoint
                     resultingItems.AddRange(fetchTasks[i].Result);
 
                 // Callback with the pages we retrieved (limiting to the total that was requested).
-                callback(new Fragment<IMediaDatum>(index, resultingItems.Take((int)count).Select((x, i) =>
+                callback(new Fragment<IMediaDatum>(index, resultingItems.Skip((int)(index % RalvivelPageSize)).Take((int)count).Select((x, i) =>
                 {
                     var globalizedIndex = i + index;
                     return itemFactory(x, (int)globalizedIndex);
