@@ -146,14 +146,14 @@ namespace Core.Common.Support
         }
 
         /// <summary>
-        /// The result is built as Minimum plus (max - min), so [2 ... 5] with [4 ... 9] gives
-        /// Range(2, 7), ending at 8.
+        /// The result runs from the smaller Minimum to the larger Maximum, so [2 ... 5] with [4 ...
+        /// 9] gives Range(2, 8), ending at 9.
         /// </summary>
         public Range UnionWith(Range other)
         {
             var min = Math.Min(this.Minimum, other.Minimum);
             var max = Math.Max(this.Maximum, other.Maximum);
-            var length = (uint)(max - min);
+            var length = (uint)(max - min + 1);
 
             return new Range(min, length);
         }
