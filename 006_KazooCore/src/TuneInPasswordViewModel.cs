@@ -61,7 +61,8 @@ namespace Kazoo.Core
         {
             get
             {
-                return !string.IsNullOrEmpty(Password);
+                // Verifying needs the endpoint as well as a password.
+                return endpoint != null && !string.IsNullOrEmpty(Password);
             }
         }
 
