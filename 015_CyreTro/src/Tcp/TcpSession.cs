@@ -224,6 +224,12 @@ namespace CyreTro.Tcp
         /// </summary>
         private bool BeginSend()
         {
+            // After Close there is no socket: the send fails as on a closed socket.
+            TcpSocket socket = iSocket;
+            if (socket == null)
+            {
+                throw new SocketException((int)SocketError.NotConnected);
+            }
             byte[] segment = iSendQueue.Read();
             if (segment == null)
             {
@@ -231,7 +237,7 @@ namespace CyreTro.Tcp
             }
             Array.Copy(segment, 0, iSendEventArgs.Buffer, iSendOffset, segment.Length);
             iSendEventArgs.SetBuffer(iSendOffset, segment.Length);
-            iSocket.SendAsync();
+            socket.SendAsync();
             return true;
         }
 
