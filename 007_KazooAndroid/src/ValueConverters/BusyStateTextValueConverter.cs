@@ -57,7 +57,7 @@ namespace KazooAndroid.ValueConverters
             }
             else if ((aState & EBusyState.Refreshing) == EBusyState.Refreshing)
             {
-                str = Resource.String.kBusyStateNoDrawerItemsAvailable;
+                str = Resource.String.kBusyStateRefreshing;
             }
             else if ((aState & EBusyState.Downloading) == EBusyState.Downloading)
             {
